@@ -1,0 +1,13 @@
+namespace PnPAL.Protocol.Modbus
+{
+    /// <summary>
+    /// Determines if the register should be swapped.
+    /// </summary>
+    public enum SwapMode
+    {
+        None,
+        Byte,
+        Word,
+        Both,
+    }
+}

@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+using DorroVik.Instantanea.BasicMeasures;
+
+namespace DorroVik.Automation.Configuration
+{
+    /// <summary>
+    /// Declaration order fixes the underlying values: Minimum is 0 and Maximum is 1.
+    /// </summary>
+    public enum AlarmRegister
+    {
+        Minimum,
+        Maximum
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Windows;
+using DorroVik.Core;
+
+namespace DorroVik.Automation
+{
+    /// <summary>
+    /// Interaction logic for ManualCategory.xaml
+    /// </summary>
+    public partial class ManualCategoryGrid : System.Windows.Controls.Grid
+    {
+        public ManualCategory Category { get; set; }
+
+        public ManualCategoryGrid(ManualCategory mc)
+        {
+            this.Category = mc;
+            InitializeComponent();
+            #region carregando status inicial no slider
+            // Any failure here, such as an output that is not a RelayOutput, is swallowed and
+            // leaves the slider in its default state.
+            try
+            {
+                String RelayStatusRegisterDescription = (this.Category.Output as RelayOutput).RelayStatusRegister;
+                (this.Category.Output._equipment 
+                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Invalidate();
+                this.slider.IsChecked = (bool)(this.Category.Output._equipment 
+                   as EquipmentBase).Registers[RelayStatusRegisterDescription];
+            }
+            catch { }
+            #endregion
+            // The handlers are attached only after the initial state is set, so loading the relay
+            // status does not fire Checked and write it back.
+            this.slider.Checked += SlideToggleButton_Checked;
+            this.slider.Unchecked += SlideToggleButton_Unchecked;
+        }
+
+        /// <summary>
+        /// Switching on writes 1 to the relay status register. Any failure is swallowed.
+        /// </summary>
+        private void SlideToggleButton_Checked(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                String RelayStatusRegisterDescription = (this.Category.Output as RelayOutput).RelayStatusRegister;
+                (this.Category.Output._equipment
+                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Invalidate();
+                (this.Category.Output._equipment
+                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Value = 1;
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// Switching off writes 0 the same way.
+        /// </summary>
+        private void SlideToggleButton_Unchecked(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                String RelayStatusRegisterDescription = (this.Category.Output as RelayOutput).RelayStatusRegister;
+                (this.Category.Output._equipment
+                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Invalidate();
+                (this.Category.Output._equipment
+                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Value = 0;
+            }
+            catch { }
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using DorroVik.Log;
+using ProtoBuf;
+using System;
+using System.Collections.Generic;
+
+namespace DorroVik.Data {
+    /// <summary>
+    /// Only the reported type differs from UnbalanceObservation. Timestamp check and prefixes are
+    /// inherited.
+    /// </summary>
+    [Serializable]
+    public class UnbalanceObservation200ms : UnbalanceObservation {
+        public override ObservationType ObservationType {
+            get { return ObservationType.Unbalance200ms; }
+        }
+
+        public UnbalanceObservation200ms() : base() { }
+
+        public UnbalanceObservation200ms(List<LogRecord> records) : base(records) { }
+
+        /// <summary>
+        /// Does not chain to the base surrogate constructor. The parameterless base constructor
+        /// runs first, and the copy is repeated here.
+        /// </summary>
+        public UnbalanceObservation200ms(ObservationBaseSurrogate surrogate, IEnumerable<LogRecord> records) {
+            this.DependenciesObservation = surrogate.DependenciesObservation;
+            this.ColumnsCount = surrogate.ColumnsCount;
+            this.RowsCount = surrogate.RowsCount;
+            this.LogInterval = surrogate.LogInterval;
+            this.FirstRegister = surrogate.FirstRegister;
+            this.LastRegister = surrogate.LastRegister;
+            this.RecordSize = surrogate.RecordSize;
+            this.ObservationSize = surrogate.ObservationSize;
+            this.FirstLogInterval = surrogate.FirstLogInterval;
+            this.Headers.AddRange(surrogate.Headers);
+            this.Records.AddRange(records);
+        }
+    }
+
+    /// <summary>
+    /// Stored as a subtype of UnbalanceObservationSurrogate under include tag 719.
+    /// </summary>
+    [ProtoContract]
+    public class UnbalanceObservationSurrogate200ms : UnbalanceObservationSurrogate {
+        [ProtoMember(1)]
+        public override ObservationType ObservationType {
+            get { return ObservationType.Unbalance200ms; }
+            set { }
+        }
+
+        /// <summary>
+        /// The base parameterless constructor runs first; all fields are then set here.
+        /// </summary>
+        public UnbalanceObservationSurrogate200ms(ObservationBase observation, List<ILogColumn> columns) {
+            this.DependenciesObservation = observation.DependenciesObservation;
+            this.ColumnsCount = observation.ColumnsCount;
+            this.RowsCount = observation.RowsCount;
+            this.LogInterval = observation.LogInterval;
+            this.FirstRegister = observation.FirstRegister;
+            this.LastRegister = observation.LastRegister;
+            this.RecordSize = observation.RecordSize;
+            this.ObservationSize = observation.ObservationSize;
+            this.FirstLogInterval = observation.FirstLogInterval;
+            this.Columns = columns;
+            // Shares the observation's Headers list; it is not copied.
+            this.Headers = observation.Headers;
+        }
+
+        public UnbalanceObservationSurrogate200ms() : base() { }
+    }
+}

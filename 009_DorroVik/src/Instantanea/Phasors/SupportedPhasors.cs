@@ -1,0 +1,26 @@
+using System.Windows.Forms;
+using DorroVik.Core;
+using DorroVik.Generics;
+using DorroVik.Eventos;
+using DorroVik.Core.Framegroups;
+using DorroVik.Instantanea.BasicMeasures;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using DorroVik.AuthenticationSvc;
+using Microsoft.Win32;
+using IMS.Tools.GTimer;
+using DorroVik.Presentation.ViewModel;
+using System.Windows.Controls;
+using EquipamentosIMS;
+using DorroVik.WindowsAdapter;
+using DorroVik.Presentation.Networking;
+using System.Windows;
+
+namespace DorroVik.Instantanea.Phasors
+{
+    /// <summary>
+    /// Values follow declaration order, from VaN at 0 to I2 at 13.
+    /// </summary>
+    [global::System.Reflection.Obfuscation(Feature = "renaming")]
+    public enum SupportedPhasors { VaN, VbN, VcN, VNG, Ia, Ib, Ic, IN, U0, U1, U2, I0, I1, I2 }  
+}
