@@ -1,9 +1,6 @@
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Runtime.Serialization;
-using Equipment;
-using StandardsLibrary;
-using PowerReport;
 
 namespace DorroVik.Data {
     public class AnotherBlob : SuperBlob {

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using DorroVik.Log.Quantities;
-using DorroVik.Log.QuantityParameters;
-using PowerReport;
 using ProtoBuf;
 using System.Linq;
-using DorroVik.Project;
 using DorroVik.Log;
 
 namespace DorroVik.Data

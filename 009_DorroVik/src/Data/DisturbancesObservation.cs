@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using ProtoBuf;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
-using DorroVik.Log.QuantityParameters;
-using PowerReport;
-using DorroVik.Project;
 
 
 namespace DorroVik.Data

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Equipment.MacroTests;
 
 namespace DorroVik.Data {
     /// <summary>
@@ -53,7 +52,7 @@ namespace DorroVik.Data {
                 return ObservationType.MainsSignalling3s;
             if (str == Utils.StringLocalizavel("OBSERVATION_MainsSignalling200ms"))
                 return ObservationType.MainsSignalling200ms;
-            if (str == Utils.StringLocalizavel("OBSERVATION_RVC"))
+            if (str == Utils.StringLocalizavel("OBSERVATION_Rvc"))
                 return ObservationType.Rvc;
             if (str == Utils.StringLocalizavel("OBSERVATION_Frequency"))
                 return ObservationType.Frequency;

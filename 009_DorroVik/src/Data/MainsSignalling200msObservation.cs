@@ -1,6 +1,4 @@
 using DorroVik.Log;
-using DorroVik.Model;
-using DorroVik.ViewModel;
 using ProtoBuf;
 using System;
 using System.Collections.Generic;

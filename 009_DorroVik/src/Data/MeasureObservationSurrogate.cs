@@ -1,7 +1,6 @@
 using ProtoBuf;
 using DorroVik.Log;
 using System.Collections.Generic;
-using Utils;
 
 namespace DorroVik.Data
 {

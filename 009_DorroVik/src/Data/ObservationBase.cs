@@ -5,8 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.IO;
 using DorroVik.Log;
-using DorroVik.Utils;
-using static DorroVik.Utils.Utils;
+using static DorroVik.Utils;
 using DorroVik.Firmware;
 
 namespace DorroVik.Data

@@ -1,10 +1,6 @@
 using System;
 using System.ComponentModel;
 using DorroVik.Core;
-using DorroVik.Core.Framegroups;
-using DorroVik.Core.Framegroups.m500.X3;
-using DorroVik.Core.Framegroups.m500.X3RSV;
-using DorroVik.Presentation;
 using System.Reflection;
 
 namespace DorroVik.Data

@@ -2,9 +2,6 @@ using System;
 using ProtoBuf;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
-using DorroVik.Log.QuantityParameters;
-using PowerReport;
-using DorroVik.Project;
 
 
 namespace DorroVik.Data

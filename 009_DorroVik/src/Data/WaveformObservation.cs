@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using DorroVik.Log.Quantities;
-using DorroVik.Log.QuantityParameters;
-using PowerReport;
 using ProtoBuf;
-using DorroVik.Project;
 using DorroVik.Log;
-using DorroVik.Log.IMSFileProcessing;
-using DorroVik.Log.Wave;
 
 namespace DorroVik.Data
 {

@@ -21,8 +21,6 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using System.Windows.Controls;
 using PnPAL;
-using DorroVik.Projects.Local;
-using DorroVik.Users;
 using System.Net.Mime;
 using System.ServiceModel;
 using System.Reflection.Emit;
