@@ -38,7 +38,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using WpfLocalization;
 using Win32 = Microsoft.Win32;
 
 namespace DorroVik
@@ -2171,6 +2170,115 @@ namespace DorroVik
                 }
 
                 return titulo;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                throw new NotImplementedException();
+            }
+        }
+
+        public class ItemVisibilityThemeConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                string name = (parameter ?? value) as string;
+                return name != null && Themes.ThemeLoader.ItemVisibilityTheme.ContainsKey(name) ? Themes.ThemeLoader.ItemVisibilityTheme[name] : Visibility.Visible;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                throw new NotImplementedException();
+            }
+        }
+
+        public class EmbeddedPluginConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return Themes.ThemeLoader.EmbeddedPlugins.Contains(value as string);
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                throw new NotImplementedException();
+            }
+        }
+
+        public class IsNullBooleanConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                bool notNull = value != null;
+                bool? inv = parameter as bool?;
+                return inv.GetValueOrDefault() ? !notNull : notNull;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return null;
+            }
+        }
+
+        public class IsDownloadingConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return !((bool?)value).GetValueOrDefault();
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return !((bool?)value).GetValueOrDefault();
+            }
+        }
+
+        public class BooleanToConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                bool enable = ((bool?)value).GetValueOrDefault();
+                bool? inv = parameter as bool?;
+                return inv.GetValueOrDefault() ? !enable : enable;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return null;
+            }
+        }
+
+        public class InverterBooleanToVisibilityConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return ((bool?)value).GetValueOrDefault() ? Visibility.Collapsed : Visibility.Visible;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return null;
+            }
+        }
+
+        public class BooleanToIntegerConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return ((bool?)value).GetValueOrDefault() ? 1 : 0;
+            }
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return value != null && System.Convert.ToInt64(value) != 0;
+            }
+        }
+
+        public class IsEqualEnumToVisibilityConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                return value != null && parameter != null && value.ToString() == parameter.ToString() ? Visibility.Visible : Visibility.Collapsed;
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -11,7 +11,6 @@ using System.Windows.Documents;
 using System.Windows.Controls;
 using PnPAL;
 using DorroVik.StoreSvc;
-using DorroVik.Web;
 using System.Drawing.Text;
 
 namespace DorroVik.Themes
