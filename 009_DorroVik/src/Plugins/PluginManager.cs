@@ -1,4 +1,3 @@
-using FolderPickerLib;
 using Fluent;
 using Microsoft.Win32;
 using System;
