@@ -12,7 +12,7 @@ using DorroVik.Param.Controls;
 
 namespace DorroVik.Controls
 {
-    public class BindCheckListBox : ListBox, Controls.IBindableField, IValueConverter
+    public class BindCheckListBox : ListBox, IBindableField, IValueConverter
     {
         #region IBindableField Members
 
