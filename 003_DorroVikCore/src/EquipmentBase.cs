@@ -25,7 +25,7 @@ namespace DorroVik.Core
         {
             // Passes null when no Modbus capability was set; what the protocol does with null
             // depends on its implementation.
-            Protocol.CreateRegisterDictionary(GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.Modbus));
+            Protocol.CreateRegisterDictionary(GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.ModbusRegisters));
         }
 
         public object RunFunction(string identifier, params object[] args)

@@ -49,23 +49,23 @@ namespace DorroVik.Core
                 equip = new EquipP300();
                 // equipAddress must parse as an int here; a non-numeric address throws
                 // FormatException.
-                equip.Protocol = new ModbusP300(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusP300(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 250 || equipID == 150)
             {
                 equip = new EquipP600();
-                equip.Protocol = new ModbusP600(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusP600(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 72)
             {
                 equip = new EquipSMCM();
-                equip.Protocol = new ModbusSMCM(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusSMCM(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (EquipBravazo.IsBravazoCompatible(equipID, equipFirmware))
             {
                 equip = new EquipBravazo();
                 // Bravazo defaults to MSW_LSB word order and 0-based addressing when none is given.
-                equip.Protocol = new ModbusBravazo(swap_mode ?? SwapMode.MSW_LSB, addr_mode.GetValueOrDefault(), int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusBravazo(swap_mode ?? SwapMode.Byte, addr_mode.GetValueOrDefault(), int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 3200)
             {
@@ -75,51 +75,51 @@ namespace DorroVik.Core
             else if (equipID == 186 || equipID == 188 || equipID == 173 || equipID == 203 || equipID == 300 || equipID == 93 || equipID == 310)
             {
                 equip = new EquipVELLENOLegacy();
-                equip.Protocol = new ModbusCAP485(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusCAP485(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 174)
             {
                 equip = new EquipVELLENOLegacy();
                 // 0-based addressing is fixed regardless of protocolArgs.
-                equip.Protocol = new ModbusT500(swap_mode.GetValueOrDefault(), AddressingMode.Address_0Base, int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusT500(swap_mode.GetValueOrDefault(), AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 15201)
             {
                 equip = new EquipSchneiderPM210();
                 // Schneider and the fixed-mode devices below ignore the caller's swap and
                 // addressing settings.
-                equip.Protocol = new ModbusSchneider(SwapMode.LSW_MSB, AddressingMode.Address_0Base, int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusSchneider(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 7650)
             {
                 equip = new EquipSchneiderION7650();
-                equip.Protocol = new ModbusSchneider(SwapMode.LSW_MSB, AddressingMode.Address_0Base, int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusSchneider(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 107)
             {
                 equip = new ModbusEquipment();
-                equip.Protocol = new ModbusSEL(SwapMode.LSW_MSB, AddressingMode.Address_0Base, int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusSEL(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 265)
             {
                 equip = new ModbusEquipment();
-                equip.Protocol = new ModbusM150(SwapMode.LSW_MSB, AddressingMode.Address_0Base, int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusM150(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 260)
             {
                 equip = new ModbusEquipment();
-                equip.Protocol = new ModbusT160(SwapMode.LSW_MSB, AddressingMode.Address_0Base, int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusT160(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 262)
             {
                 equip = new ModbusEquipment();
-                equip.Protocol = new ModbusT160plus(SwapMode.LSW_MSB, addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusT160plus(SwapMode.Word, addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 264)
             {
                 equip = new ModbusEquipment();
                 // WSDF word order is used only for this device.
-                equip.Protocol = new ModbusM050(SwapMode.WSDF, AddressingMode.Address_0Base, int.Parse(equipAddress), null, commType, networkArgs);
+                equip.Protocol = new ModbusM050(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
             else if (equipID == 273 || equipID == 266 || equipID == 261 || equipID == 350 || equipID == 390 || equipID == 175 || equipID == 450 || equipID == 340 || equipID == 500 || equipID == 490 || equipID == 440 || equipID == 470 || equipID == 267 || equipID == 351 || equipID == 341)
             {
@@ -130,13 +130,13 @@ namespace DorroVik.Core
                     switch (protocolType)
                     {
                         case Protocols.ModbusRTU:
-                            equip.Protocol = new ModbusRTU(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), basic_condition, int.Parse(equipAddress), null, commType, networkArgs);
+                            equip.Protocol = new ModbusRTU(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), basic_condition, int.Parse(equipAddress), null, commType, networkArgs);
                             break;
                         case Protocols.ModbusTCP:
                             // TCP keeps the address as a string and passes it ahead of
                             // networkArgs, unlike every other branch, which parses it as a Modbus
                             // unit id.
-                            equip.Protocol = new ModbusTCP(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), basic_condition, equipAddress, null, commType, new object[] { equipAddress, networkArgs });
+                            equip.Protocol = new ModbusTCP(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), basic_condition, equipAddress, null, commType, new object[] { equipAddress, networkArgs });
                             break;
                         default:
                             // Over Ethernet only RTU and TCP framings are built for these IDs.
@@ -151,12 +151,12 @@ namespace DorroVik.Core
                         // or non-numeric serial throws.
                         PVMeter pv = new PVMeter() { SerialNumber = int.Parse(equip_sn) };
 
-                        equip.Protocol = new ModbusPV(pv, swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), int.Parse(equipAddress), null, commType, networkArgs);
+                        equip.Protocol = new ModbusPV(pv, swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
 
                     }
                     else
                     {
-                        equip.Protocol = new ModbusRTU(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Address_1Base), basic_condition, int.Parse(equipAddress), null, commType, networkArgs);
+                        equip.Protocol = new ModbusRTU(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), basic_condition, int.Parse(equipAddress), null, commType, networkArgs);
                     }
                 }
             }
@@ -179,37 +179,37 @@ namespace DorroVik.Core
             // EQUIP_FOLDER_NAME.
             switch (cap)
             {
-                case DefEquipamentos.EquipmentCapability.Memory:
+                case DefEquipamentos.EquipmentCapability.Datalog:
                     return "memory";
-                case DefEquipamentos.EquipmentCapability.Modbus:
+                case DefEquipamentos.EquipmentCapability.ModbusRegisters:
                     return "modbus";
-                case DefEquipamentos.EquipmentCapability.Parameterization:
+                case DefEquipamentos.EquipmentCapability.Parameters:
                     return "param";
-                case DefEquipamentos.EquipmentCapability.Actions:
+                case DefEquipamentos.EquipmentCapability.Relays:
                     return "acion";
                 case DefEquipamentos.EquipmentCapability.Automation:
                     return "automation";
-                case DefEquipamentos.EquipmentCapability.OnLineFlags:
+                case DefEquipamentos.EquipmentCapability.Online:
                     return "online";
                 case DefEquipamentos.EquipmentCapability.Alarms:
                     return "alarm";
-                case DefEquipamentos.EquipmentCapability.TOU:
+                case DefEquipamentos.EquipmentCapability.TimeOfUse:
                     return "timeofuse";
                 case DefEquipamentos.EquipmentCapability.Events:
                     return "eventos";
-                case DefEquipamentos.EquipmentCapability.Closure:
+                case DefEquipamentos.EquipmentCapability.SelfRead:
                     return "closure";
-                case DefEquipamentos.EquipmentCapability.Reset:
+                case DefEquipamentos.EquipmentCapability.Resets:
                     return "zeramentos";
-                case DefEquipamentos.EquipmentCapability.Input:
+                case DefEquipamentos.EquipmentCapability.DigitalInputs:
                     return "inputs";
-                case DefEquipamentos.EquipmentCapability.MemoryMap:
+                case DefEquipamentos.EquipmentCapability.DatalogHeaders:
                     return "memsettings";
                 case DefEquipamentos.EquipmentCapability.ModbusHeaders:
                     return "modbusheaders";
                 case DefEquipamentos.EquipmentCapability.StaticTable:
                     return "statictable";
-                case DefEquipamentos.EquipmentCapability.FirmwareUpgrade:
+                case DefEquipamentos.EquipmentCapability.Upgrade:
                     return "upgrade";
                 default:
                     throw new NotImplementedException("Failed to find implementation for equipment capability: " + cap.ToString());

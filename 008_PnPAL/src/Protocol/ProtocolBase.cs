@@ -99,7 +99,7 @@ namespace PnPAL.Protocol
             }
         }
 
-        public abstract void SendBroadcastMessage(List<RegisterBase> list, object[] p);
+        public abstract void SendBroadcastMessage(List<RegisterBase> list, params object[] p);
 
         public virtual void LoadRegister(RegisterBase registerBase)
         {

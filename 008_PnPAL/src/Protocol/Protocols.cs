@@ -1,4 +1,3 @@
-using PnPAL.Protocol.Attributes;
 
 namespace PnPAL.Protocol
 {

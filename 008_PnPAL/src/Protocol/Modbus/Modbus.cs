@@ -1,6 +1,5 @@
 using System;
 using PnPAL.Protocol.Modbus;
-using PnPAL.DataLink.SerialPort;
 using PnPAL.RPC;
 using PnPAL.Physical;
 

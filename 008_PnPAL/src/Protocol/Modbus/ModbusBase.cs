@@ -432,7 +432,7 @@ namespace PnPAL.Protocol.Modbus
         /// <param name="regType">Short or Float addresses</param>
         /// <param name="values">Integers values</param>
         /// <returns>Frame</returns>
-        protected virtual object WriteMultipleRegisters(int startAddr, AddressingMode regType, object[] values)
+        protected virtual object WriteMultipleRegisters(int startAddr, AddressingMode regType, params object[] values)
         {
             // The frame layout is function, address, quantity, byte count, data. For two shorts: 6
             // + 2*2 = 10 bytes, with byte count 4.
@@ -526,7 +526,7 @@ namespace PnPAL.Protocol.Modbus
 
         #region Methods
 
-        protected void SendBroadcastFrame(byte[] frame)
+        protected virtual void SendBroadcastFrame(byte[] frame)
         {
             // The first byte is overwritten before the CRC is computed, so the checksum covers the
             // changed frame. No response is read.
@@ -1071,10 +1071,10 @@ namespace PnPAL.Protocol.Modbus
             {
                 // The register map is an encrypted XML file, decrypted and deserialized into the
                 // Modbus type.
-                Modbus mod = EncryptionTool.GetDeserializedXML(path, typeof(Modbus)) as Modbus;
+                Serialization.Modbus.Modbus mod = EncryptionTool.GetDeserializedXML(path, typeof(Serialization.Modbus.Modbus)) as Serialization.Modbus.Modbus;
 
                 // A block can be empty, so we remove it to avoid exceptions with . Ex.: a = blocks['block'].Registers.Count()
-                List<Block> blocks = mod.Table.Where(o => o.Value != null).ToList();
+                List<Serialization.Modbus.Block> blocks = mod.Table.Where(o => o.Value != null).ToList();
 
                 foreach (var block in blocks)
                 {

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using DorroVik.Model.Management;
-using DorroVik.Model.Management.Commands;
 
-using PnPAL.Utils;
 using PnPAL.Register;
 using PnPAL.RPC;
 using PnPAL.Physical.Layers;

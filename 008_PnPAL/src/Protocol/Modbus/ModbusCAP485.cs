@@ -1,6 +1,5 @@
 using System;
 using PnPAL.Register;
-using PnPAL.Utils;
 
 namespace PnPAL.Protocol.Modbus
 {

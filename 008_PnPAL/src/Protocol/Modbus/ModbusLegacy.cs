@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using PnPAL.Utils;
 using PnPAL.Register;
 using PnPAL.Physical;
-using DorroVik.Model.Management.Commands;
 using PnPAL.RPC;
 
 namespace PnPAL.Protocol.Modbus

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PowerManagerII.DriversAuxiliares.Classes;
-using PnPAL.Conversion;
-using PnPAL.Exception;
 using PnPAL.Register;
 using PnPAL.RPC;
 using DorroVik.DefEquipamentos;

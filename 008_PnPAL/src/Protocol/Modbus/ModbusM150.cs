@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PowerManagerII.DriversAuxiliares.Classes;
-using PnPAL.Conversion;
-using PnPAL.Exception;
 using DorroVik.DefEquipamentos;
 using PnPAL.RPC;
 using PnPAL.Protocol.Modbus;

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PnPAL.Utils;
 using PnPAL.Register;
 using PnPAL.Physical;
 using PnPAL.PVServer;
 using System.ServiceModel.Channels;
-using DorroVik.Model.Management;
 using System.ServiceModel;
 using System.Globalization;
-using DorroVik.Model.Management.Commands;
-using DorroVik.Model.Management.Registers;
 using PnPAL.RPC;
 
 namespace PnPAL.Protocol.Modbus

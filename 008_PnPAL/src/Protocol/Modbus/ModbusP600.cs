@@ -1,9 +1,6 @@
 using System;
-using DorroVik.Model.Management;
-using DorroVik.Model.Management.Registers;
 using PnPAL.Register;
 using PnPAL.Physical;
-using PnPAL.Utils;
 
 namespace PnPAL.Protocol.Modbus
 {

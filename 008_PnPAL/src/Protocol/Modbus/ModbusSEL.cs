@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using PowerManagerII.DriversAuxiliares.Classes;
-using PnPAL.Conversion;
-using PnPAL.Exception;
 using DorroVik.DefEquipamentos;
 using PnPAL.RPC;
 using PnPAL.Register;

@@ -1,7 +1,5 @@
 using System;
-using PnPAL.Utils;
 using PnPAL.Register;
-using DorroVik.Model.Management;
 using PnPAL.Physical;
 
 namespace PnPAL.Protocol.Modbus

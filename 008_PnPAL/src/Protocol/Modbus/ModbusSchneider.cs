@@ -1,7 +1,4 @@
 using System;
-using PowerManagerII.DriversAuxiliares.Classes;
-using PnPAL.Conversion;
-using PnPAL.Exception;
 using DorroVik.DefEquipamentos;
 using PnPAL.RPC;
 using PnPAL.Register;

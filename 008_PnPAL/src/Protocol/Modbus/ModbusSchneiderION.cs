@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using PowerManagerII.DriversAuxiliares.Classes;
-using PnPAL.Conversion;
-using PnPAL.Exception;
 using PnPAL.Register;
 using PnPAL.RPC;
 using DorroVik.DefEquipamentos;

@@ -168,7 +168,7 @@ namespace PnPAL.Protocol.Modbus
         /// <summary>
         /// Returns null unless the device answers the CheckEquip function with a matching address.
         /// </summary>
-        public override Misc.EquipmentIdentification IdentifyEquipment()
+        public override EquipmentIdentification IdentifyEquipment()
         {
             try
             {
@@ -192,7 +192,7 @@ namespace PnPAL.Protocol.Modbus
                 // The address compared is the high byte of response bytes 3 and 4, that is byte 3.
                 int modbusAddr = (res[3] << 8 | res[4]);
                 if (modbusAddr >>8 == Convert.ToInt32(this.Address))
-                    return new Misc.EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x104, 0, "1.0.0i"),"-", null);
+                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x104, 0, "1.0.0i"),"-", null);
                 else
                     return null;
             }

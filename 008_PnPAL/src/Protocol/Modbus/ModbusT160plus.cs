@@ -156,7 +156,7 @@ namespace PnPAL.Protocol.Modbus
         /// Identifies the device by its serial number and the address it reports matching the
         /// configured one.
         /// </summary>
-        public override Misc.EquipmentIdentification IdentifyEquipment()
+        public override EquipmentIdentification IdentifyEquipment()
         {
             try
             {
@@ -186,7 +186,7 @@ namespace PnPAL.Protocol.Modbus
                 // Data bytes are big-endian on the wire and reversed for a little-endian
                 // BitConverter.
                 if(BitConverter.ToInt16((modbusAddrMsg.Skip(3).Take(2).Reverse().ToArray()),0) == (byte)this.Address)
-                    return new Misc.EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x106, 0, "1.0.0"), serial.ToString(), null);
+                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x106, 0, "1.0.0"), serial.ToString(), null);
                 else 
                     return null;
             }

@@ -199,7 +199,7 @@ namespace PnPAL.Protocol.Modbus
             catch { return false; }
         }
 
-        public override Misc.EquipmentIdentification IdentifyEquipment()
+        public override EquipmentIdentification IdentifyEquipment()
         {
             try
             {                
@@ -211,7 +211,7 @@ namespace PnPAL.Protocol.Modbus
                     fw_checksum == 0x5B61)
                 {
                     var sernum = this.ReadSerialNumber();
-                    return new Misc.EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x107, 0, $"V{fw_version}"), sernum, null);
+                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x107, 0, $"V{fw_version}"), sernum, null);
                 }
                 else
                     return null;

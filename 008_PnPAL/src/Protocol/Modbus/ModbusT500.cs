@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO.Ports;
 
 using PnPAL.Register;
-using PnPAL.Utils;
 using PnPAL.RPC;
 
 

@@ -800,6 +800,28 @@ namespace PnPAL.Protocol.Modbus
             return frame.Length;
         }
 
+        /// <summary>
+        /// A broadcast goes to unit id 0 and gets no reply.
+        /// </summary>
+        public override void SendBroadcastMessage(List<RegisterBase> regs, params object[] values)
+        {
+            WriteRegisters(regs, values, true);
+        }
+
+        protected override void SendBroadcastFrame(byte[] frame)
+        {
+            frame[6] = 0;
+            PhysicalLayer.BeginTransaction();
+            try
+            {
+                PhysicalLayer.Write(frame);
+            }
+            finally
+            {
+                PhysicalLayer.EndTransaction();
+            }
+        }
+
         protected override int GetWriteMultipleRegistersResponseLength(byte[] frame)
         {
             // The reply is the 7 MBAP bytes, the function code, the start address (2 bytes) and

@@ -13,7 +13,7 @@ namespace PnPAL.Protocol.Modbus
         {
         }
 
-        public override Misc.EquipmentIdentification IdentifyEquipment()
+        public override EquipmentIdentification IdentifyEquipment()
         {
             int slave_int;
             byte[] resp;
@@ -77,7 +77,7 @@ namespace PnPAL.Protocol.Modbus
 
                 object[] paramz = new object[] { swap, FACK, isMPW };
 
-                return new Misc.EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("Veltebex",
+                return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("Veltebex",
                 majorNumber, minorNumber, firmwareVersion)
                 { FirmwareBuild = firmwareBuildVersion != 0 ? firmwareBuildVersion.ToString() : null }, serial.ToString(), paramz);
             }

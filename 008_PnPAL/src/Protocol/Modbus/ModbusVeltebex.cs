@@ -75,7 +75,7 @@ namespace PnPAL.Protocol.Modbus
 
         private AddressingMode GetFACK(bool p)
         {
-            return p ? AddressingMode.FACK : AddressingMode.FackOut;
+            return p ? AddressingMode.Long : AddressingMode.Short;
         }
 
         /// <summary>
