@@ -35,7 +35,7 @@ namespace PluginStatisticalAnalysis
 
         public GroupType Group => GroupType.Constant;
 
-        public override string ToString() => $"{Alias} = {Expression}";
+        public override string ToString() => $"{Alias} = {Expression} = {Result}";
 
         /// <summary>
         /// Puts the symbols in postfix order. Multiplication and division bind before addition and
