@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using DorroVik.Data;
-using PluginStatisticalAnalysis.Properties;
 
 namespace PluginStatisticalAnalysis
 {
@@ -52,7 +51,7 @@ namespace PluginStatisticalAnalysis
             }
             catch (StatisticalAnalysisPluginException ex)
             {
-                MessageBox.Show(ex.Message, Resources.ERROR_Erro);
+                MessageBox.Show(ex.Message, Properties.Resources.ERROR_Erro);
             }
         }
 

@@ -9,7 +9,6 @@ using DorroVik.Log;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using PluginStatisticalAnalysis.Properties;
 
 namespace PluginStatisticalAnalysis
 {
@@ -27,7 +26,7 @@ namespace PluginStatisticalAnalysis
         public MinMaxAvgChartView(SuperBlob blob, ChartTab tab)
         {
             logic = new ChartLogic(blob);
-            LocalizedName = $"{Resources.LABEL_MinMaxAvgChart} - {Path.GetFileName(logic.blobname)}";
+            LocalizedName = $"{Properties.Resources.LABEL_MinMaxAvgChart} - {Path.GetFileName(logic.blobname)}";
 
             plot.Axes.Add(new DateTimeAxis
             {
@@ -57,9 +56,9 @@ namespace PluginStatisticalAnalysis
             logic.MaxSeries = Values(headers.max);
 
             plot.Series.Clear();
-            plot.Series.Add(Line(Resources.LABEL_Minimum, logic.MinSeries, time));
-            plot.Series.Add(Line(Resources.LABEL_Average, logic.AvgSeries, time));
-            plot.Series.Add(Line(Resources.LABEL_Maximum, logic.MaxSeries, time));
+            plot.Series.Add(Line(Properties.Resources.LABEL_Minimum, logic.MinSeries, time));
+            plot.Series.Add(Line(Properties.Resources.LABEL_Average, logic.AvgSeries, time));
+            plot.Series.Add(Line(Properties.Resources.LABEL_Maximum, logic.MaxSeries, time));
             plot.Axes[1].Title = $"{headers.name} ({logic.GetQuantity(headers.avg.Name)})";
             plot.InvalidatePlot(true);
 

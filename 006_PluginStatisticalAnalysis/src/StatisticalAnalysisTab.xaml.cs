@@ -8,7 +8,6 @@ using System.Windows.Data;
 using DorroVik;
 using DorroVik.Data;
 using Fluent;
-using PluginStatisticalAnalysis.Properties;
 
 namespace PluginStatisticalAnalysis
 {
@@ -41,13 +40,13 @@ namespace PluginStatisticalAnalysis
         {
             InitializeComponent();
             this.chartTab = chartTab;
-            Header = Resources.PLUGIN_StatisticalAnalysis;
-            chartTab.Header = Resources.LABEL_MinMaxAvgChart;
-            chartTab.BotaoCriaGrafico.Header = Resources.LABEL_MinMaxAvgChart;
-            OpenButton.Header = Resources.LABEL_OpenBlob;
-            EvaluateButton.Header = Resources.LABEL_Evaluate;
-            DeleteButton.Header = Resources.LABEL_DeleteSymbol;
-            ScalarButton.Header = Resources.LABEL_Scalar;
+            Header = Properties.Resources.PLUGIN_StatisticalAnalysis;
+            chartTab.Header = Properties.Resources.LABEL_MinMaxAvgChart;
+            chartTab.BotaoCriaGrafico.Header = Properties.Resources.LABEL_MinMaxAvgChart;
+            OpenButton.Header = Properties.Resources.LABEL_OpenBlob;
+            EvaluateButton.Header = Properties.Resources.LABEL_Evaluate;
+            DeleteButton.Header = Properties.Resources.LABEL_DeleteSymbol;
+            ScalarButton.Header = Properties.Resources.LABEL_Scalar;
 
             var converter = new LastSymbolToBooleanConverter();
             EnableAfter(ScalarButton, GroupType.Constant, converter);
@@ -72,7 +71,7 @@ namespace PluginStatisticalAnalysis
 
         private void Open_Click(object sender, RoutedEventArgs e)
         {
-            PowerOpenDialog dlgOpen = new PowerOpenDialog(PowerOpenDialog.TipoArquivo.BLB, Resources.LABEL_OpenBlob, false);
+            PowerOpenDialog dlgOpen = new PowerOpenDialog(PowerOpenDialog.TipoArquivo.BLB, Properties.Resources.LABEL_OpenBlob, false);
             if (dlgOpen.Execute != true)
                 return;
 
@@ -85,7 +84,7 @@ namespace PluginStatisticalAnalysis
             }
             catch (IOException ex)
             {
-                MessageBox.Show(ex.Message, Resources.ERROR_Erro);
+                MessageBox.Show(ex.Message, Properties.Resources.ERROR_Erro);
                 return;
             }
 
@@ -114,7 +113,7 @@ namespace PluginStatisticalAnalysis
             if (float.TryParse(ScalarText.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out float value))
                 DataGrid.Operators.Add(new Scalar(value));
             else
-                MessageBox.Show(Resources.ERROR_InvalidNumber, Resources.ERROR_Erro);
+                MessageBox.Show(Properties.Resources.ERROR_InvalidNumber, Properties.Resources.ERROR_Erro);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
