@@ -13,5 +13,19 @@ namespace PowerManagerUpdater.Properties {
                 return defaultInstance;
             }
         }
+        
+        /// <summary>
+        /// The update service; the default is the stand-in of stubs/UpdateServer on this machine.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:4024/svc/PowerManagerUpdaterSvc.svc")]
+        public string UpdaterServiceAddress {
+            get {
+                return ((string)(this["UpdaterServiceAddress"]));
+            }
+            set {
+                this["UpdaterServiceAddress"] = value;
+            }
+        }
     }
 }
