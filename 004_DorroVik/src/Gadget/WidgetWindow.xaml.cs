@@ -1,4 +1,3 @@
-using PelnoRa.Widget;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -60,7 +59,7 @@ namespace DorroVik.Gadget
 
         private void RestoreGadget_Click(object sender, RoutedEventArgs e)
         {
-            content = null;
+            content.Content = null;
             if (Restored != null)
                 Restored(this, null);
             Close();
