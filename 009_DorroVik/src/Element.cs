@@ -1,10 +1,7 @@
 using System.Windows.Controls;
 using DorroVik.Controls;
-using DorroVik.Tools.Additional;
 using System.Xml.Serialization;
 using DorroVik.Core;
-using DorroVik.Preferences;
 using DorroVik.StatusServices;
 using DorroVik.Instantanea;
 using System.Windows;
-using DorroVik.Tools.Charting;

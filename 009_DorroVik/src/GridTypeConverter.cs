@@ -1,4 +1,3 @@
-using StandardsLibrary;
 using System;
 using System.Globalization;
 using System.Windows;

@@ -1,7 +1,6 @@
 using IMS.Crypto;
 using Microsoft.Win32;
 using PnPAL;
-using PnPAL.Aggregate.Protocol;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
@@ -9,7 +8,6 @@ using DorroVik.Core;
 using DorroVik.DefEquipamentos;
 using DorroVik.Log;
 using DorroVik.Log.Sockets.RecordControl;
-using DorroVik.metering;
 using DorroVik.StatusServices;
 using ProtoBuf;
 using System;

@@ -11,9 +11,6 @@ using Xceed.Wpf.Toolkit.Primitives;
 using PnPAL;
 using PnPAL.Register;
 using DorroVik.Param.Controls;
-using DorroVik.Param.ViewModels;
-using DorroVik.Param.Views;
-using DorroVik.Param.Commands;
 
 namespace DorroVik.Controls
 {

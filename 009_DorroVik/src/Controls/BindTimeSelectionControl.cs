@@ -4,6 +4,7 @@ using DorroVik.Param.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Data;
 
 namespace DorroVik.Controls
 {

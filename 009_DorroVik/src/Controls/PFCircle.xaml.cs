@@ -2,18 +2,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using DorroVik.Core;
-using DorroVik.Core.Equipments.DataReader;
 using DorroVik.DataView.Tables;
 using DorroVik.Instantanea;
 using DorroVik.Instantanea.Static;
-using DorroVik.Integration;
-using DorroVik.Instantanea.Control;
 using DorroVik.Firmware;
 using System.Net.NetworkInformation;
-using DorroVik.Generics;
-using DorroVik.ViewModel;
-using DorroVik.Presentation.ViewModel;
-using DorroVik.Presentation.Events;
 
 namespace DorroVik.Controls
 {
