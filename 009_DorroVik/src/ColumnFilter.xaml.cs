@@ -25,7 +25,7 @@ namespace DorroVik
 
         #region Public Constructors
 
-        public ColumnFilter(List<HeaderData> original, List<Header> currHeaders, Criterion crit)
+        public ColumnFilter(List<HeaderData> original, List<Log.Header> currHeaders, Criterion crit)
         {
             this.KeyDown += ColumnFilter_KeyDown;
             InitializeComponent();
@@ -51,11 +51,11 @@ namespace DorroVik
         #region Public Properties
 
         [XmlArray("Headers")]
-        public IEnumerable<Header> VisibleHeaders { get; private set; }
+        public IEnumerable<Log.Header> VisibleHeaders { get; private set; }
 
-        public IEnumerable<Header> HiddenHeaders { get; private set; }
+        public IEnumerable<Log.Header> HiddenHeaders { get; private set; }
 
-        public IEnumerable<Header> OriginalHeaders { get; private set; }
+        public IEnumerable<Log.Header> OriginalHeaders { get; private set; }
 
         public bool Modified { get; set; }
 
@@ -99,7 +99,7 @@ namespace DorroVik
             // predecessor just left. For example, items at 2 and 3 end up at 1 and 2. When the
             // topmost selected item is already at 0, the loop returns before moving anything,
             // which keeps the block intact and skips the scroll.
-            foreach (Header header in lstVisible.SelectedItems.Cast<Header>().OrderBy(x => quantitySelector.SelectedHeaders.IndexOf(x)))
+            foreach (Log.Header header in lstVisible.SelectedItems.Cast<Log.Header>().OrderBy(x => quantitySelector.SelectedHeaders.IndexOf(x)))
             {
                 int indice = quantitySelector.SelectedHeaders.IndexOf(header);
                 if (indice != 0)
@@ -115,7 +115,7 @@ namespace DorroVik
             int count = lstVisible.SelectedItems.Count;
             // This mirrors move-up: items go in descending order, and nothing moves once the
             // lowest selected item is already last.
-            foreach (Header header in lstVisible.SelectedItems.Cast<Header>().OrderByDescending(x => quantitySelector.SelectedHeaders.IndexOf(x)))
+            foreach (Log.Header header in lstVisible.SelectedItems.Cast<Log.Header>().OrderByDescending(x => quantitySelector.SelectedHeaders.IndexOf(x)))
             {
                 int indice = quantitySelector.SelectedHeaders.IndexOf(header);
                 if (indice != quantitySelector.SelectedHeaders.Count - 1)
@@ -152,8 +152,8 @@ namespace DorroVik
             Modified = true;
 
             // First throws InvalidOperationException if no original header is named tsNow.
-            VisibleHeaders = new List<Header>() { this.OriginalHeaders.First(x => x.Name == "tsNow") };
-            (VisibleHeaders as List<Header>).AddRange(quantitySelector.SelectedHeaders);
+            VisibleHeaders = new List<Log.Header>() { this.OriginalHeaders.First(x => x.Name == "tsNow") };
+            (VisibleHeaders as List<Log.Header>).AddRange(quantitySelector.SelectedHeaders);
             // HiddenHeaders is a deferred query and is re-evaluated against VisibleHeaders each
             // time it is enumerated.
             HiddenHeaders = this.OriginalHeaders.Where(x => !VisibleHeaders.Contains(x));
@@ -187,13 +187,13 @@ namespace DorroVik
             {
                 Settings.Default.ColumnFilterShowDescription = (bool)chkShowDescription.IsChecked; // Save config 
 
-                VisibleHeaders = new List<Header> { OriginalHeaders.First(x => x.Name == "tsNow") };
-                ((List<Header>)VisibleHeaders).AddRange(quantitySelector.SelectedHeaders);
+                VisibleHeaders = new List<Log.Header> { OriginalHeaders.First(x => x.Name == "tsNow") };
+                ((List<Log.Header>)VisibleHeaders).AddRange(quantitySelector.SelectedHeaders);
                 HiddenHeaders = OriginalHeaders.Except(VisibleHeaders);
                 StreamWriter textWriter = new StreamWriter(dlg.FileName, false, Encoding.Default);
                 try
                 {
-                    XmlSerializer ser = new XmlSerializer(typeof(List<Header>));
+                    XmlSerializer ser = new XmlSerializer(typeof(List<Log.Header>));
                     // The whole Header objects are written, tsNow first, but loading matches them
                     // back only by Name.
                     ser.Serialize(textWriter, VisibleHeaders);
@@ -226,17 +226,17 @@ namespace DorroVik
             Modified = false;
             bool retrivedHeader = false;
             bool iLocaNotAvailable = false;
-            VisibleHeaders = new List<Header>();
-            HiddenHeaders = new List<Header>();
-            List<Header> lHeader = new List<Header>();
+            VisibleHeaders = new List<Log.Header>();
+            HiddenHeaders = new List<Log.Header>();
+            List<Log.Header> lHeader = new List<Log.Header>();
             PowerOpenDialog dlg = new PowerOpenDialog(PowerOpenDialog.TipoArquivo.XML, Utils.StringLocalizavel("ARQUIVO_XML"));
             if (dlg.Execute.Value)
             {
                 Stream loadFileStream = new FileStream(dlg.FileName, FileMode.Open);
                 try
                 {
-                    XmlSerializer deSer = new XmlSerializer(typeof(List<Header>));
-                    lHeader = (List<Header>)deSer.Deserialize(loadFileStream);
+                    XmlSerializer deSer = new XmlSerializer(typeof(List<Log.Header>));
+                    lHeader = (List<Log.Header>)deSer.Deserialize(loadFileStream);
                     // This replaces the binding to SelectedHeaders with the deserialized list.
                     lstVisible.ItemsSource = lHeader;
                     loadFileStream.Close();
@@ -252,9 +252,9 @@ namespace DorroVik
             // Every loaded header must match an original header by Name, and the first one without
             // a match stops the scan. Matched entries are the original instances, so
             // VisibleHeaders holds the same objects as OriginalHeaders.
-            foreach (Header headerName in lHeader)
+            foreach (Log.Header headerName in lHeader)
             {
-                foreach (Header header in OriginalHeaders)
+                foreach (Log.Header header in OriginalHeaders)
                 {
 
                     try
@@ -263,7 +263,7 @@ namespace DorroVik
                         // load.
                         if (headerName.Name.Equals(header.Name))
                         {
-                            (VisibleHeaders as List<Header>).Add(header);
+                            (VisibleHeaders as List<Log.Header>).Add(header);
                             retrivedHeader = true;
                             break;
                         }

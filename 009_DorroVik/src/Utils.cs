@@ -1321,12 +1321,12 @@ namespace DorroVik
         /// <returns>Processamento do Label</returns>
         internal static string LocalizeHeader(string headerName, string headerLabel)
         {
-            return LocalizeHeader(new Header() { Name = headerName, Label = headerLabel });
+            return LocalizeHeader(new Log.Header() { Name = headerName, Label = headerLabel });
         }
 
         #region Localize Headers Definitions
         private static Dictionary<string, Dictionary<string, string>> LocalizedHeaders = null;
-        public static string LocalizeHeader(Header header)
+        public static string LocalizeHeader(Log.Header header)
         {
             if (LocalizedHeaders == null)
             {
@@ -1556,12 +1556,12 @@ namespace DorroVik
 
         #region Headers
 
-        public static bool IsHeaderOfTime(this Header h)
+        public static bool IsHeaderOfTime(this Log.Header h)
         {
             return h.QuantityUnit == tagquantityunits.ID_QU_TIMESTAMP;
         }
 
-        public static bool IsHeaderOfTimePrecision(this Header h)
+        public static bool IsHeaderOfTimePrecision(this Log.Header h)
         {
             //pula o TS
             if (h.Name != NomeHeaderData && (h.GreekPrefix == taghintgreekprefix.ID_GREEK_MILLI) || (h.GreekPrefix == taghintgreekprefix.ID_GREEK_MICRO))
@@ -1571,17 +1571,17 @@ namespace DorroVik
             return false;
         }
 
-        public static bool IsHeaderOfValidity(this Header h)
+        public static bool IsHeaderOfValidity(this Log.Header h)
         {
             return h.PhysicalType == tagphysicaltype.ID_PHYS_TYPE_BOOLEAN4;
         }
 
-        public static bool IsHeaderOfFloat(this Header h)
+        public static bool IsHeaderOfFloat(this Log.Header h)
         {
             return h.PhysicalType == tagphysicaltype.ID_PHYS_TYPE_REAL4;
         }
 
-        public static bool IsHeaderOfPFCharacteristic(this Header h)
+        public static bool IsHeaderOfPFCharacteristic(this Log.Header h)
         {
             if (h.PhysicalType == tagphysicaltype.ID_PHYS_TYPE_INTEGER4 &&
                 (h.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_NONE || h.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_DF_VECTOR) &&
@@ -1595,7 +1595,7 @@ namespace DorroVik
             }
             return false;
         }
-        public static bool IsHeaderOfPhase(this Header h)
+        public static bool IsHeaderOfPhase(this Log.Header h)
         {
             return h.HexValue == 677329798122582UL ||
                    h.HexValue == 588984831446UL ||
@@ -1607,18 +1607,18 @@ namespace DorroVik
                    h.HexValue == 34930380118UL ||
                    h.HexValue == 39225347414UL;
         }
-        public static bool IsHeaderOfDisturbanceType(this Header h)
+        public static bool IsHeaderOfDisturbanceType(this Log.Header h)
         {
             return h.HexValue == 570643286UL;
         }
 
-        public static bool IsHeaderOfDisturbancePhase(this Header h)
+        public static bool IsHeaderOfDisturbancePhase(this Log.Header h)
         {
             return h.HexValue == 570641494UL ||
                    h.HexValue == 562950524062806UL;
         }
 
-        public static bool IsHeaderOfDisturbanceDurationType(this Header h)
+        public static bool IsHeaderOfDisturbanceDurationType(this Log.Header h)
         {
             return h.HexValue == 8891152944192UL ||
                    h.HexValue == 17687245966400UL ||
@@ -1637,12 +1637,12 @@ namespace DorroVik
                    h.HexValue == 26483338988032UL;
         }
 
-        public static bool IsHeaderOfIOType(this Header h)
+        public static bool IsHeaderOfIOType(this Log.Header h)
         {
             return h.HexValue == 95059923776UL;
         }
 
-        public static bool IsHeaderOfIOState(this Header h)
+        public static bool IsHeaderOfIOState(this Log.Header h)
         {
             return h.HexValue == 95026369344UL;
         }

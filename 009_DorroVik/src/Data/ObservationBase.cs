@@ -10,6 +10,8 @@ using DorroVik.Firmware;
 
 namespace DorroVik.Data
 {
+    using Header = DorroVik.Log.Header;
+
     [Serializable]
     public abstract class ObservationBase
     {
@@ -106,6 +108,8 @@ namespace DorroVik.Data
             OK = 0,
             DUPLICATED_TIMESTAMPS = 1,
             UNORDERED_TIMESTAMPS = 2,
+            LOW_MEMORY = 3,
+            INVALID_BEGINNING = 4,
 
             GENERAL_ERROR = 0xFFFF
         }

@@ -9,6 +9,8 @@ using System.Xml.Serialization;
 
 namespace DorroVik.Data
 {
+    using Header = DorroVik.Log.Header;
+
 	/// <summary>
 	/// With SkipConstructor, protobuf-net creates instances without running the constructor below,
 	/// so Columns and Headers hold only what the stream supplies. Each ProtoInclude tag names a
