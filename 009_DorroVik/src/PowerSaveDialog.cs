@@ -36,7 +36,7 @@ namespace DorroVik
 
         private string todosArquivos;
 
-        public PowerSaveDialog(TipoArquivo Arquivo, string titulo, string fileName, string folder = null)
+        public PowerSaveDialog(TipoArquivo Arquivo, string titulo, string fileName = "", string folder = null)
         {
             fileName = Utils.CorrectFilename(fileName);
 

@@ -623,7 +623,7 @@ namespace DorroVik
         #endregion
 
         [Obfuscation(Feature = "renaming")]
-        public static string StringLocalizavel(string resourceName)
+        public static string StringLocalizavel(this string resourceName)
         {
             string ret = ResourceManager.GetString(resourceName);
             return !string.IsNullOrEmpty(ret) ? ret : resourceName;

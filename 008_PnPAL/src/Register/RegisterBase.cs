@@ -31,6 +31,12 @@ namespace PnPAL.Register
         /// </summary>
         public BlockBase Block { get; set; }
 
+        /// <summary>
+        /// The text that a stream protocol last answered for this register; values of other
+        /// registers can be parsed from it.
+        /// </summary>
+        public string Stream { get; set; }
+
         public abstract int? Value { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -58,9 +64,22 @@ namespace PnPAL.Register
             return new RegisterBase[] { this };
         }
 
-        public static explicit operator int(RegisterBase reg)
+        public static implicit operator int(RegisterBase reg)
         {
             return reg.Value.Value;
+        }
+
+        /// <summary>
+        /// Reads the value as the bits of an IEEE float; an empty value gives NaN.
+        /// </summary>
+        public static explicit operator float(RegisterBase reg)
+        {
+            return DataConversionHub.HexToFloat(reg.Value);
+        }
+
+        public static explicit operator bool(RegisterBase reg)
+        {
+            return reg.Value.HexToBool();
         }
     }
 }

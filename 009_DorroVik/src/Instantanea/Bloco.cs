@@ -1,12 +1,10 @@
 using PnPAL.Register;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
-using DorroVik.Equipment;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using Utils;
 
 namespace DorroVik.Instantanea
 {

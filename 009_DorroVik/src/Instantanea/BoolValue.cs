@@ -1,6 +1,5 @@
 using PnPAL;
 using System.Xml.Serialization;
-using Utils;
 
 namespace DorroVik.Instantanea
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
 using PnPAL;
-using Utils;
 
 namespace DorroVik.Instantanea
 {

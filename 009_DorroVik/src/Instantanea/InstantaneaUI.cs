@@ -1,6 +1,5 @@
 using DorroVik.DefEquipamentos;
-using DorroVik.Equipment;
-using Utils;
+using static DorroVik.Utils;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -93,7 +92,7 @@ namespace DorroVik.Instantanea
         {
             CommHandler = new RealTimeHandler(e);
             // Reads the equipment's VIEW capability file as an Instantaneas document.
-            Instantaneas instantaneas = LoadXMLFile.GetDeserializedXML(CommHandler.Equipamento.GetCapabilityFullPath(EquipmentCapability.VIEW), typeof(Instantaneas)) as Instantaneas;
+            Instantaneas instantaneas = LoadXMLFile.GetDeserializedXML(CommHandler.Equipamento.GetCapabilityFullPath(EquipmentCapability.Online), typeof(Instantaneas)) as Instantaneas;
 
             Grupo[] screenContents = instantaneas.Grupo;
             CommHandler.Intervalos = instantaneas.Intervalos;

@@ -1,6 +1,5 @@
 using PnPAL;
 using System.Xml.Serialization;
-using Utils;
 
 namespace DorroVik.Instantanea
 {
@@ -17,6 +16,17 @@ namespace DorroVik.Instantanea
         protected override Grandeza DoSpecificClone()
         {
             return new LigacaoValue();
+        }
+
+        /// <summary>
+        /// Any nonzero reading is a delta wiring; the group learns it, so the voltages read after
+        /// this value in the same pass take their delta names.
+        /// </summary>
+        public override void UpdateValue( object value )
+        {
+            _value = (int?)value ?? 0;
+            Parent.Parent.IsDelta = _value != 0;
+            OnPropertyChanged("ValueAsString");
         }
 
         public override string ValueAsString

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using PnPAL;
-using Utils;
 
 namespace DorroVik.Instantanea
 {

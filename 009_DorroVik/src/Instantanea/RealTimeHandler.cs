@@ -3,7 +3,6 @@ namespace DorroVik.Instantanea
     using Core;
     using Microsoft.Practices.EnterpriseLibrary.Logging;
     using PnPAL;
-    using PnPAL.Models;
     using DorroVik.Data;
     using DorroVik.StatusServices;
     using System;
@@ -32,7 +31,6 @@ namespace DorroVik.Instantanea
         }
     }
 
-    public delegate void RealTimeDataReadEventHandler(object sender, RealTimeDataReadEventArgs e);
 
     [Obfuscation(Feature = "renaming")]
     public class RealTimeHandler
@@ -102,10 +100,10 @@ namespace DorroVik.Instantanea
             AvailableGroups = available;
 
             // Pre-calculate the modbus addresses
-            if (e.HasCapability(DefEquipamentos.EquipmentCapability.P701_Online))
+            if (e.HasCapability(DefEquipamentos.EquipmentCapability.ModbusHeaders))
             {
                 // "as" yields null if the file does not deserialize to EquipDef.
-                var eq = Utils.LoadXMLFile.GetDeserializedXML(e.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.P701_Online), typeof(EquipDef)) as EquipDef;
+                var eq = Utils.LoadXMLFile.GetDeserializedXML(e.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.ModbusHeaders), typeof(EquipDef)) as EquipDef;
                 // List order is kept; GetHeaderCode relies on it for offsets.
                 ModbusHeaders = eq.Headers.Values.Where(x => x.ModbusRegister != null).ToList();
             }

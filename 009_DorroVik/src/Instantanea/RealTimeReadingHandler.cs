@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using AndroidLib;
 using PnPAL;
 using DorroVik.Core;
 using DorroVik.StatusServices;

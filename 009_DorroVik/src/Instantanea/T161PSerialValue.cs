@@ -1,7 +1,6 @@
 namespace DorroVik.Instantanea
 {
     using PnPAL;
-    using PnPAL.Models;
     using System;
 
     public partial class T161pSerialValue : Grandeza

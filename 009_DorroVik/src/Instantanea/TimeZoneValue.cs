@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Utils;
 
 namespace DorroVik.Instantanea
 {

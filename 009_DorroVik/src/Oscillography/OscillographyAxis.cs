@@ -1,4 +1,4 @@
-using DorroVik.DataView.Charts.LineChartView;
+using static DorroVik.DataView.Charts.LineChartView;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

@@ -1,6 +1,7 @@
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
+using OxyPlot.Legends;
 using DorroVik.DataView.Charts;
 using System;
 using System.Collections.Generic;
@@ -44,8 +45,7 @@ namespace DorroVik.Oscillography
         {
             plot = new PlotModel();
 
-            plot.LegendPosition = LegendPosition.RightTop;
-            plot.LegendPlacement = LegendPlacement.Outside;
+            plot.Legends.Add(new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside });
 
             if (leftAxis == null)
             {
@@ -75,11 +75,12 @@ namespace DorroVik.Oscillography
         {
             Model = null;
 
-            var series = new LineSeries(Utils.StringLocalizavel(osc.QuantityName))
+            var series = new LineSeries
             {
+                Title = Utils.StringLocalizavel(osc.QuantityName),
                 CanTrackerInterpolatePoints = false,
                 Color = OxyColor.FromUInt32(0xFF000000 + (uint)osc.Color),
-                LineJoin = OxyPenLineJoin.Round
+                LineJoin = LineJoin.Round
             };
             series.ItemsSource = osc.Values;
             series.DataFieldX = "Index";

@@ -10,6 +10,7 @@ namespace DorroVik.Instantanea.Harmonics
     using OxyPlot.Axes;
     using OxyPlot.Series;
     using OxyPlot.Wpf;
+    using OxyPlot.Legends;
     using DorroVik.DataView.Charts;
 
     /// <summary>
@@ -70,17 +71,17 @@ namespace DorroVik.Instantanea.Harmonics
         private object _syncObject = new object();
         public HarmonicHistogramChart(List<int> orders, string PlotName, bool showTHD)
         {
-            this.plot = new PlotModel { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside };
+            this.plot = new PlotModel { Legends = { new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } } };
 
             this.plot.Axes.Add(new CategoryAxis { ItemsSource = this.GetXSource(orders, showTHD), LabelField = "Label", IsZoomEnabled = false, IsPanEnabled = false });
             // The value axis is in percent and cannot be panned or zoomed below 0 or above 100.
             // NaN bounds let it scale to the data inside that range.
-            this.plot.Axes.Add(new LinearAxis(AxisPosition.Left, double.NaN, double.NaN, null) { MinimumPadding = 0, AbsoluteMinimum = 0, AbsoluteMaximum = 100, Title = "%" });
+            this.plot.Axes.Add(new LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0, AbsoluteMinimum = 0, AbsoluteMaximum = 100, Title = "%" });
 
             this.Model = plot;
 
-            this.Model.LegendPlacement = LegendPlacement.Outside;
-            this.Model.LegendPosition = LegendPosition.RightTop;
+            this.Model.Legends[0].LegendPlacement = LegendPlacement.Outside;
+            this.Model.Legends[0].LegendPosition = LegendPosition.RightTop;
 
             if (PlotName != null)
             {
@@ -130,12 +131,12 @@ namespace DorroVik.Instantanea.Harmonics
             }
             // The column colour is opaque whatever alpha ColumnColor carries. For example,
             // 0x00FF0000 becomes 0xFFFF0000.
-            this.plot.Series.Add(new ColumnSeries
+            this.plot.Series.Add(new BarSeries
             {
                 Title = harm.LocalizedName.StringLocalizavel(),
                 ItemsSource = value,
                 ValueField = "Value",
-                ColumnWidth = 0.8,
+                BarWidth = 0.8,
                 FillColor = OxyColor.FromUInt32(0xFF000000 + (uint)harm.ColumnColor),
                 TrackerFormatString = HarmonicMemberChartView.TRACKER_FORMAT
             });
@@ -171,7 +172,7 @@ namespace DorroVik.Instantanea.Harmonics
             this.plot.Title = PlotName;
             this.plot.Axes.Clear();
             this.plot.Axes.Add(new CategoryAxis { ItemsSource = this.GetXSource(orders, showTHD), LabelField = "Label", IsZoomEnabled = false, IsPanEnabled = false });
-            this.plot.Axes.Add(new LinearAxis(AxisPosition.Left, double.NaN, double.NaN, null) { MinimumPadding = 0, AbsoluteMinimum = 0, AbsoluteMaximum = 100, Title = "%" });
+            this.plot.Axes.Add(new LinearAxis { Position = AxisPosition.Left, MinimumPadding = 0, AbsoluteMinimum = 0, AbsoluteMaximum = 100, Title = "%" });
             RedrawHarmonicsHistogram(harmList, showTHD);
         }
     }

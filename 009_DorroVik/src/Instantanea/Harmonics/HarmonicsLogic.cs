@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using DorroVik.Core;
 using System.Linq;
 using System.Threading;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using System.Windows.Threading;
 using System;
 using PnPAL;

@@ -10,6 +10,7 @@ using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
 using OxyPlot.Wpf;
+using OxyPlot.Legends;
 
 using DorroVik.DataView.Charts;
 
@@ -31,8 +32,7 @@ namespace DorroVik.Instantanea.Harmonics
         {
             plot = new PlotModel()
             {
-                LegendPosition = LegendPosition.RightTop,
-                LegendPlacement = LegendPlacement.Outside
+                Legends = { new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } }
             };
 
             plot.Axes.Add(new CategoryAxis()
@@ -43,8 +43,9 @@ namespace DorroVik.Instantanea.Harmonics
                 IsPanEnabled = false,
             });
             // MinimumPadding 0 makes the columns start at the axis line.
-            plot.Axes.Add(new LinearAxis(AxisPosition.Left)
+            plot.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Left,
                 MinimumPadding = 0,
                 AbsoluteMinimum = 0,
                 AbsoluteMaximum = 100,
@@ -52,8 +53,8 @@ namespace DorroVik.Instantanea.Harmonics
             });
 
             this.Model = plot;
-            this.Model.LegendPlacement = LegendPlacement.Outside;
-            this.Model.LegendPosition = LegendPosition.RightTop;
+            this.Model.Legends[0].LegendPlacement = LegendPlacement.Outside;
+            this.Model.Legends[0].LegendPosition = LegendPosition.RightTop;
 
             if (PlotName != null)
                 plot.Title = PlotName;
@@ -91,12 +92,12 @@ namespace DorroVik.Instantanea.Harmonics
                 values = values.OrderBy(x => x.Index).ToObservableCollection();
             }
 
-            plot.Series.Add(new ColumnSeries()
+            plot.Series.Add(new BarSeries()
             {
                 Title = harm.LocalizedName.StringLocalizavel(),
                 ItemsSource = values,
                 ValueField = "Value",
-                ColumnWidth = 0.8,
+                BarWidth = 0.8,
                 FillColor = OxyColor.FromUInt32(0xFF000000 + (uint)harm.ColumnColor),
                 TrackerFormatString = HarmonicMemberChartView.TRACKER_FORMAT,
             });
@@ -139,8 +140,9 @@ namespace DorroVik.Instantanea.Harmonics
                 IsZoomEnabled = false,
                 IsPanEnabled = false,
             });
-            plot.Axes.Add(new LinearAxis(AxisPosition.Left)
+            plot.Axes.Add(new LinearAxis
             {
+                Position = AxisPosition.Left,
                 MinimumPadding = 0,
                 AbsoluteMinimum = 0,
                 AbsoluteMaximum = 100,

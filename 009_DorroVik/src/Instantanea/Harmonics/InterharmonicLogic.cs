@@ -6,8 +6,8 @@ using System.Threading;
 
 using DorroVik.Core;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
-using DorroVik.StatusServices.ErrorStatus;
+using static DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorStatus;
 
 using PnPAL.Protocol.Modbus;
 using PnPAL.Register;

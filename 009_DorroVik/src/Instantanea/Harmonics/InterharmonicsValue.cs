@@ -21,9 +21,9 @@ namespace DorroVik.Instantanea.Harmonics
         {
             Index = i;
             Value = val;
-            // Parity follows the order: even orders are Par, odd orders Impar. The TID point at
+            // Parity follows the order: even orders are Even, odd orders Odd. The TID point at
             // index 0 counts as even.
-            Parity = (i % 2 == 0) ? Parity.Par : Parity.Impar;
+            Parity = (i % 2 == 0) ? Parity.Even : Parity.Odd;
         }
 
         public DataPoint GetDataPoint()

@@ -2,10 +2,11 @@ using Fluent;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using OxyPlot;
 using OxyPlot.Wpf;
+using OxyPlot.Legends;
 using DorroVik.Controls;
 using DorroVik.Core;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -63,7 +64,7 @@ namespace DorroVik.Instantanea.Harmonics
             for (int i = 0; i < _histograms.Count; ++i)
             {
                 var histo = _histograms[i];
-                histo.Chart.Model.LegendPlacement = LegendPlacement.Inside;
+                histo.Chart.Model.Legends[0].LegendPlacement = LegendPlacement.Inside;
 
                 _grdHarmonic.RowDefinitions.Add(new RowDefinition());
                 _grdHarmonic.Children.Add(histo);

@@ -1,6 +1,5 @@
 using DorroVik.Core;
 using PnPAL.Register;
-using DorroVik.ProtocolLib.Bestfition;
 using System.Xml.Serialization;
 using System;
 

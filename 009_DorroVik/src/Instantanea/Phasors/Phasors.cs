@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using DorroVik.Core;
 using PnPAL.Register;
-using ProtocolLib.Bestfition;
 using DorroVik.Properties;
 using System.Xml.Serialization;
 

@@ -8,6 +8,7 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Annotations;
 using OxyPlot.Series;
+using OxyPlot.Legends;
 using DorroVik.Controls.PhasorsScale;
 using DorroVik.DataView.Charts;
 
@@ -47,8 +48,8 @@ namespace DorroVik.Instantanea.Phasors
 			Colors = new ColorSeries(ColorArrayTypes.Phase);
 			Plot = new PlotModel
 			{
-				LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside,
-				PlotAreaBorderThickness = 0, PlotMargins = new OxyThickness(60, 20, 4, 40),
+				Legends = { new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
+				PlotAreaBorderThickness = new OxyThickness(0), PlotMargins = new OxyThickness(60, 20, 4, 40),
 				PlotType = PlotType.Polar
 			};
 			Plot.Axes.Add(new AngleAxis
@@ -87,13 +88,13 @@ namespace DorroVik.Instantanea.Phasors
 				Text = ph.Title,
 				TextColor = Colors.ElementAt((int)ph.PhasorType),
 				FontSize = 20,
-				Position = phasor.EndPoint,
+				TextPosition = phasor.EndPoint,
 				Stroke = OxyColors.Transparent,
 			};
 			// Labels of phasors below about -0.05 degrees hang under the tip instead of above it.
 			if (ph.Angle < -5e-02)
 			{
-				text.VerticalAlignment = OxyPlot.VerticalAlignment.Top;
+				text.TextVerticalAlignment = OxyPlot.VerticalAlignment.Top;
 			}
 			// Five percent beyond the magnitude axis maximum, so the arc sits outside the phasors.
 			var radius = Plot.Axes.OfType<MagnitudeAxis>().SingleOrDefault().ActualMaximum * 1.05;

@@ -4,7 +4,6 @@ using DorroVik.Core;
 using OxyPlot;
 using OxyPlot.Annotations;
 using System.Windows.Threading;
-using DorroVik.Core.Data;
 using OxyPlot.Axes;
 
 namespace DorroVik.Instantanea.Phasors

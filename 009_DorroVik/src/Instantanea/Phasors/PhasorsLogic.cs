@@ -4,7 +4,7 @@ using System.Threading;
 using System.Windows.Threading;
 using DorroVik.Core;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using PnPAL;
 using PnPAL.Protocol.Modbus;
 

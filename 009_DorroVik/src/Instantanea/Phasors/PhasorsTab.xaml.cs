@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using AndroidLib;
 using Fluent;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using OxyPlot.Wpf;

@@ -1,19 +1,11 @@
 using System.Windows.Forms;
 using DorroVik.Core;
-using DorroVik.Generics;
 using DorroVik.Eventos;
-using DorroVik.Core.Framegroups;
-using DorroVik.Instantanea.BasicMeasures;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using DorroVik.AuthenticationSvc;
 using Microsoft.Win32;
-using IMS.Tools.GTimer;
-using DorroVik.Presentation.ViewModel;
 using System.Windows.Controls;
-using EquipamentosIMS;
-using DorroVik.WindowsAdapter;
-using DorroVik.Presentation.Networking;
 using System.Windows;
 
 namespace DorroVik.Instantanea.Phasors

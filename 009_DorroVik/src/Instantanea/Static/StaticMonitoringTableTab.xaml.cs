@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Fluent;
 using System;
 using DorroVik.Core;
-using DorroVik.LocalizationsNS;
 using System.Collections.Generic;
 using System.Linq;
 using PnPAL.Register;

@@ -1,13 +1,10 @@
 using DorroVik.Core;
-using DorroVik.Generics;
-using DorroVik.ViewModel;
 using System.Windows;
 using System.Windows.Threading;
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Series;
 using OxyPlot.Axes;
-using DorroVik.Presentation.ViewModel;
 
 namespace DorroVik.Instantanea.Static
 {

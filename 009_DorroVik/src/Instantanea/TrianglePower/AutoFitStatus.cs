@@ -1,7 +1,6 @@
 using DorroVik.DataView.Charts;
 using DorroVik.Core;
 using System.Timers;
-using DorroVik.Generics;
 
 namespace DorroVik.Instantanea.TrianglePower
 {

@@ -3,9 +3,6 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using DorroVik.Core;
 using DorroVik.DataView.Charts;
-using DorroVik.HelpSystem;
-using DorroVik.Instantanea.StatusValues;
-using PowerReport;
 using PnPAL;
 using PnPAL.Register;
 using System;
@@ -15,6 +12,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
 using OxyPlot.Annotations;
+using OxyPlot.Legends;
 
 namespace DorroVik.Instantanea.TrianglePower
 {
@@ -28,7 +26,7 @@ namespace DorroVik.Instantanea.TrianglePower
         private TrianglePowerQuantities Quantities;
 
         /// <summary>
-        /// These are running sums of the phases already drawn. In Total mode they move the next
+        /// These are running sums of the phases already drawn. In Ladder mode they move the next
         /// phase's triangle to the tip of the previous one. The _actual fields hold the Power
         /// currently being drawn.
         /// </summary>
@@ -44,8 +42,8 @@ namespace DorroVik.Instantanea.TrianglePower
         {
             Background = Brushes.Transparent;
 
-            HorizontalAlignment = HorizontalAlignment.Stretch;
-            VerticalAlignment = VerticalAlignment.Stretch;
+            HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+            VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
 
             Quantities = trianglePowerQuantities;
             Colors = new ColorSeries(ColorArrayTypes.Similar);
@@ -53,9 +51,8 @@ namespace DorroVik.Instantanea.TrianglePower
             // true.
             Plot = new PlotModel
             {
-                LegendPosition = LegendPosition.RightTop,
-                LegendPlacement = LegendPlacement.Outside,
-                PlotAreaBorderThickness = 0,
+                Legends = { new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
+                PlotAreaBorderThickness = new OxyThickness(0),
                 PlotType = OxyPlot.PlotType.Cartesian
             };
 
@@ -112,7 +109,7 @@ namespace DorroVik.Instantanea.TrianglePower
             {
                 LineStyle = OxyPlot.LineStyle.Solid,
                 Color = OxyColors.Black,
-                Type = LineAnnotationType.EquationX,
+                Type = LineAnnotationType.Vertical,
                 X = 0
             });
 
@@ -182,7 +179,7 @@ namespace DorroVik.Instantanea.TrianglePower
                     // The sums are updated only after the arrows are drawn, so the current Power
                     // starts where the previous one ended. In PerPhase mode every Power starts at
                     // the origin.
-                    if (mode == MODE_TRIANGLE_POWER.Total)
+                    if (mode == MODE_TRIANGLE_POWER.Ladder)
                     {
                         this._lastActive += this._actualActive;
                         this._lastReactive += this._actualReactive;

@@ -4,11 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using DorroVik.Core;
-using PowerReport;
 using System.Windows.Threading;
-using PowerClampEquipment.Energias;
 using DorroVik.StatusServices;
-using DorroVik.HelpSystem;
 using PnPAL.Protocol;
 using PnPAL;
 using PnPAL.Protocol.Modbus;
@@ -55,7 +52,7 @@ namespace DorroVik.Instantanea.TrianglePower
         {
             this.SelectedPowers = new List<Power>();
 
-            if (mode == MODE_TRIANGLE_POWER.Total)
+            if (mode == MODE_TRIANGLE_POWER.Ladder)
             {
                 foreach (Power _pw in this.AllPowers)
                 {

@@ -13,7 +13,6 @@ using OxyPlot.Wpf;
 using PnPAL;
 using DorroVik.Core;
 using DorroVik.StatusServices;
-using WpfLocalization;
 
 namespace DorroVik.Instantanea.TrianglePower
 {
