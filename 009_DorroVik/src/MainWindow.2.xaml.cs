@@ -60,7 +60,6 @@ using CicloFileOpenDialog = DorroVik.Serializacao.CicloFileOpenDialog;
 using MenuItem = Fluent.MenuItem;
 using ToggleButton = Fluent.ToggleButton;
 using static DorroVik.DataView.Charts.WaveReplayView;
-using Panel = Fluent.Panel;
 namespace DorroVik
 {
     /// <summary>

@@ -78,7 +78,6 @@ using AndroidTests;
 using VELLENO.AndroidLib.Helpers;
 using DorroVik.SampleData.Binary;
 using DorroVik.SampleData.Comtrade;
-using RibbonImage = Fluent.RibbonImageCollection;
 using DorroVik.Plugins.RMS;
 using DorroVik.Plugins.Flicker;
 using DorroVik.WaveformViewer;

@@ -1,0 +1,77 @@
+// Stand-in for Fluent.Ribbon's DropDownButton: a header button that opens its items in a pop-up.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+
+namespace Fluent
+{
+    /// <summary>
+    /// A button with a header whose items open below it. Opening raises DropDownOpened, so that
+    /// callers can fill the items first; a click on a menu item closes it.
+    /// </summary>
+    public class DropDownButton : HeaderedItemsControl
+    {
+        public static readonly DependencyProperty LargeIconProperty = RibbonProperties.LargeIconProperty.AddOwner(typeof(DropDownButton));
+        public static readonly DependencyProperty SizeDefinitionProperty = RibbonProperties.SizeDefinitionProperty.AddOwner(typeof(DropDownButton));
+
+        public static readonly DependencyProperty IsDropDownOpenProperty = DependencyProperty.Register(
+            "IsDropDownOpen", typeof(bool), typeof(DropDownButton),
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsDropDownOpenChanged));
+
+        static DropDownButton()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DropDownButton), new FrameworkPropertyMetadata(typeof(DropDownButton)));
+            TemplateProperty.OverrideMetadata(typeof(DropDownButton), new FrameworkPropertyMetadata(CreateTemplate()));
+        }
+
+        public DropDownButton()
+        {
+            AddHandler(System.Windows.Controls.MenuItem.ClickEvent, new RoutedEventHandler((s, e) => IsDropDownOpen = false), true);
+        }
+
+        public event EventHandler DropDownOpened;
+
+        public object LargeIcon { get { return GetValue(LargeIconProperty); } set { SetValue(LargeIconProperty, value); } }
+        public RibbonControlSizeDefinition SizeDefinition { get { return (RibbonControlSizeDefinition)GetValue(SizeDefinitionProperty); } set { SetValue(SizeDefinitionProperty, value); } }
+        public bool IsDropDownOpen { get { return (bool)GetValue(IsDropDownOpenProperty); } set { SetValue(IsDropDownOpenProperty, value); } }
+
+        private static void OnIsDropDownOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            DropDownButton button = (DropDownButton)d;
+            if ((bool)e.NewValue && button.DropDownOpened != null)
+            {
+                button.DropDownOpened(button, EventArgs.Empty);
+            }
+        }
+
+        // A toggle button showing the header, and a pop-up holding the items, both tied to IsDropDownOpen.
+        private static ControlTemplate CreateTemplate()
+        {
+            Binding isOpen = new Binding("IsDropDownOpen") { RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay };
+
+            FrameworkElementFactory toggle = new FrameworkElementFactory(typeof(System.Windows.Controls.Primitives.ToggleButton));
+            toggle.SetValue(ContentControl.ContentProperty, new TemplateBindingExtension(HeaderProperty));
+            toggle.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, isOpen);
+
+            FrameworkElementFactory items = new FrameworkElementFactory(typeof(ItemsPresenter));
+            FrameworkElementFactory border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, SystemColors.MenuBrush);
+            border.SetValue(Border.BorderBrushProperty, SystemColors.ActiveBorderBrush);
+            border.SetValue(Border.BorderThicknessProperty, new Thickness(1));
+            border.AppendChild(items);
+
+            FrameworkElementFactory popup = new FrameworkElementFactory(typeof(Popup));
+            popup.SetBinding(Popup.IsOpenProperty, isOpen);
+            popup.SetValue(Popup.StaysOpenProperty, false);
+            popup.SetValue(Popup.PlacementProperty, PlacementMode.Bottom);
+            popup.AppendChild(border);
+
+            FrameworkElementFactory root = new FrameworkElementFactory(typeof(Grid));
+            root.AppendChild(toggle);
+            root.AppendChild(popup);
+            return new ControlTemplate(typeof(DropDownButton)) { VisualTree = root };
+        }
+    }
+}
