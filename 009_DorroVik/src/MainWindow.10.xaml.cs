@@ -1,7 +1,5 @@
 using AndroidLib;
 using AvalonDock;
-using AvalonDock.Themes;
-using AvalonDock.Themes.VS2013;
 using Core;
 using Crypto;
 using EquipmentCore;

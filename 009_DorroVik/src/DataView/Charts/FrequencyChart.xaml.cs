@@ -11,7 +11,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Xceed.Wpf.AvalonDock.Layout;
 using Axis = DorroVik.DataView.Charts.LineChartView.Axis;
 
 namespace DorroVik.DataView.Charts

@@ -1,4 +1,3 @@
-using AvalonDock.Layout;
 using Fluent;
 using DorroVik;
 using OxyPlot;
