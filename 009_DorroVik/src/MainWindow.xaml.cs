@@ -32,8 +32,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 
 using Constants = DorroVik.DataView.Charts.Constants;
 using Binding = System.Windows.Data.Binding;
