@@ -202,7 +202,8 @@ namespace PnPAL.Physical
 
         private void StartDetect()
         {
-            if (Watcher == null)
+            // WMI is a Windows facility; elsewhere (Mono) no removal watcher is started.
+            if (Watcher == null && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 // In WMI, Win32_DeviceChangeEvent EventType 3 is device removal. Events arrive on
                 // a WMI thread.

@@ -12,6 +12,11 @@ namespace PnPAL.Physical.Layers
         public string PnpDeviceID { get; }
         public string Description { get; }
 
+        /// <summary>
+        /// USB serial adapters have a Plug and Play id that starts with USB.
+        /// </summary>
+        public COMPortType Type => PnpDeviceID.StartsWith("USB") ? COMPortType.USB : COMPortType.COM;
+
         public static List<COMPortInfo> GetCOMPortsInfo()
         {
             List<COMPortInfo> comPortInfoList = new List<COMPortInfo>();
