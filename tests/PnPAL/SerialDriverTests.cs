@@ -1,0 +1,111 @@
+using DorroVik.Core;
+using EquipmentCapability = DorroVik.DefEquipamentos.EquipmentCapability;
+using PnPAL.Protocol;
+using PnPAL.Protocol.Modbus;
+using PnPAL.Register;
+using System;
+using System.Linq;
+using Xunit;
+using Slave = ModbusSlave.ModbusSlave;
+
+namespace DorroVik.Tests.PnPAL
+{
+    /// <summary>
+    /// The Modbus RTU drivers, over a scripted line (PhysicalLayerManager.AddCustomPhysicalLayer)
+    /// that passes their frames to the stand-in meter or answers them itself.
+    /// </summary>
+    [Collection("PnPAL")]
+    public class SerialDriverTests
+    {
+        private readonly Slave _slave = new Slave();
+
+        [Fact]
+        public void Modbus_RTU_frames_carry_the_address_and_a_CRC()
+        {
+            using (Meter meter = Meter.CreateMeter(273, "7", "2.3.4a", ScriptedLine.Type,
+                new object[] { SwapMode.None, AddressingMode.Short, null, null, null, "1", false },
+                new object[] { ScriptedLine.Rtu(_slave) }, Protocols.ModbusRTU))
+            {
+                meter.SetCapability(EquipmentCapability.ModbusRegisters, "test.xml");
+                meter.CreateRegisterDictionary();
+
+                meter.Registers["Setpoint"].Value = 0x0102;
+                _slave.Holding[101] = 0xBEEF;
+                Assert.Equal(0xEF, meter.Registers["StatusLow"].Value);
+
+                var line = (ScriptedLine)meter.Protocol.PhysicalLayer;
+                Assert.Equal(new byte[] { 7, 0x06, 0, 100, 1, 2 }, line.Written[0].Take(6));
+                Assert.Equal(0x0102, _slave.Holding[100]);
+            }
+        }
+
+        [Fact]
+        public void CRC_is_the_Modbus_CRC16_low_byte_first()
+        {
+            byte[] frame = { 0x01, 0x03, 0x00, 0x00, 0x00, 0x0A, 0, 0 };
+            CRC.EvaluateCRC(frame);
+            Assert.Equal(new byte[] { 0xC5, 0xCD }, frame.Skip(6));
+        }
+
+        [Fact]
+        public void Bad_CRC_and_exception_replies_raise_ModbusException()
+        {
+            Func<byte[], byte[]> meter = ScriptedLine.Rtu(_slave);
+            using (var rtu = new ModbusRTU(SwapMode.None, AddressingMode.Short, 7, null, ScriptedLine.Type, (Func<byte[], byte[]>)(f => { var r = meter(f); r[r.Length - 1] ^= 1; return r; })))
+                Assert.Equal("Invalid CRC Code.", Assert.Throws<ModbusException>(() => { rtu.RunFunction("CheckEquip", 7); }).Message);
+
+            // The stand-in does not serve Read Exception Status (function 7).
+            using (var rtu = new ModbusRTU(SwapMode.None, AddressingMode.Short, 7, null, ScriptedLine.Type, meter))
+                Assert.Equal("Modbus error. Error code 1", Assert.Throws<ModbusException>(() => { rtu.RunFunction("GetExceptionFlags", (byte)7); }).Message);
+        }
+
+        [Fact]
+        public void T161plus_identifies_by_firmware_and_writes_its_BCD_serial()
+        {
+            _slave.Holding[0] = 0x0012;
+            _slave.Holding[1] = 0x3456;
+            _slave.Holding[2] = 0x7890;
+            _slave.Holding[3] = 0x12D;
+            _slave.Holding[4] = 0x5B61;
+            using (var t161 = new ModbusT161plus(SwapMode.None, AddressingMode.Short, 5, null, ScriptedLine.Type, ScriptedLine.Rtu(_slave)))
+            {
+                EquipmentIdentification id = t161.IdentifyEquipment();
+                Assert.Equal("001234567890", id.SerialNumber);
+                Assert.Equal("V301", id.EquipInfoBase.Firmware);
+
+                Assert.True(t161.WriteSerialNumber("98765"));
+                Assert.Equal(new ushort[] { 0, 0x0009, 0x8765 }, _slave.Holding.Take(3));
+
+                _slave.Holding[4] = 0;
+                Assert.Null(t161.IdentifyEquipment());
+            }
+        }
+
+        [Fact]
+        public void P300_memory_commands_use_functions_30_and_31()
+        {
+            // Function 30 answers [address][30][command][area count][CRC]; function 31 is echoed.
+            Func<byte[], byte[]> legacy = f =>
+            {
+                byte[] reply = f[1] == 30 ? new byte[] { f[0], 30, f[2], f[3], 4, 0, 0 } : f;
+                CRC.EvaluateCRC(reply);
+                return reply;
+            };
+            using (var p300 = new ModbusP300(SwapMode.None, AddressingMode.Short, 9, null, ScriptedLine.Type, legacy))
+            {
+                p300.SetArea(2);
+                p300.SetRegister(0x105);
+                p300.SetBlockSize(16);
+                p300.LoadRegister(p300.Registers["QuantAreas"]);
+                Assert.Equal(4, ((RegVELLENOLegacy)p300.Registers["QuantAreas"]).Response.ElementAt(4));
+
+                p300.Registers["IniciarLog"].Value = 1;
+
+                var line = (ScriptedLine)p300.PhysicalLayer;
+                Assert.Equal(new byte[] { 9, 30, 0, 3, 2, 1, 5, 16 }, line.Written[0].Take(8));
+                Assert.Equal(new byte[] { 9, 31, 0, 1, 0, 1 }, line.Written[1].Take(6));
+                Assert.Equal(2, line.Written.Count);
+            }
+        }
+    }
+}
