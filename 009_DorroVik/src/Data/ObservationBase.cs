@@ -5,12 +5,13 @@ using System.Linq;
 using System.Reflection;
 using System.IO;
 using DorroVik.Log;
-using DorroVik.Utils;
-using static DorroVik.Utils.Utils;
+using static DorroVik.Utils;
 using DorroVik.Firmware;
 
 namespace DorroVik.Data
 {
+    using Header = DorroVik.Log.Header;
+
     [Serializable]
     public abstract class ObservationBase
     {
@@ -107,6 +108,8 @@ namespace DorroVik.Data
             OK = 0,
             DUPLICATED_TIMESTAMPS = 1,
             UNORDERED_TIMESTAMPS = 2,
+            LOW_MEMORY = 3,
+            INVALID_BEGINNING = 4,
 
             GENERAL_ERROR = 0xFFFF
         }

@@ -6,10 +6,11 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using Utils;
 
 namespace DorroVik.Data
 {
+    using Header = DorroVik.Log.Header;
+
 	/// <summary>
 	/// With SkipConstructor, protobuf-net creates instances without running the constructor below,
 	/// so Columns and Headers hold only what the stream supplies. Each ProtoInclude tag names a
