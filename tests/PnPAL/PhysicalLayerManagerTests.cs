@@ -1,6 +1,9 @@
 using PnPAL.Physical;
 using PnPAL.Physical.Layers;
+using PnPAL.Protocol.Modbus;
+using PnPAL.PVServer;
 using System;
+using System.IO.Ports;
 using Xunit;
 
 namespace DorroVik.Tests.PnPAL
@@ -41,6 +44,24 @@ namespace DorroVik.Tests.PnPAL
 
             line.Dispose();
             Assert.Throws<ObjectDisposedException>(() => line.BeginTransaction());
+        }
+
+        [Fact]
+        public void Links_that_cannot_open_raise_their_layer_exception()
+        {
+            using (var serial = new ModbusRTU(SwapMode.None, AddressingMode.Short, 1, null, typeof(SerialCommunication), "/dev/no-such-port", 9600, 8, Parity.None, StopBits.One, 100))
+                Assert.Throws<SerialPortException>(() => serial.IdentifyEquipment());
+
+            // No PV server answers here; the failed link is left to the manager.
+            var pv = new ModbusPV(new PVMeter() { SerialNumber = 1001 }, SwapMode.None, AddressingMode.Short, 1, null, typeof(PVCommunication), "http://127.0.0.1", 1, "user", "password", "PVServer");
+            Assert.Equal("Connection Failed", Assert.Throws<PowerViewCommunicationException>(() => pv.IdentifyEquipment()).Message);
+        }
+
+        [Fact]
+        public void A_Modbus_TCP_exception_reply_to_a_slave_id_request_raises_ModbusException()
+        {
+            using (var tcp = new ModbusTCP(SwapMode.None, AddressingMode.Short, "127.0.0.1", null, ScriptedLine.Type, (Func<byte[], byte[]>)(f => new byte[] { 0, 0, 0, 0, 0, 3, 1, 0x91, 1 })))
+                Assert.Equal("Modbus error. Error code 1", Assert.Throws<ModbusException>(() => tcp.IdentifyEquipment()).Message);
         }
     }
 }

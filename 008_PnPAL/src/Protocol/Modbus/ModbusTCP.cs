@@ -278,9 +278,9 @@ namespace PnPAL.Protocol.Modbus
                 // before the second read.
                 byte[] resp = PhysicalLayer.Read(byteCountPosition + 1);     
 
-                if ((resp[1] & 0x80) != 0)
+                if ((resp[7] & 0x80) != 0)
                 {
-                    throw new ModbusException("Modbus error. Error code " + resp[2].ToString());
+                    throw new ModbusException("Modbus error. Error code " + resp[8].ToString());
                 }
 
                 // The count is a single byte, so this path handles at most 255 data bytes.
