@@ -278,9 +278,9 @@ namespace PnPAL.Protocol.Modbus
                 // before the second read.
                 byte[] resp = PhysicalLayer.Read(byteCountPosition + 1);     
 
-                if ((resp[1] & 0x80) != 0)
+                if ((resp[7] & 0x80) != 0)
                 {
-                    throw new ModbusException("Modbus error. Error code " + resp[2].ToString());
+                    throw new ModbusException("Modbus error. Error code " + resp[8].ToString());
                 }
 
                 // The count is a single byte, so this path handles at most 255 data bytes.
@@ -798,6 +798,28 @@ namespace PnPAL.Protocol.Modbus
         protected override int GetWriteRegisterResponseLength(byte[] frame)
         {
             return frame.Length;
+        }
+
+        /// <summary>
+        /// A broadcast goes to unit id 0 and gets no reply.
+        /// </summary>
+        public override void SendBroadcastMessage(List<RegisterBase> regs, params object[] values)
+        {
+            WriteRegisters(regs, values, true);
+        }
+
+        protected override void SendBroadcastFrame(byte[] frame)
+        {
+            frame[6] = 0;
+            PhysicalLayer.BeginTransaction();
+            try
+            {
+                PhysicalLayer.Write(frame);
+            }
+            finally
+            {
+                PhysicalLayer.EndTransaction();
+            }
         }
 
         protected override int GetWriteMultipleRegistersResponseLength(byte[] frame)
