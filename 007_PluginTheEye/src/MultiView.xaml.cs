@@ -38,7 +38,7 @@ namespace PluginTheEye {
         private AnalogPoint selectedAnalogPoint;
         private int thnum;
         /// <summary>
-        /// Maps localized unit names to quantity units; the empty key maps to NONE.
+        /// Maps localized unit names to quantity units; the empty key maps to ID_QU_NONE.
         /// </summary>
         public static Dictionary<string, tagquantityunits> dicUnitMeasures = new Dictionary<string, tagquantityunits>() {
             {ResourceStrings.GetString(-764582395), tagquantityunits.piIQtyUNITOutPeriod},
@@ -51,7 +51,7 @@ namespace PluginTheEye {
             {ResourceStrings.GetString(-764582335), tagquantityunits.piIQtyUnituseFilterP},
             {ResourceStrings.GetString(-764582322), tagquantityunits.piIQtyUNITO},
             {ResourceStrings.GetString(-764582315), tagquantityunits.piIQtyUNIT2O},
-            {string.Empty, tagquantityunits.NONE}
+            {string.Empty, tagquantityunits.ID_QU_NONE}
         };
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace PluginTheEye {
             foreach (var m in lmv) {
                 var bm = new MenuItem();
                 // Setting the menu item
-                if (m.HeaderUnit == tagquantityunits.NONE) {
+                if (m.HeaderUnit == tagquantityunits.ID_QU_NONE) {
                     bm.Header = allHeader;
                 } else {
                     bm.Header = ChartView.GetHeaderUnit(m.HeaderUnit);

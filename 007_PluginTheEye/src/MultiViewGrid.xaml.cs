@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using AvalonDock;
+using DorroVik.Instantanea.Static;
 
 namespace PluginTheEye
 {
@@ -140,14 +141,14 @@ namespace PluginTheEye
 
             // The dynamic worksheet UI is built only for equipment with that capability, matching
             // the tab visibility set in BuildTabCapability.
-            if (Handler.Equipment.HasCapability(DorroVik.DefEquipamentos.EquipmentCapability.DynamicWorksheeting))
-                pointsView.BuildUserInterface(Handler.Equipment.GetCapabilityFullPath(DorroVik.DefEquipamentos.EquipmentCapability.DynamicWorksheeting));
+            if (Handler.Equipment.HasCapability(DorroVik.DefEquipamentos.EquipmentCapability.StaticTable))
+                pointsView.BuildUserInterface(Handler.Equipment.GetCapabilityFullPath(DorroVik.DefEquipamentos.EquipmentCapability.StaticTable));
         }
 
         private void BuildTabCapability()
         {
             //Show tab only if equipment has capability
-            capabilityTab.SetBinding(VisibilityProperty, new Binding { Mode = BindingMode.OneWay, Source = Handler.Equipment.HasCapability(DorroVik.DefEquipamentos.EquipmentCapability.DynamicWorksheeting), Converter = new BooleanToVisibilityConverter() });
+            capabilityTab.SetBinding(VisibilityProperty, new Binding { Mode = BindingMode.OneWay, Source = Handler.Equipment.HasCapability(DorroVik.DefEquipamentos.EquipmentCapability.StaticTable), Converter = new BooleanToVisibilityConverter() });
         }
 
 

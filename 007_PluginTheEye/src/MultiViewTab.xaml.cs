@@ -4,16 +4,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using DorroVik;
-using DorroVik.Left_Table;
 using DorroVik.Log;
 using EquipmentCore;
-using DorroVik.Graph;
 using System.Windows.Threading;
 using System.Linq.Expressions;
 using System.Windows.Controls.Primitives;
 using System.Windows.Resources;
-using DorroVik.Log.ArchivDataStore;
-using PluginStatisticalAnalysis;
 
 namespace PluginTheEye
 {

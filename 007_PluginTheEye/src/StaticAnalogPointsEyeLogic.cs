@@ -1,4 +1,3 @@
-using DorroVik.Instantanea.Analog;
 using DorroVik.Instantanea.Static;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using DorroVik.Instantanea.Analog;
 using DorroVik.Instantanea.Static;
 using Point = DorroVik.Instantanea.Static.Point;
 

@@ -1,8 +1,6 @@
 using Fluent;
 using DorroVik.Core;
-using DorroVik.Core.Meters;
 using DorroVik.Core.Plugins;
-using DorroVik.Instantanea.Advanced;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -1,4 +1,3 @@
-using DorroVik.Instantanea.Analog;
 using System.Windows;
 using System.Windows.Input;
 

@@ -170,9 +170,9 @@ namespace PluginTheEye
                 this.myEquipment = value;
                 if (this.myEquipment != null)
                 {
-                    if (this.myEquipment.HasCapability(EquipmentCapability.InstantaneousData))
+                    if (this.myEquipment.HasCapability(EquipmentCapability.Online))
                     {
-                        Instantaneas data = (Utils.GetDeserializedXML(this.myEquipment.GetCapabilityFullPath(EquipmentCapability.InstantaneousData), typeof(Instantaneas)) as Instantaneas);
+                        Instantaneas data = (DorroVik.Utils.GetDeserializedXML(this.myEquipment.GetCapabilityFullPath(EquipmentCapability.Online), typeof(Instantaneas)) as Instantaneas);
                         CurrentData = data;
                     }
                 }
@@ -412,11 +412,11 @@ namespace PluginTheEye
             {
                 Headers headers = null;
 
-                if (Equipment.HasCapability(EquipmentCapability.Headers))
+                if (Equipment.HasCapability(EquipmentCapability.DatalogHeaders))
                 {
                     try
                     {
-                        headers = (Utils.GetDeserializedXML(Equipment.GetCapabilityFullPath(EquipmentCapability.Headers), typeof(Headers)) as Headers);
+                        headers = (DorroVik.Utils.GetDeserializedXML(Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders), typeof(Headers)) as Headers);
                     }
                     catch
                     {

@@ -2,6 +2,7 @@ using EquipmentCore;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
+using OxyPlot.Legends;
 using DorroVik.DataView.Charts;
 using System;
 using System.Collections.Generic;
@@ -23,7 +24,7 @@ namespace PluginTheEye
         /// Shared by every view, so each constructor releases all used colours before new series
         /// take them.
         /// </summary>
-        static ColorSeries colors = new ColorSeries(ColorArrayTypes.Gradient);
+        static ColorSeries colors = new ColorSeries(ColorArrayTypes.KeepTrackOfUsedColors);
         private bool should_resetCurrentMin = false;
         public TrendingView(TheEyeLogic handler, MultiViewGrid grid)
         {
@@ -41,9 +42,7 @@ namespace PluginTheEye
             Model.Axes.Add(new DateTimeAxis() { Title = pmTAG, Key = pmTAG });
             handler.SelectedPoints.CollectionChanged -= trendingPointsChanged;
             handler.SelectedPoints.CollectionChanged += trendingPointsChanged;
-            Model.LegendOrientation = LegendOrientation.Horizontal;
-            Model.LegendPosition = LegendPosition.BottomCenter;
-            Model.LegendPlacement = LegendPlacement.Outside;
+            Model.Legends.Add(new OxyPlot.Legends.Legend { LegendOrientation = LegendOrientation.Horizontal, LegendPosition = LegendPosition.BottomCenter, LegendPlacement = LegendPlacement.Outside });
             if (trickGrid)
                 Model.Axes[0].MajorGridlineStyle = LineStyle.Dash;
             foreach (DataEntry point in handler.SelectedPoints)
@@ -164,7 +163,7 @@ namespace PluginTheEye
             }
             // An explicit tier, when given, overrides the search so an axis that moves keeps its
             // old slot.
-            Model.Axes.Add(new LinearAxis(position, double.NaN, double.NaN, null) { Title = title, Key = title, PositionTier = !tier.HasValue ? height : tier.Value });
+            Model.Axes.Add(new LinearAxis { Position = position, Title = title, Key = title, PositionTier = !tier.HasValue ? height : tier.Value });
         }
         private bool checkPositionTier(AxisPosition position, int tier) => Model.Axes.FirstOrDefault(e => e.Position == position && e.PositionTier == tier) == null;
         private int maxY()
@@ -211,7 +210,7 @@ namespace PluginTheEye
 					}
 				}
 			}
-            Model.Update(true);
+            ((IPlotModel)Model).Update(true);
             // Without X autoscale the time axis shows a window of PointCount samples ending at the
             // newest one.
             if (!mvGrid.AS_X)
@@ -267,7 +266,7 @@ namespace PluginTheEye
                     if (axis.Key != pmTAG || mvGrid.AS_X)
                         Reset(axis);
             }
-            Model.RefreshPlot(false);
+            Model.InvalidatePlot(false);
         }
     }
 }

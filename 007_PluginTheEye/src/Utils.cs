@@ -8,6 +8,11 @@ namespace PluginTheEye
         private static ResourceManager _resourceManager;
 
         /// <summary>
+        /// Resource key of the menu entry that lists the points of every unit.
+        /// </summary>
+        public const string L1L2L3 = "STATIC_ShowAllPoints";
+
+        /// <summary>
         /// Created on first use and cached; the check is unsynchronised, so two first calls on
         /// different threads may each build a manager.
         /// </summary>

@@ -386,6 +386,17 @@ namespace DorroVik.Log {
         ID_QU_VOLTSPERVOLT = 37,
         ID_QU_AMPSPERAMP = 38,
         ID_QU_AMPSPERVOLT = 39,
+        // The unit qualifiers that the advanced monitoring plug-in lists among its units.
+        piIQtyUNITOutPeriod = 40,
+        piIQtyUnitInSeconds = 41,
+        piIQtyUnitInQuarters = 42,
+        piIQtyUNITPercentFund = 43,
+        piIQtyUNITPercentL1N = 44,
+        piIQtyUnitPercentPhase = 45,
+        piIQtyUNITWeighted = 46,
+        piIQtyUnituseFilterP = 47,
+        piIQtyUNITO = 48,
+        piIQtyUNIT2O = 49,
     };
 
     [System.Reflection.Obfuscation(Feature = "renaming")]
