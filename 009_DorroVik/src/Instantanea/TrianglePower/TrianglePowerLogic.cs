@@ -45,7 +45,7 @@ namespace DorroVik.Instantanea.TrianglePower
         public bool HasInitialized;
 
         /// <summary>
-        /// Total selects all powers. PerPhase, or any other mode, leaves SelectedPowers empty here.
+        /// Ladder selects all powers. PerPhase, or any other mode, leaves SelectedPowers empty here.
         /// SelectedModeChanged is raised in every case.
         /// </summary>
         public void SelectMode(MODE_TRIANGLE_POWER mode)
