@@ -45,7 +45,7 @@ namespace DorroVik.Alarm
         /// </summary>
         public Grid LoadAlarms()
         {
-            if (!Equip.HasCapability(DefEquipamentos.EquipmentCapability.Alarmes))
+            if (!Equip.HasCapability(DefEquipamentos.EquipmentCapability.Alarms))
             {
                 StatusHandler.Default.Status = new ErrorStatus
                 {
@@ -61,7 +61,7 @@ namespace DorroVik.Alarm
             // The quantities, actions, maximum count and tolerance range all come from the
             // capability's XML file. AlarmData must be set before the grid is built, because
             // CriarGridView stores its columns in it.
-            AlarmData = Utils.LoadXMLFile.GetDeserializedXML(Equip.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.Alarmes), typeof(Alarmes)) as Alarmes;
+            AlarmData = Utils.LoadXMLFile.GetDeserializedXML(Equip.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.Alarms), typeof(Alarmes)) as Alarmes;
             // CarregarAlarmes reads through AlarmObject, so it gets Equip and AlarmData first.
             AlarmObject.Equip = Equip;
             AlarmObject.AlarmData = AlarmData;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DorroVik.Helpers.Collections;
 using System.Xml.Serialization;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorroVik.Core;
-using DorroVik.Helpers;
 using DorroVik.Controls;
 
 namespace DorroVik.Alarm

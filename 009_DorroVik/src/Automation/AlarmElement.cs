@@ -1,6 +1,5 @@
 using DorroVik.Automation.Configuration;
 using DorroVik.Core;
-using DorroVik.Communication.POWMAN.Requests.Reads;
 using PnPAL.Register;
 using System.Windows.Controls;
 

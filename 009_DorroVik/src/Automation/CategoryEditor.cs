@@ -32,7 +32,7 @@ namespace DorroVik.Automation
         /// Returns the elements currently driving the given output. ManualCategory returns null, so
         /// callers must allow for it.
         /// </summary>
-        public abstract ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, Automation.CategoryEditor catEditor);
+        public abstract ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, CategoryEditor catEditor);
 
         [Obfuscation(Feature = "renaming")]
         public string LocalizedName { get; set; }
@@ -67,7 +67,7 @@ namespace DorroVik.Automation
 
     public class AlarmCategory : Category
     {
-        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, Automation.CategoryEditor catEditor)
+        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, CategoryEditor catEditor)
         {
             ObservableCollection<Element> _elements = new ObservableCollection<Element>();
             
@@ -102,7 +102,7 @@ namespace DorroVik.Automation
     public class EventCategory : Category
     {
 
-        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, Automation.CategoryEditor catEditor)
+        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, CategoryEditor catEditor)
         {
             ObservableCollection<Element> _elements = new ObservableCollection<Element>();
 
@@ -135,7 +135,7 @@ namespace DorroVik.Automation
             get { return CategoryType.Consumption; }
         }
 
-        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, Automation.CategoryEditor catEditor)
+        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, CategoryEditor catEditor)
         {
             ObservableCollection<Element> _elements = new ObservableCollection<Element>();
 
@@ -158,7 +158,7 @@ namespace DorroVik.Automation
 
     public class PresetCategory : Category
     {
-        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, Automation.CategoryEditor catEditor)
+        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, CategoryEditor catEditor)
         {
             // A preset output always has exactly one element, the one at the output's own Index,
             // and no register is read. output.Index must be below NumberOfElements.
@@ -173,7 +173,7 @@ namespace DorroVik.Automation
 
     public class ManualCategory : Category
     {
-        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, Automation.CategoryEditor catEditor)
+        public override ObservableCollection<Element> LoadElementsAssignedToOutput(Meter eq, Output output, CategoryEditor catEditor)
         {
             // Manual outputs have no element list. CategoryGrid refuses to add to a category whose
             // Elements is null.

@@ -5,10 +5,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using DorroVik.Automation.Configuration;
-using DorroVik.Communication.POWMAN.Requests.Reads;
 
 namespace DorroVik.Automation
 {
+    using Grandeza = DorroVik.Instantanea.Grandeza;
+
     public class ConsumptionAlarmElement : Element
     {
         public string ConsumptionAlarmIsEnabledRegister { get; set; }

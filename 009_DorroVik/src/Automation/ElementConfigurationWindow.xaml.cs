@@ -32,7 +32,7 @@ namespace DorroVik.Automation
             {
                 (_cfgGrid as IElementEdition).Read();
 
-                this.WindowTitle = string.Format(DorroVik.Tools.Utils.StringLocalizavel(e.LocalizableTitle), e.ElementIndexLabel);
+                this.WindowTitle = string.Format(Utils.StringLocalizavel(e.LocalizableTitle), e.ElementIndexLabel);
 
                 InitializeComponent();
 
@@ -76,7 +76,7 @@ namespace DorroVik.Automation
             }
             else
             {
-                DorroVik.Tools.Utils.ShowError((_cfgGrid as IElementEdition).LocalizedErrorMessage(validationResult), "");
+                Utils.ShowError((_cfgGrid as IElementEdition).LocalizedErrorMessage(validationResult), "");
             }
         }
 

@@ -29,7 +29,7 @@ namespace DorroVik.Automation
         {
             // The category's resource key with "_Singular" appended fills {0} of the title.
             // c.CategoryEditor must be set.
-            this.WindowTitle = string.Format(DorroVik.Tools.Utils.StringLocalizavel("AUTOMATION_AtribuirAAtuador"), DorroVik.Tools.Utils.StringLocalizavel(c.CategoryEditor.LocalizedCategoryName + "_Singular"));
+            this.WindowTitle = string.Format(Utils.StringLocalizavel("AUTOMATION_AtribuirAAtuador"), Utils.StringLocalizavel(c.CategoryEditor.LocalizedCategoryName + "_Singular"));
 
             this.Category = c;
 

@@ -9,6 +9,8 @@ using System.Xml.Serialization;
 
 namespace DorroVik.Automation
 {
+    using Grandeza = DorroVik.Instantanea.Grandeza;
+
     /// <summary>
     /// XmlSerializer only knows the subclasses listed here. RelayElement is not among them.
     /// </summary>

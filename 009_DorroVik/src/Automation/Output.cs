@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using DorroVik.Core;
 using System.Xml.Serialization;
-using DorroVik.UDPSniffer;
-using DorroVik.Communication.POWMAN;
 using DorroVik.Instantanea;
 using System.Reflection;
 

@@ -164,7 +164,7 @@ namespace DorroVik.Eventos
                 E.Dia = ca.Dia;
                 E.Time = new TimeSpan(ca.Hora, ca.Minutos, 0);
                 E.Name = Utils.StringLocalizavel("EVENT_Evento") + ca.Index.ToString();
-                foreach (DorroVik.ReleType single in Definition.Reles)
+                foreach (ReleType single in Definition.Reles)
                 {
                     E.RelayDefinitions.Add(single);
                     

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using DorroVik.DefEquipamentos;
 using DorroVik.Core;
-using DorroVik.Core.Utilities;
 
 namespace DorroVik.Eventos
 {
@@ -88,7 +87,7 @@ namespace DorroVik.Eventos
             public static EventDefinitions EventEquip(Meter e)
             {
 
-                EventDefinitions ret = Utils.LoadXMLFile.GetDeserializedXML(e.GetCapabilityFullPath(EquipmentCapability.Eventos), typeof(EventDefinitions)) as EventDefinitions;
+                EventDefinitions ret = Utils.LoadXMLFile.GetDeserializedXML(e.GetCapabilityFullPath(EquipmentCapability.Events), typeof(EventDefinitions)) as EventDefinitions;
 
                 if (ret != null)
                     return ret;

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using System.ComponentModel;
-using DorroVik.Presentation;
 
 namespace DorroVik.Eventos
 {

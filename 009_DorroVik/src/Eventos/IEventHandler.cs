@@ -1,10 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using DorroVik.Core;
-using DorroVik.WindowsAdapter;
 using Microsoft.Win32;
-using DorroVik.Core.Framegroups;
-using DorroVik.Core.Framegroups.m500.X3;
 
 namespace DorroVik.Eventos
 {

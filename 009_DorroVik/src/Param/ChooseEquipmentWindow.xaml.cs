@@ -102,8 +102,8 @@ namespace DorroVik.Param
         {
             IEnumerable<Meter> filteredList;
 
-            // Others means no capability filter at all.
-            if (capability != EquipmentCapability.Others)
+            // None means no capability filter at all.
+            if (capability != EquipmentCapability.None)
                 filteredList = equipList.Where(x => x.HasCapability(capability));
             else
                 filteredList = equipList;

@@ -2,26 +2,15 @@ using System.Windows;
 using System.Windows.Controls;
 using DorroVik;
 using DorroVik.Core;
-using DorroVik.Resources;
 using System.Printing;
 using System.ComponentModel;
 using DorroVik.DefEquipamentos;
 using DorroVik.Param.Controls;
 using DorroVik.Properties;
 using Fluent;
-using DorroVik.Db;
-using DorroVik.DataView.Events;
 using DorroVik.StatusServices;
-using PnPAL.Device;
-using PelnoRa.Common.Log;
-using static DorroVik.DefEquipamentos.ProHardWarePRO5000;
 using PnPAL.Register;
-using PelnoRa.Common.Utility;
-using DorroVik.RBAC;
-using PelnoRa.Commons;
-using Container = DorroVik.Param.Container;
 using DorroVik.Commands;
-using static DorroVik.DefEquipamentos.ProHardWarePRO5S00;
 
 
 namespace DorroVik.Param

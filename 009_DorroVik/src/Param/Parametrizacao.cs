@@ -1,4 +1,3 @@
-using PelnoRa.Components;
 using DorroVik.Controls;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
@@ -117,7 +116,7 @@ namespace DorroVik.Param
 
             TabControl TabCon = null;
 
-            paramData = Utils.LoadXMLFile.GetDeserializedXML(Equip.GetCapabilityFullPath(EquipmentCapability.Parameterization), typeof(ParametrizacaoDesc)) as ParametrizacaoDesc;
+            paramData = Utils.LoadXMLFile.GetDeserializedXML(Equip.GetCapabilityFullPath(EquipmentCapability.Parameters), typeof(ParametrizacaoDesc)) as ParametrizacaoDesc;
 
             TabCon = CriaTabs(paramData, validTabs);
 
@@ -1158,7 +1157,7 @@ namespace DorroVik.Param
                         Equip.Protocol.LoadRegister(Equip.Registers[regname]);
 
                         // A value above zero refuses changes.
-                        if ((((RegIMSLegacy)Equip.Registers[regname]).Response[4]) > 0)
+                        if ((((RegVELLENOLegacy)Equip.Registers[regname]).Response[4]) > 0)
                         {
                             if (ShowMessages)
                             {

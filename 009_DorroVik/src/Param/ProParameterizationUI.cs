@@ -1,18 +1,10 @@
 using DorroVik;
-using PelnoRa.Common.Log;
-using PelnoRa.Common.Utility;
-using PelnoRa.Commons;
-using PnPAL.Device;
 using PnPAL.Register;
 using DorroVik.Commands;
 using DorroVik.Core;
-using DorroVik.DataView.Events;
-using DorroVik.Db;
 using DorroVik.DefEquipamentos;
 using DorroVik.Param;
 using DorroVik.Param.Controls;
-using DorroVik.RBAC;
-using DorroVik.Resources;
 using DorroVik.StatusServices;
 using System;
 using System.Collections.Generic;
@@ -20,9 +12,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using static DorroVik.DefEquipamentos.ProHardWarePRO5000;
-using static DorroVik.DefEquipamentos.ProHardWarePRO5S00;
-using Container = DorroVik.Param.Container;
 
 namespace DorroVik.Param
 {

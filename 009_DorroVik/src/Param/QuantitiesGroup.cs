@@ -1,6 +1,5 @@
 using Fluent;
 using DorroVik;
-using PelnoRa.Common.Utility;
 using PnPAL.Register;
 using DorroVik.DataView.Charts;
 using DorroVik.Log;

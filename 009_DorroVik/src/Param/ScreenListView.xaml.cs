@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Windows.Controls;
 using System.Linq;
 using DorroVik;
-using DorroVik.Resources;
 
 namespace DorroVik.Param
 {

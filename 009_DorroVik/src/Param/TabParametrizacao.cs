@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace DorroVik.Param
+namespace DorroVik.Param.Controls
 {
     /// <summary>
     /// One settings tab, loaded from configuration. Controls holds the inputs shown on it.

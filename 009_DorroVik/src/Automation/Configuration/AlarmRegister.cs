@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using DorroVik.Instantanea.BasicMeasures;
 
 namespace DorroVik.Automation.Configuration
 {

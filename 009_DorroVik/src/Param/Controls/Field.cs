@@ -1,4 +1,3 @@
-using Parametrizacao;
 using System.Xml.Serialization;
 
 namespace DorroVik.Param.Controls

@@ -70,7 +70,7 @@ namespace DorroVik.Param.Controls
             }
             else
             {
-                var buffer = (reg as RegIMSLegacy).Response;
+                var buffer = (reg as RegVELLENOLegacy).Response;
                 // The work-loop value is a big-endian 32-bit number in response bytes 3–6. For
                 // example, 00 00 01 2C gives 300.
                 value_workLoop = (buffer.ElementAt(3) << 24) + (buffer.ElementAt(4) << 16) + (buffer.ElementAt(5) << 8) + buffer.ElementAt(6);
@@ -83,7 +83,7 @@ namespace DorroVik.Param.Controls
         public override void UpdateTarget()
         {
             _e.Protocol.LoadRegister(_e.Registers[BindingName]);
-            var buffer = (_e.Registers[BindingName] as RegIMSLegacy).Response;
+            var buffer = (_e.Registers[BindingName] as RegVELLENOLegacy).Response;
             int value_workLoop = (buffer.ElementAt(3) << 24) + (buffer.ElementAt(4) << 16) + (buffer.ElementAt(5) << 8) + buffer.ElementAt(6);
             // The view is rebuilt around the same dictionaries, so block states set earlier carry
             // over.

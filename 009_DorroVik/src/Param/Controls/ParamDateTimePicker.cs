@@ -64,7 +64,7 @@ namespace DorroVik.Param.Controls
 
             // With a DateTime converter, the value is packed and written directly. The base commit
             // is skipped.
-            if (Converter != null && Converter.ConverterType == ExtDateTimeConverter.DateTime)
+            if (Converter != null && Converter.ConverterType == DateTimePickerConverterType.DateTime)
             {
                 ConverterAndCommit();
                 return;

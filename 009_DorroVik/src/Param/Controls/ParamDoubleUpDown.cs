@@ -1,6 +1,4 @@
-using Parametrizacao;
 using DorroVik;
-using DorroVik.Converters;
 using DorroVik.Controls;
 using DorroVik.Core;
 using System;

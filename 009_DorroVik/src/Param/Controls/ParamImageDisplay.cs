@@ -1,4 +1,4 @@
-using Parametrizacao;
+using static DorroVik.Param.Parametrizacao;
 using PnPAL.Register;
 using DorroVik;
 using DorroVik.Controls;

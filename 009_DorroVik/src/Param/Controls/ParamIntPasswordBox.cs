@@ -1,4 +1,3 @@
-using Parametrizacao;
 using PnPAL.Register;
 using DorroVik;
 using DorroVik.Controls;

@@ -1,4 +1,3 @@
-using Parametrizacao;
 using DorroVik;
 using DorroVik.Controls;
 using DorroVik.Core;

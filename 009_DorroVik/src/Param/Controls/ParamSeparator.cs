@@ -4,19 +4,15 @@ using System.Windows;
 using System.Windows.Controls;
 using DorroVik.Core;
 using System.Data.SqlClient;
-using DorroVik.DataServices;
 using DorroVik.Param.Regras;
 using DorroVik.Param;
 
 using System.Linq.Expressions;
 using DorroVik.StatusServices;
 using Xceed.Wpf.Toolkit;
-using DorroVik.LoggingServices;
 
 using System.Xml.Serialization;
-using DorroVik.ParameterLoggingServices;
 using DorroVik.Controls;
-using DorroVik.Security;
 using DorroVik.DefEquipamentos;
 using System.Runtime.CompilerServices;
 using DorroVik.Oscillography;

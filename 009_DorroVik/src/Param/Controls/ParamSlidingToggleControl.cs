@@ -1,4 +1,3 @@
-using Parametrizacao;
 using PnPAL;
 using DorroVik;
 using DorroVik.Controls;

@@ -8,8 +8,6 @@ using System.Windows.Data;
 using System.Windows.Shapes;
 using System.Windows.Media;
 using DorroVik.StatusServices;
-using DorroVik.ParameterLoggingServices;
-using DorroVik.LoggingServices;
 using DorroVik.Controls;
 using PnPAL;
 using PnPAL.Register;
@@ -17,17 +15,13 @@ using DorroVik.Core;
 using System.Xml.Serialization;
 using System.IO;
 using DorroVik.Param.Regras;
-using DorroVik.DataServices;
 using System.Windows.Input;
 using System.ServiceModel;
-using DorroVik.OperationServices;
 using DorroVik.DefEquipamentos;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Threading;
-using DorroVik.Param.Enum;
 using System.Runtime.CompilerServices;
 
-using DorroVik.Security;
 using System.Data.SqlClient;
 using DorroVik.Param.Controls;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
@@ -106,9 +100,9 @@ namespace DorroVik.Param.Controls
 
 		#region Métodos Públicos
 
-		public abstract void BuildControl(Meter e);
+		public virtual void BuildControl(Meter e) { throw new NotSupportedException(); }
 
-		public abstract void BuildControl(Meter e, List<ParamControl> ctrlList);
+		public virtual void BuildControl(Meter e, List<ParamControl> ctrlList) { throw new NotSupportedException(); }
 
 		#endregion
 

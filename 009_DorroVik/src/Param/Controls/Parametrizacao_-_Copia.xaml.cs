@@ -5,25 +5,19 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using DorroVik.StatusServices;
-using DorroVik.ParameterLoggingServices;
-using DorroVik.LoggingServices;
 using DorroVik.Controls;
 using PnPAL;
 using PnPAL.Register;
 using DorroVik.Core;
 using System.Xml.Serialization;
 using DorroVik.Param.Regras;
-using DorroVik.DataServices;
 using System.Windows.Input;
 using System.ServiceModel;
-using DorroVik.OperationServices;
 using DorroVik.DefEquipamentos;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Threading;
-using DorroVik.Param.Enum;
 using System.Runtime.CompilerServices;
 
-using DorroVik.Security;
 using System.Data.SqlClient;
 using DorroVik.Param.Controls;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
@@ -73,7 +67,7 @@ namespace DorroVik.Param.Controls
 		{
 			// The measure capability file must deserialize as Headers, because a null result makes
 			// the header filter below throw.
-			var headers = Utils.LoadXMLFile.GetDeserializedXML(e.GetCapabilityFullPath(EquipmentCapability.Measure), typeof(Headers)) as Headers;
+			var headers = Utils.LoadXMLFile.GetDeserializedXML(e.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders), typeof(Headers)) as Headers;
 
 			var reg = PrefixQuantitySelectorView.GetRegisterName(0, BitsPerRegister, BindingName);
 

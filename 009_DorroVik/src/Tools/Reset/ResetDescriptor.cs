@@ -1,6 +1,4 @@
 using DorroVik.Core;
-using DorroVik.Model.EquipmentDescriptors;
-using DorroVik.Tools.EquipmentSincronizer;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

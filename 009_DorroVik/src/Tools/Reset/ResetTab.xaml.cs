@@ -9,11 +9,10 @@ using System.ComponentModel;
 using DorroVik.Core;
 using DorroVik.StatusServices;
 using DorroVik.Controls;
-using DorroVik.Model.EquipmentDescriptors;
 using DorroVik.Properties;
 using DorroVik.Projects.Equipments;
 using System.Windows.Media.Imaging;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 
 namespace DorroVik.Tools.Reset
 {

@@ -1,11 +1,6 @@
 using PnPAL.Register;
 using DorroVik.Core;
-using DorroVik.Device;
 using DorroVik.Instantanea;
-using DorroVik.Projects.Project;
-using DorroVik.Report;
-using DorroVik.Scale;
-using DorroVik.Supergraficos;
 using DorroVik.Tools.Reset;
 using System.Windows;
 

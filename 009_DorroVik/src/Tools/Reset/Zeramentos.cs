@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
 using DorroVik.Projects.Networks;
-using DorroVik.Realtime;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +28,7 @@ namespace DorroVik.Tools.Reset
 
         public static Zeramentos GetForEquip(EquipInfo e)
         {
-            return Utils.LoadXMLFile.GetDeserializedXML(Path.Combine(Utils.appPath, "equip", Core.Meter.GetCapabilityAddress(EquipmentCapability.ZERAMENTOS), e.GetCapability(EquipmentCapability.ZERAMENTOS)), typeof(Zeramentos)) as Zeramentos;
+            return Utils.LoadXMLFile.GetDeserializedXML(Path.Combine(Utils.appPath, "equip", Core.Meter.GetCapabilityAddress(EquipmentCapability.Resets), e.GetCapability(EquipmentCapability.Resets)), typeof(Zeramentos)) as Zeramentos;
         }
 
         public static StatusResetHandler Reset(TipoZeramento reset, ResetDescriptor desc, bool isBroadcast = false)
@@ -89,7 +88,7 @@ namespace DorroVik.Tools.Reset
             Equip.CreateRegisterDictionary();
             // Resets are loaded only when the model declares the capability. Otherwise Resets
             // stays null.
-            if (!String.IsNullOrEmpty(e.equipDef.GetCapability(EquipmentCapability.ZERAMENTOS)))
+            if (!String.IsNullOrEmpty(e.equipDef.GetCapability(EquipmentCapability.Resets)))
             {
                 Resets = Zeramentos.GetForEquip(e.equipDef);
             }
