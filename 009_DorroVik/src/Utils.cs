@@ -205,17 +205,17 @@ namespace DorroVik
         /// <summary>
         /// caminho para memoria do P600
         /// </summary>
-        public static string EnderecoMemoriaP600 = System.IO.Path.Combine(appPath, "equip", DorroVik.Core.Meter.GetCapabilityAddress(DefEquipamentos.EquipmentCapability.Log), "mem_imsP600");
+        public static string EnderecoMemoriaP600 = System.IO.Path.Combine(appPath, "equip", DorroVik.Core.Meter.GetCapabilityAddress(DefEquipamentos.EquipmentCapability.Datalog), "mem_imsP600");
 
         /// <summary>
         /// caminho para memoria do P300
         /// </summary>
-        public static string EnderecoMemoriaP300 = System.IO.Path.Combine(appPath, "equip", DorroVik.Core.Meter.GetCapabilityAddress(DefEquipamentos.EquipmentCapability.Log), "mem_imsP300");
+        public static string EnderecoMemoriaP300 = System.IO.Path.Combine(appPath, "equip", DorroVik.Core.Meter.GetCapabilityAddress(DefEquipamentos.EquipmentCapability.Datalog), "mem_imsP300");
 
         /// <summary>
         /// caminho para memoria do SMCM
         /// </summary>
-        public static string EnderecoMemoriaSMCM = System.IO.Path.Combine(appPath, "equip", DorroVik.Core.Meter.GetCapabilityAddress(DefEquipamentos.EquipmentCapability.Log), "mem_imsSMCM");
+        public static string EnderecoMemoriaSMCM = System.IO.Path.Combine(appPath, "equip", DorroVik.Core.Meter.GetCapabilityAddress(DefEquipamentos.EquipmentCapability.Datalog), "mem_imsSMCM");
         #endregion
 
         #region Constantes registros
@@ -384,7 +384,7 @@ namespace DorroVik
                 // fecha o stream
                 xmlStream.Close();
             }
-            equips = equips.Where(x => x.State <= EquipmentState.Pilot).ToList();
+            equips = equips.Where(x => x.State <= EquipInfoState.Pro).ToList();
             //Envia para montar o equipamento
             _allEquipments = new ListaEquipamentos() { Equipamentos = equips.ToArray() };
 
@@ -504,13 +504,11 @@ namespace DorroVik
         {
             switch (p)
             {
-                case Protocols.Serial:
+                case Protocols.ModbusRTU:
                     return prot is DefEquipamentos.ModbusRTU;
-                case Protocols.TCP:
+                case Protocols.ModbusRTUOverTCP:
                     return prot is DefEquipamentos.ModbusRTU;
-                case Protocols.UDP:
-                    return prot is DefEquipamentos.ModbusRTU;
-                case Protocols.Optisense:
+                case Protocols.OptisenseCLI:
                     return prot is DefEquipamentos.OptisenseCLI;
                 default:
                     return false;
@@ -1258,7 +1256,7 @@ namespace DorroVik
         [Obfuscation(Feature = "renaming")]
         public static ILogRecording GetLogRecording( Core.Meter Equipment )
         {
-            if (Equipment.HasCapability(EquipmentCapability.Log) && !Utils.IsMemoryDisabled(Equipment))
+            if (Equipment.HasCapability(EquipmentCapability.Datalog) && !Utils.IsMemoryDisabled(Equipment))
             {
                 switch (Equipment.EquipFamily)
                 {
@@ -1401,9 +1399,9 @@ namespace DorroVik
         /// <returns></returns>
         internal static bool IsMemoryDisabled(DorroVik.Core.Meter equip)
         {
-            if (equip.HasCapability(EquipmentCapability.DataLog))
+            if (equip.HasCapability(EquipmentCapability.Datalog))
             {
-                Log.LogSettings LogSetts = LoadXMLFile.GetDeserializedXML(equip.GetCapabilityFullPath(EquipmentCapability.DataLog), typeof(LogSettings)) as Log.LogSettings;
+                Log.LogSettings LogSetts = LoadXMLFile.GetDeserializedXML(equip.GetCapabilityFullPath(EquipmentCapability.Datalog), typeof(LogSettings)) as Log.LogSettings;
                 if (!string.IsNullOrEmpty(LogSetts.CheckDatalog) && equip.Registers.ContainsKey(LogSetts.CheckDatalog))
                 {
                     return !equip.Registers[LogSetts.CheckDatalog].Value.HexToBool();
@@ -2126,7 +2124,7 @@ namespace DorroVik
             public object Convert(object[] value, Type targetType, object parameter, CultureInfo culture)
             {
                 Protocols proto = (Protocols)value[0];
-                return (Project)value[1] != null ? Visibility.Collapsed : (proto == Protocols.Serial ? Visibility.Visible : Visibility.Collapsed);
+                return (Project)value[1] != null ? Visibility.Collapsed : (proto == Protocols.ModbusRTU ? Visibility.Visible : Visibility.Collapsed);
             }
 
             public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

@@ -34,5 +34,8 @@ namespace PnPAL.Protocol
         [SerialOverEthernet]
         [Ethernet]
         ModbusRTUOverTCP,
+
+        /// <summary> No protocol chosen. </summary>
+        None,
     }
 }

@@ -232,43 +232,43 @@ namespace DorroVik.Data
 
                 // The time checks run first. A time-precision header is read as an int instead of
                 // a DateTime.
-                if (IsHeaderOfTime(value))
+                if (Utils.IsHeaderOfTime(value))
                 {
-                    value.Type = IsHeaderOfTimePrecision(value) ? typeof(int) : typeof(DateTime);
+                    value.Type = Utils.IsHeaderOfTimePrecision(value) ? typeof(int) : typeof(DateTime);
                 }
-                else if (IsHeaderOfValidity(value))
+                else if (Utils.IsHeaderOfValidity(value))
                 {
                     value.Type = typeof(ValidRecord);
                 }
-                else if (IsHeaderOfFloat(value))
+                else if (Utils.IsHeaderOfFloat(value))
                 {
                     value.Type = typeof(float);
                 }
-                else if (IsHeaderOfPFCharacteristic(value))
+                else if (Utils.IsHeaderOfPFCharacteristic(value))
                 {
                     value.Type = typeof(MemoriaMassa.MemoriaMassaM500.CaracteristicaFPM500);
                 }
-                else if (IsHeaderOfPhase(value))
+                else if (Utils.IsHeaderOfPhase(value))
                 {
                     value.Type = typeof(MemoriaMassa.MemoriaMassaM500.FaseM500);
                 }
-                else if (IsHeaderOfDisturbanceType(value))
+                else if (Utils.IsHeaderOfDisturbanceType(value))
                 {
                     value.Type = typeof(MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600);
                 }
-                else if (IsHeaderOfDisturbancePhase(value))
+                else if (Utils.IsHeaderOfDisturbancePhase(value))
                 {
                     value.Type = typeof(MemoriaMassa.MemoriaMassaM500.FaseDisturbiosPQ600);
                 }
-                else if (IsHeaderOfDisturbanceDurationType(value))
+                else if (Utils.IsHeaderOfDisturbanceDurationType(value))
                 {
                     value.Type = typeof(MemoriaMassa.MemoriaMassaM500.RecordVoltageEvents);
                 }
-                else if (IsHeaderOfIOType(value))
+                else if (Utils.IsHeaderOfIOType(value))
                 {
                     value.Type = typeof(MemoriaMassa.MemoriaMassaM500.IOType);
                 }
-                else if (IsHeaderOfIOState(value))
+                else if (Utils.IsHeaderOfIOState(value))
                 {
                     value.Type = typeof(MemoriaMassa.MemoriaMassaM500.IOState);
                 }

@@ -312,7 +312,7 @@ namespace DorroVik.Data
             if (sblob != null)
             {
                 sblob.SetErrorState();
-                Recent.AddToRecent(path);
+                Backstage.Recent.AddToRecent(path);
             }
             OnOpen(sblob);
             return sblob;
@@ -469,7 +469,7 @@ namespace DorroVik.Data
 
                     if (sameThread)
                     {
-                        Recent.AddToRecent(path);
+                        Backstage.Recent.AddToRecent(path);
                     }
                 }
                 OnOpen(sblob);

@@ -370,7 +370,7 @@ namespace DorroVik.Plugins
             if (plugin is IPluginWithConnectedEquipment)
             {
                 var mainW = Application.Current.MainWindow as MainWindow;
-                DorroVik.Param.ChooseEquipmentWindow cew = new ChooseEquipmentWindow(mainW.ConnectedEquipments, DefEquipamentos.EquipmentCapability.HandlesPluginLoader, plugin.Button.Header as string, Utils.StringLocalizavel("CHOOSEWINDOW_PluginDesc"));
+                DorroVik.Param.ChooseEquipmentWindow cew = new ChooseEquipmentWindow(mainW.ConnectedEquipments, DefEquipamentos.EquipmentCapability.ModbusRegisters, plugin.Button.Header as string, Utils.StringLocalizavel("CHOOSEWINDOW_PluginDesc"));
                 cew.Owner = mainW;
                 var results = cew.ShowDialog();
                 // ShowDialog returns a nullable bool; only an explicit false aborts, a null result
@@ -597,7 +597,7 @@ namespace DorroVik.Plugins
                                 // can be opened.
                                 object[] inArr = (object[])VIEW;
                                 var chartView = inArr[0];
-                                var type = ChartType.NotDefined;
+                                var type = ChartType.UnknownChart;
                                 if (inArr.Count() == 2)
                                     type = (ChartType)inArr[1];
                                 if (chartView is IUnknownChart)

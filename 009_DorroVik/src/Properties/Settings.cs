@@ -252,6 +252,9 @@ namespace DorroVik.Properties
         [UserScopedSetting, DefaultSettingValue("")]
         public string SelectFirstColumn { get { return (string)this["SelectFirstColumn"]; } set { this["SelectFirstColumn"] = value; } }
 
+        [UserScopedSetting, DefaultSettingValue("ModbusRTU")]
+        public PnPAL.Protocol.Protocols SelectedProtocol { get { return (PnPAL.Protocol.Protocols)this["SelectedProtocol"]; } set { this["SelectedProtocol"] = value; } }
+
         [UserScopedSetting, DefaultSettingValue("")]
         public string SelectedGroupID { get { return (string)this["SelectedGroupID"]; } set { this["SelectedGroupID"] = value; } }
 

@@ -357,6 +357,11 @@ namespace DorroVik.StatusServices
             return GetErrorCode((uint)module, (uint)operation, (uint)error, severity);
         }
 
+        public static ulong GetErrorCode(ErrorCodes.Modules module, ErrorCodes.Operations operation, ErrorCodes.Error error)
+        {
+            return GetErrorCode(module, operation, error, ErrorSeverity.Expected);
+        }
+
         public static ulong GetErrorCode(uint module, uint operation, uint error, ErrorSeverity severity)
         {
             // Severity is shifted as ulong into bits 40 to 47. Example: module 0, operation 0,
