@@ -16,7 +16,7 @@ namespace PnPAL
             return value == null ? (int?)null : unchecked((int)Convert.ToInt64(value));
         }
 
-        public static float HexToFloat(int? value)
+        public static float HexToFloat(this int? value)
         {
             return value.HasValue ? BitConverter.ToSingle(BitConverter.GetBytes(value.Value), 0) : float.NaN;
         }
@@ -31,7 +31,7 @@ namespace PnPAL
             return BitConverter.ToInt32(BitConverter.GetBytes(value), 0);
         }
 
-        public static int HexToInt(int? value)
+        public static int HexToInt(this int? value)
         {
             return value.GetValueOrDefault();
         }

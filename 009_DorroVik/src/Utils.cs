@@ -391,6 +391,12 @@ namespace DorroVik
             return _allEquipments;
         }
         
+        /// <summary>The text with its character at index replaced by replacement.</summary>
+        public static string ReplaceAt(this string text, int index, string replacement)
+        {
+            return text.Remove(index, 1).Insert(index, replacement);
+        }
+
         public static decimal ToDecimalAvoidNaN(this object obj)
         {
             if (obj == null)

@@ -62,5 +62,10 @@ namespace PnPAL.Register
         {
             return reg.Value.Value;
         }
+
+        public static explicit operator bool(RegisterBase reg)
+        {
+            return reg.Value.HexToBool();
+        }
     }
 }
