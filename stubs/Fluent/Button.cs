@@ -3,15 +3,17 @@ using System.Windows;
 
 namespace Fluent
 {
-    /// <summary>A ribbon button: a WPF button with a header, a large icon and a ribbon size.</summary>
+    /// <summary>A ribbon button: a WPF button with a header, icons and a ribbon size.</summary>
     public class Button : System.Windows.Controls.Button
     {
         public static readonly DependencyProperty HeaderProperty = RibbonProperties.HeaderProperty.AddOwner(typeof(Button));
+        public static readonly DependencyProperty IconProperty = RibbonProperties.IconProperty.AddOwner(typeof(Button));
         public static readonly DependencyProperty LargeIconProperty = RibbonProperties.LargeIconProperty.AddOwner(typeof(Button));
         public static readonly DependencyProperty SizeProperty = RibbonProperties.SizeProperty.AddOwner(typeof(Button));
         public static readonly DependencyProperty SizeDefinitionProperty = RibbonProperties.SizeDefinitionProperty.AddOwner(typeof(Button));
 
         public object Header { get { return GetValue(HeaderProperty); } set { SetValue(HeaderProperty, value); } }
+        public object Icon { get { return GetValue(IconProperty); } set { SetValue(IconProperty, value); } }
         public object LargeIcon { get { return GetValue(LargeIconProperty); } set { SetValue(LargeIconProperty, value); } }
         public RibbonControlSize Size { get { return (RibbonControlSize)GetValue(SizeProperty); } set { SetValue(SizeProperty, value); } }
         public RibbonControlSizeDefinition SizeDefinition { get { return (RibbonControlSizeDefinition)GetValue(SizeDefinitionProperty); } set { SetValue(SizeDefinitionProperty, value); } }

@@ -6,7 +6,8 @@ namespace Fluent
 {
     /// <summary>
     /// The properties that the ribbon controls share. The controls add themselves as owners; a content
-    /// control shows its header as its content while it has no other content.
+    /// control shows its header as its content while it has no other content, or else its icon while
+    /// it has no header.
     /// </summary>
     internal static class RibbonProperties
     {
@@ -14,7 +15,7 @@ namespace Fluent
             "Header", typeof(object), typeof(RibbonProperties), new FrameworkPropertyMetadata(null, OnHeaderChanged));
 
         public static readonly DependencyProperty IconProperty = DependencyProperty.RegisterAttached(
-            "Icon", typeof(object), typeof(RibbonProperties), new FrameworkPropertyMetadata(null));
+            "Icon", typeof(object), typeof(RibbonProperties), new FrameworkPropertyMetadata(null, OnIconChanged));
 
         public static readonly DependencyProperty LargeIconProperty = DependencyProperty.RegisterAttached(
             "LargeIcon", typeof(object), typeof(RibbonProperties), new FrameworkPropertyMetadata(null));
@@ -31,6 +32,15 @@ namespace Fluent
         {
             ContentControl control = d as ContentControl;
             if (control != null && (control.Content == null || Equals(control.Content, e.OldValue)))
+            {
+                control.Content = e.NewValue;
+            }
+        }
+
+        private static void OnIconChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ContentControl control = d as ContentControl;
+            if (control != null && d.GetValue(HeaderProperty) == null && (control.Content == null || Equals(control.Content, e.OldValue)))
             {
                 control.Content = e.NewValue;
             }
