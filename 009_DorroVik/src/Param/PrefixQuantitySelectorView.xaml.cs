@@ -12,6 +12,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace DorroVik.Param
 {
+    using Header = DorroVik.Log.Header;
+
     [System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true)]
     /// <summary>
     /// Interaction logic for PrefixQuantitySelectorView.xaml

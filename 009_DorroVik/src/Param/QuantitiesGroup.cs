@@ -15,6 +15,8 @@ using System.Windows.Media;
 
 namespace DorroVik.Param
 {
+    using Header = DorroVik.Log.Header;
+
     public delegate void StateChangedHandler(object sender, StateChangedEventArgs e);
 
 
