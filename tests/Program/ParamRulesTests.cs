@@ -1,0 +1,68 @@
+using DorroVik.Param.Regras;
+using System;
+using Xunit;
+
+namespace DorroVik.Tests.Program
+{
+    /// <summary>
+    /// The rules that a parameter description puts on a field; a failing rule keeps the
+    /// parameters from being written.
+    /// </summary>
+    public class ParamRulesTests
+    {
+        [Fact]
+        public void Numeric_bounds_are_inclusive_and_an_empty_field_fails()
+        {
+            Assert.True(new MinimumIntRule { Reference = 10 }.Validate(10));
+            Assert.False(new MinimumIntRule { Reference = 10 }.Validate(9));
+            Assert.False(new MinimumIntRule { Reference = 10 }.Validate(null));
+            Assert.True(new MaximumFloatRule { Reference = 1.5f }.Validate(1.5f));
+            Assert.False(new MaximumFloatRule { Reference = 1.5f }.Validate(1.51f));
+            Assert.False(new MinimumDateRule { Reference = new DateTime(2020, 1, 1) }.Validate(new DateTime(2019, 12, 31)));
+        }
+
+        [Fact]
+        public void Text_rules_need_their_reference()
+        {
+            Assert.True(new StartsWithStringRule { Reference = "mqtt://" }.Validate("mqtt://broker"));
+            Assert.False(new StartsWithStringRule { Reference = "" }.Validate("mqtt://broker"));
+            Assert.True(new ValidateCharsetRule { ValidAlphabet = "^[A-Za-z0-9]*$" }.Validate("Meter01"));
+            Assert.False(new ValidateCharsetRule { ValidAlphabet = "^[A-Za-z0-9]*$" }.Validate("Meter 01"));
+            Assert.False(new ValidateCharsetRule { ValidAlphabet = null }.Validate("Meter01"));
+        }
+
+        [Fact]
+        public void Integer_ranges_accept_single_values_and_closed_ranges()
+        {
+            var rule = new IntegerRangesRule { Ranges = "1;5-8;x-9" };
+
+            Assert.True(rule.Validate(1));
+            Assert.True(rule.Validate(8));
+            Assert.False(rule.Validate(9));
+            Assert.False(rule.Validate("5"));
+        }
+
+        [Fact]
+        public void Addresses_are_checked_unless_the_factory_flag_is_set()
+        {
+            var rule = new ValidateIPAddressesRule();
+
+            Assert.True(rule.Validate("192.168.0.10;255.255.255.0;192.168.0.1;0;0"));
+            Assert.False(rule.Validate("192.168.0.300;255.255.255.0;192.168.0.1;0;0"));
+            Assert.False(rule.Validate("10.0.0;255.255.255.0;192.168.0.1;0;1"));
+            Assert.True(rule.Validate("bad;bad;bad;1;0"));
+            Assert.False(rule.Validate(""));
+        }
+
+        [Fact]
+        public void A_formula_is_evaluated_with_operator_precedence_before_the_comparison()
+        {
+            var greater = new MathRule { Formula = "4+3*2", Type = MathRule.RULE_TYPE.GreaterThanOrEqualTo, ReferenceFields = new IBindableField[0] };
+            var equals = new MathRule { Formula = "8-2-1", Type = MathRule.RULE_TYPE.Equals, ReferenceFields = new IBindableField[0] };
+
+            Assert.True(greater.Validate(10f));
+            Assert.False(greater.Validate(9.5f));
+            Assert.True(equals.Validate(5f));
+        }
+    }
+}
