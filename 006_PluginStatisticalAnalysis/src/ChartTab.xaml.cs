@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Fluent;
-using PowerManagerPluginApi;
 
 namespace PluginStatisticalAnalysis
 {

@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Core;
 using Fluent;
 using PluginStatisticalAnalysis.Properties;
 using DorroVik.Core.Plugins;
