@@ -176,7 +176,7 @@ namespace PluginFarSight
 
             foreach (ActionKey item in equipmentDefinition.Keys)
             {
-                Style newStyle = (item.Shape == ShapeType.RectangleStrech) ? this.Resources["RoundCorneredSquareStyle"] as Style : this.Resources["RoundStyle"] as Style;
+                Style newStyle = (item.Shape == KeyShape.Square) ? this.Resources["RoundCorneredSquareStyle"] as Style : this.Resources["RoundStyle"] as Style;
                 Button newButton = new Button
                 {
                     Style = newStyle,
