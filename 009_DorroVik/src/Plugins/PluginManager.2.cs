@@ -514,7 +514,7 @@ namespace DorroVik.Plugins
                             var main = Application.Current.MainWindow as MainWindow;
                             // Every child except the ribbon is removed before the plugin's grid is
                             // shown.
-                            main.RemoveFilhosExcetoRibbon((DependencyObject)null);
+                            main.RemoveFilhosExcetoRibbon((Fluent.RibbonTabItem)null);
                             main.SetMainGridContent(grid);
                         }), System.Windows.Threading.DispatcherPriority.Send, new object[] { g });
                     while (p.Wait() != System.Windows.Threading.DispatcherOperationStatus.Completed)
@@ -528,7 +528,7 @@ namespace DorroVik.Plugins
                             var main = Application.Current.MainWindow as MainWindow;
                             // Tolerates a main window that is not a MainWindow.
                             if (main != null)
-                                main.RemoveFilhosExcetoRibbon((DependencyObject)null);
+                                main.RemoveFilhosExcetoRibbon((Fluent.RibbonTabItem)null);
                         }), System.Windows.Threading.DispatcherPriority.Send);
                     while (p.Wait() != System.Windows.Threading.DispatcherOperationStatus.Completed)
                         continue;
