@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using DorroVik.Data;
+using Xunit;
+
+namespace DorroVik.Tests.GBase
+{
+    public class BlobTests
+    {
+        [Fact]
+        public void A_saved_blob_opens_with_its_description_and_observation_values()
+        {
+            var blob = new SuperBlob(ObservationType.Measures) { AreaName = "Feeder 3", Description = "weekly survey", ExtendedSerialNumber = "SN-4242" };
+            blob.Observations.Add(BlobFixture.Build(typeof(MeasureObservation)));
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".blb");
+            try
+            {
+                blob.ProtoSave(path);
+                SuperBlob opened = ProtoSerializer.ProtoOpen<SuperBlob>(path);
+
+                Assert.Equal("Feeder 3", opened.AreaName);
+                Assert.Equal("weekly survey", opened.Description);
+                Assert.Equal("SN-4242", opened.ExtendedSerialNumber);
+                Assert.Equal(ObservationType.Measures, opened.OriginalObservations);
+                Assert.Equal(ObservationBase.STATE.OK, opened.State);
+                Assert.True(opened.Select(ObservationType.Measures));
+                ObservationBase obs = opened.GetCurrentObservation();
+                Assert.IsType<MeasureObservation>(obs);
+                Assert.Equal(60f, obs.LogInterval);
+                BlobFixture.AssertRows(obs);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void Saving_a_blob_with_repeated_timestamps_marks_it_as_an_error()
+        {
+            var obs = BlobFixture.Build(typeof(MeasureObservation));
+            obs.Records[1].TimeStamp = obs.Records[0].TimeStamp;
+            var blob = new SuperBlob(ObservationType.Measures);
+            blob.Observations.Add(obs);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".blb");
+            try
+            {
+                blob.ProtoSave(path);
+                Assert.Equal(ObservationBase.STATE.GENERAL_ERROR, blob.State);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Theory]
+        [InlineData(typeof(MeasureObservation))]
+        [InlineData(typeof(MeasureObservation3s))]
+        [InlineData(typeof(MeasureObservation200ms))]
+        [InlineData(typeof(HarmonicsObservation))]
+        [InlineData(typeof(HarmonicsObservation3s))]
+        [InlineData(typeof(HarmonicsObservation200ms))]
+        [InlineData(typeof(InterharmonicsObservation))]
+        [InlineData(typeof(InterharmonicsObservation3s))]
+        [InlineData(typeof(InterharmonicsObservation200ms))]
+        [InlineData(typeof(UnbalanceObservation))]
+        [InlineData(typeof(UnbalanceObservation3s))]
+        [InlineData(typeof(UnbalanceObservation200ms))]
+        [InlineData(typeof(CycleObservation))]
+        [InlineData(typeof(WaveformObservation))]
+        [InlineData(typeof(DisturbancesObservation))]
+        [InlineData(typeof(FlickerObservation))]
+        [InlineData(typeof(InrushObservation))]
+        [InlineData(typeof(FrequencyObservation))]
+        [InlineData(typeof(MainsSignalling3sObservation))]
+        [InlineData(typeof(MainsSignalling200msObservation))]
+        [InlineData(typeof(RVCObservation))]
+        [InlineData(typeof(IoObservation))]
+        public void Each_observation_kind_comes_back_from_its_surrogate_with_its_kind_and_rows(Type kind)
+        {
+            ObservationBaseSurrogate surrogate = BlobFixture.Build(kind);
+            var stream = new MemoryStream();
+            surrogate.Serialize(stream);
+
+            ObservationBase back = stream.Deserialize<ObservationBaseSurrogate>();
+
+            Assert.IsType(kind, back);
+            BlobFixture.AssertRows(back);
+        }
+    }
+}
