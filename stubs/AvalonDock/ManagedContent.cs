@@ -79,7 +79,7 @@ namespace AvalonDock
             Activate();
         }
 
-        public void Activate()
+        internal void Activate()
         {
             if (ContainerPane != null)
             {

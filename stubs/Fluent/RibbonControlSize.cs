@@ -50,11 +50,6 @@ namespace Fluent
         {
             return Parse(text);
         }
-
-        public override string ToString()
-        {
-            return Large + ", " + Middle + ", " + Small;
-        }
     }
 
     /// <summary>Reads a RibbonControlSizeDefinition from its text in XAML.</summary>

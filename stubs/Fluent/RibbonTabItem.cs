@@ -10,12 +10,11 @@ namespace Fluent
 {
     /// <summary>
     /// A ribbon tab: a tab item whose content is its row of groups. Selecting and unselecting it
-    /// raise Selector.Selected and Selector.Unselected.
+    /// raise Selector.Selected and Selector.Unselected (Unselected also as an event of its own).
     /// </summary>
     [ContentProperty("Groups")]
     public class RibbonTabItem : TabItem
     {
-        public static readonly RoutedEvent SelectedEvent = Selector.SelectedEvent.AddOwner(typeof(RibbonTabItem));
         public static readonly RoutedEvent UnselectedEvent = Selector.UnselectedEvent.AddOwner(typeof(RibbonTabItem));
 
         /// <summary>The contextual group of the tab: the tab is visible only while the group is.</summary>
@@ -28,7 +27,6 @@ namespace Fluent
             Content = new ItemsControl { ItemsSource = Groups, ItemsPanel = HorizontalPanel() };
         }
 
-        public event RoutedEventHandler Selected { add { AddHandler(SelectedEvent, value); } remove { RemoveHandler(SelectedEvent, value); } }
         public event RoutedEventHandler Unselected { add { AddHandler(UnselectedEvent, value); } remove { RemoveHandler(UnselectedEvent, value); } }
 
         public ObservableCollection<RibbonGroupBox> Groups { get; private set; }
@@ -42,17 +40,13 @@ namespace Fluent
         private static void OnGroupChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             RibbonTabItem tab = (RibbonTabItem)d;
-            RibbonContextualTabGroup oldGroup = e.OldValue as RibbonContextualTabGroup;
-            RibbonContextualTabGroup newGroup = e.NewValue as RibbonContextualTabGroup;
-            if (oldGroup != null)
+            if (e.NewValue != null)
             {
-                oldGroup.Items.Remove(tab);
-                BindingOperations.ClearBinding(tab, VisibilityProperty);
+                tab.SetBinding(VisibilityProperty, new Binding("Visibility") { Source = e.NewValue });
             }
-            if (newGroup != null)
+            else
             {
-                newGroup.Items.Add(tab);
-                tab.SetBinding(VisibilityProperty, new Binding("Visibility") { Source = newGroup });
+                BindingOperations.ClearBinding(tab, VisibilityProperty);
             }
         }
 
@@ -73,20 +67,12 @@ namespace Fluent
         }
     }
 
-    /// <summary>A header over the tabs that belong to one context, shown or hidden with them.</summary>
+    /// <summary>A header over the tabs that belong to one context: they are shown or hidden with it.</summary>
     public class RibbonContextualTabGroup : Control
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(
             "Header", typeof(string), typeof(RibbonContextualTabGroup), new FrameworkPropertyMetadata(null));
 
-        public RibbonContextualTabGroup()
-        {
-            Items = new ObservableCollection<RibbonTabItem>();
-        }
-
         public string Header { get { return (string)GetValue(HeaderProperty); } set { SetValue(HeaderProperty, value); } }
-
-        /// <summary>The tabs whose Group is this group.</summary>
-        public ObservableCollection<RibbonTabItem> Items { get; private set; }
     }
 }
