@@ -13,8 +13,7 @@ namespace DorroVik.Param.Controls
     public enum DateTimePickerConverterType
     {
         BravazoDateTime,
-        LegacyDateTime,
-        DateTime
+        LegacyDateTime
     }
 
     /// <summary>The converters of a numeric up-down field.</summary>

@@ -64,7 +64,7 @@ namespace DorroVik.Param.Controls
 
             // With a DateTime converter, the value is packed and written directly. The base commit
             // is skipped.
-            if (Converter != null && Converter.ConverterType == DateTimePickerConverterType.DateTime)
+            if (Converter != null && Converter.ConverterType == DateTimePickerConverterType.BravazoDateTime)
             {
                 ConverterAndCommit();
                 return;
@@ -76,7 +76,7 @@ namespace DorroVik.Param.Controls
         private void ConverterAndCommit()
         {
             // An empty picker makes val.Value throw.
-            DateTime? val = (DateTime?)(Control as BindDateTimePickerSync).ValueAsObject;
+            DateTime? val = (DateTime?)(Control as IBindableField).ValueAsObject;
 
             string[] regs = Converter.Bindings.ToArray();
             // Four words, each BCD with a high and low byte. For Friday 2024-03-15 14:07:09 this
