@@ -1,4 +1,4 @@
-// Stand-in for OxyPlot.Wpf's Plot view: it holds a PlotModel and shows it as an image drawn by OxyPlot.SkiaSharp.
+// Stand-in for OxyPlot.Wpf's Plot view: it holds a PlotModel and shows the picture that the PngExporter stand-in makes of it.
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -9,7 +9,7 @@ namespace OxyPlot.Wpf
 {
     /// <summary>
     /// The view of a PlotModel. The model is attached to it, so that the model's InvalidatePlot
-    /// redraws it; the drawing is a picture of the model at the view's size, made by OxyPlot.SkiaSharp.
+    /// redraws it; the drawing is the PngExporter stand-in's picture of the model at the view's size.
     /// It has no mouse interaction: zooming is done through ZoomAllAxes and ResetAllAxes.
     /// </summary>
     public class Plot : Control, IPlotView

@@ -1,5 +1,7 @@
-// Stand-in for OxyPlot.Wpf's PngExporter: hands the drawing on to OxyPlot.SkiaSharp's PngExporter.
+// Stand-in for OxyPlot.Wpf's PngExporter: no renderer is rebuilt, so the picture is the plot's background at the asked size.
 using System.IO;
+using System.Windows;
+using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace OxyPlot.Wpf
@@ -29,26 +31,25 @@ namespace OxyPlot.Wpf
             return bitmap;
         }
 
-        // The background is the model's own where it has one, else the given color.
+        // The model is updated as for a drawing; the picture holds its background (the model's own where it has one).
         private static void Export(IPlotModel model, Stream stream, int width, int height, OxyColor background, double resolution)
         {
             PlotModel plotModel = model as PlotModel;
-            OxyColor ownBackground = plotModel != null ? plotModel.Background : OxyColors.Undefined;
-            if (plotModel != null && ownBackground.IsInvisible())
+            if (model != null)
             {
-                plotModel.Background = background;
+                model.Update(true);
             }
-            try
+            OxyColor color = plotModel != null && !plotModel.Background.IsInvisible() ? plotModel.Background : background;
+            DrawingVisual visual = new DrawingVisual();
+            using (DrawingContext context = visual.RenderOpen())
             {
-                new OxyPlot.SkiaSharp.PngExporter { Width = width, Height = height, Dpi = (float)resolution }.Export(model, stream);
+                context.DrawRectangle(new SolidColorBrush(Color.FromArgb(color.A, color.R, color.G, color.B)), null, new Rect(0, 0, width, height));
             }
-            finally
-            {
-                if (plotModel != null)
-                {
-                    plotModel.Background = ownBackground;
-                }
-            }
+            RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, resolution, resolution, PixelFormats.Pbgra32);
+            bitmap.Render(visual);
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bitmap));
+            encoder.Save(stream);
         }
     }
 }
