@@ -543,7 +543,7 @@ namespace DorroVik.Data
                                 obj = (uint)obj & 0xFF0000FF;
 
                             // Enum columns must arrive as a boxed uint for these casts.
-                            EnumObject enumObject = new EnumObject() { Tipo = header.Type, NomeEnumeracao = Enum.GetName(header.Type, (int)(uint)obj), NomeLocalizacao = StringLocalizavel("ENUM_" + Enum.GetName(header.Type, (int)(uint)obj)), Valor = (UInt32)obj };
+                            EnumObject enumObject = new EnumObject() { Tipo = header.Type, NomeEnumeracao = Enum.GetName(header.Type, (int)(uint)obj), NomeLocalizacao = Utils.StringLocalizavel("ENUM_" + Enum.GetName(header.Type, (int)(uint)obj)), Valor = (UInt32)obj };
                             rec.Data[j] = enumObject;
                         }
 
