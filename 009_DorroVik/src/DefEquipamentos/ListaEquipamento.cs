@@ -83,24 +83,4 @@ namespace DorroVik.DefEquipamentos
 
         private bool alreadyShownEquipmentMismatchMessage = false;
     }
-
-    public class SwapModeDeserialized
-    {
-        [XmlElement("None")]
-        public bool None { get; set; }
-        [XmlElement("Byte")]
-        public bool Byte { get; set; }
-        [XmlElement("Word")]
-        public bool Word { get; set; }
-        [XmlElement("Both")]
-        public bool Both { get; set; }
-    }
-
-    public class AddressingModeDeserialized
-    {
-        [XmlElement("Short")]
-        public bool Short { get; set; }
-        [XmlElement("Long")]
-        public bool Long { get; set; }
-    }
 }
