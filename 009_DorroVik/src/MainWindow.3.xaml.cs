@@ -52,7 +52,7 @@ using DorroVik.Plugins;
 using DorroVik.Preferences;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using DorroVik.Initialization;
 using DorroVik.TestesControlados;
 using Error = DorroVik.StatusServices.ErrorCodes.Error;

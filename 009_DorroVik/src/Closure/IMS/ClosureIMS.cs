@@ -8,7 +8,7 @@ using PnPAL.Protocol.Modbus;
 using PnPAL.Register;
 using DorroVik.Core;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using DorroVik.Closure.Data;
 
 namespace DorroVik.Closure.IMS

@@ -10,7 +10,7 @@ namespace DorroVik.Closure.IMST500
     using DorroVik.Closure.Data;
     using DorroVik.Core;
     using DorroVik.StatusServices;
-    using DorroVik.StatusServices.ErrorCodes;
+    using static DorroVik.StatusServices.ErrorCodes;
     using PnPAL.Register;
 
     /// <summary>

@@ -9,7 +9,7 @@ using OxyPlot;
 using DorroVik.DataView.Charts;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using PowerReport.Data;
 using PowerReport.Elements;
 using PowerReport.Layouts;

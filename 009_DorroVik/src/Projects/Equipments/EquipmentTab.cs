@@ -26,7 +26,7 @@ namespace DorroVik.Projects.Equipments
     using DorroVik.DefEquipamentos;
     using DorroVik.Projects.Networks;
     using DorroVik.StatusServices;
-    using DorroVik.StatusServices.ErrorCodes;
+    using static DorroVik.StatusServices.ErrorCodes;
     using DorroVik.Tools.Templates.Stats;
     #endregion
 

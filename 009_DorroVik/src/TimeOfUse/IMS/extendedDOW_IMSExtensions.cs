@@ -1,6 +1,6 @@
 using DorroVik.Core;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using DorroVik.TimeOfUse.Serialization;
 using PnPAL;
 using PnPAL.Protocol.Modbus;

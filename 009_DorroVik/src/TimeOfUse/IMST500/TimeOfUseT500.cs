@@ -8,7 +8,7 @@ using PnPAL.Protocol.Modbus;
 using DorroVik.Core;
 using DorroVik.ExSTypes;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using DorroVik.TimeOfUse.Serialization;
 using DorroVik.TimeOfUse.Serialization.TimeOfUseEquipDefinition;
 
