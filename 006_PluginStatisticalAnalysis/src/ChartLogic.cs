@@ -40,7 +40,7 @@ namespace PluginStatisticalAnalysis
             this.blobname = blob.GetPath();
 
             var rObs = DataSource.GetCurrentObservation();
-            if (!IsObservationSupported(rObs) || rObs.GetState() != ObservationBase.STATE.STATE_NORMAL)
+            if (!IsObservationSupported(rObs) || rObs.GetState() != ObservationBase.STATE.OK)
             {
                 throw new FormatException("Invalid Observation.");
             }

@@ -1,6 +1,7 @@
 using DorroVik;
 using DorroVik.Log;
 using System.Collections.Generic;
+using Header = DorroVik.Log.Header;
 
 namespace PluginStatisticalAnalysis
 {
@@ -73,21 +74,21 @@ namespace PluginStatisticalAnalysis
             return false;
         }
         /// <summary>
-        /// Routes a header by its value type: vtUnknown goes to avg, vtMin to min, vtMax to max.
+        /// Routes a header by its value type: NONE (no value type) goes to avg, MIN to min, MAX to max.
         /// Any other type, or a filled slot, is ignored. Always returns true, even when nothing was
         /// stored.
         /// </summary>
         public bool trytoAdd(Header m)
         {
-            if (m.ValueType == tagvaluetype.vtUnknown && this.avg == null)
+            if (m.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_NONE && this.avg == null)
             {
                 this.setAvg(m);
             }
-            if (m.ValueType == tagvaluetype.vtMin && this.min == null)
+            if (m.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_MIN && this.min == null)
             {
                 this.setMin(m);
             }
-            if (m.ValueType == tagvaluetype.vtMax && this.max == null)
+            if (m.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_MAX && this.max == null)
             {
                 this.setMax(m);
             }
