@@ -6,6 +6,8 @@ using Xunit;
 
 namespace DorroVik.Tests.StatisticalAnalysis
 {
+    using Header = DorroVik.Log.Header;
+
     public class DataGridLogicTests
     {
         [Fact]
