@@ -1,6 +1,5 @@
 using Fluent;
 using DorroVik;
-using PelnoRa.Common.Utility;
 using PnPAL.Register;
 using DorroVik.DataView.Charts;
 using DorroVik.Log;
@@ -16,6 +15,8 @@ using System.Windows.Media;
 
 namespace DorroVik.Param
 {
+    using Header = DorroVik.Log.Header;
+
     public delegate void StateChangedHandler(object sender, StateChangedEventArgs e);
 
 
