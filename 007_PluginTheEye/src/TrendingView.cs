@@ -2,7 +2,6 @@ using EquipmentCore;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using OxyPlot.Legends;
 using DorroVik.DataView.Charts;
 using System;
 using System.Collections.Generic;
@@ -42,7 +41,9 @@ namespace PluginTheEye
             Model.Axes.Add(new DateTimeAxis() { Title = pmTAG, Key = pmTAG });
             handler.SelectedPoints.CollectionChanged -= trendingPointsChanged;
             handler.SelectedPoints.CollectionChanged += trendingPointsChanged;
-            Model.Legends.Add(new OxyPlot.Legends.Legend { LegendOrientation = LegendOrientation.Horizontal, LegendPosition = LegendPosition.BottomCenter, LegendPlacement = LegendPlacement.Outside });
+            Model.LegendOrientation = LegendOrientation.Horizontal;
+            Model.LegendPosition = LegendPosition.BottomCenter;
+            Model.LegendPlacement = LegendPlacement.Outside;
             if (trickGrid)
                 Model.Axes[0].MajorGridlineStyle = LineStyle.Dash;
             foreach (DataEntry point in handler.SelectedPoints)

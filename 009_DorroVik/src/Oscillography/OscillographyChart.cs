@@ -1,7 +1,6 @@
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using OxyPlot.Legends;
 using DorroVik.DataView.Charts;
 using System;
 using System.Collections.Generic;
@@ -45,7 +44,8 @@ namespace DorroVik.Oscillography
         {
             plot = new PlotModel();
 
-            plot.Legends.Add(new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside });
+            plot.LegendPosition = LegendPosition.RightTop;
+            plot.LegendPlacement = LegendPlacement.Outside;
 
             if (leftAxis == null)
             {

@@ -10,7 +10,6 @@ namespace DorroVik.Instantanea.Harmonics
     using OxyPlot.Axes;
     using OxyPlot.Series;
     using OxyPlot.Wpf;
-    using OxyPlot.Legends;
     using DorroVik.DataView.Charts;
 
     /// <summary>
@@ -50,7 +49,7 @@ namespace DorroVik.Instantanea.Harmonics
             Table?.RedrawHarmonicsHistogram(harmList, showTHD);
         }
 
-        public UIElement GetUIContent()
+        public System.Windows.UIElement GetUIContent()
         {
             return this;
         }
@@ -71,7 +70,7 @@ namespace DorroVik.Instantanea.Harmonics
         private object _syncObject = new object();
         public HarmonicHistogramChart(List<int> orders, string PlotName, bool showTHD)
         {
-            this.plot = new PlotModel { Legends = { new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } } };
+            this.plot = new PlotModel { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside };
 
             this.plot.Axes.Add(new CategoryAxis { ItemsSource = this.GetXSource(orders, showTHD), LabelField = "Label", IsZoomEnabled = false, IsPanEnabled = false });
             // The value axis is in percent and cannot be panned or zoomed below 0 or above 100.
@@ -80,8 +79,8 @@ namespace DorroVik.Instantanea.Harmonics
 
             this.Model = plot;
 
-            this.Model.Legends[0].LegendPlacement = LegendPlacement.Outside;
-            this.Model.Legends[0].LegendPosition = LegendPosition.RightTop;
+            this.Model.LegendPlacement = LegendPlacement.Outside;
+            this.Model.LegendPosition = LegendPosition.RightTop;
 
             if (PlotName != null)
             {
@@ -131,12 +130,12 @@ namespace DorroVik.Instantanea.Harmonics
             }
             // The column colour is opaque whatever alpha ColumnColor carries. For example,
             // 0x00FF0000 becomes 0xFFFF0000.
-            this.plot.Series.Add(new BarSeries
+            this.plot.Series.Add(new ColumnSeries
             {
                 Title = harm.LocalizedName.StringLocalizavel(),
                 ItemsSource = value,
                 ValueField = "Value",
-                BarWidth = 0.8,
+                ColumnWidth = 0.8,
                 FillColor = OxyColor.FromUInt32(0xFF000000 + (uint)harm.ColumnColor),
                 TrackerFormatString = HarmonicMemberChartView.TRACKER_FORMAT
             });
@@ -160,7 +159,7 @@ namespace DorroVik.Instantanea.Harmonics
             }
         }
 
-        public UIElement GetUIContent()
+        public System.Windows.UIElement GetUIContent()
         {
             return this;
         }

@@ -1,7 +1,6 @@
 using Fluent;
 using DorroVik;
 using OxyPlot;
-using OxyPlot.Legends;
 using PnPAL;
 using DorroVik.Controls;
 using DorroVik.Core;
@@ -58,7 +57,7 @@ namespace DorroVik.Instantanea.Harmonics
             {
                 HarmonicHistogram x = _histograms[i];
                 // The legend is placed inside each plot area.
-                x.Chart.Model.Legends[0].LegendPlacement = LegendPlacement.Inside;
+                x.Chart.Model.LegendPlacement = LegendPlacement.Inside;
                 _grdHarmonic.RowDefinitions.Add(new RowDefinition());
                 _grdHarmonic.Children.Add(x);
                 Grid.SetRow(x, i);

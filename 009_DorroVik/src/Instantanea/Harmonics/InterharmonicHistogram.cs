@@ -52,7 +52,7 @@ namespace DorroVik.Instantanea.Harmonics
                 Table.RedrawInterharmonicsHistogram(harmList, showTID);
         }
 
-        public UIElement GetUIContent()
+        public System.Windows.UIElement GetUIContent()
         {
             return this;
         }

@@ -10,7 +10,6 @@ using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
 using OxyPlot.Wpf;
-using OxyPlot.Legends;
 
 using DorroVik.DataView.Charts;
 
@@ -32,7 +31,8 @@ namespace DorroVik.Instantanea.Harmonics
         {
             plot = new PlotModel()
             {
-                Legends = { new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } }
+                LegendPosition = LegendPosition.RightTop,
+                LegendPlacement = LegendPlacement.Outside
             };
 
             plot.Axes.Add(new CategoryAxis()
@@ -53,8 +53,8 @@ namespace DorroVik.Instantanea.Harmonics
             });
 
             this.Model = plot;
-            this.Model.Legends[0].LegendPlacement = LegendPlacement.Outside;
-            this.Model.Legends[0].LegendPosition = LegendPosition.RightTop;
+            this.Model.LegendPlacement = LegendPlacement.Outside;
+            this.Model.LegendPosition = LegendPosition.RightTop;
 
             if (PlotName != null)
                 plot.Title = PlotName;
@@ -92,12 +92,12 @@ namespace DorroVik.Instantanea.Harmonics
                 values = values.OrderBy(x => x.Index).ToObservableCollection();
             }
 
-            plot.Series.Add(new BarSeries()
+            plot.Series.Add(new ColumnSeries()
             {
                 Title = harm.LocalizedName.StringLocalizavel(),
                 ItemsSource = values,
                 ValueField = "Value",
-                BarWidth = 0.8,
+                ColumnWidth = 0.8,
                 FillColor = OxyColor.FromUInt32(0xFF000000 + (uint)harm.ColumnColor),
                 TrackerFormatString = HarmonicMemberChartView.TRACKER_FORMAT,
             });
@@ -120,7 +120,7 @@ namespace DorroVik.Instantanea.Harmonics
             }
         }
 
-        public UIElement GetUIContent()
+        public System.Windows.UIElement GetUIContent()
         {
             return this;
         }

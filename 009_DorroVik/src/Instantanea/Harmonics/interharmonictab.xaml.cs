@@ -2,7 +2,6 @@ using Fluent;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using OxyPlot;
 using OxyPlot.Wpf;
-using OxyPlot.Legends;
 using DorroVik.Controls;
 using DorroVik.Core;
 using DorroVik.StatusServices;
@@ -64,7 +63,7 @@ namespace DorroVik.Instantanea.Harmonics
             for (int i = 0; i < _histograms.Count; ++i)
             {
                 var histo = _histograms[i];
-                histo.Chart.Model.Legends[0].LegendPlacement = LegendPlacement.Inside;
+                histo.Chart.Model.LegendPlacement = LegendPlacement.Inside;
 
                 _grdHarmonic.RowDefinitions.Add(new RowDefinition());
                 _grdHarmonic.Children.Add(histo);

@@ -8,7 +8,6 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Annotations;
 using OxyPlot.Series;
-using OxyPlot.Legends;
 using DorroVik.Controls.PhasorsScale;
 using DorroVik.DataView.Charts;
 
@@ -48,7 +47,7 @@ namespace DorroVik.Instantanea.Phasors
 			Colors = new ColorSeries(ColorArrayTypes.Phase);
 			Plot = new PlotModel
 			{
-				Legends = { new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
+				LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside,
 				PlotAreaBorderThickness = new OxyThickness(0), PlotMargins = new OxyThickness(60, 20, 4, 40),
 				PlotType = PlotType.Polar
 			};

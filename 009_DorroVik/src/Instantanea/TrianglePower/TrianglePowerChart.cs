@@ -12,7 +12,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
 using OxyPlot.Annotations;
-using OxyPlot.Legends;
 
 namespace DorroVik.Instantanea.TrianglePower
 {
@@ -51,7 +50,8 @@ namespace DorroVik.Instantanea.TrianglePower
             // true.
             Plot = new PlotModel
             {
-                Legends = { new OxyPlot.Legends.Legend { LegendPosition = LegendPosition.RightTop, LegendPlacement = LegendPlacement.Outside } },
+                LegendPosition = LegendPosition.RightTop,
+                LegendPlacement = LegendPlacement.Outside,
                 PlotAreaBorderThickness = new OxyThickness(0),
                 PlotType = OxyPlot.PlotType.Cartesian
             };
