@@ -22,8 +22,7 @@ namespace DorroVik.Tests.RealTime
 {
     /// <summary>
     /// The real-time jobs read the stand-in meter over Modbus TCP on 127.0.0.1: groups of blocks
-    /// decoded into the values the view shows, harmonics, phasors and the power triangle. They go
-    /// through the parts that do not call DorroVik.Utils, which cannot load under Mono.
+    /// decoded into the values the view shows, harmonics, phasors and the power triangle.
     /// </summary>
     [Collection("PnPAL")]
     public class RealTimeTests : IDisposable
@@ -108,14 +107,29 @@ namespace DorroVik.Tests.RealTime
             var voltages = new[] { new FloatValue(), new FloatValue(), new FloatValue() };
             var frequency = new ScaledInt { Scale = 10 };
             var thd = new THDValue();
-            var group = new Grupo { Bloco = new[] { Block("Va", voltages), Block("Freq", frequency, thd) } };
+            var handler = new RealTimeHandler(_meter);
+            handler.Grupos.Add(new Grupo { Bloco = new[] { Block("Va", voltages), Block("Freq", frequency, thd) } });
 
-            group.UpdateGroup(_meter);
+            Assert.True(handler.UpdateAllGroups());
 
             Assert.Equal(new[] { "230.1", "2.500", "-4.000" }, voltages.Select(v => v.ValueAsString));
             Assert.Equal(new[] { "", "k", "m" }, voltages.Select(v => v.GreekModifier));
             Assert.Equal("60.0", frequency.ValueAsString);
             Assert.Equal("25.30", thd.ValueAsString);
+        }
+
+        [Fact]
+        public void A_group_that_fails_does_not_stop_the_next_one()
+        {
+            _slave.Holding[100] = 42;
+            var frequency = new IntValue();
+            var handler = new RealTimeHandler(_meter);
+            handler.Grupos.Add(new Grupo { Bloco = new[] { Block("Missing", new IntValue()) } });
+            handler.Grupos.Add(new Grupo { Bloco = new[] { Block("Freq", frequency) } });
+
+            handler.UpdateAllGroups();
+
+            Assert.Equal("42", frequency.ValueAsString);
         }
 
         [Fact]
@@ -150,7 +164,7 @@ namespace DorroVik.Tests.RealTime
         }
 
         [Fact]
-        public void Harmonics_of_a_phase_are_kept_for_the_visible_orders()
+        public void Harmonics_are_read_in_one_block_and_kept_for_the_visible_orders()
         {
             SetFloat(16, 4.5f);
             SetFloat(18, 1f);
@@ -158,11 +172,11 @@ namespace DorroVik.Tests.RealTime
             SetFloat(22, 1f);
             SetFloat(24, float.NaN);
             var phase = new HarmonicsPhaseM200 { LocalizedName = "Va", THDAddress = "THD", StartingAddress = "H2", Length = 4 };
-            var logic = new HarmonicsLogic(new List<HarmonicsPlot> { new HarmonicsPlot { HarmonicsPhaseList = new List<HarmonicsPhase> { phase } } }, _meter, false);
+            var logic = new HarmonicsLogic(new List<HarmonicsPlot> { new HarmonicsPlot { HarmonicsPhaseList = new List<HarmonicsPhase> { phase } } }, _meter, true);
             logic.SetMaxMinimum("2-5");
             logic.SetVisibleHarmonics(new List<int> { 3, 5 });
 
-            logic.UpdateGroup(phase);
+            logic.ThreadedUpdate(null);
 
             Assert.Equal(4.5, phase.THDValue.Value);
             Assert.Equal(new[] { 3, 5 }, phase.Values.Select(v => v.Index));
@@ -190,10 +204,11 @@ namespace DorroVik.Tests.RealTime
         }
 
         [Fact]
-        public void Triangle_powers_take_their_registers_and_zero_when_the_meter_lacks_one()
+        public void The_apparent_power_is_computed_from_active_and_reactive()
         {
             SetFloat(12, 300f);
             SetFloat(14, 400f);
+            var apparent = new PowerValue { RegisterName = "S1", PowerType = PowerType.Apparent, PowerPhase = PowerPhase.PHASE1 };
             var power = new PowerIMS
             {
                 QuantityName = "Phase 1",
@@ -201,14 +216,16 @@ namespace DorroVik.Tests.RealTime
                 {
                     new PowerValue { RegisterName = "P1", PowerType = PowerType.Active, PowerPhase = PowerPhase.PHASE1 },
                     new PowerValue { RegisterName = "Q1", PowerType = PowerType.Reactive, PowerPhase = PowerPhase.PHASE1 },
-                    new PowerValue { RegisterName = "S1", PowerType = PowerType.Apparent, PowerPhase = PowerPhase.PHASE1 }
+                    apparent
                 }
             };
             var logic = new TrianglePowerLogic(new List<Power> { power }, _meter);
+            logic.SelectMode(MODE_TRIANGLE_POWER.Ladder);
 
-            logic.UpdateGroup(power);
+            logic.ThreadedUpdate(null);
 
-            Assert.Equal(new[] { 300f, 400f, 0f }, power.Values.Select(v => DataConversionHub.HexToFloat(v.Value)));
+            Assert.True(logic.HasInitialized);
+            Assert.Equal(new[] { 300f, 400f, 500f }, power.Values.Select(v => DataConversionHub.HexToFloat(v.Value)));
         }
 
         [Fact]
