@@ -5,6 +5,7 @@ using DorroVik.Instantanea;
 using DorroVik.Instantanea.Harmonics;
 using DorroVik.Instantanea.Phasors;
 using DorroVik.Instantanea.TrianglePower;
+using DorroVik.Oscillography;
 using PnPAL;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
@@ -56,6 +57,10 @@ namespace DorroVik.Tests.RealTime
     <Value Name=""AngVb""><Address><Short>113</Short><Long>113</Long></Address></Value>
     <Value Name=""AngVc""><Address><Short>114</Short><Long>114</Long></Address></Value>
     <Value Name=""AngX""><Address><Short>115</Short><Long>115</Long></Address></Value>
+    <Value Name=""HabilitaAmostras""><Address><Short>120</Short><Long>120</Long></Address></Value>
+    <Value Name=""S0""><Address><Short>130</Short><Long>130</Long></Address></Value>
+    <Value Name=""S1""><Address><Short>131</Short><Long>131</Long></Address></Value>
+    <Value Name=""S2""><Address><Short>132</Short><Long>132</Long></Address></Value>
   </Table>
 </Modbus>";
 
@@ -116,6 +121,30 @@ namespace DorroVik.Tests.RealTime
             Assert.Equal(new[] { "", "k", "m" }, voltages.Select(v => v.GreekModifier));
             Assert.Equal("60.0", frequency.ValueAsString);
             Assert.Equal("25.30", thd.ValueAsString);
+        }
+
+        [Fact]
+        public void A_read_is_published_by_header_code_for_the_static_table()
+        {
+            string headers = Path.Combine(Path.GetTempPath(), "realtime-headers-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(headers, @"<EquipDef><Headers><Values>
+  <ValueHeaderUser Code=""V1""><ModbusRegister><string>Va</string></ModbusRegister></ValueHeaderUser>
+  <ValueHeaderUser Code=""V2""><ModbusRegister><string>Vb</string></ModbusRegister></ValueHeaderUser>
+</Values></Headers></EquipDef>");
+            _meter.SetCapability(EquipmentCapability.ModbusHeaders, headers);
+            SetFloat(0, 230.1f);
+            SetFloat(2, 231.2f);
+            var handler = new RealTimeHandler(_meter);
+            handler.Grupos.Add(new Grupo { Bloco = new[] { Block("Va", new FloatValue { Unit = "." }, new FloatValue { Unit = "." }) } });
+            Dictionary<string, Tuple<string, object>> published = null;
+            handler.RealDataAvailable += (s, e) => published = e.Data;
+
+            handler.ThreadedUpdate(CultureInfo.CurrentUICulture);
+            File.Delete(headers);
+
+            Assert.Equal(new[] { "V1", "V2" }, published.Keys);
+            Assert.Equal("Va", published["V2"].Item1);
+            Assert.Equal(231.2f, DataConversionHub.HexToFloat(published["V2"].Item2));
         }
 
         [Fact]
@@ -208,7 +237,7 @@ namespace DorroVik.Tests.RealTime
         {
             SetFloat(12, 300f);
             SetFloat(14, 400f);
-            var apparent = new PowerValue { RegisterName = "S1", PowerType = PowerType.Apparent, PowerPhase = PowerPhase.PHASE1 };
+            var apparent = new PowerValue { RegisterName = "S_1", PowerType = PowerType.Apparent, PowerPhase = PowerPhase.PHASE1 };
             var power = new PowerIMS
             {
                 QuantityName = "Phase 1",
@@ -226,6 +255,30 @@ namespace DorroVik.Tests.RealTime
 
             Assert.True(logic.HasInitialized);
             Assert.Equal(new[] { 300f, 400f, 500f }, power.Values.Select(v => DataConversionHub.HexToFloat(v.Value)));
+        }
+
+        [Fact]
+        public void An_oscillography_capture_is_started_awaited_and_read_as_samples()
+        {
+            var block = new OscillographyP600 { QuantityName = "Va", StartingAddress = "S0", RequestLength = 3 };
+            var axis = new OscillographyAxis { AxisName = "V", AxisPosition = LineChartView.Axis.Primary, OscillographyBlocks = new List<DorroVik.Oscillography.Oscillography> { block } };
+            var logic = new OscillographyLogic(new List<OscillographyAxis> { axis }, _meter);
+            logic.ActiveBlocks.Add(block);
+            _slave.Holding[130] = 2305;
+            _slave.Holding[131] = unchecked((ushort)-2305);
+            _slave.Holding[132] = 0;
+
+            logic.ThreadedUpdate(null);
+            Assert.Equal(255, _slave.Holding[120]);
+            Assert.Null(block.Values);
+
+            // The meter clears the flag once the capture is ready.
+            _slave.Holding[120] = 0;
+            logic.ThreadedUpdate(null);
+
+            Assert.Equal(LineChartView.Axis.Primary, block.ShowOnAxis);
+            Assert.Equal(new[] { 230.5, -230.5, 0 }, block.Values.Select(v => v.Value));
+            Assert.Equal(new[] { 0.0, 1, 2 }, block.Values.Select(v => v.Index));
         }
 
         [Fact]
