@@ -1,36 +1,16 @@
 namespace DorroVik
 {
-	using AndroidLib.Comm;
-	using AutoUpdateSuite;
 	using AvalonDock;
-	using EquipmentCore.Comm.Parameters;
 	using Fluent;
-	using GSF.COMTRADE;
-	using PelnoRa.Comm;
-	using LibMsgLeituras;
-	using LibMsgLeituras.CurvaCarga;
 	using Microsoft.Practices.EnterpriseLibrary.Logging;
 	using Microsoft.Practices.ServiceLocation;
-	using PMComtrade;
-	using PowerAnalytics;
-	using PowerManager.Comm;
-	using DorroVik.ClosedBeta;
 	using DorroVik.Closure;
-	using DorroVik.Compensation;
 	using DorroVik.Controls;
 	using DorroVik.Core;
 	using DorroVik.Eventos;
-	using DorroVik.Interrupcao;
-	using DorroVik.LiveView;
 	using DorroVik.Param;
-	using DorroVik.PreferenciasNH;
-	using DorroVik.Sag;
 	using DorroVik.StatusServices;
-	using DorroVik.Telnet;
 	using DorroVik.TimeOfUse;
-	using PowerReport;
-	using PowerReport.Charts;
-	using Sonda.Core.Defs;
 	using System;
 	using System.IO;
 	using System.Linq;
@@ -40,7 +20,6 @@ namespace DorroVik
 	using System.Windows.Data;
 	using System.Windows.Threading;
 	using System.Xml.Serialization;
-	using Utils = DorroVik.Core.Utils;
 
 	public partial class MainWindow : System.ComponentModel.INotifyPropertyChanged
 	{

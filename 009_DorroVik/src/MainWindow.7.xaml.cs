@@ -1,8 +1,4 @@
 using Fluent;
-using PelnoRa.Attributes;
-using PelnoRa.Conventions;
-using PelnoRa.ExtensionMethods;
-using PelnoRa.General;
 using DorroVik.Gadget;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
@@ -12,8 +8,6 @@ using DorroVik.Projects.Networks;
 using DorroVik.StatusServices;
 using DorroVik.Themes;
 using DorroVik.TOUDownload;
-using DorroVik.tools.tou;
-using DorroVik.Utilities;
 using DorroVik.Welcome.Widgets;
 using System;
 using System.Collections.Generic;

@@ -21,27 +21,11 @@ using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Fluent;
 
 using DorroVik.Core;
-using DorroVik.Settings;
 using DorroVik.Param;
-using DorroVik.Transient;
 using DorroVik.DefEquipamentos;
-using DorroVik.DefTelegramas;
-using DorroVik.IO;
-using DorroVik.Acquisition;
-using DorroVik.Harmonics;
-using DorroVik.Reclosers;
-using DorroVik.UserAdministration;
-using DorroVik.Controls.Charts;
 using DorroVik.Eventos;
 using DorroVik.Log;
-using DorroVik.GPS;
-using DorroVik.AnalisadorLog;
 using DorroVik.Controls;
-using DorroVik.GraphicTemplate;
-using DorroVik.Exceptions;
-using DorroVik.WindowsTCPServiceLib.ProgramInterfaces;
-using DorroVik.PrintReports;
-using DorroVik.AsyncTime;
 using NumberBox = Xceed.Wpf.Toolkit.DoubleUpDown;
 using DorroVik.StatusServices;
 

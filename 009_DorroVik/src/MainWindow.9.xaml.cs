@@ -17,16 +17,10 @@ using DorroVik.Data;
 using DorroVik.DataView;
 using DorroVik.DataView.Charts;
 using DorroVik.DataView.Reports;
-using DorroVik.DataView.Reports.TableFiltrations;
 using DorroVik.DataView.Tables;
-using DorroVik.DataView.Tables.WithPQM;
-using DorroVik.DataView.UIControllers;
-using DorroVik.DataView.Windows;
 using DorroVik.Eventos;
-using DorroVik.Operations;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
-using DorroVik.Utilidades;
 using Xceed.Wpf.Toolkit.Primitives;
 
 namespace DorroVik

@@ -11,18 +11,14 @@ using System.Text;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using Fluent;
-using IMS.RemoteService;
 using DorroVik.Applications;
-using DorroVik.Configuration;
 using DorroVik.Controls;
 using DorroVik.Data;
 using DorroVik.DataView;
 using DorroVik.DataView.Charts;
 using DorroVik.DataView.Reports;
-using DorroVik.RemotePM2Service;
 using XceedWpfToolkit = Xceed.Wpf.Toolkit;
 using DorroVik.Properties;
-using DorroVik.Updates;
 using System.Windows.Threading;
 
 namespace DorroVik
@@ -45,7 +41,6 @@ namespace DorroVik
         private BatchConverterLogic.ConvertType _lastBatchType;
 
         #endregion
-        public UIElement MainGridContent { get; set; }
         AvalonUI _avalonHandler;
         #endregion
         #region Fluent UI Event Handlers

@@ -8,14 +8,9 @@ using DorroVik.Closure;
 using DorroVik.Core;
 using DorroVik.DataView;
 using DorroVik.DataView.Charts;
-using DorroVik.DataView.Charts.Plotable;
 using DorroVik.DataView.Tables;
 using DorroVik.Controls;
-using DorroVik.DataView.Tables.OpenOffline;
 using DorroVik.Eventos;
-using DorroVik.Extensions;
-using DorroVik.General;
-using DorroVik.InformationLog;
 using DorroVik.Instantanea;
 using DorroVik.Log;
 using DorroVik.Param;
@@ -23,8 +18,6 @@ using DorroVik.Projects;
 using DorroVik.Projects.Equipments;
 using DorroVik.Projects.Networks;
 using DorroVik.TimeOfUse;
-using PowerReport;
-using PowerReport.Macros;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,33 +26,15 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
-using Constants = DorroVik.DataView.Charts.Constants;
 using Binding = System.Windows.Data.Binding;
 using UserControl = System.Windows.Controls.UserControl;
 using TextBox = System.Windows.Controls.TextBox;
 using System.Windows.Data;
 using DorroVik.Backstage.Preferences;
-using FFT;
 using DorroVik.Tools.Reset;
 using System.Collections.Concurrent;
-using DorroVik.Tools.Install;
-using DorroVik.Equipments.Renleto;
 using System.Drawing;
-using DorroVik.GlobalShortcuts;
-using DorroVik.EventsLibrary;
-using PacDesigner;
-using DorroVik.Licensing;
-using DorroVik.Installation;
-using DorroVik.Licensing.UI;
-using DorroVik.Plugins.Notification.Utils;
-using DorroVik.DataView.Recalculation;
-using DorroVik.DataView.Tables.Mains.Mains200ms;
-using DorroVik.DataView.Tables.Mains.Mains3s;
-using DorroVik.Quality;
-using static DorroVik.Preferences;
-using DorroVik.DataView.Tabelas;
 using System.Windows.Threading;
-using DorroVik.FullScreenWarning;
 
 namespace DorroVik
 {
@@ -80,9 +55,6 @@ namespace DorroVik
 
         #region Variaveis Privadas
 
-        private UIElement _activeApplication;
-        private IEnumerable<string> _lastBatchInputFiles;
-        private DorroVik.Applications.BatchConverterLogic.ConvertType _lastBatchType;
         private double _histogramChartRangeStep;
         private double _histogramChartRange;
         private string _histogramNominalValue;
@@ -99,8 +71,6 @@ namespace DorroVik
 
         private bool cancelTabLeituraMemMassaChange;
 
-        private string _canGenerateOfflineParam;
-        private bool _hasAvailableOfflineParameterProfiles;
         private bool _hasAvailableParameterProfiles;
         private bool _hasAvailableTimeofUseProfiles;
 
@@ -137,9 +107,7 @@ namespace DorroVik
         private Meter _equipmentContext;
 
         private bool onceOnline = false;
-        private bool _hasOfflineParamLoaded;
 
-        private bool _optUnlockParameters;
 
         private const string REG_TIMESTAMP = "RTC_TIMESTAMP";
 
@@ -163,7 +131,6 @@ namespace DorroVik
 
         private Param.Parametrizacao paramObj;
 
-        private AvalonUI _avalonHandler;
         private AutomationTab automationTab;
         private SeasonTab seasonTab;
         private DorroVik.TOUDownload.TimeOfUseDownloadTab touDownloadTab;
@@ -175,13 +142,6 @@ namespace DorroVik
 
         #region Processo de Start a Aplicação
 
-        /// <summary>
-        /// Inicia a Aplicação
-        /// </summary>
-        public MainWindow()
-        {
-            InitializeComponent();
-        }
 
         #endregion
 
