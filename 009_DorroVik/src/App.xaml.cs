@@ -118,6 +118,7 @@ namespace DorroVik
             upgradeApplicationSettingsIfNecessary();
             DispatcherUnhandledException += App_DispatcherUnhandledException;
             Exit += App_Exit;
+            new MainWindow().Show();
         }
 
 
@@ -166,7 +167,7 @@ namespace DorroVik
                     Title = "ERROR_UnhandledException",
                     Description = "ERROR_UnhandledException",
                     InnerException = e.Exception,
-                    ErrorCode = ErrorStatus.GetErrorCode(0, 0, 0, ErrorStatus.ErrorSeverity.Fatal)
+                    ErrorCode = ErrorStatus.GetErrorCode(0u, 0u, 0u, ErrorStatus.ErrorSeverity.Fatal)
                 };
 
                 ErrorReportWindow dlg = new ErrorReportWindow();

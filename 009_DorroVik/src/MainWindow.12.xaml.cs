@@ -212,6 +212,7 @@ namespace DorroVik
             btnEmpresa = new TextBlock();
             var companyLink = new Hyperlink();
             companyLink.Click += btnEmpresa_Click;
+            btnEmpresa.Inlines.Add(companyLink);
             btnHelp = new TipButton();
 
             // Contextual groups
@@ -399,6 +400,7 @@ namespace DorroVik
             parametersProfileButton.AddHandler(System.Windows.Controls.MenuItem.ClickEvent,
                 new RoutedEventHandler(btnOpenParametersProfile_Click));
             btnFecharParametrizacao = new TipButton();
+            tabParametrizacao.Groups.Add(new RibbonGroupBox { Items = { btnAtualizarParam, btnSalvarParametrizacaoPRO, btnAbrirParametrosDoXML, btnSalvarParametrosNoXML, parametersProfileButton, btnFecharParametrizacao } });
 
             // Alarms tab
             tabAlarmes = new RibbonTabItem();
@@ -724,6 +726,7 @@ namespace DorroVik
             chartTouProfilesButton.DropDownOpened += btnLoadTouProfiles_DropDownOpened;
             chartTouProfilesButton.AddHandler(System.Windows.Controls.MenuItem.ClickEvent,
                 new RoutedEventHandler(btnOpenTimeofUseProfileChart_Click));
+            groupPowerDemandEnergyTimeOfUse.Items.Add(chartTouProfilesButton);
 
             groupUnknown = new RibbonGroupBox();
             groupHistogramCategories = new RibbonGroupBox();
@@ -736,6 +739,8 @@ namespace DorroVik
             // Loaded can fire more than once, each time the slider enters the visual tree again.
             // The handler has to tolerate repeated runs.
             histogramStepSlider.Loaded += sliderHistChartStep_Loaded;
+            groupHistogramCategories.Items.Add(histogramCategoriesButton);
+            groupHistogramCategories.Items.Add(histogramStepSlider);
             sldHistChartRange = new Slider();
             btnApplyLimits = new TipButton();
             groupHistogramRanges = new RibbonGroupBox();
@@ -783,6 +788,7 @@ namespace DorroVik
             groupExport = new RibbonGroupBox();
             var printChartButton = new Fluent.Button();
             printChartButton.Click += btnPrintChart_Click;
+            groupExport.Items.Add(printChartButton);
             btnExportarPng = new Fluent.Button();
             btnExportarPng.Click += btnExportarPng_Click;
             // Despite its prefix, the field btnSaveWaveReplay holds the group box. The clickable
@@ -790,6 +796,7 @@ namespace DorroVik
             btnSaveWaveReplay = new RibbonGroupBox();
             var saveWaveReplayButton = new Fluent.Button();
             saveWaveReplayButton.Click += btnSaveWaveReplay_Click;
+            btnSaveWaveReplay.Items.Add(saveWaveReplayButton);
             btnFecharGraficoAvalon = new Fluent.Button();
             btnFecharGraficoAvalon.Click += btnFecharAvalon_Click;
 
@@ -824,6 +831,7 @@ namespace DorroVik
             touProfilesButton.AddHandler(System.Windows.Controls.MenuItem.ClickEvent,
                 new RoutedEventHandler(btnOpenTimeofUseProfile_Click));
             gbxTouEditFiles = new RibbonGroupBox();
+            gbxTouEditFiles.Items.Add(touProfilesButton);
             btnFecharHorosazonalFeriado = new TipButton();
 
             // Holidays tab

@@ -43,7 +43,7 @@ namespace DorroVik
     /// Interaction logic for MainWindow.xaml
     /// </summary>
 
-    public partial class MainWindow : RibbonWindow, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : RibbonWindow, INotifyPropertyChanged
     {
 
         

@@ -1,0 +1,320 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Input;
+using Fluent;
+
+namespace DorroVik
+{
+    /// <summary>
+    /// The window's start: the controls that InitializeLayout builds are placed in the window (ribbon with its tabs,
+    /// groups and buttons, backstage, status bar, main grid) and the buttons get the handlers that the pieces define.
+    /// </summary>
+    public partial class MainWindow
+    {
+        internal enum ActionTab { Load, Select, Deselect, Close }
+
+        internal static string ParamProfilesFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ProjectUtils.FolderDefault, "Parameters"); }
+        }
+
+        internal static string SpecialParamProfilesFolder
+        {
+            get { return Path.Combine(Utils.EquipBasePath, "Parameters"); }
+        }
+
+        internal static string TouProfilesFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ProjectUtils.FolderDefault, "TimeOfUse"); }
+        }
+
+        /// <summary>The context-menu command that connects to the equipment chosen in a list.</summary>
+        public class ConnectToEquipmentCommand : ICommand
+        {
+            public delegate void ICommandOnExecute(object item);
+
+            public ICommandOnExecute ExecuteAction { get; set; }
+
+            public event EventHandler CanExecuteChanged { add { CommandManager.RequerySuggested += value; } remove { CommandManager.RequerySuggested -= value; } }
+
+            public bool CanExecute(object parameter) { return parameter != null && ExecuteAction != null; }
+
+            public void Execute(object parameter) { ExecuteAction(parameter); }
+        }
+
+        /// <summary>The context-menu command that opens the equipment list of the network chosen in a list.</summary>
+        public class GoToEquipmentListCommand : ICommand
+        {
+            public delegate void ICommandOnExecute(object item);
+
+            public ICommandOnExecute ExecuteAction { get; set; }
+
+            public event EventHandler CanExecuteChanged { add { CommandManager.RequerySuggested += value; } remove { CommandManager.RequerySuggested -= value; } }
+
+            public bool CanExecute(object parameter) { return parameter != null && ExecuteAction != null; }
+
+            public void Execute(object parameter) { ExecuteAction(parameter); }
+        }
+
+        private void InitializeComponent()
+        {
+            InitializeLayout();
+            AllowDrop = true;
+            SetBinding(TitleProperty, new Binding("CurrentProject") { Source = this, Converter = new Utils.TitleBarByProjectConverter() });
+
+            // Ribbon: contextual groups, then the tabs with their groups and controls.
+            foreach (var group in new[] { parametrizacaoGroup, alarmRibbonGroup, eventoRibbonGroup, listEquipsGroup, listRedesGroup,
+                memoriaMassaGroup, tabelasGroup, relatoriosRibbonGroup, instantaneasProNoEquipGroup, zeramentosRibbonGroup,
+                graficosRibbonGroup, horosazonalDownloadRibbonGroup, horosazonalRibbonGroup, automationGroup })
+            {
+                group.Visibility = Visibility.Collapsed;
+                mainRibbon.ContextualGroups.Add(group);
+            }
+            tabParametrizacao.Group = parametrizacaoGroup;
+            tabAlarmes.Group = alarmRibbonGroup;
+            tabEventos.Group = eventoRibbonGroup;
+            tabLeituraMemoriaMassa.Group = tabGravarMemoriaMassa.Group = memoriaMassaGroup;
+            tabTabelasOperacoes.Group = tabelasGroup;
+            tabRelatorioOpcoes.Group = relatoriosRibbonGroup;
+            tabGraficos.Group = graficosRibbonGroup;
+            tabInstantaneasPro.Group = instantaneasProNoEquipGroup;
+            resetTab.Group = zeramentosRibbonGroup;
+            tabHoroSazonalEdit.Group = tabFeriado.Group = tabClosure.Group = horosazonalRibbonGroup;
+
+            Put(mainTabEquipamento, Group(ConnManager, btnEquipmentList), Put(RedesGroupBox, ddbListaRedes),
+                Put(rgxFirmwareUpdate, btnAtualizarFirmware, btnInstallApp), Put(gbxEquipmentActions, btnChangeAddress),
+                gbxTabEquipamentoPlugins, gbxTabEquipamentoExtensionPlugins);
+            Put(tabProgramacao, Put(gbxEntradasSaidas, btnAutomation, btnAcionamentos, btnAlarmes, btnEventos),
+                Put(gbxConfiguracao, btnOfflineParam, btnOfflineParamGen, btnParametrizacaoPro, btnZeramentos),
+                Put(gbxTarifacao, btnHoroSazonal, btnClosure), gbxPluginRenleto, gbxTabProgramacaoPlugins);
+            Put(btnOpenTable, btnOpenTableMeasures, btnOpenTableHarmonics, btnOpenInterharmonics, btnOpenTableFlicker,
+                btnOpenTableDisturbances, btnOpenTableInrush, btnOpenTableWaveform, btnOpenTableCycle, btnOpenTableUnbalance,
+                btnOpenTableMains3s, btnOpenTableMains200ms, btnOpenRVC, btnOpenTableFrequency);
+            Put(btnOpenChart, btnCreateCycleChart, btnCreateDisturbancesChart, btnCriarGraficoFatorPotencia,
+                btnCriarGraficoFatorPotenciaFasores, btnCriarGraficoHarmonicos, btnCriarHistogramaTensao,
+                btnCriarGraficoInterharmonicos, btnCriarGraficoFormaOnda, btnCriarGraficoPotenciaDemanda,
+                btnCriarGraficoWaveReplay, btnCriarGraficoLinhas, btnCreateUnbalanceChart, btnCriarGraficoLinhasFlicker,
+                btnCriarGraficoFrequencia, btnCriarGraficoLinhasHarm);
+            Put(btnOpenReport, btnRelatorioUnbalance, btnGerarRelatorioSagsSwells, btnRelatorioFlicker, btnRelatorioHarmonics,
+                btnGerarRelatorio, btnGerarRelatorioFaltas, btnGerarRelatorioPontaForaPonta, btnGerarRelatorioResumo,
+                btnGerarRelatorioMensal, btnGerarRelatorioFrequencia);
+            Put(tabDados, Put(gbxInstantaneas, btnInstantanea),
+                Put(gbxDataAquisition, btnLeituraMemoriaMassa, btnHoroSazonalDownload, btnConvertPQExp), gbxDadosAnalise,
+                Put(gbxDataView, btnAbrirBlbPadrao, btnOpenTable, btnOpenChart, btnOpenReport));
+            Put(tabAplicacao, Put(BatchOperationsGbx, btnGenerateAllReports, btnConvertBlbToTxt, btnConvertBlbToCsv, btnConvertBlbToComtrade),
+                Put(XMLOperationsGbx, btnConvertBlbToXml), Put(BlbFilesOperationsGbx, btnMergeBlbs, btnConvertBlbToBlbx),
+                Put(CloseMiniAppGbx, btnCancelarMiniAplicacao, btnFecharMiniAplicacao));
+            Put(tabAlarmes, Group(btnAlarmesGlobal, txtTolerancia, btnNovoAlarme, btnApagarAlarme, btnSalvarAlarmes, btnAtualizarTelaAlarmes),
+                Group(btnFecharEdicaoAlarmes));
+            Put(tabEventos, Group(btnAdicionarEvento, btnRemoverEvento, btnImportarEvento, btnExportarEvento, btnCarregarEvento, btnSalvarEvento),
+                Group(btnFecharEdicaoEventos));
+            Put(tabLeituraMemoriaMassa, Group(btnBaixarArea, btnAbrirUltimaArea, btnExibirInfoMem), Group(btnFecharMemMassa));
+            Put(tabGravarMemoriaMassa, Group(btnIniciarGravacao, btnPausarGravacao, btnPararGravacao, btnFormatarMemoriaMassa),
+                Group(btnFecharGravacaoMassa));
+            Put(btnAlternateTable, btnAlternateTableMeasures, btnAlternateTableHarmonics, btnAlternateTableInterharmonics,
+                btnAlternateTableFlicker, btnAlternateTableDisturbances, btnAlternateTableInrush, btnAlternateTableWaveform,
+                btnAlternateTableCycle, btnAlternateTableUnbalance, btnAlternateTableMains3s, btnAlternateTableMains200ms,
+                btnAlternateTableRVC, btnAlternateTableFrequency, btnAlternateTableIO);
+            Put(tabTabelasOperacoes, Group(Put(btnInfoTabela, grdInfoTable), btnGerarRelatorioArea, btnSalvarTabela),
+                Group(btnMostrarDescontinuidades, btnPreviousDiscontinuity, btnNextDiscontinuity, btnMostrarRelacaoTPTC, btnApplyTPTCSettings),
+                Group(Put(btnFiltrarLinhas, dtInicioFiltro, dtFinalFiltro, Put(grdButtons, btnResetFiltro, btnAplicarFiltro,
+                    btnResetFiltroSomenteValidos, btnAplicarFiltroSomenteValidos)), btnModificarColunas, btnAlternateTable,
+                    btnCriarGraficoTabela, btnCriarRelatorioTabela, btnCustomReportOpen,
+                    Put(drpChangeBLBInterval, cbxChangeBLBInterval, btnChangeBLBInterval)),
+                Group(btnExportarParaCSV, btnExportarParaTXT, btnExportarParaXML, btnExportarParaComtrade), Group(btnFecharTabelaAvalon));
+            Put(tabRelatorioOpcoes, Group(grdInfoReport), Group(btnExportarPDF, btnExportarXPS, btnExportCSV, btnAddCommentReport),
+                groupExtra, Put(rgxPreferenciasANEEL, ddbReportPreferences), Group(btnFecharRelatorioAvalon));
+            Put(tabGraficos, Put(groupInfo, grdInfoChart),
+                Put(groupGraficoLinha, Put(seletorGrandezas, galleryGrandezas), Put(seletorGrandezasSecundario, galleryGrandezasSecundario),
+                    Put(btnShowOptions, btnSaveConfiguration, btnLoadConfiguration), btnLimparGrandezasLinha),
+                Put(groupDisturbancesCharts, XAxisSelector, YAxisSelector, phaseGallery, btnHabilitarITIC, btnClearChart),
+                Put(groupGraficoBarra, txtChartHarmonics, btnChartApplyChanges, btnChartPatterns, btnMostrarPares, btnMostrarImpares,
+                    btnMostrarTodas, btnShowTHD, Put(btnAlternateHarmonics, btnAlternateHarmonicsVal, btnAlternateHarmonicsAvg)),
+                Put(groupGraficoBarraIHarm, txtChartIHarm, btnChartApplyChangesIHarm, btnChartPatternsIHarm, btnMostrarParesIHarm,
+                    btnMostrarImparesIHarm, btnMostrarTodasIHarm, btnShowTID,
+                    Put(btnAlternateInterharmonics, btnAlternateInterharmonicsVal, btnAlternateInterharmonicsAvg)),
+                Put(groupPowerFactorChart, galleryGrandezasPFChart, btnLimparGrandezasPF),
+                Put(groupPowerFactorSimulatekVAr, spinPFkVAr, btnAtualizarkVAr, btnRemoverSimulacaokVAr),
+                Put(groupPowerFactorMode, btnShowGeneration, btnShowConsumption),
+                Put(groupWaveReplayControls, btnWaveReplayPlay, btnWaveReplayRepeat, cbxTimer),
+                Put(groupWaveReplayPhaseQuantitys, btnWaveVa, btnWaveVb, btnWaveVc, btnWaveIa, btnWaveIb, btnWaveIc),
+                Put(groupWaveReplaySamples, cbxWaveSamples, cbxWaveCycles, cbxVoltageType),
+                Put(groupWaveReplayDistControls, btnBackDist, btnFrontDist, cbxStartCycles, cbxDistCycles, cbxEndCycles),
+                Put(groupPowerDemandEnergySeries, Put(seletorPowerEnergyDemand, galleryPowerEnergyDemand)),
+                Put(groupPowerDemandEnergyTimeOfUse, btnMostrarOcultarFaixasDeUso, btnCarregarXMLFaixasUso, btnSalvarXMLFaixasUso, btnEditarFaixasUso),
+                groupUnknown, Put(groupHistogramCategories, sldHistChartRange, btnApplyLimits), Put(groupHistogramRanges, btnShowRegions),
+                Put(groupZoom, btnHabilitarGrid, btnSizeToFit, btnMaisZoom, btnMenosZoom, cbxZoomGrafico, cbxRegistrosJanela),
+                Put(groupDiscontinuity, btnShowRange, btnShowDiscontinuity, btnShowInvalidRecords, btnShowSamples),
+                Put(groupCycle, btnShowCycleAnnotation, btnEnableCounting), Put(groupFP, btnShowReferenceRange),
+                Put(groupFiltrosGrafico, ctrlAmplitudeFilter1, Put(btnFiltrarGraficos, dtInicioFiltroGrafico, dtFinalFiltroGrafico,
+                    btnAplicarFiltroGrafico), ctrlAmplitudeFilter2),
+                Put(groupChartColors, btnEditChartElementColor), Put(groupExport, btnExportarPng), btnSaveWaveReplay, Group(btnFecharGraficoAvalon));
+            Put(tabInstantaneasPro, Group(btnGroupPerEquipment, btnGroupSameWindow), Group(btnStartAllReadings, btnStopAllReadings),
+                Group(btnCloseAllTabs, btnCloseAllTabsAndReturn));
+            Put(tabHoroSazonalEdit, Group(btnHoroSazonalAddRate, btnHoroSazonalDeleteRate, galleryHoroSazonalRates),
+                Group(Put(gridFormHoroSazonal, colorGalleryHoroSazonal, btnHorosazonalAddRange)), gbxTouEditFiles, Group(btnFecharHorosazonalFeriado));
+            Put(tabFeriado, Group(btnAdicionarFeriado, btnRemoverFeriado, btnIncrementarAno),
+                Group(btnImportarFeriado, btnExportarFeriado, btnCarregarHoliday, btnSalvarHoliday));
+            Put(tabClosure, Group(btnClosureClosePeriod, btnClosureEnable), Group(btnFecharClosure));
+            Put(mainRibbon, mainTabEquipamento, tabProgramacao, tabDados, tabAplicacao, tabParametrizacao, tabAlarmes, tabEventos,
+                tabLeituraMemoriaMassa, tabGravarMemoriaMassa, tabTabelasOperacoes, tabRelatorioOpcoes, tabGraficos, resetTab,
+                tabInstantaneasPro, tabHoroSazonalEdit, tabFeriado, tabClosure);
+
+            // Backstage, status bar and the window: ribbon on top, status bar below, the main grid's content between.
+            ribbonBackstage.Content = Put(ribbonBackstageControl,
+                Put(tabProjetos, Put(new StackPanel(), btnNovoProjeto, btnAbrirProjeto, btnFecharProjeto, btnFecharAplicacao)),
+                Put(tabProjetosRecentes, recentProjects),
+                Put(tabAbrir, Put(new StackPanel(), btnAbrirTabela, btnAbrirGrafico, btnAbrirRelatorio, btnAbrirXmlUfu, btnConvertPQExpToBlb, btnConvertImsToBlb)),
+                Put(tabRecentes, recentBlbs),
+                Put(tabPluginManager, Put(new StackPanel(), staPluginModifications, txtPluginRedeemCode, btnRedeemPluginCode, staPluginRedeemCodeModifications)),
+                Put(tabLicenciado, Put(new StackPanel(), gridLicenca, btnExibeContrato)),
+                backstageNotLoggedIn, Put(backstageLoggedIn, loginBackstage), tabPreferences, tabSobre);
+            Put(status, smartStatus, Put(stpContextEquip, imgContextStatus, txtContextEquip), MensagensEquipamento);
+            stpContextEquip.Orientation = Orientation.Horizontal;
+            var top = Put(new DockPanel(), ribbonBackstage, btnHelp, btnEmpresa, mainRibbon);
+            DockPanel.SetDock(btnHelp, Dock.Right);
+            DockPanel.SetDock(btnEmpresa, Dock.Right);
+            var mainGrid = new ContentControl();
+            mainGrid.SetBinding(ContentProperty, new Binding("MainGridContent") { Source = this });
+            Content = Put(new DockPanel(), top, status, mainGrid);
+            DockPanel.SetDock(top, Dock.Top);
+            DockPanel.SetDock(status, Dock.Bottom);
+
+            // Handlers of the controls that InitializeLayout leaves unwired.
+            btnHelp.Click += btnHelp_Click;
+            btnEquipmentList.Click += listEquipmentButton_Click;
+            ddbListaRedes.Click += btnListaRedesSerial_Click;
+            btnAtualizarFirmware.Click += btnAtualizarFirmware_Click;
+            btnInstallApp.Click += btnInstallApp_Click;
+            btnChangeAddress.Click += btnChangeAddress_Click;
+            btnAutomation.Click += btnAutomation_Click;
+            btnAlarmes.Click += btnAlarmes_Click;
+            btnEventos.Click += btnEventos_Click;
+            btnOfflineParam.Click += btnOfflineParam_Click;
+            btnOfflineParamGen.Click += btnOfflineParamGen_Click;
+            btnParametrizacaoPro.Click += btnParametrizacaoPro_Click;
+            btnZeramentos.Click += btnZeramentos_Click;
+            btnHoroSazonal.Click += btnHoroSazonal_Click;
+            btnClosure.Click += btnClosure_Click;
+            btnInstantanea.Click += btnInstantaneaPro_Click;
+            btnLeituraMemoriaMassa.Click += btnLeituraMemoriaMassa_Click;
+            btnHoroSazonalDownload.Click += btnHoroSazonalDownload_Click;
+            btnConvertPQExp.Click += btnConvertPQExpToBlb_Click;
+            btnAbrirBlbPadrao.Click += btnAbrirBlbPadrao_Click;
+            btnGenerateAllReports.Click += BtnGenerateAllReports_OnClick;
+            btnConvertBlbToTxt.Click += BtnConvertBlbToTxt_OnClick;
+            btnConvertBlbToCsv.Click += BtnConvertBlbToCsv_OnClick;
+            btnConvertBlbToComtrade.Click += BtnConvertBlbToComtrade_OnClick;
+            btnConvertBlbToXml.Click += BtnConvertBlbToXml_OnClick;
+            btnMergeBlbs.Click += BtnMergeBlbs_OnClick;
+            btnConvertBlbToBlbx.Click += BtnConvertBlbToBlbx_OnClick;
+            btnAtualizarParam.Click += btnAtualizarParam_Click;
+            btnSalvarParametrizacaoPRO.Click += btnSalvarParametrizacaoPRO_Click;
+            btnAbrirParametrosDoXML.Click += btnAbrirParametros_Click;
+            btnSalvarParametrosNoXML.Click += btnSalvarParametrizados_Click;
+            btnFecharParametrizacao.Click += btnParametrizacao_Unchecked;
+            btnMostrarDescontinuidades.Checked += btnMostrarDescontinuidades_Checked;
+            btnMostrarDescontinuidades.Unchecked += btnMostrarDescontinuidades_Unchecked;
+            btnPreviousDiscontinuity.Click += btnPreviousDiscontinuity_Click;
+            btnNextDiscontinuity.Click += btnNextDiscontinuity_Click;
+            btnMostrarRelacaoTPTC.Checked += btnMostrarRelacaoTPTC_Checked;
+            btnMostrarRelacaoTPTC.Unchecked += btnMostrarRelacaoTPTC_Unchecked;
+            btnShowTHD.Checked += btnShowTHD_Checked;
+            btnShowTHD.Unchecked += btnShowTHD_Unchecked;
+            btnShowTID.Checked += btnShowTHD_Checked;
+            btnShowTID.Unchecked += btnShowTHD_Unchecked;
+            btnShowGeneration.Checked += btnShowGeneration_Checked;
+            btnShowGeneration.Unchecked += btnShowGeneration_Unchecked;
+            btnWaveReplayPlay.Checked += btnWaveReplayPlay_Checked;
+            btnWaveReplayPlay.Unchecked += btnWaveReplayPlay_Unchecked;
+            btnMostrarOcultarFaixasDeUso.Click += btnMostrarOcultarFaixasDeUso_Click;
+            btnApplyLimits.Click += btnApplyLimits_Click_1;
+            btnShowRegions.Checked += btnShowRegions_Checked;
+            btnShowRegions.Unchecked += btnShowRegions_Unchecked;
+            btnSizeToFit.Click += btnSizeToFit_Click;
+            btnShowRange.Click += btnShowRanges_Click;
+            btnShowDiscontinuity.Click += btnShowDiscontinuity_Click;
+            btnShowInvalidRecords.Click += btnShowInvalidRecords_Click;
+            btnShowSamples.Click += btnShowSamples_Click;
+            btnShowCycleAnnotation.Click += btnShowCycleAnnotation_Click;
+            btnEnableCounting.Click += btnEnableCounting_Click;
+            btnShowReferenceRange.Click += btnShowReferenceRange_Click;
+            btnGroupPerEquipment.Click += btnGroupPerEquipment_Click;
+            btnGroupSameWindow.Click += btnGroupSameWindow_Click;
+            btnStartAllReadings.Click += btnStartAllReadings_Click;
+            btnStopAllReadings.Click += btnStopAllReadings_Click;
+            btnCloseAllTabs.Click += btnCloseAllTabs_Click;
+            btnCloseAllTabsAndReturn.Click += btnCloseAllTabsAndReturn_Click;
+            btnHoroSazonalAddRate.Click += btnAddRate_Click;
+            btnHoroSazonalDeleteRate.Click += btnDeleteRate_Click;
+            btnHorosazonalAddRange.Click += btnAddRange_Click;
+            btnFecharHorosazonalFeriado.Click += btnFecharHorosazonal_Click;
+            btnAdicionarFeriado.Click += btnAdicionarFeriado_Click;
+            btnRemoverFeriado.Click += btnRemoverFeriado_Click;
+            btnIncrementarAno.Click += btnIncrementarAno_Click;
+            btnImportarFeriado.Click += btnImportHoliday_Click;
+            btnExportarFeriado.Click += btnExportHoliday_Click;
+            btnCarregarHoliday.Click += btnCarregarHoliday_Click;
+            btnSalvarHoliday.Click += btnSalvarHoliday_Click;
+            btnFecharClosure.Click += btnFecharClosure_Click;
+            btnNovoProjeto.Click += btnNovoProjeto_Click;
+            btnAbrirProjeto.Click += btnAbrirProjeto_Click;
+            btnFecharProjeto.Click += btnFecharProjeto_Click;
+            tabProjetosRecentes.AddHandler(Selector.SelectedEvent, new RoutedEventHandler(tabProjetosRecentes_Selected));
+            btnAbrirTabela.Click += btnAbrirTabela_Click;
+            btnAbrirGrafico.Click += btnAbrirGrafico_Click;
+            btnAbrirRelatorio.Click += btnAbrirRelatorio_Click;
+            btnAbrirXmlUfu.Click += btnAbrirXmlUfu_Click;
+            btnConvertPQExpToBlb.Click += btnConvertPQExpToBlb_Click;
+            btnConvertImsToBlb.Click += btnConvertImsToBlb_Click;
+            tabRecentes.AddHandler(Selector.SelectedEvent, new RoutedEventHandler(tabRecentes_Selected));
+            btnExibeContrato.Click += btnExibeContrato_Click;
+            tabPreferences.Loaded += Preferences_Loaded;
+
+            // Each control without a header shows the text of its own name's resource.
+            foreach (FieldInfo field in typeof(MainWindow).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+            {
+                object control = field.GetValue(this);
+                PropertyInfo header = control == null ? null : control.GetType().GetProperties().FirstOrDefault(p => p.Name == "Header" && p.CanWrite);
+                if (header != null && header.GetValue(control) == null && (header.PropertyType == typeof(object) || header.PropertyType == typeof(string)))
+                    header.SetValue(control, Utils.StringLocalizavel(field.Name));
+            }
+        }
+
+        private static RibbonGroupBox Group(params UIElement[] children)
+        {
+            return Put(new RibbonGroupBox(), children);
+        }
+
+        /// <summary>Adds the children to the parent's tabs, groups, items or panel, as its kind holds them.</summary>
+        private static T Put<T>(T parent, params UIElement[] children) where T : UIElement
+        {
+            foreach (UIElement child in children)
+            {
+                if (parent is Ribbon ribbon)
+                    ribbon.Tabs.Add((RibbonTabItem)child);
+                else if (parent is RibbonTabItem tab)
+                    tab.Groups.Add((RibbonGroupBox)child);
+                else if (parent is ItemsControl items)
+                    items.Items.Add(child);
+                else if (parent is Grid grid)
+                {
+                    grid.ColumnDefinitions.Add(new ColumnDefinition());
+                    Grid.SetColumn(child, grid.Children.Count);
+                    grid.Children.Add(child);
+                }
+                else if (parent is Panel panel)
+                    panel.Children.Add(child);
+                else if (parent is ContentControl content)
+                    content.Content = child;
+            }
+            return parent;
+        }
+    }
+}
