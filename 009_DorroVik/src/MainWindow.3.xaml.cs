@@ -35,6 +35,7 @@ using DorroVik.Param;
 using DorroVik.Plugins;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
+using static DorroVik.StatusServices.ErrorCodes;
 using Error = DorroVik.StatusServices.ErrorCodes.Error;
 using Module = DorroVik.StatusServices.ErrorCodes.Modules;
 using Operation = DorroVik.StatusServices.ErrorCodes.Operations;
