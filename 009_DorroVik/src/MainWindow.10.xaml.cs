@@ -143,7 +143,7 @@ namespace DorroVik
 		/// </summary>
 		private void ApplyTPTCRelation(ObservationBase measures, MeasureType type, float tpRelation, float tcRelation, bool undo)
 		{
-			IEnumerable<Header> headers = null;
+			IEnumerable<Log.Header> headers = null;
 			float rel = 0;
 			switch (type)
 			{
@@ -169,7 +169,7 @@ namespace DorroVik
 					break;
 			}
 
-			foreach (Header header in headers)
+			foreach (Log.Header header in headers)
 			{
 				measures.Records.ForEach(x =>
 				{

@@ -445,8 +445,8 @@ namespace DorroVik
 				{
 					StatusServices.StatusHandler.Default.Status = new StatusServices.ErrorStatus
 					{
-						Title = (Utils.LocalizedString)"ERROR_OpenSingleInstance",
-						Description = (Utils.LocalizedString)"ERROR_OpenSingleInstance_Desc",
+						Title = (LocalizedString)"ERROR_OpenSingleInstance",
+						Description = (LocalizedString)"ERROR_OpenSingleInstance_Desc",
 						Severity = StatusServices.ErrorStatus.ErrorSeverity.Alarming,
 						InnerException = null,
 						ErrorCode = StatusServices.ErrorStatus.GetErrorCode(StatusServices.ErrorCodes.Modules.MainWindow, StatusServices.ErrorCodes.Operations.OpenBlob, StatusServices.ErrorCodes.Error.InvalidOperation, StatusServices.ErrorStatus.ErrorSeverity.Expected)
@@ -484,7 +484,7 @@ namespace DorroVik
 						}
 						catch (IOException)
 						{
-							StatusServices.StatusHandler.Default.Status = new StatusServices.WarningStatus { Title = (Utils.LocalizedString)"EXCEPTION_HasOpen", Description = (Utils.LocalizedString)"HINT_HasOpen" };
+							StatusServices.StatusHandler.Default.Status = new StatusServices.WarningStatus { Title = (LocalizedString)"EXCEPTION_HasOpen", Description = (LocalizedString)"HINT_HasOpen" };
 						}
 					}
 					else if (ext == Utils.PQExportExtension)
@@ -566,8 +566,8 @@ namespace DorroVik
 				{
 					StatusServices.StatusHandler.Default.Status = new StatusServices.ErrorStatus
 					{
-						Title = (Utils.LocalizedString)"ERROR_CommunicationClose",
-						Description = (Utils.LocalizedString)"ERROR_CommunicationClose",
+						Title = (LocalizedString)"ERROR_CommunicationClose",
+						Description = (LocalizedString)"ERROR_CommunicationClose",
 						Severity = StatusServices.ErrorStatus.ErrorSeverity.Expected,
 						InnerException = exc,
 						ErrorCode = StatusServices.ErrorStatus.GetErrorCode(StatusServices.ErrorCodes.Modules.MainWindow, StatusServices.ErrorCodes.Operations.DisconnectEquip, StatusServices.ErrorCodes.Error.InvalidOperation, StatusServices.ErrorStatus.ErrorSeverity.Expected)

@@ -232,7 +232,7 @@ namespace DorroVik
             }
 
             var cw = new ChooseEquipmentWindow(ConnectedEquipments.Where(x => !Utils.IsMemoryDisabled(x)).ToObservableCollection(),
-                EquipmentCapability.LogDownload,
+                EquipmentCapability.Datalog,
                 Utils.StringLocalizavel("INFO_MemoriaMassa"), Utils.StringLocalizavel("CHOOSEWINDOW_LogDownloadDesc"));
             cw.Owner = this;
             cw.ShowDialog();
@@ -365,7 +365,7 @@ namespace DorroVik
                     }
                 }
             }
-            this.ContextIsLocked = false;
+            ContextIsLocked = false;
         }
 
         private void btnExibirInfoMem_Checked(object sender, RoutedEventArgs e)
@@ -683,7 +683,7 @@ namespace DorroVik
 
             var code = txtPluginRedeemCode.Text;
 
-            var xmlCrypto = new VELLENO.Crypto.XMLCrypto(Utils.ImageConverterData());
+            var xmlCrypto = new IMS.Crypto.XMLCrypto(Utils.ImageConverterData());
 
             try
             {

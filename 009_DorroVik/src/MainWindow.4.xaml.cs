@@ -514,7 +514,7 @@ namespace DorroVik
             {
                 WriteError(
                     "EXCECAO_Erro", "Relatório atual não é Resumo Mensal.",
-                    ErrorStatus.ErrorSeverity.Expected);
+                    ErrorStatus.ErrorSeverity.Expected, 0);
                 return;
             }
 
@@ -666,11 +666,11 @@ namespace DorroVik
 
                     // Harmonics and flicker charts are given their observation type explicitly.
                     // Other chart types use OpenChart's default.
-                    if ((DataView.Charts.ChartType)plotType == DataView.Charts.ChartType.Harmonics)
+                    if ((DataView.Charts.ChartType)plotType == DataView.Charts.ChartType.HarmonicsChart)
                     {
                         hasOpened |= OpenChart(hasOpened ? blob.Clone() as Data.SuperBlob : blob, (DataView.Charts.ChartType)plotType, Data.ObservationType.Harmonics);
                     }
-                    else if ((DataView.Charts.ChartType)plotType == DataView.Charts.ChartType.Flicker)
+                    else if ((DataView.Charts.ChartType)plotType == DataView.Charts.ChartType.FlickerLineChart)
                     {
                         hasOpened |= OpenChart(hasOpened ? blob.Clone() as Data.SuperBlob : blob, (DataView.Charts.ChartType)plotType, Data.ObservationType.Flicker);
                     }
@@ -713,23 +713,23 @@ namespace DorroVik
                     {
                         // When table auto-open is off, the Harmonics table is used instead of the
                         // saved table type.
-                        DataView.Tables.TableType viewType = Properties.Settings.Default.OpenTable ? (DataView.Tables.TableType)Properties.Settings.Default.TipoTabela : DataView.Tables.TableType.Harmonics;
+                        DataView.Tables.TableType viewType = Properties.Settings.Default.OpenTable ? (DataView.Tables.TableType)Properties.Settings.Default.TipoTabela : DataView.Tables.TableType.HARMONICS;
                         OpenTable(blob, viewType);
                         break;
                     }
                 case Utils.BlbMode.Chart:
                     {
-                        // When chart auto-open is off, OverallFreq is used instead of the saved
+                        // When chart auto-open is off, the frequency chart is used instead of the saved
                         // chart type.
-                        DataView.Charts.ChartType plotType = Properties.Settings.Default.OpenChart ? (DataView.Charts.ChartType)Properties.Settings.Default.TipoGrafico : DataView.Charts.ChartType.OverallFreq;
+                        DataView.Charts.ChartType plotType = Properties.Settings.Default.OpenChart ? (DataView.Charts.ChartType)Properties.Settings.Default.TipoGrafico : DataView.Charts.ChartType.FrequencyChart;
                         OpenChart(blob, plotType);
                         break;
                     }
                 case Utils.BlbMode.Report:
                     {
-                        // When report auto-open is off, the Reference report is used instead of
+                        // When report auto-open is off, the conformity report is used instead of
                         // the saved report type.
-                        DataView.Reports.ReportType reportType = Properties.Settings.Default.OpenReport ? (DataView.Reports.ReportType)Properties.Settings.Default.TipoRelatorio : DataView.Reports.ReportType.Reference;
+                        DataView.Reports.ReportType reportType = Properties.Settings.Default.OpenReport ? (DataView.Reports.ReportType)Properties.Settings.Default.TipoRelatorio : DataView.Reports.ReportType.ANEELConformity;
                         OpenReport(blob, reportType);
                         break;
                     }
@@ -749,7 +749,7 @@ namespace DorroVik
                 return;
             }
 
-            ChooseEquipmentWindow chsWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.CONTROL, Utils.StringLocalizavel("Label_Automacao"), Utils.StringLocalizavel("CHOOSEWINDOW_AutomationDesc"))
+            ChooseEquipmentWindow chsWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.Automation, Utils.StringLocalizavel("Label_Automacao"), Utils.StringLocalizavel("CHOOSEWINDOW_AutomationDesc"))
             {
                 Owner = this
             };
@@ -787,7 +787,7 @@ namespace DorroVik
             // the view and unlocks the ribbon tabs.
             if (btnAcionamentos.IsChecked == true)
             {
-                ChooseEquipmentWindow chsWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.RELAY,
+                ChooseEquipmentWindow chsWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.Relays,
                         Utils.StringLocalizavel("BUTTON_Acionamentos"), Utils.StringLocalizavel("CHOOSEWINDOW_RelaysDesc"))
                 {
                         Owner = this

@@ -163,32 +163,32 @@ namespace DorroVik
                 equips = ConnectedEquipments;
             }
 
-            btnHoroSazonalDownload.IsEnabled = HasCapability(equips, EquipmentCapability.HorarioSazonal);
-            btnHoroSazonal.IsEnabled = HasCapability(equips, EquipmentCapability.HorarioSazonal);
-            btnClosure.IsEnabled = HasCapability(equips, EquipmentCapability.ClosureInfo);
+            btnHoroSazonalDownload.IsEnabled = HasCapability(equips, EquipmentCapability.TimeOfUse);
+            btnHoroSazonal.IsEnabled = HasCapability(equips, EquipmentCapability.TimeOfUse);
+            btnClosure.IsEnabled = HasCapability(equips, EquipmentCapability.SelfRead);
             btnEventos.IsEnabled = HasCapability(equips, EquipmentCapability.Events);
 
             #region Botoes rapidos
             if (DorroVik.Properties.Settings.Default.IsQuickProject)
             {
-                btnZeramentos.IsEnabled = HasCapability(equips, EquipmentCapability.Reset);
+                btnZeramentos.IsEnabled = HasCapability(equips, EquipmentCapability.Resets);
             }
             else
             {
                 // Outside quick projects, the pro theme enables the reset button even with no
                 // meter that supports Reset.
-                btnZeramentos.IsEnabled = ThemeLoader.IsProTheme || HasCapability(equips, EquipmentCapability.Reset);
+                btnZeramentos.IsEnabled = ThemeLoader.IsProTheme || HasCapability(equips, EquipmentCapability.Resets);
             }
             #endregion
 
             btnAlarmes.IsEnabled = HasCapability(equips, EquipmentCapability.Alarms);
-            btnAcionamentos.IsEnabled = HasCapability(equips, EquipmentCapability.Actuator);
+            btnAcionamentos.IsEnabled = HasCapability(equips, EquipmentCapability.Relays);
             btnAutomation.IsEnabled = HasCapability(equips, EquipmentCapability.Automation);
             // Both conditions are checked across the whole collection. The meter with MassMemory
             // and the meter whose memory is not disabled need not be the same one.
-            btnLeituraMemoriaMassa.IsEnabled = HasCapability(equips, EquipmentCapability.MassMemory) && equips.FirstOrDefault(x => !Utils.IsMemoryDisabled(x)) != null;
-            btnInstantanea.IsEnabled = HasCapability(equips, EquipmentCapability.AcquisitionByPulseCount);
-            btnParametrizacaoPro.IsEnabled = HasCapability(equips, EquipmentCapability.ConfigurationAndOperation);
+            btnLeituraMemoriaMassa.IsEnabled = HasCapability(equips, EquipmentCapability.Datalog) && equips.FirstOrDefault(x => !Utils.IsMemoryDisabled(x)) != null;
+            btnInstantanea.IsEnabled = HasCapability(equips, EquipmentCapability.Online);
+            btnParametrizacaoPro.IsEnabled = HasCapability(equips, EquipmentCapability.Parameters);
 
             //Plugins habilitam ou desabilitam botões de acordo com a necessidade deles.
             PluginManager.Default.EnableButtons(CurrentEquipment != null);
@@ -644,7 +644,7 @@ namespace DorroVik
         /// <summary>
         /// Forwards the importer's chosen file type, connection type and udin value unchanged.
         /// </summary>
-        private void Xiw_FileOpenerChanged(XMLFileType fileType, ConnectionType connectionType, float udin)
+        private void Xiw_FileOpenerChanged(XMLFileType fileType, DataView.Reports.ConnectionType connectionType, float udin)
         {
             OpenUFUXml(fileType, connectionType, udin);
         }
@@ -701,7 +701,7 @@ namespace DorroVik
                     {
                         // The new address is parsed from the text of the address argument, and the
                         // same fixed serial value is passed on every call.
-                        EquipmentIdentification.SetNewAddressFromSerialNumber(net, serialDefault, int.Parse(a.ToString()), NEW_ADDRESS_TYPE.IMS, false, PnPAL.Protocol.Modbus.SwapMode.WSDF, PnPAL.Protocol.Modbus.AddressingMode.Normal);
+                        PnPAL.Protocol.EquipmentIdentification.SetNewAddressFromSerialNumber(net, serialDefault, int.Parse(a.ToString()), NEW_ADDRESS_TYPE.IMS, false, PnPAL.Protocol.Modbus.SwapMode.Word, PnPAL.Protocol.Modbus.AddressingMode.Short);
                         Thread.Sleep(125);
                     }
 
@@ -731,7 +731,7 @@ namespace DorroVik
         {
             bool hasCurEquipment = CurrentEquipment != null;
 
-            ChooseEquipmentWindow chosenEquip = new ChooseEquipmentWindow(ConnectedEquipments, EquipmentCapability.Firmware,
+            ChooseEquipmentWindow chosenEquip = new ChooseEquipmentWindow(ConnectedEquipments, EquipmentCapability.Upgrade,
                 Utils.StringLocalizavel("EQUIPAMENTO_AtualizarFirmware"), Utils.StringLocalizavel("CHOOSEWINDOW_UpdateFirmwareDesc")) { ShowNoEquipment = true };
             chosenEquip.Owner = this;
             // GetValueOrDefault(true) treats a null dialog result as accepted, so only an explicit

@@ -78,7 +78,7 @@ namespace DorroVik
 
 		private void btnClosure_Click(object sender, RoutedEventArgs e)
 		{
-			var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.CLOSURE_METERING, Utils.StringLocalizavel("btnFechamento"), Utils.StringLocalizavel("CHOOSEWINDOW_ClosureDesc"));
+			var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.SelfRead, Utils.StringLocalizavel("btnFechamento"), Utils.StringLocalizavel("CHOOSEWINDOW_ClosureDesc"));
 			equipWindow.Owner = this;
 			equipWindow.ShowDialog();
 
@@ -237,7 +237,7 @@ namespace DorroVik
 
 		private void btnEventos_Click(object sender, RoutedEventArgs e)
 		{
-			var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.EVENTS, Utils.StringLocalizavel("INFO_Eventos"), Utils.StringLocalizavel("CHOOSEWINDOW_EventsDesc"));
+			var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.Events, Utils.StringLocalizavel("INFO_Eventos"), Utils.StringLocalizavel("CHOOSEWINDOW_EventsDesc"));
 			equipWindow.Owner = this;
 			equipWindow.ShowDialog();
 
@@ -415,7 +415,7 @@ namespace DorroVik
 			// does, so the chooser dialog is not shown.
 			if (sender != null)
 			{
-				var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.CLOSURE_METERING, Utils.StringLocalizavel("BUTTON_PontaForaPonta"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDesc"));
+				var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.SelfRead, Utils.StringLocalizavel("BUTTON_PontaForaPonta"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDesc"));
 				equipWindow.Owner = this;
 				equipWindow.ShowDialog();
 
@@ -658,7 +658,7 @@ namespace DorroVik
 						// The menu item's DataContext is expected to be a ConfigurationProfile.
 						// Any failure here, including a missing menu item or profile, is reported
 						// as an XML parse error.
-						TimeOfUseHandler.Import(((e.OriginalSource as Fluent.MenuItem).DataContext as EquipmentCore.Comm.Parameters.ConfigurationProfile).FileName);
+						TimeOfUseHandler.Import(((e.OriginalSource as Fluent.MenuItem).DataContext as ConfigurationProfile).FileName);
 					}
 				}
 			}

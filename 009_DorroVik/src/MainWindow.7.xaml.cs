@@ -359,7 +359,7 @@ namespace DorroVik
 		#region TOUDownload
 		private void btnHoroSazonalDownload_Click(object sender, RoutedEventArgs e)
 		{
-			ChooseEquipmentWindow chooser = new ChooseEquipmentWindow(ConnectedEquipments, EquipmentCapability.TouDownload, Utils.StringLocalizavel("BUTTON_TouDownload"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDownloadDesc"));
+			ChooseEquipmentWindow chooser = new ChooseEquipmentWindow(ConnectedEquipments, EquipmentCapability.TimeOfUse, Utils.StringLocalizavel("BUTTON_TouDownload"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDownloadDesc"));
 			chooser.Owner = this;
 			chooser.ShowDialog();
 

@@ -219,7 +219,7 @@ namespace DorroVik
 
                     // Set before the save is queued, so the save can disconnect using this click's
                     // sender and arguments.
-                    paramObj.Disconnect = () => SendDisconnect(sender, e);
+                    paramObj.Disconnect = () => ConnManager_Disconnected(sender, e);
 
                     // BeginInvoke queues the save instead of running it here. The save runs after
                     // this handler returns, so its exceptions do not reach the catch below, and

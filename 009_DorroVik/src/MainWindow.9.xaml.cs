@@ -44,7 +44,7 @@ namespace DorroVik
             var view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
 
             //clear the last catched error message to be reused
-            Utilidades.Utils.ClearStatus();
+            Utils.ClearStatus();
 
             //the saved column configuration of the table type is disabled while the columns are chosen
             switch (view.CurrentType)
@@ -493,7 +493,7 @@ namespace DorroVik
             grdInfoTable.SetDataSource(null);
             SelectTab(tabelasGroup, tabTabelasOperacoes, ActionTab.Close);
             // Clears the status so no message from the closed table stays on screen.
-            Utilidades.Utils.ClearStatus();
+            Utils.ClearStatus();
         }
 
         private void EnableButtons(TableView view)
@@ -512,7 +512,7 @@ namespace DorroVik
                     // that item's ObservationType and it is not the table already shown. The Tag
                     // must be an ObservationType present in dicTableType, or the cast or lookup
                     // throws.
-                    item.IsEnabled = (tipos & tipo) == tipo && view.CurrentType != Utilidades.Utils.dicTableType[tipo];
+                    item.IsEnabled = (tipos & tipo) == tipo && view.CurrentType != Utils.dicTableType[tipo];
                     btnAlternateTable.IsEnabled |= item.IsEnabled;
                 }
             }
@@ -540,9 +540,9 @@ namespace DorroVik
                 {
                     List<object> lstRules = mnu.Tag as List<object>;
                     bool BoolRules = lstRules[0] is ChartOperation;
-                    ChartOperation chop = BoolRules ? (ChartOperation)lstRules[0] : ChartOperation.None;
+                    ChartOperation chop = BoolRules ? (ChartOperation)lstRules[0] : ChartOperation.Or;
 
-                    rules = chop != ChartOperation.None;
+                    rules = chop != ChartOperation.Or;
 
                     for (int k = BoolRules ? 1 : 0; k < lstRules.Count; k++)
                     {
@@ -550,9 +550,9 @@ namespace DorroVik
 
                         // With no operator the rules are ORed. The item is enabled if any listed
                         // type is present in the table and maps to the open table's type.
-                        if (chop == ChartOperation.None)
+                        if (chop == ChartOperation.Or)
                         {
-                            rules |= (types & tipo) == tipo && view.CurrentType == Utilidades.Utils.dicTableType[tipo];
+                            rules |= (types & tipo) == tipo && view.CurrentType == Utils.dicTableType[tipo];
 
                         }
                         else if (chop == ChartOperation.And)
@@ -560,7 +560,7 @@ namespace DorroVik
                             // With And, the value starts true and every listed type must be
                             // present. The open table's type must also map from at least one
                             // listed element.
-                            rules &= ((types & tipo) == tipo && lstRules.Exists(x => Utilidades.Utils.dicTableType[(ObservationType)x] == view.CurrentType));
+                            rules &= ((types & tipo) == tipo && lstRules.Exists(x => Utils.dicTableType[(ObservationType)x] == view.CurrentType));
                         }
                     }
                 }

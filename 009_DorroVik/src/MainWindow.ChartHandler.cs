@@ -204,7 +204,7 @@ namespace DorroVik
                 try
                 {
                     int value;
-                    if (int.TryParse(((sender as Controls.ComboBox).SelectedItem as ComboBoxItem).Tag as string, out value))
+                    if (int.TryParse(((sender as System.Windows.Controls.ComboBox).SelectedItem as ComboBoxItem).Tag as string, out value))
                     {
                         float interval = (view as ChartView).GetDataSource().GetCurrentObservation().LogInterval;
                         // A window shorter than one log interval cannot hold a single record, so

@@ -458,7 +458,7 @@ namespace DorroVik {
 			WriteBusy("TABELA_CarregandoTabela");
 			TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
 			SuperBlob blob = view.GetDataSource();
-			ObservationType lastObsType = view.CurrentType;
+			ObservationType lastObsType = Utils.dicReverseTableType[view.CurrentType];
 			// The blob must contain an observation of the requested type, otherwise First throws.
 			ObservationBase obs = blob.Observations.First(x => x.ObservationType == type);
 			// Each dependency other than the observation itself that is present must have records.
@@ -482,7 +482,7 @@ namespace DorroVik {
 				// With no saved column configuration, every header is shown in its raw-data
 				// position.
 				if (view.ColunasConfig.Count == 0) {
-					foreach (Header head in obs.Headers) {
+					foreach (Log.Header head in obs.Headers) {
 						head.IsVisible = true;
 						head.Position = head.PositionInRawData;
 					}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,6 +19,25 @@ namespace DorroVik
     public partial class MainWindow
     {
         internal enum ActionTab { Load, Select, Deselect, Close }
+
+        /// <summary>The quantities whose columns a TP/TC ratio scales.</summary>
+        private enum MeasureType { Voltage, Current, Power }
+
+        internal delegate void ConnectedEquipmentsEventHandler(System.Collections.ObjectModel.ObservableCollection<Core.Meter> connectedEquipments);
+
+        public delegate void ParametersSentDelegate(object sender, EventArgs e);
+
+        /// <summary>Numbers the temporary XPS files of the reports that plug-ins hand over.</summary>
+        private static int tempFileCount;
+
+        /// <summary>
+        /// The memory states that a meter's LOG_STATUS register reports (0 to 10; 5 is Recording), with the resource
+        /// keys of their title and description. Any other value is a memory error.
+        /// </summary>
+        private static readonly Dictionary<int, string> dicTitleM500 = Enumerable.Range(0, 11).ToDictionary(x => x, x => "LOGSTATUS_Title" + x);
+        private static readonly Dictionary<int, string> dicDescM500 = Enumerable.Range(0, 11).ToDictionary(x => x, x => "LOGSTATUS_Desc" + x);
+        private static readonly Dictionary<int, string> dicTitleP600 = dicTitleM500;
+        private static readonly Dictionary<int, string> dicDescP600 = dicDescM500;
 
         internal static string ParamProfilesFolder
         {

@@ -306,7 +306,7 @@ namespace DorroVik
         #endregion
 
         /// <summary>
-        /// Após conversão blb→csv com sucesso (ConvertType.CsvConvert), percorre os .blb
+        /// Após conversão blb→csv com sucesso (ConvertType.Csv), percorre os .blb
         /// do último lote e reordena os TimeStamps dos .csv gerados (ver PostProcessCsvInPlace).
         /// Em seguida informa o resultado e libera a interface.
         /// </summary>
@@ -317,7 +317,7 @@ namespace DorroVik
                 // Post-processing runs only for CsvConvert batches that finished without a
                 // warning. It runs on the thread that raised the event, before the result message
                 // is queued, so the message appears after the files are rewritten.
-                if (e.Type == BatchConverterLogic.ConvertType.CsvConvert && !e.HasWarning && _lastBatchInputFiles != null)
+                if (e.Type == BatchConverterLogic.ConvertType.Csv && !e.HasWarning && _lastBatchInputFiles != null)
                 {
                     // The try wraps the whole loop, so the first file that throws stops processing
                     // of the rest. Files already rewritten stay swapped.
@@ -843,7 +843,7 @@ namespace DorroVik
             var spinner = sender as Spinner;
             // Each spinner's Tag must hold a PFType, which selects which reference range the value
             // adjusts.
-            pfHandler.AdjustReferenceRange(spinner.Value, (PFType)spinner.Tag);
+            pfHandler.AdjustReferenceRange(spinner.Value, (DataView.Charts.PFType)spinner.Tag);
         }
 
         private void btnShowReferenceRange_Click(object sender, RoutedEventArgs e)
