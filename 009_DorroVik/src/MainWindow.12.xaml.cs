@@ -399,6 +399,7 @@ namespace DorroVik
             // WPF MenuItem, so clicks on Fluent items are caught here too.
             parametersProfileButton.AddHandler(System.Windows.Controls.MenuItem.ClickEvent,
                 new RoutedEventHandler(btnOpenParametersProfile_Click));
+            ProfileMenu(parametersProfileButton, ParameterProfiles);
             btnFecharParametrizacao = new TipButton();
             tabParametrizacao.Groups.Add(new RibbonGroupBox { Items = { btnAtualizarParam, btnSalvarParametrizacaoPRO, btnAbrirParametrosDoXML, btnSalvarParametrosNoXML, parametersProfileButton, btnFecharParametrizacao } });
 
@@ -727,6 +728,7 @@ namespace DorroVik
             chartTouProfilesButton.AddHandler(System.Windows.Controls.MenuItem.ClickEvent,
                 new RoutedEventHandler(btnOpenTimeofUseProfileChart_Click));
             groupPowerDemandEnergyTimeOfUse.Items.Add(chartTouProfilesButton);
+            ProfileMenu(chartTouProfilesButton, TimeofUseProfiles);
 
             groupUnknown = new RibbonGroupBox();
             groupHistogramCategories = new RibbonGroupBox();
@@ -832,6 +834,7 @@ namespace DorroVik
                 new RoutedEventHandler(btnOpenTimeofUseProfile_Click));
             gbxTouEditFiles = new RibbonGroupBox();
             gbxTouEditFiles.Items.Add(touProfilesButton);
+            ProfileMenu(touProfilesButton, TimeofUseProfiles);
             btnFecharHorosazonalFeriado = new TipButton();
 
             // Holidays tab
