@@ -118,7 +118,8 @@ namespace DorroVik
             upgradeApplicationSettingsIfNecessary();
             DispatcherUnhandledException += App_DispatcherUnhandledException;
             Exit += App_Exit;
-            new MainWindow().Show();
+            // In unregister mode (--unregister) the program only releases its registration.
+            if (DorroVik.MainWindow.UnregisterMode) new UnregisterWindow().Show(); else new MainWindow().Show();
         }
 
 

@@ -913,17 +913,17 @@ namespace DorroVik
             MensagensEquipamento.MouseEnter += MensagensEquipamento_MouseEnter;
 
             // Commands
-            AddCommandBinding(Tabela_CanExecute, Tabela_Executed);
-            AddCommandBinding(Memoria_CanExecute, Memoria_Executed);
-            AddCommandBinding(ListaEquip_CanExecute, ListaEquip_Executed);
-            AddCommandBinding(Preferencias_CanExecute, Preferencias_Executed);
-            AddCommandBinding(ListaRedesS_CanExecute, ListaRedesS_Executed);
-            AddCommandBinding(Parametrizacao_CanExecute, Parametrizacao_Executed);
-            AddCommandBinding(Instantanea_CanExecute, Instantanea_Executed);
-            AddCommandBinding(Quit_CanExecute, Quit_Executed);
-            AddCommandBinding(Grafico_CanExecute, Grafico_Executed);
-            AddCommandBinding(Relatorio_CanExecute, Relatorio_Executed);
-            AddCommandBinding(AbrirBLB_CanExecute, AbrirBLB_Executed);
+            AddCommandBinding(Commands.Command.Tabela, Tabela_CanExecute, Tabela_Executed);
+            AddCommandBinding(Commands.Command.Memoria, Memoria_CanExecute, Memoria_Executed);
+            AddCommandBinding(Commands.Command.ListaEquip, ListaEquip_CanExecute, ListaEquip_Executed);
+            AddCommandBinding(Commands.Command.Preferencias, Preferencias_CanExecute, Preferencias_Executed);
+            AddCommandBinding(Commands.Command.ListaRedesS, ListaRedesS_CanExecute, ListaRedesS_Executed);
+            AddCommandBinding(Commands.Command.Parametrizacao, Parametrizacao_CanExecute, Parametrizacao_Executed);
+            AddCommandBinding(Commands.Command.Instantanea, Instantanea_CanExecute, Instantanea_Executed);
+            AddCommandBinding(Commands.Command.Quit, Quit_CanExecute, Quit_Executed);
+            AddCommandBinding(Commands.Command.Grafico, Grafico_CanExecute, Grafico_Executed);
+            AddCommandBinding(Commands.Command.Relatorio, Relatorio_CanExecute, Relatorio_Executed);
+            AddCommandBinding(Commands.Command.AbrirBLB, AbrirBLB_CanExecute, AbrirBLB_Executed);
         }
 
         /// <summary>
@@ -931,9 +931,9 @@ namespace DorroVik
         /// queried again whenever CommandManager suggests a requery, for example on focus or input
         /// changes, so canExecute handlers run often.
         /// </summary>
-        private void AddCommandBinding(CanExecuteRoutedEventHandler canExecute, ExecutedRoutedEventHandler executed)
+        private void AddCommandBinding(ICommand command, CanExecuteRoutedEventHandler canExecute, ExecutedRoutedEventHandler executed)
         {
-            var binding = new CommandBinding();
+            var binding = new CommandBinding(command);
             binding.CanExecute += canExecute;
             binding.Executed += executed;
             CommandBindings.Add(binding);

@@ -251,6 +251,8 @@ namespace DorroVik
             btnShowTID.Unchecked += btnShowTHD_Unchecked;
             btnShowGeneration.Checked += btnShowGeneration_Checked;
             btnShowGeneration.Unchecked += btnShowGeneration_Unchecked;
+            btnShowConsumption.Checked += btnShowConsumption_Checked;
+            btnShowConsumption.Unchecked += btnShowConsumption_Unchecked;
             btnWaveReplayPlay.Checked += btnWaveReplayPlay_Checked;
             btnWaveReplayPlay.Unchecked += btnWaveReplayPlay_Unchecked;
             btnMostrarOcultarFaixasDeUso.Click += btnMostrarOcultarFaixasDeUso_Click;
