@@ -9,6 +9,8 @@ using DorroVik.Log;
 using DorroVik.Log.Quantities;
 
 namespace DorroVik.Applications{
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Shared helpers for the PQV, PQI and PQE exporters. Each subclass fills its own document
     /// object in Convert and passes it to WriteToFile. Subclasses must set blob before calling any

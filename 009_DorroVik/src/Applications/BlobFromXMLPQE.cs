@@ -5,6 +5,8 @@ using System.Xml.Serialization;
 using DorroVik.Log;
 
 namespace DorroVik.Applications{
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Writes one PQE file that lists each sag, swell or interruption found in the Disturbances
     /// observation.

@@ -5,6 +5,8 @@ using System.Xml.Serialization;
 using DorroVik.Log;
 
 namespace DorroVik.Applications{
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Writes one PQV file with one record per logged interval. Measures, Harmonics, Unbalance,
     /// Flicker and event counts are merged by row index.

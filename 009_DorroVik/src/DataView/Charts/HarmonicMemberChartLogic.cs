@@ -10,6 +10,8 @@ using System.Collections.ObjectModel;
 
 namespace DorroVik.DataView.Charts
 {
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Classe abstrata que aglutina as funcionalidades em comum dos graficos de harmonicos e interharmonicos.
     /// </summary>

@@ -11,6 +11,8 @@ using OxyPlot.Series;
 
 namespace DorroVik.DataView.Charts
 {
+    using Header = DorroVik.Log.Header;
+
     public class HarmonicsChartLogic : HarmonicMemberChartLogic
     {
         public HarmonicsChartLogic(SuperBlob blob, ChartType chartType) : base(blob, chartType) { AssignDefault(); }

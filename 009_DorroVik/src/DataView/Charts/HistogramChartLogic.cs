@@ -8,6 +8,8 @@ using System.Linq;
 
 namespace DorroVik.DataView.Charts
 {
+    using Header = DorroVik.Log.Header;
+
     public class HistogramChartLogic
     {
         public double ChartRange { get; private set; }

@@ -7,6 +7,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 
 namespace DorroVik.DataView.Charts {
+    using Header = DorroVik.Log.Header;
+
     public class InterharmonicsChartLogic : HarmonicMemberChartLogic {
         private const string TID = "TID";
 

@@ -10,6 +10,8 @@ using DorroVik.Log.Quantities;
 
 namespace DorroVik.DataView.Charts
 {
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Supplies a chart with quantities, headers, records and equipment details from the
     /// observation that is current in the SuperBlob given at construction.

@@ -8,6 +8,8 @@ using OxyPlot;
 
 namespace DorroVik.DataView.Charts
 {
+    using Header = DorroVik.Log.Header;
+
     public class PDEChartLogic : IDataSource
     {
         public const int ITEM_HEIGHT = 22;

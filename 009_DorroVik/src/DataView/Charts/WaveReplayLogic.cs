@@ -8,6 +8,8 @@ using DorroVik.MemoriaMassa;
 
 namespace DorroVik.DataView.Charts
 {
+    using Header = DorroVik.Log.Header;
+
     public class WaveReplayLogic
     {
         private int MaxDisturbances { get; set; }

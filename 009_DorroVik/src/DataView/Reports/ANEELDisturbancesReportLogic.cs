@@ -9,6 +9,8 @@ using System.Linq;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Loads disturbance records from a SuperBlob and checks model and headers. It then converts
     /// them and applies the configured filters and phase and time aggregation before reporting.

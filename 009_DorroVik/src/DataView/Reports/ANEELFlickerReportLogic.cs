@@ -8,6 +8,8 @@ using Core.Equipment.Enum;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Builds flicker report data for phases A, B and C: Pst and Plt series, timestamps, charts and
     /// a 95th-percentile Pst per phase.

@@ -7,6 +7,8 @@ using DorroVik.Properties;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     public class ANEELFrequenciesReportLogic
     {
         private int _recordCount;

@@ -9,6 +9,8 @@ using System.Reflection;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     [Obfuscation(Feature = "renaming")]
     public class ANEELHarmonicsReportLogic
     {

@@ -14,6 +14,8 @@ using SysConn = DorroVik.Log.Quantities.Quantities.SysConn;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Local Controller class
     /// <para>

@@ -19,6 +19,8 @@ using System.Windows.Media;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     /// <seealso cref="PowerReport.Report" />
     public class ConformityReport : Report, IReportWithComments
     {

@@ -11,6 +11,8 @@ using DorroVik.Properties;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     public class ConformityReportLogic : PowerReportLogic
     {
         public const int MAX_ANEEL = 1008;

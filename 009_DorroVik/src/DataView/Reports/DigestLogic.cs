@@ -6,6 +6,8 @@ using System.Linq;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Computes all digest statistics at construction, one StatisticValue per header, tagged with
     /// its group.

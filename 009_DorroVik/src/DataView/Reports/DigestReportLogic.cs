@@ -10,6 +10,8 @@ using DorroVik.Properties;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     public class DigestReportLogic : PowerReportLogic
     {
         /// <summary>

@@ -8,6 +8,8 @@ using DorroVik.Properties;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     public class MonthDigestReportLogic
     {
         private readonly tagvaluetype _type = tagvaluetype.ID_SERIES_VALUE_TYPE_AVG;

@@ -10,6 +10,8 @@ using System.Linq;
 
 namespace DorroVik.DataView.Tables
 {
+    using Header = DorroVik.Log.Header;
+
     public class ComtradeExport
     {
         /// <summary>

@@ -11,6 +11,8 @@ using DorroVik.Log;
 
 namespace DorroVik.DataView.Tables
 {
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Layout copying an older analyzer's fixed format: fixed column titles, Portuguese validity
     /// labels, and power factors made negative when the load is inductive.

@@ -12,6 +12,8 @@ using System.Text;
 using Utils;
 
 namespace DorroVik.DataView.Tables {
+    using Header = DorroVik.Log.Header;
+
     public class TextExportModeNine : TextExportModeAny {
         private enum NominalVoltage {
             LowVoltage,

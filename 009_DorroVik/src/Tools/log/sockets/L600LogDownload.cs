@@ -7,6 +7,8 @@ using DorroVik.Log.Sockets;
 
 namespace DorroVik.tools.log.sockets
 {
+	using Header = DorroVik.Log.Header;
+
 	/// <summary>
 	/// Gerer o download do Log de Tensão dos Eventos de um L600 de versão 6.x
 	/// </summary>
