@@ -40,7 +40,6 @@ namespace DorroVik
 	using System.Windows.Data;
 	using System.Windows.Threading;
 	using System.Xml.Serialization;
-	using Utils = DorroVik.Core.Utils;
 
 	public partial class MainWindow : System.ComponentModel.INotifyPropertyChanged
 	{

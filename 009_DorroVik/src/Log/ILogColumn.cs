@@ -1,7 +1,7 @@
 namespace DorroVik.Log {
     using System;
     using DorroVik.Log.Quantities;
-    using Utils;
+    using static DorroVik.Utils;
     using ProtoBuf;
 
     /// <summary>

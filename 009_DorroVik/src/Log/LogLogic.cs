@@ -13,7 +13,7 @@ using DorroVik.Log.Sockets;
 using DorroVik.StatusServices;
 using DorroVik.tools.log.sockets;
 using DorroVik.Properties;
-using Utils;
+using static DorroVik.Utils;
 
 namespace DorroVik.Log
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using DorroVik.MemoriaMassa.MemoriaMassaM500;
-using Utils = DorroVik.Tools.Utils;
 
 namespace DorroVik.DataView.Reports
 {

@@ -9,7 +9,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Utils;
+using static DorroVik.Utils;
 
 namespace DorroVik.DataView.Tables {
     using Header = DorroVik.Log.Header;
