@@ -20,6 +20,7 @@ using DorroVik.Projects.Equipments;
                 
 using DorroVik.Core;
 using PnPAL.PVServer;
+using ModbusRTU = PnPAL.Protocol.Modbus.ModbusRTU;
 
 namespace DorroVik {
 	[Obfuscation(Feature = "renaming")]
@@ -168,7 +169,7 @@ namespace DorroVik {
 		internal static EquipmentData VerifyEquipmentDataFromProtocol(NetworkData network, object address, ProtocolBase protocol,
                                                                       bool showMessages = false)
 		{
-            EquipmentIdentification eqID = protocol.IdentifyEquipment();
+            PnPAL.Protocol.EquipmentIdentification eqID = protocol.IdentifyEquipment();
             if (eqID != null)
             {
                 var descriptor = Utils.GetAllEquipmentDefinitions().GetBestMatch(eqID.EquipInfoBase.Fabricante,
@@ -277,11 +278,11 @@ namespace DorroVik {
 		}
 
 		/// <summary>
-		/// Address and serial number are compared as exact strings. With compareNetwork false, the
+		/// Address and serial number are compared as exact strings. With isFullCompare false, the
 		/// same device on different networks counts as equal.
 		/// </summary>
-		public static bool IsEqualEquipData(EquipmentData eq1, EquipmentData eq2, bool compareNetwork = true) {
-		    if (eq1.EquipID == eq2.EquipID && (!compareNetwork || eq1.NetworkID == eq2.NetworkID) && eq1.SerialNumber == eq2.SerialNumber && eq1.Address == eq2.Address)
+		public static bool IsEqualEquipData(EquipmentData eq1, EquipmentData eq2, bool isFullCompare = true) {
+		    if (eq1.EquipID == eq2.EquipID && (!isFullCompare || eq1.NetworkID == eq2.NetworkID) && eq1.SerialNumber == eq2.SerialNumber && eq1.Address == eq2.Address)
 		        return true;
 			return false;
 		}

@@ -80,7 +80,7 @@ namespace DorroVik
                                 Address = equip.Address,
                                 equipDef = equip.equipDef,
                                 EquipID = equip.EquipID,
-                                Formato = AddressingMode.RTU.ToString(),
+                                Formato = AddressingMode.Long.ToString(),
                                 Description = equip.Description,
                                 NetworkID = equip.NetworkID,
                                 SerialNumber = equip.SerialNumber,

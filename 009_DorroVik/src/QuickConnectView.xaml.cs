@@ -6,6 +6,7 @@ using System.Windows.Media;
 using PnPAL.Physical.Layers;
 using DorroVik.Projects.Networks;
 using PnPAL.Protocol;
+using Protocol = PnPAL.Protocol;
 
 namespace DorroVik
 {
@@ -94,11 +95,11 @@ namespace DorroVik
 			// case first.
 			switch ((Protocol.Protocols)cbxProtocol.SelectedValue)
 			{
-				case Protocol.Protocols.Serial:
+				case Protocol.Protocols.ModbusRTU:
 					return GetAddressRange();
-				case Protocol.Protocols.Ethernet:
+				case Protocol.Protocols.ModbusTCP:
 					return txtAddrIPTCP.Text;
-				case Protocol.Protocols.Optisense:
+				case Protocol.Protocols.OptisenseCLI:
 					switch (cbxPhysicalConnectionSelection.SelectedValue as string)
 					{
 						case "Serial":
@@ -109,9 +110,9 @@ namespace DorroVik
 						default:
 							throw new ProtocolException("Invalid selection on Optisense physical layer");
 					}
-				case Protocol.Protocols.PVCommunication:
+				case Protocol.Protocols.ModbusPV:
 					return DorroVik.Properties.Settings.Default.AddressQuick;
-				case Protocol.Protocols.SerialOverEthernet:
+				case Protocol.Protocols.ModbusRTUOverTCP:
 					return RTU_TCP_ModbusAddress.Text;
 				default:
 					throw new ProtocolException("Protocol is not implemented: " + cbxProtocol.SelectedValue.ToString());
@@ -126,7 +127,7 @@ namespace DorroVik
 			Protocol.Protocols protocol = (Protocol.Protocols)cbxProtocol.SelectedValue;
 			switch ((Protocol.Protocols)cbxProtocol.SelectedValue)
 			{
-				case Protocol.Protocols.Serial:
+				case Protocol.Protocols.ModbusRTU:
 					// FormatQuick must hold three hyphen-separated parts: data bits, a parity key
 					// and a stop-bits key. Fewer parts throw IndexOutOfRangeException, and an
 					// unknown key throws KeyNotFoundException.
@@ -144,13 +145,13 @@ namespace DorroVik
 						Delay = spinSerialPortDelay.Value.GetValueOrDefault(0),
 						ID = DorroVik.Properties.Settings.Default.SerialPortQuickID
 					};
-				case Protocol.Protocols.Ethernet:
+				case Protocol.Protocols.ModbusTCP:
 					return new EthernetNetworkData
 					{
 						PortNumber = DorroVik.Properties.Settings.Default.QuickConnectionTCPPort,
 						Protocol = protocol
 					};
-				case Protocol.Protocols.PVCommunication:
+				case Protocol.Protocols.ModbusPV:
 					return new PVCommunicationNetworkData
 					{
 						ID = 0,
@@ -161,7 +162,7 @@ namespace DorroVik
 						ServiceName = "PVCommunicationServer"
 					};
 				// int.Parse throws FormatException if the port text is empty or not numeric.
-				case Protocol.Protocols.SerialOverEthernet:
+				case Protocol.Protocols.ModbusRTUOverTCP:
 					return new SerialOverEthernetNetworkData
 					{
 						IP = txtRTU_TCP_IPAdress.Text,
@@ -186,15 +187,15 @@ namespace DorroVik
 
 			switch ((Protocol.Protocols)cbxProtocol.SelectedValue)
 			{
-				case Protocol.Protocols.Serial:
+				case Protocol.Protocols.ModbusRTU:
 					return DorroVik.Properties.Settings.Default.FormatQuick != null &&
 						DorroVik.Properties.Settings.Default.BaudRateQuick != 0 &&
 						!string.IsNullOrEmpty(DorroVik.Properties.Settings.Default.SerialPortQuick) &&
 						DorroVik.Properties.Settings.Default.TimeoutQuick != 0;
-				case Protocol.Protocols.Ethernet:
+				case Protocol.Protocols.ModbusTCP:
 					return DorroVik.Utils.IsIPValid(DorroVik.Properties.Settings.Default.QuickConnectionAddrIP) &&
 						DorroVik.Utils.IsPortValid(DorroVik.Properties.Settings.Default.QuickConnectionTCPPort);
-				case Protocol.Protocols.Optisense:
+				case Protocol.Protocols.OptisenseCLI:
 					switch (cbxPhysicalConnectionSelection.SelectedValue as string)
 					{
 						case "Serial":
@@ -208,9 +209,9 @@ namespace DorroVik
 						default:
 							throw new ProtocolException("Invalid selection on Optisense physical layer");
 					}
-				case Protocol.Protocols.PVCommunication:
+				case Protocol.Protocols.ModbusPV:
 					return !string.IsNullOrEmpty(DorroVik.Properties.Settings.Default.QuickConnectionServerAddress);
-				case Protocol.Protocols.SerialOverEthernet:
+				case Protocol.Protocols.ModbusRTUOverTCP:
 					return DorroVik.Utils.IsIPValid(DorroVik.Properties.Settings.Default.QuickConnectionAddrIP) &&
 						DorroVik.Utils.IsPortValid(DorroVik.Properties.Settings.Default.QuickConnectionTCPPort);
 				default:

@@ -1,4 +1,5 @@
 using PnPAL.Protocol;
+using Protocol = PnPAL.Protocol;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1077,7 +1077,7 @@ namespace DorroVik
         }
 
 
-        public static bool IsIPValid(string text)
+        public static bool IsIPValid(this string text)
         {
             if (string.IsNullOrEmpty(text))
             {

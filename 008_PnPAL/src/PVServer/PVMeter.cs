@@ -10,5 +10,11 @@ namespace PnPAL.PVServer
     {
         [DataMember]
         public int SerialNumber { get; set; }
+
+        /// <summary>
+        /// The code that the meter's owner shares to let a remote user reach it (0 for none).
+        /// </summary>
+        [DataMember]
+        public long ConnectionCode { get; set; }
     }
 }

@@ -8,7 +8,6 @@ namespace DorroVik.ConnectionManager
     using DorroVik.StatusServices;
     using DorroVik.Themes;
     using Projects;
-    using Projects.NetworkLogs.Equipments;
     using Projects.Networks;
     using DorroVik;
     using Projects.Equipments;

@@ -1,5 +1,4 @@
 using System;
-using DorroVik.WindowsAdapter;
 using Microsoft.Win32;
 using System.Windows;
 using System.Xml.Serialization;

@@ -1,8 +1,6 @@
 using DorroVik.Core;
-using DorroVik.Presentation.ViewModel;
 using System;
 using System.Linq;
-using DorroVik.WindowsAdapter;
 
 namespace DorroVik.Firmware
 {

@@ -106,10 +106,10 @@ namespace DorroVik.Firmware
             Bootloader newEq = new Bootloader()
             {
                 Protocol = new HDLCProtocol(
-                                        rpch: null,
-                                        pl: null,
-                                        physicalLayerType: typeof(SerialCommunication),
-                                        args: eq.Protocol.Arguments)
+                                        null,
+                                        null,
+                                        typeof(SerialCommunication),
+                                        eq.Protocol.Arguments)
             };
 
             return newEq;
@@ -119,9 +119,9 @@ namespace DorroVik.Firmware
         {
             switch (fwud.UpgradeMode)
             {
-                case UpgradeMode.SD:
+                case UpgradeMode.Manual:
                     break;
-                case UpgradeMode.Download:
+                case UpgradeMode.Automatic:
                 default:
                     break;
             }
@@ -202,7 +202,7 @@ namespace DorroVik.Firmware
 
             eq.Protocol.PhysicalLayer =
                 PhysicalLayerManager.Instance.GetPhysicalLayer(
-                    TargetLayer: typeof(SerialCommunication),
+                    type: typeof(SerialCommunication),
                     args: eq.Protocol.Arguments);
 
             var checkResult = Utils.Check(eq);
@@ -260,7 +260,7 @@ namespace DorroVik.Firmware
                 Thread.Sleep(fu.SleepTimeBootloader);
                 eq.Protocol.PhysicalLayer =
                     PhysicalLayerManager.Instance.GetPhysicalLayer(
-                        TargetLayer: eq.Protocol.PhysicalLayer.GetType(),
+                        type: eq.Protocol.PhysicalLayer.GetType(),
                         args: eq.Protocol.Arguments);
                 LogRecordingLogic.Default.FormatMemory(false);
 
@@ -268,7 +268,7 @@ namespace DorroVik.Firmware
                 {
                     eq.Protocol.PhysicalLayer =
                         PhysicalLayerManager.Instance.GetPhysicalLayer(
-                            TargetLayer: eq.Protocol.PhysicalLayer.GetType(),
+                            type: eq.Protocol.PhysicalLayer.GetType(),
                             args: eq.Protocol.Arguments);
                 }
             }
@@ -285,7 +285,7 @@ namespace DorroVik.Firmware
             }
 
             // Try restabilishing connection up to 4 times
-            if ((eq == null && mode == FirmwareUpgradeMode.Restoring) || (eq != null && mode == FirmwareUpgradeMode.Normal))
+            if ((eq == null && mode == FirmwareUpgradeMode.Restoring) || (eq != null && mode == FirmwareUpgradeMode.Equipment))
             {
                 int n = 3;
 

@@ -231,7 +231,7 @@ namespace DorroVik.Firmware
 			{
 			case FirmwareUpgradeMode.Equipment:
 				_equipment = eq;
-				ConnectedEquipmentCustomListViewItem = _equipment.Descriptor as EquipInfo;
+				ConnectedEquipmentCustomListViewItem = (CustomListViewItem)(_equipment.Descriptor as EquipInfo);
 				InitializeComponent();
 				wizard.CurrentPage = HomePage;
 				break;
@@ -244,7 +244,7 @@ namespace DorroVik.Firmware
 				_equipment = eq;
 				if (_equipment != null)
 				{
-					ConnectedEquipmentCustomListViewItem = _equipment.Descriptor as EquipInfo;
+					ConnectedEquipmentCustomListViewItem = (CustomListViewItem)(_equipment.Descriptor as EquipInfo);
 				}
 				InitializeComponent();
 				wizard.CurrentPage = PendingUpgradePage;
@@ -615,11 +615,11 @@ namespace DorroVik.Firmware
 		{
 			if (Result == UpgradeOperationResult.Success)
 			{
-				Result = (Reconnect.GetValueOrDefault() ? UpgradeOperationResult.SuccessReconnect : UpgradeOperationResult.SuccessNoReconnect);
+				Result = (Reconnect.GetValueOrDefault() ? UpgradeOperationResult.SuccessAndReconnect : UpgradeOperationResult.SuccessAndDisconnect);
 			}
 			if (Result == UpgradeOperationResult.Failure)
 			{
-				Result = (Reconnect.GetValueOrDefault() ? UpgradeOperationResult.FailureReconnect : UpgradeOperationResult.FailureNoReconnect);
+				Result = (Reconnect.GetValueOrDefault() ? UpgradeOperationResult.FailureAndReconnect : UpgradeOperationResult.FailureAndDisconnect);
 			}
 		}
 

@@ -73,13 +73,12 @@ namespace DorroVik.Firmware
         public void Initialize(Meter eq, FirmwareUpgradeDescriptor fwud, Bootloader b, FirmwareUpgradeMode mode)
         {
             var eqInfo = Utils.GetAllEquipmentDefinitions().GetBestMatch(
-                manufacturer: fwud.Fabricante,
-                equipment: fwud.Equipamento,
-                model: fwud.Modelo,
-                firmware: fwud.Firmware,
-                exactFirmwareMatch: false) ?? Utils.GetAllEquipmentDefinitions().GetBestMatch(
-                manufacturer: fwud.Fabricante,
-                equipment: fwud.Equipamento);
+                fwud.Fabricante,
+                fwud.Equipamento,
+                fwud.Modelo,
+                fwud.Firmware) ?? Utils.GetAllEquipmentDefinitions().GetBestMatch(
+                fwud.Fabricante,
+                fwud.Equipamento);
 
             EquipmentInfo = (CustomListViewItem)eqInfo;
 
@@ -156,17 +155,16 @@ namespace DorroVik.Firmware
             if (eq == null)
             {
                 Meter newEq = ConnectionUtils.CreateVirtualEquipment(
-                    eqInfo: Utils.GetAllEquipmentDefinitions().GetBestMatch(
-                        manufacturer: fwud.Fabricante,
-                        equipment: fwud.Equipamento,
-                        model: fwud.Modelo,
-                        firmware: fwud.Firmware,
-                        exactFirmwareMatch: false));
-                fu = Utils.GetDeserializedXML(newEq.GetCapabilityFullPath(EquipmentCapability.FirmwareUpdate), typeof(FirmwareUpgrade)) as FirmwareUpgrade;
+                    Utils.GetAllEquipmentDefinitions().GetBestMatch(
+                        fwud.Fabricante,
+                        fwud.Equipamento,
+                        fwud.Modelo,
+                        fwud.Firmware));
+                fu = Utils.GetDeserializedXML(newEq.GetCapabilityFullPath(EquipmentCapability.Upgrade), typeof(FirmwareUpgrade)) as FirmwareUpgrade;
             }
             else
             {
-                fu = Utils.GetDeserializedXML(eq.GetCapabilityFullPath(EquipmentCapability.FirmwareUpdate), typeof(FirmwareUpgrade)) as FirmwareUpgrade;
+                fu = Utils.GetDeserializedXML(eq.GetCapabilityFullPath(EquipmentCapability.Upgrade), typeof(FirmwareUpgrade)) as FirmwareUpgrade;
             }
 
             try

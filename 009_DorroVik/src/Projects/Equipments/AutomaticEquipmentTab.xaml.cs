@@ -3,7 +3,6 @@ using PnPAL.Protocol;
 using DorroVik.Controls;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
-using DorroVik.Operations;
 using DorroVik.Projects.Networks;
 using DorroVik.StatusServices;
 using System;

@@ -1,6 +1,5 @@
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
-using DorroVik.Operations.Template;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -12,7 +12,6 @@ namespace DorroVik.Projects.Equipments
 
     using Fluent;
 
-    using MainWindow;
 
     using Microsoft.Win32;
 
@@ -26,8 +25,7 @@ namespace DorroVik.Projects.Equipments
     using DorroVik.DefEquipamentos;
     using DorroVik.Projects.Networks;
     using DorroVik.StatusServices;
-    using DorroVik.StatusServices.ErrorCodes;
-    using DorroVik.Tools.Templates.Stats;
+    using static DorroVik.StatusServices.ErrorCodes;
     #endregion
 
     /// <summary>

@@ -14,19 +14,13 @@ namespace DorroVik.Projects.Equipments
     using PnPAL;
     using PnPAL.Physical;
     using PnPAL.Protocol;
-    using PnPAL.Protocol.Dnp3;
-    using PnPAL.Protocol.Goose;
-    using PnPAL.Protocol.IEC61850;
-    using PnPAL.Protocol.Iec104;
     using PnPAL.Protocol.Modbus;
-    using PnPAL.Protocol.Sel;
-    using PnPAL.Protocol.Serial;
 
     using DorroVik.Core;
     using DorroVik.DefEquipamentos;
     using DorroVik.Projects.Networks;
     using DorroVik.StatusServices;
-    using DorroVik.StatusServices.ErrorCodes;
+    using static DorroVik.StatusServices.ErrorCodes;
 
     /// <summary>
     /// Interaction logic for ScanningWindow.xaml

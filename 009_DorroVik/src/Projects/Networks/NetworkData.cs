@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using PnPAL.Physical;
 using System.Windows.Media.Imaging;
 using System.IO.Ports;
-using static Utils;
+using static DorroVik.Utils;
 using Application = System.Windows.Application;
 using DorroVik.Core;
 using System.Reflection;
@@ -45,6 +45,8 @@ namespace DorroVik.Projects.Networks
 
         [XmlIgnore]
         public string LocalizedType { get { return StringLocalizavel("REDE_" + Type.ToString()); } }
+
+        protected static string StringLocalizavel(string resourceName) { return Utils.StringLocalizavel(resourceName); }
 
         /// <summary>
         /// Base defaults are an empty name and null info text. Subtypes override them.
@@ -132,13 +134,13 @@ namespace DorroVik.Projects.Networks
             this.Type = NetworkDataType.Serial;
             // Only the serial subtype sets Protocol explicitly. The others keep the enum default
             // until assigned.
-            this.Protocol = Protocols.NONE;
+            this.Protocol = Protocols.None;
         }
         /// <summary>
         /// Expects at least 7 elements in Arguments order, boxed as exactly these types. A boxed
         /// long at index 1 would throw. Name is replaced with the quick-connection label.
         /// </summary>
-        public SerialNetworkData(Object[]args):this()
+        public SerialNetworkData(params Object[]args):this()
         {
 
             this.PortName = (string)args[0];

@@ -22,7 +22,7 @@ namespace DorroVik.Projects.Networks.UI
         /// No control in this grid sets the protocol, so new networks get ASCIIMaster unless
         /// SetNetwork loaded another.
         /// </summary>
-        public static readonly DependencyProperty SelectedProtocolProperty = DependencyProperty.Register("SelectedProtocol", typeof(Protocols), typeof(EthernetNetworkConfiguration), new PropertyMetadata(Protocols.ASCIIMaster));
+        public static readonly DependencyProperty SelectedProtocolProperty = DependencyProperty.Register("SelectedProtocol", typeof(Protocols), typeof(EthernetNetworkConfiguration), new PropertyMetadata(Protocols.ModbusTCP));
 
         public string Name { get => (string)GetValue(NameProperty); set => SetValue(NameProperty, value); }
         public int Port { get => (int)GetValue(PortProperty); set => SetValue(PortProperty, value); }

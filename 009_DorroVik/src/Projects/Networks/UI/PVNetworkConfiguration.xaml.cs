@@ -19,7 +19,7 @@ namespace DorroVik.Projects.Networks.UI
         /// No control in this grid sets the protocol, so new networks get TCPMaster unless
         /// SetNetwork loaded another.
         /// </summary>
-        public static readonly DependencyProperty SelectedProtocolProperty = DependencyProperty.Register("SelectedProtocol", typeof(Protocols), typeof(PvNetworkConfiguration), new PropertyMetadata(Protocols.TCPMaster));
+        public static readonly DependencyProperty SelectedProtocolProperty = DependencyProperty.Register("SelectedProtocol", typeof(Protocols), typeof(PvNetworkConfiguration), new PropertyMetadata(Protocols.ModbusPV));
 
         public string Name { get => (string)GetValue(NameProperty); set => SetValue(NameProperty, value); }
         public int Port { get => (int)GetValue(PortProperty); set => SetValue(PortProperty, value); }

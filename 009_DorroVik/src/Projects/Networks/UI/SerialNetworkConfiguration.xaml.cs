@@ -14,7 +14,7 @@ namespace DorroVik.Projects.Networks.UI
     /// </summary>
     public partial class SerialNetworkConfiguration : Grid, INetworkConfiguration
     {
-        public static readonly DependencyProperty SelectedProtocolProperty = DependencyProperty.Register("SelectedProtocol", typeof(Protocols), typeof(SerialNetworkConfiguration), new PropertyMetadata(Protocols.ASCIIMaster));
+        public static readonly DependencyProperty SelectedProtocolProperty = DependencyProperty.Register("SelectedProtocol", typeof(Protocols), typeof(SerialNetworkConfiguration), new PropertyMetadata(Protocols.ModbusRTU));
         public static readonly DependencyProperty SelectedPortProperty = DependencyProperty.Register("SelectedPort", typeof(COMPortInfo), typeof(SerialNetworkConfiguration), new PropertyMetadata(null));
         public static readonly DependencyProperty BaudRateProperty = DependencyProperty.Register("BaudRate", typeof(int), typeof(SerialNetworkConfiguration), new PropertyMetadata(19200));
         public static readonly DependencyProperty NameProperty = DependencyProperty.Register("Name", typeof(string), typeof(SerialNetworkConfiguration), new PropertyMetadata(string.Empty));
