@@ -8,6 +8,7 @@ using DorroVik.Projects.Networks;
 using DorroVik.StatusServices;
 using DorroVik.Themes;
 using DorroVik.TOUDownload;
+using DorroVik.tools.tou;
 using DorroVik.Welcome.Widgets;
 using System;
 using System.Collections.Generic;

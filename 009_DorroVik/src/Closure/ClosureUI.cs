@@ -62,7 +62,7 @@ namespace DorroVik.Closure
             {
                 Definition = ClosureDefinition.ClosureDefinitionForEquip(CurrentEquip);
                 // IMST500 handlers get ClosureIMSControl. Every other type gets ClosureControl.
-                control = Definition.HandlerType == HandlerTypes.IMST500 ? (IClosureControl)new ClosureIMSControl() : (IClosureControl)new ClosureControl();
+                control = Definition.HandlerType == HandlerTypes.IMST500 ? (IClosureControl)new ClosureVELLENOControl() : (IClosureControl)new ClosureControl();
 
                 (control as UserControl).SetBinding(UserControl.VisibilityProperty, new System.Windows.Data.Binding() { Source = this, Path = new PropertyPath(ClosureUI.IsEnabledProperty), Mode = System.Windows.Data.BindingMode.OneWay, Converter = Utils.cvtBooleanToVisibility });
                 mainGrid.Children.Add(control as UserControl);

@@ -1,17 +1,12 @@
 using DorroVik.Core;
 using DorroVik.Eventos;
-using DorroVik.WindowsAdapter;
 using DorroVik.Closure.Data;
-using DorroVik.Closure.ViewModel;
-using DorroVik.Instantanea.Consumption;
 using System.Windows.Controls;
 using System.Windows;
-using DorroVik.Precos;
 using DorroVik.DataView.Tables;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using DorroVik.AuthenticationSvc;
-using DorroVik.Presentation.ViewModel;
 
 namespace DorroVik.Closure
 {

@@ -116,7 +116,8 @@ namespace DorroVik.StatusServices
             UnexpectedDisconnectModbus = 58,
             UnknownError = 59,
             VersionError = 60,
-            WrongData = 61
+            WrongData = 61,
+            serialTimeout = 62
         }
     }
 }

@@ -37,7 +37,7 @@ namespace DorroVik.TimeOfUse
         /// Sets bit (int)day for each entry. Duplicates set the same bit once, and an empty list
         /// gives 0.
         /// </summary>
-        internal static int GetDaysOfWeekInt(List<ExtendedDayOfWeek> list)
+        internal static int GetDaysOfWeekInt(this List<ExtendedDayOfWeek> list)
         {
             int ret = 0;
             foreach (ExtendedDayOfWeek dow in list)
@@ -51,7 +51,7 @@ namespace DorroVik.TimeOfUse
         /// Inverse of GetDaysOfWeekInt. Only bits 0 to (number of ExtendedDayOfWeek values - 1) are
         /// tested, so higher bits are ignored. A null mask gives an empty list.
         /// </summary>
-        internal static List<ExtendedDayOfWeek> GetDaysOfWeek(int? dayMask)
+        internal static List<ExtendedDayOfWeek> GetDaysOfWeek(this int? dayMask)
         {
             List<ExtendedDayOfWeek> ret = new List<ExtendedDayOfWeek>();
             if (dayMask == null) return ret;

@@ -1,9 +1,7 @@
 using DorroVik.Core;
 using DorroVik.Holidays.Serialization;
-using DorroVik.QueryObjects;
 using DorroVik.StatusServices;
 using DorroVik.TimeOfUse.Serialization;
-using DorroVik.UIHelpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

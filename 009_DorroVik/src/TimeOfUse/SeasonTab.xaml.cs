@@ -7,8 +7,6 @@ using DorroVik.Controls;
 using DorroVik.StatusServices;
 using DorroVik.TimeOfUse.Serialization;
 using System.Windows.Threading;
-using WPF.Controls;
-using WPF.Controls.Util;
 using PnPAL.Protocol.Modbus;
 using System.Windows.Forms;
 

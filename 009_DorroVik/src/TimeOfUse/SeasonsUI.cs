@@ -1,7 +1,6 @@
 using DorroVik.Core;
 using DorroVik.StatusServices;
 using DorroVik.TimeOfUse.Serialization;
-using DorroVik.UIHelpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

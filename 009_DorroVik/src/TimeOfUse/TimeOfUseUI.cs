@@ -10,7 +10,7 @@ using System.Windows.Media;
 using DorroVik.Core;
 using DorroVik.StatusServices;
 using DorroVik.TimeOfUse.Serialization;
-using DorroVik.TimeOfUse.Serialization.TimeOfUseEquipDefinition;
+using static DorroVik.TimeOfUse.Serialization.TimeOfUseEquipDefinition;
 using DorroVik.tools.tou;
 
 namespace DorroVik.TimeOfUse

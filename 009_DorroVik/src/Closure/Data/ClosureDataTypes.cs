@@ -1,13 +1,7 @@
-using DorroVik.WindowsAdapter;
 using Microsoft.Win32;
 using DorroVik.Eventos;
 using DorroVik.Core;
-using DorroVik.Presentation.ViewModel;
 using System.Windows;
-using DorroVik.Consumption;
-using DorroVik.Instantanea.Consumption;
-using DorroVik.Precos;
-using DorroVik.Core.Data;
 
 namespace DorroVik.Closure.Data
 {

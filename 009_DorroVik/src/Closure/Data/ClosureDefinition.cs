@@ -1,6 +1,5 @@
 using System;
 using PnPAL.Register;
-using DorroVik.Com.ErrorStuff;
 using DorroVik.Closure.IMS;
 using DorroVik.Closure.BRAVAZO;
 using DorroVik.Closure.IMST500;
@@ -28,10 +27,10 @@ namespace DorroVik.Closure.Data
         {
             // Throws when the capability is absent; a null return means the file did not
             // deserialize to a ClosureDefinition.
-            if (!e.HasCapability(EquipmentCapability.Closures))
+            if (!e.HasCapability(EquipmentCapability.SelfRead))
                 throw new System.NotSupportedException("Equipment does not support Closure");
 
-            ClosureDefinition ret = Utils.LoadXMLFile.GetDeserializedXML(e.GetCapabilityFullPath(EquipmentCapability.Closures), typeof(ClosureDefinition)) as ClosureDefinition;
+            ClosureDefinition ret = Utils.LoadXMLFile.GetDeserializedXML(e.GetCapabilityFullPath(EquipmentCapability.SelfRead), typeof(ClosureDefinition)) as ClosureDefinition;
             if (ret != null)
                 return ret;
             return null;

@@ -209,7 +209,7 @@ namespace DorroVik.TOUDownload.BRAVAZO
                 switch(ci)
                 {
                     case TimeOfUseInformations.StatusDevice:
-                        o = BoolArrayToInt(((bool[])e.Protocol.RunFunction("GetExceptionFlags")));
+                        o = BoolArrayToInt(((bool[])e.Protocol.RunFunction("GetExceptionFlags", (byte)e.Protocol.Address)));
                         break;
                     case TimeOfUseInformations.StatusTOU:
                         // Keeps only bits 4 to 6 of TouStatus; 0x7F gives 0x70.

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using PnPAL;
 using DorroVik.TimeOfUse;
 using DorroVik.TOUDownload.Data;
-using DorroVik.TOUDownload.Collectors;
 
 namespace DorroVik.TOUDownload.IMS
 {

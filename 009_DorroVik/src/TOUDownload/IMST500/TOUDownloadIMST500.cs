@@ -107,7 +107,7 @@ namespace DorroVik.TOUDownload.IMST500
                     blocks.Add(new Bloco()
                     {
                         StartBinding = index.SelfReadTime,
-                        Grandeza = new Grandeza[] { new DateTimeValue() { _name = string.Empty } },
+                        Grandeza = new Instantanea.Grandeza[] { new DateTimeValue() { _name = string.Empty } },
                     });
 
                 grp.Bloco = blocks.ToArray();

@@ -2,7 +2,6 @@ using PnPAL;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
-using PnPAL.Utils;
 using DorroVik.Core;
 using DorroVik.StatusServices;
 using DorroVik.TimeOfUse.Serialization;

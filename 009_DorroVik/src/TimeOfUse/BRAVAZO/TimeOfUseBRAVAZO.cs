@@ -5,8 +5,6 @@ using System.Linq;
 using PnPAL;
 using PnPAL.Physical.Layers;
 using PnPAL.Register;
-using PnPAL.Register.Types;
-using PnPAL.Utils;
 using DorroVik.Core;
 using DorroVik.StatusServices;
 using DorroVik.TimeOfUse.Serialization;

@@ -774,5 +774,18 @@ namespace DorroVik.TimeOfUse.IMS
                 Console.WriteLine("TOU Exception: {0}", e);
             }
         }
+
+        /// <summary>
+        /// These meters keep no seasons; like the BRAVAZO handler, both methods throw.
+        /// </summary>
+        public bool ReadSeasons(Meter meter, ICollection<Season> seasons)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool WriteSeasons(Meter meter, ICollection<Season> seasons)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -6,11 +6,10 @@ using PnPAL;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol.Modbus;
 using DorroVik.Core;
-using DorroVik.ExSTypes;
 using DorroVik.StatusServices;
 using static DorroVik.StatusServices.ErrorCodes;
 using DorroVik.TimeOfUse.Serialization;
-using DorroVik.TimeOfUse.Serialization.TimeOfUseEquipDefinition;
+using static DorroVik.TimeOfUse.Serialization.TimeOfUseEquipDefinition;
 
 namespace DorroVik.TimeOfUse.IMST500
 {

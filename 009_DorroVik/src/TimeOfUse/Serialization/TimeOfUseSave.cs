@@ -1,4 +1,3 @@
-using DorroVik.StandardsServices.Base;
 using DorroVik.StatusServices;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
