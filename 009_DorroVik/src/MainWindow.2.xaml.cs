@@ -15,48 +15,25 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using Ciclo.PowerQuality.Events;
 using Fluent;
-using GSF.COMTRADE;
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using DorroVik.comunicacaorenbeza.equipamentos;
-using DorroVik.comunicacaorenbeza.equipamentos.datatypes.enums;
-using DorroVik.comunicacaorenbeza.equipamentos.subitems;
-using DorroVik.comunicacaorenbeza.objects;
-using DorroVik.comunicacaorenbeza.objects.datatypes;
 using DorroVik.Controls;
 using DorroVik.DataView;
 using DorroVik.DataView.Charts;
-using DorroVik.DataView.Records;
 using DorroVik.DataView.Tables;
 using DorroVik.Eventos;
-using DorroVik.ExportExcel;
-using DorroVik.Notifications;
-using DorroVik.Parameterization.Patamares.XMLPatamares;
-using DorroVik.Parameterization.XmlMultimed;
 using DorroVik.Properties;
-using DorroVik.Reporting;
-using DorroVik.Serializacao;
-using DorroVik.SourceData;
-using DorroVik.StandardsLibrary;
 using DorroVik.StatusServices;
 using DorroVik.TimeOfUse;
 using DorroVik.TimeOfUse.Serialization;
 using DorroVik.tools;
-using DorroVik.tools._specific;
 using DorroVik.tools.dataview;
 using DorroVik.tools.dataview.charts;
 using DorroVik.tools.dataview.charts.wave_replay;
-using PowerReport;
-using SevenWireMonitor;
-using UsuarioEquipamento;
 using static DorroVik.DataView.AvalonUI;
-using static DorroVik.DataView.Charts.SpliterControlView;
-using static DorroVik.SourceData.Configuration;
-using CicloFileOpenDialog = DorroVik.Serializacao.CicloFileOpenDialog;
 using MenuItem = Fluent.MenuItem;
 using ToggleButton = Fluent.ToggleButton;
 using static DorroVik.DataView.Charts.WaveReplayView;
@@ -66,7 +43,7 @@ namespace DorroVik
     /// Interaction logic for MainWindow.xaml
     /// </summary>
 
-    public partial class MainWindow : RibbonWindow, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : RibbonWindow, INotifyPropertyChanged
     {
 
         
