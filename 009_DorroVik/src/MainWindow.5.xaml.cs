@@ -701,7 +701,7 @@ namespace DorroVik
                     {
                         // The new address is parsed from the text of the address argument, and the
                         // same fixed serial value is passed on every call.
-                        PnPAL.Protocol.EquipmentIdentification.SetNewAddressFromSerialNumber(net, serialDefault, int.Parse(a.ToString()), NEW_ADDRESS_TYPE.IMS, false, PnPAL.Protocol.Modbus.SwapMode.Word, PnPAL.Protocol.Modbus.AddressingMode.Short);
+                        EquipmentIdentification.SetNewAddressFromSerialNumber(net, serialDefault, int.Parse(a.ToString()), NEW_ADDRESS_TYPE.IMS, false, PnPAL.Protocol.Modbus.SwapMode.Word, PnPAL.Protocol.Modbus.AddressingMode.Long);
                         Thread.Sleep(125);
                     }
 

@@ -1,6 +1,7 @@
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 
 namespace DorroVik.Themes
@@ -21,7 +22,8 @@ namespace DorroVik.Themes
     }
 
     /// <summary>
-    /// The start-up window: borderless, centred on the screen, with the program's name and version.
+    /// The start-up window: borderless, centred on the screen, with the program's name and version and the
+    /// messages of MessageListener.
     /// </summary>
     public class SplashScreen : Window
     {
@@ -36,14 +38,22 @@ namespace DorroVik.Themes
             Width = 400;
             Height = 200;
             Background = Brushes.DimGray;
-            Content = new TextBlock
+            var panel = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
+            panel.Children.Add(new TextBlock
             {
                 Text = name.Name + " " + name.Version,
                 FontSize = 24,
                 Foreground = Brushes.White,
-                HorizontalAlignment = HorizontalAlignment.Center,
-                VerticalAlignment = VerticalAlignment.Center
-            };
+                HorizontalAlignment = HorizontalAlignment.Center
+            });
+            // The start-up progress and the copyright line that the main window reports while it is built.
+            foreach (string line in new[] { "Message", "Copyright" })
+            {
+                var text = new TextBlock { Foreground = Brushes.White, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(4) };
+                text.SetBinding(TextBlock.TextProperty, new Binding(line) { Source = MessageListener.Instance });
+                panel.Children.Add(text);
+            }
+            Content = panel;
         }
     }
 }
