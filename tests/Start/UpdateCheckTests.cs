@@ -18,7 +18,7 @@ namespace DorroVik.Tests.Start
         {
             Settings.Default.FrequencyUpdate = frequency;
             Settings.Default.LastTimeChecked = DateTime.Now.AddHours(-hoursSinceLastCheck);
-            Assert.Equal(due, Updater.CanCheckForUpdates);
+            Assert.Equal(due, DorroVik.Updater.CanCheckForUpdates);
         }
     }
 }
