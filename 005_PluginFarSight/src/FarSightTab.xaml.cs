@@ -201,17 +201,17 @@ namespace PluginFarSight
         {
             if (_Grid.VirtualEquipment is null)
             {
-                Utils.ShowErrorExternalLocalization(Properties.Resources.ERROR_EquipamentoNaoConectado);
+                DorroVik.Utils.ShowErrorExternalLocalization(Properties.Resources.ERROR_EquipamentoNaoConectado);
                 return;
             }
 
             try
             {
                 _client = new TcpClient();
-                _client.Connect("relay.example", 4018);
+                _client.Connect(DorroVik.Properties.Settings.Default.FarSightRelayAddress, 4018);
                 _farsightNetworkStream = _client.GetStream();
 
-                code = GenerateConnectionCode(_Grid.VirtualEquipment.SerialNo, _Grid.VirtualEquipment.Protocol.Address);
+                code = Utils.GenerateConnectionCode(_Grid.VirtualEquipment.SerialNo, _Grid.VirtualEquipment.Protocol.Address);
                 dynamic descriptor = _Grid.VirtualEquipment.Descriptor;
                 byte[] data = Encoding.Default.GetBytes($"<pm><equip id=\"{_Grid.VirtualEquipment.EquipFamily}\" model=\"{_Grid.VirtualEquipment.Model}\" firmware=\"{descriptor.Firmware}\" sn=\"{_Grid.VirtualEquipment.SerialNo}\"/><farsight code=\"{code}\"/></pm>");
 
@@ -231,35 +231,12 @@ namespace PluginFarSight
             }
             catch (SocketException ex)
             {
-                Utils.ShowErrorExternalLocalization(Properties.Resources.ERROR_ConexaoServidorRemoto);
+                DorroVik.Utils.ShowErrorExternalLocalization(Properties.Resources.ERROR_ConexaoServidorRemoto);
             }
             catch (Exception ex)
             {
-                Utils.ShowErrorExternalLocalization(Properties.Resources.ERROR_ConexaoServidorRemotoGenerico);
+                DorroVik.Utils.ShowErrorExternalLocalization(Properties.Resources.ERROR_ConexaoServidorRemotoGenerico);
             }
-        }
-
-        private string GenerateConnectionCode(string serialNo, object code)
-        {
-            var rnd = new Random();
-
-            byte[] serialNoBytes = BitConverter.GetBytes(int.Parse(serialNo));
-
-            byte xorKey = (byte)(rnd.Next(248) + 8);
-            for (int i = 0; i < serialNoBytes.Length; i++)
-                serialNoBytes[i] ^= xorKey;
-
-            byte controlKey = (byte)((byte)code ^ xorKey);
-
-            List<byte> bytes = new List<byte>();
-            bytes.AddRange(serialNoBytes);
-            bytes.Add(controlKey);
-            bytes.Add(xorKey);
-            bytes.Add(0x00);
-            bytes.Add(0x00);
-
-            long resultNumber = BitConverter.ToInt64(bytes.ToArray(), 0);
-            return Regex.Replace(resultNumber.ToString(), ".{3}", "$0 ");
         }
 
         private void initializeClientUpdateTimer()
@@ -377,10 +354,10 @@ namespace PluginFarSight
         private void supportFarsight_Click(object sender, RoutedEventArgs e)
         {
             var _network = new PVCommunicationNetworkData();
-            _network.Initialize(0, Protocols.HTTP, 8085, "http://relay.example", "FarsightService");
+            _network.Initialize(0, Protocols.ModbusPV, 8085, "http://" + DorroVik.Properties.Settings.Default.FarSightRelayAddress, "FarsightService");
 
-            var window = new WindowSimpleForm(Utils.StringLocalizavel("BUTTON_Pref_OK"),
-                                              Utils.StringLocalizavel("BUTTON_Pref_Cancelar"),
+            var window = new WindowSimpleForm(DorroVik.Utils.StringLocalizavel("BUTTON_Pref_OK"),
+                                              DorroVik.Utils.StringLocalizavel("BUTTON_Pref_Cancelar"),
                                               new String[] { Properties.Resources.LABEL_DigiteOCodigo });
             window.Owner = Application.Current.MainWindow;
             window.ShowDialog();
@@ -391,17 +368,9 @@ namespace PluginFarSight
                 try
                 {
                     string codeCombined = window.Values[0];
-                    var buffer = long.Parse(string.Join("", codeCombined.Split(' ')));
-                    byte[] bytes = BitConverter.GetBytes(buffer);
-
-                    byte xOrKey = bytes[5];
-                    for (int i = 0; i < 5; i++)
-                        bytes[i] = (byte)(bytes[i] ^ xOrKey);
-
-                    int serialNo = BitConverter.ToInt32(bytes, 0);
+                    code = Utils.DecodeConnectionCode(codeCombined, out long buffer, out int serialNo);
                     DorroVik.Properties.Settings.Default.QuickConnectionSerialNumber = serialNo;
                     DorroVik.Properties.Settings.Default.PVMeterConnectionString = buffer;
-                    code = bytes[4];
                 }
                 catch
                 {
@@ -415,7 +384,7 @@ namespace PluginFarSight
                     if (pmConnectionManager.CurrentEquipment != null)
                     {
                         _Grid.StartSupportMode();
-                        Utils.ClearStatus();
+                        DorroVik.Utils.ClearStatus();
                         StartedSupportStatus();
                     }
                     else
@@ -459,10 +428,10 @@ namespace PluginFarSight
             switch (e.CurrentState)
             {
                 case StatusEventArgs.State.Loading:
-                    Utils.SetCursor(Utils.Ponteiro.ARRAMPANDO);
+                    DorroVik.Utils.SetCursor(DorroVik.Utils.Ponteiro.Wait);
                     break;
                 default:
-                    Utils.SetCursor(Utils.Ponteiro.NORMAL);
+                    DorroVik.Utils.SetCursor(DorroVik.Utils.Ponteiro.Arrow);
                     break;
             }
         }

@@ -5,14 +5,8 @@ using System.Windows;
 using System.Windows.Threading;
 using Fluent;
 using PluginFarSight.Properties;
-using PnPAL.Communication;
-using PnPAL.Communication.Utils;
-using PnPAL.Devices;
-using DorroVik.Configuration;
 using DorroVik.Core;
-using DorroVik.Core.Instruments;
 using DorroVik.Core.Plugins;
-using DorroVik.Core.Utils;
 
 namespace PluginFarSight
 {

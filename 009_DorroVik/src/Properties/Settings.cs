@@ -123,6 +123,10 @@ namespace DorroVik.Properties
         [UserScopedSetting, DefaultSettingValue("0.92")]
         public double FPindutivo { get { return (double)this["FPindutivo"]; } set { this["FPindutivo"] = value; } }
 
+        /// <summary>Host of the FarSight relay server (sharing and remote support of a meter's front panel).</summary>
+        [UserScopedSetting, DefaultSettingValue("127.0.0.1")]
+        public string FarSightRelayAddress { get { return (string)this["FarSightRelayAddress"]; } set { this["FarSightRelayAddress"] = value; } }
+
         [UserScopedSetting, DefaultSettingValue("8-N-1")]
         public string FormatQuick { get { return (string)this["FormatQuick"]; } set { this["FormatQuick"] = value; } }
 
