@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using DorroVik.Core;
+using DorroVik.DefEquipamentos;
+using DorroVik.TimeOfUse.Serialization;
+using DorroVik.TOUDownload;
+using DorroVik.TOUDownload.Data;
+using PnPAL;
+using PnPAL.Physical.Layers;
+using PnPAL.Protocol;
+using PnPAL.Protocol.Modbus;
+using Xunit;
+using Slave = ModbusSlave.ModbusSlave;
+
+namespace DorroVik.Tests.TimeOfUse
+{
+    /// <summary>
+    /// A time-of-use download from a BRAVAZO-type meter (equip/timeofuse/bravazo.xml) through the
+    /// handler that its download definition names, against the stand-in meter at 127.0.0.1.
+    /// </summary>
+    [Collection("PnPAL")]
+    public class TouDownloadTests : IDisposable
+    {
+        private readonly Slave _slave = new Slave();
+        private readonly Meter _meter;
+        private readonly ITOUDownloadHandler _handler;
+
+        public TouDownloadTests()
+        {
+            _slave.Start();
+            _meter = Meter.CreateMeter(273, "127.0.0.1", "2.3.4a", typeof(EthernetCommunication),
+                new object[] { SwapMode.None, AddressingMode.Short, null, null, null, "1001", false },
+                new object[] { _slave.Port }, Protocols.ModbusTCP);
+            _meter.SetCapability(EquipmentCapability.ModbusRegisters, "tou.xml");
+            _meter.SetCapability(EquipmentCapability.TimeOfUse, "bravazo.xml");
+            _meter.CreateRegisterDictionary();
+
+            // TimeOfUseFullDescriptionForEquip reads the same plain XML file through Utils.
+            TimeOfUseEquipDefinition definition;
+            using (var file = File.OpenRead(_meter.GetCapabilityFullPath(EquipmentCapability.TimeOfUse)))
+                definition = (TimeOfUseEquipDefinition)new XmlSerializer(typeof(TimeOfUseEquipDefinition)).Deserialize(file);
+            _handler = definition.Download.GetHandler(null);
+        }
+
+        public void Dispose()
+        {
+            _meter.Dispose();
+            _slave.Dispose();
+        }
+
+        private void Store(string register, float value)
+        {
+            _meter.Registers[register].Value = DataConversionHub.FloatToHex(value);
+        }
+
+        [Fact]
+        public void A_download_reads_each_column_from_its_period_and_rate_then_the_status()
+        {
+            Store("fpPontaP2EnergiaAtiva[IDX_ENERGY_IMPORT]", 12.5f);
+            Store("fpPontaP1EnergiaAtiva[IDX_ENERGY_IMPORT]", 7.25f);
+            Store("fpPontaP2MaximaDemanda", 3.5f);
+            Store("fpForaPontaIndP1EnergiaReativa[IDX_ENERGY_IMPORT]", 40f);
+            _slave.Holding[1100] = 0x7F;
+            var config = new DownloadConfig();
+            config.InfoColumns.Add(TimeOfUseInformations.StatusTOU);
+            config.MeasureColumns.Add(new DownloadColumns { Period = TimeOfUsePeriods.Current, Rate = "P", Measures = { TimeOfUseMeasures.Phfwd, TimeOfUseMeasures.Pd_max } });
+            config.MeasureColumns.Add(new DownloadColumns { Period = TimeOfUsePeriods.Last, Rate = "P", Measures = { TimeOfUseMeasures.Phfwd } });
+            config.MeasureColumns.Add(new DownloadColumns { Period = TimeOfUsePeriods.Last, Rate = "FPi", Measures = { TimeOfUseMeasures.Qhfwd } });
+
+            Assert.IsType<TOUDownload.BRAVAZO.TOUDownloadBRAVAZO>(_handler);
+            Assert.True(_handler.CheckConfig(_meter, config));
+            object[] row = _handler.Download(_meter, config);
+
+            // Measures first, column by column, then the status bits 4 to 6.
+            Assert.Equal(new object[] { 12.5f, 3.5f, 7.25f, 40f, 0x70 }, row);
+        }
+
+        [Fact]
+        public void A_measure_the_meter_does_not_offer_downloads_as_empty()
+        {
+            Store("fpPontaP2EnergiaAtiva[IDX_ENERGY_EXPORT]", 1f);
+            var config = new DownloadConfig();
+            config.MeasureColumns.Add(new DownloadColumns { Period = TimeOfUsePeriods.Current, Rate = "P", Measures = { TimeOfUseMeasures.Phrev, TimeOfUseMeasures.Pd_lst } });
+
+            Assert.Equal(new object[] { 1f, null }, _handler.Download(_meter, config));
+        }
+
+        [Fact]
+        public void A_rate_the_meter_lacks_fails_the_configuration_check()
+        {
+            var config = new DownloadConfig();
+            config.MeasureColumns.Add(new DownloadColumns { Period = TimeOfUsePeriods.Current, Rate = "Peak", Measures = { TimeOfUseMeasures.Phfwd } });
+
+            Assert.False(_handler.CheckConfig(_meter, config));
+        }
+    }
+}
