@@ -33,7 +33,7 @@ namespace DorroVik.Tests.TimeOfUse
         public void Days_encode_as_one_bit_each_and_decode_without_the_bits_above_them()
         {
             Assert.Equal(0b1_1000_0001, MaskOf(ExtendedDayOfWeek.Sunday, ExtendedDayOfWeek.Holiday, ExtendedDayOfWeek.Holiday2, ExtendedDayOfWeek.Sunday));
-            Assert.Equal(new[] { ExtendedDayOfWeek.Monday, ExtendedDayOfWeek.Saturday, ExtendedDayOfWeek.Holiday },
+            Assert.Equal(new List<ExtendedDayOfWeek> { ExtendedDayOfWeek.Monday, ExtendedDayOfWeek.Saturday, ExtendedDayOfWeek.Holiday },
                 DaysOf(0b0_1100_0010 | (2 << 14)));
             Assert.Empty(DaysOf(null));
         }
