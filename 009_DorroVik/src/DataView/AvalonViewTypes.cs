@@ -18,6 +18,5 @@ namespace DorroVik.DataView
         event EventHandler Deselected;
         DocumentContent DocumentContent { get; set; }
         SuperBlob GetDataSource();
-        void InvalidateViewAndUseClone(SuperBlob blob);
     }
 }

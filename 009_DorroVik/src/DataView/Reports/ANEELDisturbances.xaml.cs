@@ -1,19 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using DorroVik.DataView.Tables;
-using DorroVik.Core.Data;
 using DorroVik.Core;
-using DorroVik.Presentation.Reports;
 using DorroVik.Data;
-using DorroVik.Instantanea.Consumption;
-using DorroVik.Generics;
 using System.Windows.Threading;
 using System.ComponentModel.Composition;
-using DorroVik.Enumerator;
-using DorroVik.Presentation.ViewModel;
-using DorroVik.Presentation.Tools;
-using DorroVik.Integration;
-using DorroVik.Debugger;
 
 namespace DorroVik.DataView.Reports
 {

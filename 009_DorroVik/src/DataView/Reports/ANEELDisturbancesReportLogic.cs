@@ -1,7 +1,7 @@
 using DorroVik.Data;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using DorroVik.Properties;
 using System;
 using System.Collections.Generic;

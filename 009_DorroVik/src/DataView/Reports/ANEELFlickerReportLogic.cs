@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DorroVik.Data;
 using DorroVik.Log;
-using HarmonicSuite.Utils;
-using Core.Equipment.Enum;
 
 namespace DorroVik.DataView.Reports
 {
@@ -62,7 +60,7 @@ namespace DorroVik.DataView.Reports
             DataSource = blob;
             // Select must run first because Validate reads the current observation. Failing any
             // check throws FormatException before values are loaded.
-            if (!DataSource.Select(ObservationType.Flicker) || !Validate() || blob.State != SuperBlobState.Ready)
+            if (!DataSource.Select(ObservationType.Flicker) || !Validate() || blob.State != ObservationBase.STATE.OK)
                 throw new FormatException("Invalid Observation.");
 
             LoadValues();

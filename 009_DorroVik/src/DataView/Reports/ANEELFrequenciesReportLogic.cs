@@ -51,7 +51,7 @@ namespace DorroVik.DataView.Reports
         {
             // Measures must be available and the blob state Normal. If disturbances were
             // originally present but are no longer available, the data is rejected separately.
-            if ((DataSource.AvailableObservations & ObservationType.Measures) != ObservationType.Measures || DataSource.State != SuperBlob.BlobState.Normal) throw new FormatException("Invalid Observation.");
+            if ((DataSource.AvailableObservations & ObservationType.Measures) != ObservationType.Measures || DataSource.State != ObservationBase.STATE.OK) throw new FormatException("Invalid Observation.");
             if ((DataSource.OriginalObservations & ObservationType.Disturbances) == ObservationType.Disturbances && (DataSource.AvailableObservations & ObservationType.Disturbances) != ObservationType.Disturbances) throw new TypeAccessException("Invalid Data.");
             // The result is discarded. First throws InvalidOperationException when no measures
             // observation exists, so this only acts as a check.

@@ -94,7 +94,7 @@ namespace DorroVik.DataView.Reports
         {
             // Harmonics must be available and the blob must hold all its data before any record is
             // read.
-            if (!DataSource.AvailableObservations.HasFlag(ObservationType.Harmonics) || DataSource.State != SuperBlob.espState.HasAllData)
+            if (!DataSource.AvailableObservations.HasFlag(ObservationType.Harmonics) || DataSource.State != ObservationBase.STATE.OK)
                 throw new FormatException("Invalid Observation.");
 
             if (DataSource.OriginalObservations.HasFlag(ObservationType.Harmonics) && !DataSource.AvailableObservations.HasFlag(ObservationType.Harmonics)) 

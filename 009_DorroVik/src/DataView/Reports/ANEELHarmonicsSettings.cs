@@ -1,5 +1,3 @@
-using Core.PQM.Classify;
-using Core.PQM.Voltage;
 
 namespace DorroVik.DataView.Reports
 {

@@ -4,7 +4,6 @@ using DorroVik.DataView.Reports;
 using DorroVik.Log;
 using DorroVik.Log.Quantities; //Quntities of Units
 using DorroVik.Properties;
-using DorroVik.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using DorroVik.DataView.Charts;
 using DorroVik.Log;
 using DorroVik.Log.Quantities; //Quntities of Units
 using DorroVik.Properties;
-using DorroVik.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -137,7 +136,7 @@ namespace DorroVik.DataView.Reports
             // Prefers the Unbalance observation and falls back to Trend. Throws if the chosen type
             // is absent or the observation is not in the checked state.
             ObservationType type = DataSource.AvailableObservations.HasFlag(ObservationType.Unbalance) ? ObservationType.Unbalance : ObservationType.Trend;
-            if ((DataSource.AvailableObservations & type) != type || DataSource.State != SuperBlob.tagOBSERVATIONSTATE.ECOWATT_OBS_CHECKED)
+            if ((DataSource.AvailableObservations & type) != type || DataSource.State != ObservationBase.STATE.OK)
                 throw new FormatException("Invalid Observation.");
             // ValidateDataSource also deletes invalid records from the blob itself. The warning is
             // shown before throwing, so the user sees it and the caller still gets the exception.

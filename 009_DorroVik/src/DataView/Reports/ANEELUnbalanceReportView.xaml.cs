@@ -1,5 +1,4 @@
 using DorroVik.Data;
-using DorroVik.Tools.ANEEL;
 using System.Globalization;
 using System.Linq;
 using System.Windows;

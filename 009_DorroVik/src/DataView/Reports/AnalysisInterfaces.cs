@@ -1,4 +1,3 @@
-using DorroVik.Presentation.Reports;
 using System;
 using System.Windows.Controls;
 using DorroVik.Data;

@@ -1,7 +1,5 @@
-using DorroVik.Presentation.Reports;
 using DorroVik.Data;
 using DorroVik.Core;
-using DorroVik.Core.Framegroups.m500.X3;
 
 namespace DorroVik.DataView.Reports
 {

@@ -1,7 +1,5 @@
 using AvalonDock;
 using DorroVik.DataView.Charts;
-using DorroVik.Filter;
-using DorroVik.ImportationManager;
 using DorroVik.Log;
 using DorroVik.Properties;
 using PowerReport;
@@ -9,7 +7,6 @@ using PowerReport.Data;
 using PowerReport.Elements;
 using PowerReport.Layouts;
 using PowerReport.Utils;
-using PowerReportDump;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -208,7 +205,7 @@ namespace DorroVik.DataView.Reports
             // TableG
             var totalTable = new Table()
             {
-                CornerHeader = Aneel.Default.ConnectionMode == ConnectionType.Delta ? Utils.StringLocalizavel("REPORT_Linha") : Utils.StringLocalizavel("REPORT_Fase"),
+                CornerHeader = (ConnectionType)Aneel.Default.ConnectionMode == ConnectionType.Delta ? Utils.StringLocalizavel("REPORT_Linha") : Utils.StringLocalizavel("REPORT_Fase"),
                 Columns = new[] { Utils.StringLocalizavel("REPORT_Adequado"), Utils.StringLocalizavel("REPORT_Precario"), Utils.StringLocalizavel("REPORT_Crítico") },
                 Rows = logic.TableCounter.Select(x => new TableRow
                 {
@@ -256,7 +253,7 @@ namespace DorroVik.DataView.Reports
             // TableH
             var tableH = new Table()
             {
-                CornerHeader = Aneel.Default.ConnectionMode == ConnectionType.Delta ? Utils.StringLocalizavel("REPORT_Linha") : Utils.StringLocalizavel("REPORT_Fase"),
+                CornerHeader = (ConnectionType)Aneel.Default.ConnectionMode == ConnectionType.Delta ? Utils.StringLocalizavel("REPORT_Linha") : Utils.StringLocalizavel("REPORT_Fase"),
                 Columns = new[] { Utils.StringLocalizavel("REPORT_VoltageValue"), Utils.StringLocalizavel("REPORT_Timestamp_Date"), Utils.StringLocalizavel("REPORT_Timestamp_Time") },
                 Rows = logic.SelectedData.Select(x => new TableRow
                 {
@@ -268,7 +265,7 @@ namespace DorroVik.DataView.Reports
             // TableI
             var tableI = new Table()
             {
-                CornerHeader = Aneel.Default.ConnectionMode == ConnectionType.Delta ? Utils.StringLocalizavel("REPORT_Linha") : Utils.StringLocalizavel("REPORT_Fase"),
+                CornerHeader = (ConnectionType)Aneel.Default.ConnectionMode == ConnectionType.Delta ? Utils.StringLocalizavel("REPORT_Linha") : Utils.StringLocalizavel("REPORT_Fase"),
                 Columns = new[] { Utils.StringLocalizavel("REPORT_VoltageValue"), Utils.StringLocalizavel("REPORT_Timestamp_Date"), Utils.StringLocalizavel("REPORT_Timestamp_Time") },
                 Rows = logic.SelectedData.Select(x => new TableRow
                 {
@@ -398,7 +395,7 @@ namespace DorroVik.DataView.Reports
 
             // The red warning and its explanation appear only for the Percentage and
             // ConductorParameters voltage-drop modes.
-            if (logic.DeliveryPointVoltageDropMode == DorroVik.Filter.DeliveryPointVoltageDropMode.Percentage || logic.DeliveryPointVoltageDropMode == DorroVik.Filter.DeliveryPointVoltageDropMode.ConductorParameters)
+            if (logic.DeliveryPointVoltageDropMode == DeliveryPointVoltageDropMode.Percentage || logic.DeliveryPointVoltageDropMode == DeliveryPointVoltageDropMode.ConductorParameters)
             {
                 panel.Children.Add(new BogusElement(margin));
                 var warning1 = new TextBlock();
@@ -409,7 +406,7 @@ namespace DorroVik.DataView.Reports
                 panel.Children.Add(warning1);
 
                 var warning2 = new TextBlock();
-                if (logic.DeliveryPointVoltageDropMode == DorroVik.Filter.DeliveryPointVoltageDropMode.Percentage)
+                if (logic.DeliveryPointVoltageDropMode == DeliveryPointVoltageDropMode.Percentage)
                 {
                     warning2.Text = Utils.StringLocalizavel("WARNING_Conformity_Report_Voltage_Drop") + " " + string.Format("{0:F2}", Aneel.Default.DeliveryPointVoltageDropValue) + " %.";
                 }
@@ -419,7 +416,7 @@ namespace DorroVik.DataView.Reports
                     // 50 m, cos(φ) = 0.92, N = 1 and S = 35 mm² give ∆V = 79.12 / 35 ≈ 2.26 V. The
                     // delta form multiplies this by √3, giving ≈ 3.92 V.
                     warning2.Text = Utils.StringLocalizavel("WARNING_Conformity_Report_Voltage_Drop_Formula") + " \n" +
-                        ((logic.ConnectionMode == DorroVik.Filter.ConnectionType.Delta) ? "∆V = (√3 × I × ρ × L × cos(φ)) / (N × S)\n" : "∆V = (I × ρ × L × cos(φ)) / (N × S)\n") +
+                        ((logic.ConnectionMode == ConnectionType.Delta) ? "∆V = (√3 × I × ρ × L × cos(φ)) / (N × S)\n" : "∆V = (I × ρ × L × cos(φ)) / (N × S)\n") +
                         string.Format("{0} ρ = {1:N4} Ω.mm²/m, L = {2:N1} m, ", Utils.StringLocalizavel("WARNING_where"), logic.ConductorResistivity, Aneel.Default.DeliveryPointVoltageDropWireLength) +
                         string.Format("N = {0} e S = {1:N1} mm².", Aneel.Default.DeliveryPointVoltageDropNumberOfWires, Aneel.Default.DeliveryPointVoltageDropWireCrossSection);
                 }
@@ -669,7 +666,7 @@ namespace DorroVik.DataView.Reports
             {
                 var criticalTable = new Table()
                 {
-                    CornerHeader = Aneel.Default.ConnectionMode == ConnectionType.Delta ? Utils.StringLocalizavel("REPORT_Linha") : Utils.StringLocalizavel("REPORT_Fase"),
+                    CornerHeader = (ConnectionType)Aneel.Default.ConnectionMode == ConnectionType.Delta ? Utils.StringLocalizavel("REPORT_Linha") : Utils.StringLocalizavel("REPORT_Fase"),
                     Columns = new[] { Utils.StringLocalizavel("REPORT_VoltageValue"), Utils.StringLocalizavel("REPORT_DegrauPU"), Utils.StringLocalizavel("REPORT_Timestamp_Date"), Utils.StringLocalizavel("REPORT_Timestamp_Time") },
                     Rows = rows.Select(readings => new TableRow
                     {

@@ -6,7 +6,6 @@ using DorroVik.Data;
 using DorroVik.Log;
 using eq = DorroVik.MemoriaMassa.MemoriaMassaM500;
 using PowerReport.Data;
-using DvrDemo;
 using DorroVik.Properties;
 
 namespace DorroVik.DataView.Reports

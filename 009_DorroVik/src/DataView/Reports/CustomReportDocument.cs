@@ -1,7 +1,6 @@
 namespace DorroVik.DataView.Reports
 {
     using DorroVik.Data;
-    using DorroVik.Localizacao;
     using System;
     using System.Collections.Generic;
     using System.Linq;

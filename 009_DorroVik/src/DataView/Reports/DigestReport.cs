@@ -1,18 +1,14 @@
-using PnPAL.Ambiance.Util;
 using DorroVik.Data;
 using DorroVik.DataView.Charts;
 using DorroVik.Log.Quantities;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
-using DorroVik.TabControlProcessing;
 
 using DorroVik.Themes;
 
 using PowerReport;
 using PowerReport.Elements;
-using PowerReport.Encoding;
 using PowerReport.Layouts;
-using PowerReport.Styles;
 using PowerReport.Utils;
 
 using System;

@@ -5,7 +5,7 @@ using System.Linq;
 using DorroVik.Data;
 using DorroVik.DataView.Tables;
 using DorroVik.Log;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using DorroVik.Properties;
 
 namespace DorroVik.DataView.Reports

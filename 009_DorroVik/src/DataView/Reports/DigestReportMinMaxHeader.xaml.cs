@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
-using PowerSave;
 using DorroVik.DataView.Charts;
 using OxyPlot;
 namespace DorroVik.DataView.Reports

@@ -1,5 +1,4 @@
-using DigestLogic;
-using DorroVik.DataView.UI;
+using static DorroVik.DataView.Reports.DigestLogic;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
-using DigestLogic;
-using DorroVik.DataView.UI;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 
 namespace DorroVik.DataView.Reports
 {

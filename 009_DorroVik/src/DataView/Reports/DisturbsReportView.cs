@@ -1,13 +1,11 @@
 using OxyPlot;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
-using DorroVik.DataView.Reports.OfflineReports;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using System;
 using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
-using static DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbsPowerQualityLevel;
 
 namespace DorroVik.DataView.Reports
 {

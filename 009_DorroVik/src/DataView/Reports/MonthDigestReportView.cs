@@ -1,6 +1,6 @@
 using DorroVik.Data;
 using DorroVik.Properties;
-using DorroVik.Relatorios.ReportExport;
+using static DorroVik.Relatorios.ReportExport;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;

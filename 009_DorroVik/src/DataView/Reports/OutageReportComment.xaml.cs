@@ -1,6 +1,4 @@
 using System.Windows.Controls;
-using PowerSave.Report;
-using PowerSave;
 
 namespace DorroVik.DataView.Reports
 {

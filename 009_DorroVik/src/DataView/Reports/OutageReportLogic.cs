@@ -70,7 +70,7 @@ namespace DorroVik.DataView.Reports
 			// Only blobs that hold a disturbances observation and were read successfully are
 			// accepted; anything else throws FormatException.
 			if ((blob.AvailableObservations & ObservationType.Disturbances) != ObservationType.Disturbances ||
-				blob.State != SuperBlobState.Success)
+				blob.State != ObservationBase.STATE.OK)
 			{
 				throw new FormatException("Invalid Observation.");
 			}

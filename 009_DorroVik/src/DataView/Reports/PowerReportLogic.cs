@@ -1,22 +1,10 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using physicalQuantityEnum = System.Collections.Generic.IDictionary<DorroVik.Data.XMLData.Quantities, DorroVik.ReportConfiguration.physicQuantity>;
-using firstParameterDictionary = System.Collections.Generic.IDictionary<DorroVik.Data.XMLData.Quantities, System.Collections.Generic.IEnumerable<PowerReport.Data.TableCell>>;
-using phaseQuantityDictionary = System.Collections.Generic.IDictionary<DorroVik.Data.XMLData.Quantities, System.Collections.Generic.IDictionary<System.Collections.BitArray, System.Collections.Generic.IEnumerable<PowerReport.Data.TableCell>>>;
-using textTable = System.Collections.Generic.IEnumerable<System.Collections.Generic.IEnumerable<PowerReport.Data.TableCell>>;
-using seriesWithPhases = System.Collections.Generic.IDictionary<System.Collections.BitArray, System.Collections.Generic.IEnumerable<PowerReport.Data.PageLineSeriesInfo>>;
 using DorroVik.Data;
-using DorroVik.Data.XMLData;
 using DorroVik.Log;
-using PowerReport.Graphs;
 using PowerReport.Data;
-using DorroVik.Filters;
-using DorroVik.ReportConfiguration;
 using DorroVik.StatusServices;
-using DorroVik.Processing;
-using DorroVik.Utilities.Formatters;
-using DorroVik.Log.Events;
 using OxyPlot;
 
 namespace DorroVik.DataView.Reports

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PowerReport.Pages;
-using PowerReport.Graphs;
 using PowerReport.Data;
 using DorroVik.Data;
 using DorroVik.DataView;

@@ -8,7 +8,6 @@ using PowerReport.Pages;
 using DorroVik.Data;
 using System.Windows.Documents;
 using PowerReport.Data;
-using PowerReport.Graphs;
 using OxyPlot;
 using DorroVik.StatusServices;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Core.Equipment.Enum;
 using DorroVik.Data;
 using DorroVik.Log.Quantities;
 

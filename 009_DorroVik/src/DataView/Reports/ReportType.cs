@@ -1,7 +1,4 @@
-using DorroVik.Presentation.Reports;
-using DorroVik.Presentation.Tools;
 using DorroVik.Core;
-using DorroVik.Debugger;
 using DorroVik.DataView.Charts;
 
 namespace DorroVik.DataView.Reports

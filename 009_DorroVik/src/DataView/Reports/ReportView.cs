@@ -1,6 +1,5 @@
 using DorroVik.Data;
-using DorroVik.DataView.Reports.OfflineReports;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using System;
 using System.Windows;
 using System.Windows.Controls;

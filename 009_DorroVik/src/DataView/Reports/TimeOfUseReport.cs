@@ -13,7 +13,6 @@ using static DorroVik.StatusServices.ErrorCodes;
 using PowerReport.Data;
 using PowerReport.Elements;
 using PowerReport.Layouts;
-using PowerSave;
 using Image = System.Windows.Controls.Image;
 
 namespace DorroVik.DataView.Reports

@@ -39,7 +39,7 @@ namespace DorroVik.DataView.Reports
             DataSource = blob;
             // Any of the three checks failing aborts construction, so a report object always has
             // measures selected, at least one recognised column and a blob in the None state.
-            if ( !DataSource.Select( ObservationType.Measures ) || !this.Validate() || blob.State != PowerReport.Data.DataState.None )
+            if ( !DataSource.Select( ObservationType.Measures ) || !this.Validate() || blob.State != ObservationBase.STATE.OK )
                 throw new FormatException( "Invalid Observation." );
             this.InitializeLogic();
             this.CalculateFares();

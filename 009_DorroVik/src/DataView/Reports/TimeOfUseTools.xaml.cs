@@ -1,4 +1,3 @@
-using DorroVik.ConfigWorkspace;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
