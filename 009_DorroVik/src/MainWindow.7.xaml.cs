@@ -8,6 +8,7 @@ using DorroVik.Projects.Networks;
 using DorroVik.StatusServices;
 using DorroVik.Themes;
 using DorroVik.TOUDownload;
+using DorroVik.tools.tou;
 using DorroVik.Welcome.Widgets;
 using System;
 using System.Collections.Generic;
@@ -359,7 +360,7 @@ namespace DorroVik
 		#region TOUDownload
 		private void btnHoroSazonalDownload_Click(object sender, RoutedEventArgs e)
 		{
-			ChooseEquipmentWindow chooser = new ChooseEquipmentWindow(ConnectedEquipments, EquipmentCapability.TouDownload, Utils.StringLocalizavel("BUTTON_TouDownload"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDownloadDesc"));
+			ChooseEquipmentWindow chooser = new ChooseEquipmentWindow(ConnectedEquipments, EquipmentCapability.TimeOfUse, Utils.StringLocalizavel("BUTTON_TouDownload"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDownloadDesc"));
 			chooser.Owner = this;
 			chooser.ShowDialog();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,6 +19,25 @@ namespace DorroVik
     public partial class MainWindow
     {
         internal enum ActionTab { Load, Select, Deselect, Close }
+
+        /// <summary>The quantities whose columns a TP/TC ratio scales.</summary>
+        private enum MeasureType { Voltage, Current, Power }
+
+        internal delegate void ConnectedEquipmentsEventHandler(System.Collections.ObjectModel.ObservableCollection<Core.Meter> connectedEquipments);
+
+        public delegate void ParametersSentDelegate(object sender, EventArgs e);
+
+        /// <summary>Numbers the temporary XPS files of the reports that plug-ins hand over.</summary>
+        private static int tempFileCount;
+
+        /// <summary>
+        /// The memory states that a meter's LOG_STATUS register reports (0 to 10; 5 is Recording), with the resource
+        /// keys of their title and description. Any other value is a memory error.
+        /// </summary>
+        private static readonly Dictionary<int, string> dicTitleM500 = Enumerable.Range(0, 11).ToDictionary(x => x, x => "LOGSTATUS_Title" + x);
+        private static readonly Dictionary<int, string> dicDescM500 = Enumerable.Range(0, 11).ToDictionary(x => x, x => "LOGSTATUS_Desc" + x);
+        private static readonly Dictionary<int, string> dicTitleP600 = dicTitleM500;
+        private static readonly Dictionary<int, string> dicDescP600 = dicDescM500;
 
         internal static string ParamProfilesFolder
         {
@@ -231,6 +251,8 @@ namespace DorroVik
             btnShowTID.Unchecked += btnShowTHD_Unchecked;
             btnShowGeneration.Checked += btnShowGeneration_Checked;
             btnShowGeneration.Unchecked += btnShowGeneration_Unchecked;
+            btnShowConsumption.Checked += btnShowConsumption_Checked;
+            btnShowConsumption.Unchecked += btnShowConsumption_Unchecked;
             btnWaveReplayPlay.Checked += btnWaveReplayPlay_Checked;
             btnWaveReplayPlay.Unchecked += btnWaveReplayPlay_Unchecked;
             btnMostrarOcultarFaixasDeUso.Click += btnMostrarOcultarFaixasDeUso_Click;
@@ -285,6 +307,15 @@ namespace DorroVik
                 if (header != null && header.GetValue(control) == null && (header.PropertyType == typeof(object) || header.PropertyType == typeof(string)))
                     header.SetValue(control, Utils.StringLocalizavel(field.Name));
             }
+        }
+
+        /// <summary>The drop-down lists the profiles as menu items whose DataContext is the profile, as its click handler reads it.</summary>
+        private static void ProfileMenu(DropDownButton button, System.Collections.IEnumerable profiles)
+        {
+            var item = new FrameworkElementFactory(typeof(Fluent.MenuItem));
+            item.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding("ProfileName"));
+            button.ItemTemplate = new DataTemplate { VisualTree = item };
+            button.ItemsSource = profiles;
         }
 
         private static RibbonGroupBox Group(params UIElement[] children)
