@@ -107,7 +107,7 @@ namespace DorroVik
                     // ConvertBlobToUFUXml is shown after it is disposed.
                     using (new StackedCursorOverride(false))
                     {
-                        blob = SuperBlob.ProtoOpen(dlg.FileName, createBlx: true);
+                        blob = SuperBlob.ProtoOpen(dlg.FileName);
                     }
                     ConvertBlobToUFUXml(blob);
                 }
