@@ -118,6 +118,8 @@ namespace DorroVik
             upgradeApplicationSettingsIfNecessary();
             DispatcherUnhandledException += App_DispatcherUnhandledException;
             Exit += App_Exit;
+            // In unregister mode (--unregister) the program only releases its registration.
+            if (DorroVik.MainWindow.UnregisterMode) new UnregisterWindow().Show(); else new MainWindow().Show();
         }
 
 
@@ -166,7 +168,7 @@ namespace DorroVik
                     Title = "ERROR_UnhandledException",
                     Description = "ERROR_UnhandledException",
                     InnerException = e.Exception,
-                    ErrorCode = ErrorStatus.GetErrorCode(0, 0, 0, ErrorStatus.ErrorSeverity.Fatal)
+                    ErrorCode = ErrorStatus.GetErrorCode(0u, 0u, 0u, ErrorStatus.ErrorSeverity.Fatal)
                 };
 
                 ErrorReportWindow dlg = new ErrorReportWindow();

@@ -1,33 +1,15 @@
-using AndroidLib;
 using AvalonDock;
-using Core;
 using Crypto;
 using EquipmentCore;
 using Fluent;
-using FolderPickerLib;
-using IManager_IMS;
 using DorroVik;
-using PelnoRa.InfoCartao;
-using PelnoRa.Sistema;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Microsoft.Practices.ServiceLocation;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using Packager;
 using PnPAL;
 using DorroVik.Applications;
-using DorroVik.Applications.Generator;
-using DorroVik.Applications.Generator.Harmonica;
-using DorroVik.Applications.Generator.Impedancia;
-using DorroVik.Applications.Generator.RampaGrandeza;
-using DorroVik.Applications.Generator.SamplingReferencia;
-using DorroVik.Applications.Generator.Script;
-using DorroVik.Applications.IEC61000_4_30.CalculoFaseFase;
-using DorroVik.Applications.Applicators.Generic;
-using DorroVik.Applications.Comtrade;
-using DorroVik.Applications.DemandingMeasurements;
-using DorroVik.Applications.FFT;
 using DorroVik.ConnectionManager;
 using DorroVik.Data;
 using DorroVik.DataView;
@@ -35,23 +17,9 @@ using DorroVik.DataView.Tables;
 using DorroVik.Eventos;
 using DorroVik.Log;
 using DorroVik.Plugins;
-using DorroVik.Setup;
 using DorroVik.StatusServices;
 using DorroVik.Themes;
 using DorroVik.Tools.Reset;
-using DorroVik.Tools.ReturnAward;
-using DorroVik.Tools.Simulators;
-using DorroVik.Views.Trip;
-using DorroVik.Views.Trip.Trip50Series;
-using PowerReport;
-using PowerReport.Generator;
-using PowerReport.Model.Energy;
-using PowerReport.Report.Energia;
-using PowerReport.Signature;
-using PowerReport.Signature.Signer;
-using ProgressManager;
-using StandardsLibrary;
-using SavingAndOpening;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -78,8 +46,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Windows.Xps;
-using Utilities;
-using WpfLocalization;
 using DorroVik.Tools;
 
 namespace DorroVik
@@ -177,7 +143,7 @@ namespace DorroVik
 		/// </summary>
 		private void ApplyTPTCRelation(ObservationBase measures, MeasureType type, float tpRelation, float tcRelation, bool undo)
 		{
-			IEnumerable<Header> headers = null;
+			IEnumerable<Log.Header> headers = null;
 			float rel = 0;
 			switch (type)
 			{
@@ -203,7 +169,7 @@ namespace DorroVik
 					break;
 			}
 
-			foreach (Header header in headers)
+			foreach (Log.Header header in headers)
 			{
 				measures.Records.ForEach(x =>
 				{

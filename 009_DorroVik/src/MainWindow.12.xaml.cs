@@ -212,6 +212,7 @@ namespace DorroVik
             btnEmpresa = new TextBlock();
             var companyLink = new Hyperlink();
             companyLink.Click += btnEmpresa_Click;
+            btnEmpresa.Inlines.Add(companyLink);
             btnHelp = new TipButton();
 
             // Contextual groups
@@ -398,7 +399,9 @@ namespace DorroVik
             // WPF MenuItem, so clicks on Fluent items are caught here too.
             parametersProfileButton.AddHandler(System.Windows.Controls.MenuItem.ClickEvent,
                 new RoutedEventHandler(btnOpenParametersProfile_Click));
+            ProfileMenu(parametersProfileButton, ParameterProfiles);
             btnFecharParametrizacao = new TipButton();
+            tabParametrizacao.Groups.Add(new RibbonGroupBox { Items = { btnAtualizarParam, btnSalvarParametrizacaoPRO, btnAbrirParametrosDoXML, btnSalvarParametrosNoXML, parametersProfileButton, btnFecharParametrizacao } });
 
             // Alarms tab
             tabAlarmes = new RibbonTabItem();
@@ -724,6 +727,8 @@ namespace DorroVik
             chartTouProfilesButton.DropDownOpened += btnLoadTouProfiles_DropDownOpened;
             chartTouProfilesButton.AddHandler(System.Windows.Controls.MenuItem.ClickEvent,
                 new RoutedEventHandler(btnOpenTimeofUseProfileChart_Click));
+            groupPowerDemandEnergyTimeOfUse.Items.Add(chartTouProfilesButton);
+            ProfileMenu(chartTouProfilesButton, TimeofUseProfiles);
 
             groupUnknown = new RibbonGroupBox();
             groupHistogramCategories = new RibbonGroupBox();
@@ -736,6 +741,8 @@ namespace DorroVik
             // Loaded can fire more than once, each time the slider enters the visual tree again.
             // The handler has to tolerate repeated runs.
             histogramStepSlider.Loaded += sliderHistChartStep_Loaded;
+            groupHistogramCategories.Items.Add(histogramCategoriesButton);
+            groupHistogramCategories.Items.Add(histogramStepSlider);
             sldHistChartRange = new Slider();
             btnApplyLimits = new TipButton();
             groupHistogramRanges = new RibbonGroupBox();
@@ -783,6 +790,7 @@ namespace DorroVik
             groupExport = new RibbonGroupBox();
             var printChartButton = new Fluent.Button();
             printChartButton.Click += btnPrintChart_Click;
+            groupExport.Items.Add(printChartButton);
             btnExportarPng = new Fluent.Button();
             btnExportarPng.Click += btnExportarPng_Click;
             // Despite its prefix, the field btnSaveWaveReplay holds the group box. The clickable
@@ -790,6 +798,7 @@ namespace DorroVik
             btnSaveWaveReplay = new RibbonGroupBox();
             var saveWaveReplayButton = new Fluent.Button();
             saveWaveReplayButton.Click += btnSaveWaveReplay_Click;
+            btnSaveWaveReplay.Items.Add(saveWaveReplayButton);
             btnFecharGraficoAvalon = new Fluent.Button();
             btnFecharGraficoAvalon.Click += btnFecharAvalon_Click;
 
@@ -824,6 +833,8 @@ namespace DorroVik
             touProfilesButton.AddHandler(System.Windows.Controls.MenuItem.ClickEvent,
                 new RoutedEventHandler(btnOpenTimeofUseProfile_Click));
             gbxTouEditFiles = new RibbonGroupBox();
+            gbxTouEditFiles.Items.Add(touProfilesButton);
+            ProfileMenu(touProfilesButton, TimeofUseProfiles);
             btnFecharHorosazonalFeriado = new TipButton();
 
             // Holidays tab
@@ -902,17 +913,17 @@ namespace DorroVik
             MensagensEquipamento.MouseEnter += MensagensEquipamento_MouseEnter;
 
             // Commands
-            AddCommandBinding(Tabela_CanExecute, Tabela_Executed);
-            AddCommandBinding(Memoria_CanExecute, Memoria_Executed);
-            AddCommandBinding(ListaEquip_CanExecute, ListaEquip_Executed);
-            AddCommandBinding(Preferencias_CanExecute, Preferencias_Executed);
-            AddCommandBinding(ListaRedesS_CanExecute, ListaRedesS_Executed);
-            AddCommandBinding(Parametrizacao_CanExecute, Parametrizacao_Executed);
-            AddCommandBinding(Instantanea_CanExecute, Instantanea_Executed);
-            AddCommandBinding(Quit_CanExecute, Quit_Executed);
-            AddCommandBinding(Grafico_CanExecute, Grafico_Executed);
-            AddCommandBinding(Relatorio_CanExecute, Relatorio_Executed);
-            AddCommandBinding(AbrirBLB_CanExecute, AbrirBLB_Executed);
+            AddCommandBinding(Commands.Command.Tabela, Tabela_CanExecute, Tabela_Executed);
+            AddCommandBinding(Commands.Command.Memoria, Memoria_CanExecute, Memoria_Executed);
+            AddCommandBinding(Commands.Command.ListaEquip, ListaEquip_CanExecute, ListaEquip_Executed);
+            AddCommandBinding(Commands.Command.Preferencias, Preferencias_CanExecute, Preferencias_Executed);
+            AddCommandBinding(Commands.Command.ListaRedesS, ListaRedesS_CanExecute, ListaRedesS_Executed);
+            AddCommandBinding(Commands.Command.Parametrizacao, Parametrizacao_CanExecute, Parametrizacao_Executed);
+            AddCommandBinding(Commands.Command.Instantanea, Instantanea_CanExecute, Instantanea_Executed);
+            AddCommandBinding(Commands.Command.Quit, Quit_CanExecute, Quit_Executed);
+            AddCommandBinding(Commands.Command.Grafico, Grafico_CanExecute, Grafico_Executed);
+            AddCommandBinding(Commands.Command.Relatorio, Relatorio_CanExecute, Relatorio_Executed);
+            AddCommandBinding(Commands.Command.AbrirBLB, AbrirBLB_CanExecute, AbrirBLB_Executed);
         }
 
         /// <summary>
@@ -920,9 +931,9 @@ namespace DorroVik
         /// queried again whenever CommandManager suggests a requery, for example on focus or input
         /// changes, so canExecute handlers run often.
         /// </summary>
-        private void AddCommandBinding(CanExecuteRoutedEventHandler canExecute, ExecutedRoutedEventHandler executed)
+        private void AddCommandBinding(ICommand command, CanExecuteRoutedEventHandler canExecute, ExecutedRoutedEventHandler executed)
         {
-            var binding = new CommandBinding();
+            var binding = new CommandBinding(command);
             binding.CanExecute += canExecute;
             binding.Executed += executed;
             CommandBindings.Add(binding);

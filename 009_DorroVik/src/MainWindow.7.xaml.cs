@@ -1,8 +1,4 @@
 using Fluent;
-using PelnoRa.Attributes;
-using PelnoRa.Conventions;
-using PelnoRa.ExtensionMethods;
-using PelnoRa.General;
 using DorroVik.Gadget;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
@@ -13,7 +9,6 @@ using DorroVik.StatusServices;
 using DorroVik.Themes;
 using DorroVik.TOUDownload;
 using DorroVik.tools.tou;
-using DorroVik.Utilities;
 using DorroVik.Welcome.Widgets;
 using System;
 using System.Collections.Generic;
@@ -365,7 +360,7 @@ namespace DorroVik
 		#region TOUDownload
 		private void btnHoroSazonalDownload_Click(object sender, RoutedEventArgs e)
 		{
-			ChooseEquipmentWindow chooser = new ChooseEquipmentWindow(ConnectedEquipments, EquipmentCapability.TouDownload, Utils.StringLocalizavel("BUTTON_TouDownload"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDownloadDesc"));
+			ChooseEquipmentWindow chooser = new ChooseEquipmentWindow(ConnectedEquipments, EquipmentCapability.TimeOfUse, Utils.StringLocalizavel("BUTTON_TouDownload"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDownloadDesc"));
 			chooser.Owner = this;
 			chooser.ShowDialog();
 

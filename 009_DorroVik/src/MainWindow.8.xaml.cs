@@ -21,27 +21,11 @@ using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Fluent;
 
 using DorroVik.Core;
-using DorroVik.Settings;
 using DorroVik.Param;
-using DorroVik.Transient;
 using DorroVik.DefEquipamentos;
-using DorroVik.DefTelegramas;
-using DorroVik.IO;
-using DorroVik.Acquisition;
-using DorroVik.Harmonics;
-using DorroVik.Reclosers;
-using DorroVik.UserAdministration;
-using DorroVik.Controls.Charts;
 using DorroVik.Eventos;
 using DorroVik.Log;
-using DorroVik.GPS;
-using DorroVik.AnalisadorLog;
 using DorroVik.Controls;
-using DorroVik.GraphicTemplate;
-using DorroVik.Exceptions;
-using DorroVik.WindowsTCPServiceLib.ProgramInterfaces;
-using DorroVik.PrintReports;
-using DorroVik.AsyncTime;
 using NumberBox = Xceed.Wpf.Toolkit.DoubleUpDown;
 using DorroVik.StatusServices;
 
@@ -235,7 +219,7 @@ namespace DorroVik
 
                     // Set before the save is queued, so the save can disconnect using this click's
                     // sender and arguments.
-                    paramObj.Disconnect = () => SendDisconnect(sender, e);
+                    paramObj.Disconnect = () => ConnManager_Disconnected(sender, e);
 
                     // BeginInvoke queues the save instead of running it here. The save runs after
                     // this handler returns, so its exceptions do not reach the catch below, and

@@ -2,9 +2,7 @@ using Crypto;
 using DorroVik.Data;
 using DorroVik.DataView;
 using DorroVik.DataView.Reports;
-using DorroVik.Equipamentos;
 using DorroVik.Eventos;
-using DorroVik.Identify;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,20 +11,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using static PowerReport.Power6Report;
 using Core = DorroVik.Core;
 using DorroVik.Log;
-using DorroVik.Equip.RegInfoList;
 using MessageBox = System.Windows.MessageBox;
-using Power6Report;
 using DorroVik.StatusServices;
 using Visibility = System.Windows.Visibility;
 using MenuItem = Fluent.MenuItem;
 using Button = Fluent.Button;
 using DorroVik.DataView.Tables;
-using DorroVik.Requests;
-using DorroVik.Imports.Components;
-using PowerReport;
 using DorroVik.Param;
 
 namespace DorroVik {
@@ -466,7 +458,7 @@ namespace DorroVik {
 			WriteBusy("TABELA_CarregandoTabela");
 			TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
 			SuperBlob blob = view.GetDataSource();
-			ObservationType lastObsType = view.CurrentType;
+			ObservationType lastObsType = Utils.dicReverseTableType[view.CurrentType];
 			// The blob must contain an observation of the requested type, otherwise First throws.
 			ObservationBase obs = blob.Observations.First(x => x.ObservationType == type);
 			// Each dependency other than the observation itself that is present must have records.
@@ -490,7 +482,7 @@ namespace DorroVik {
 				// With no saved column configuration, every header is shown in its raw-data
 				// position.
 				if (view.ColunasConfig.Count == 0) {
-					foreach (Header head in obs.Headers) {
+					foreach (Log.Header head in obs.Headers) {
 						head.IsVisible = true;
 						head.Position = head.PositionInRawData;
 					}

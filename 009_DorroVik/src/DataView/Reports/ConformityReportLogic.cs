@@ -6,11 +6,12 @@ using DorroVik.Data;
 using DorroVik.Log;
 using eq = DorroVik.MemoriaMassa.MemoriaMassaM500;
 using PowerReport.Data;
-using DvrDemo;
 using DorroVik.Properties;
 
 namespace DorroVik.DataView.Reports
 {
+    using Header = DorroVik.Log.Header;
+
     public class ConformityReportLogic : PowerReportLogic
     {
         public const int MAX_ANEEL = 1008;

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
-using Utils = DorroVik.Tools.Utils;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 
 namespace DorroVik.DataView.Reports
 {
