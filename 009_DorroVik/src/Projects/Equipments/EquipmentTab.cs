@@ -12,7 +12,6 @@ namespace DorroVik.Projects.Equipments
 
     using Fluent;
 
-    using MainWindow;
 
     using Microsoft.Win32;
 
@@ -27,7 +26,6 @@ namespace DorroVik.Projects.Equipments
     using DorroVik.Projects.Networks;
     using DorroVik.StatusServices;
     using static DorroVik.StatusServices.ErrorCodes;
-    using DorroVik.Tools.Templates.Stats;
     #endregion
 
     /// <summary>
