@@ -21,6 +21,7 @@ using DorroVik.Projects.Equipments;
 using DorroVik.Core;
 using PnPAL.PVServer;
 using ModbusRTU = PnPAL.Protocol.Modbus.ModbusRTU;
+using EquipmentIdentification = DorroVik.Projects.Networks.EquipmentIdentification;
 
 namespace DorroVik {
 	[Obfuscation(Feature = "renaming")]

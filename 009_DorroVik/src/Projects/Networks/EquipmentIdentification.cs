@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
-using DorroVik.Projects.Networks;
 using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
 using PnPAL.Register;
 
-namespace DorroVik
+namespace DorroVik.Projects.Networks
 {
     /// <summary>
     /// Gives a meter on a network a new Modbus address by its serial number.
