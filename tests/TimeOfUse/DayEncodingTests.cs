@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Serialization;
 using DorroVik.TimeOfUse;
 using DorroVik.TimeOfUse.IMS;
@@ -16,26 +15,13 @@ namespace DorroVik.Tests.TimeOfUse
     /// </summary>
     public class DayEncodingTests
     {
-        // The meter handlers encode a day definition's days with these two (internal) helpers.
-        private static int MaskOf(params ExtendedDayOfWeek[] days)
-        {
-            return (int)typeof(DayOfWeekExtensions).GetMethod("GetDaysOfWeekInt", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { days.ToList() });
-        }
-
-        private static List<ExtendedDayOfWeek> DaysOf(int? mask)
-        {
-            return (List<ExtendedDayOfWeek>)typeof(DayOfWeekExtensions).GetMethod("GetDaysOfWeek", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { mask });
-        }
-
         [Fact]
         public void Days_encode_as_one_bit_each_and_decode_without_the_bits_above_them()
         {
-            Assert.Equal(0b1_1000_0001, MaskOf(ExtendedDayOfWeek.Sunday, ExtendedDayOfWeek.Holiday, ExtendedDayOfWeek.Holiday2, ExtendedDayOfWeek.Sunday));
+            Assert.Equal(0b1_1000_0001, new List<ExtendedDayOfWeek> { ExtendedDayOfWeek.Sunday, ExtendedDayOfWeek.Holiday, ExtendedDayOfWeek.Holiday2, ExtendedDayOfWeek.Sunday }.GetDaysOfWeekInt());
             Assert.Equal(new List<ExtendedDayOfWeek> { ExtendedDayOfWeek.Monday, ExtendedDayOfWeek.Saturday, ExtendedDayOfWeek.Holiday },
-                DaysOf(0b0_1100_0010 | (2 << 14)));
-            Assert.Empty(DaysOf(null));
+                ((int?)(0b0_1100_0010 | (2 << 14))).GetDaysOfWeek());
+            Assert.Empty(((int?)null).GetDaysOfWeek());
         }
 
         [Fact]
