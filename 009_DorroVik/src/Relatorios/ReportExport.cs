@@ -3,6 +3,7 @@ using System.Drawing.Printing;
 using System.IO;
 using System.IO.Packaging;
 using System.Windows.Documents;
+using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Windows.Xps.Serialization;
 using System.Windows;
@@ -113,7 +114,7 @@ namespace DorroVik.Relatorios
             XGraphics gfx = XGraphics.FromPdfPage(page);
 
             // Create a font
-            XFont font = new XFont("Verdana", 20, XFontStyle.BoldItalic);
+            XFont font = new XFont("Verdana", 20, XFontStyleEx.BoldItalic);
             
 
             // Draw the text

@@ -394,7 +394,7 @@ namespace DorroVik.DataView.Reports
                     {
                         switch (_connectionMode)
                         {
-                            case Quantities.SysConn.Star:
+                            case Quantities.SysConn.Estrela:
                                 // Star keeps an interruption only when three distinct phases were
                                 // out, while Triangle and Triangle4W need two. With any other
                                 // connection mode no interruption is added.
@@ -403,8 +403,8 @@ namespace DorroVik.DataView.Reports
                                     newDisturbances.Add(currentDisturbance);
                                 }
                                 break;
-                            case Quantities.SysConn.Triangle:
-                            case Quantities.SysConn.Triangle4W:
+                            case Quantities.SysConn.Delta:
+                            case Quantities.SysConn.Delta4W:
                                 if (discardedPhases.Count == 2 && discardedPhases.Distinct().Count() == 2)
                                 {
                                     newDisturbances.Add(currentDisturbance);

@@ -123,9 +123,9 @@ namespace DorroVik.DataView.Reports
             var p600Legacy = _logic.IsP600Legacy;
 
             var distMomentary = new DisturbanceStatisticsTable(
-                action(_isDelta ? ANEELDisturbancePhase.Uab : (p600Legacy ? phaseA : ANEELDisturbancePhase.A), ANEELDisturbanceEventType.Momentary),
-                action(_isDelta ? ANEELDisturbancePhase.Ubc : ANEELDisturbancePhase.B, ANEELDisturbanceEventType.Momentary),
-                action(_isDelta ? ANEELDisturbancePhase.Uca : ANEELDisturbancePhase.C, ANEELDisturbanceEventType.Momentary),
+                action(_isDelta ? ANEELDisturbancePhase.Uab : (p600Legacy ? phaseA : ANEELDisturbancePhase.Van), ANEELDisturbanceEventType.Momentary),
+                action(_isDelta ? ANEELDisturbancePhase.Ubc : ANEELDisturbancePhase.Vbn, ANEELDisturbanceEventType.Momentary),
+                action(_isDelta ? ANEELDisturbancePhase.Uca : ANEELDisturbancePhase.Vcn, ANEELDisturbanceEventType.Momentary),
                 titleMoment
             );
             Grid.SetColumn(distMomentary, 0);
@@ -133,9 +133,9 @@ namespace DorroVik.DataView.Reports
             this.centreGrid.Children.Add(distMomentary);
 
             var distTemporary = new DisturbanceStatisticsTable(
-                action(_isDelta ? ANEELDisturbancePhase.Uab : (p600Legacy ? phaseA : ANEELDisturbancePhase.A), ANEELDisturbanceEventType.Temporary),
-                action(_isDelta ? ANEELDisturbancePhase.Ubc : ANEELDisturbancePhase.B, ANEELDisturbanceEventType.Temporary),
-                action(_isDelta ? ANEELDisturbancePhase.Uca : ANEELDisturbancePhase.C, ANEELDisturbanceEventType.Temporary),
+                action(_isDelta ? ANEELDisturbancePhase.Uab : (p600Legacy ? phaseA : ANEELDisturbancePhase.Van), ANEELDisturbanceEventType.Temporary),
+                action(_isDelta ? ANEELDisturbancePhase.Ubc : ANEELDisturbancePhase.Vbn, ANEELDisturbanceEventType.Temporary),
+                action(_isDelta ? ANEELDisturbancePhase.Uca : ANEELDisturbancePhase.Vcn, ANEELDisturbanceEventType.Temporary),
                 titleTemp
             );
             Grid.SetColumn(distTemporary, 1);
@@ -386,7 +386,7 @@ namespace DorroVik.DataView.Reports
 
         private OxyPlot.Series.LineSeries GenerateSeries(int length, double[,] data, string label, int phase)
         {
-            OxyPlot.Series.LineSeries serie = new OxyPlot.Series.LineSeries(label) { Color = colors.NextColor(), LineJoin = OxyPlot.OxyPenLineJoin.Round };
+            OxyPlot.Series.LineSeries serie = new OxyPlot.Series.LineSeries { Title = label, Color = colors.NextColor(), LineJoin = OxyPlot.LineJoin.Round };
             List<OxyPlot.DataPoint> points = new List<OxyPlot.DataPoint>();
 
             for (int i = 0; i < length; ++i)

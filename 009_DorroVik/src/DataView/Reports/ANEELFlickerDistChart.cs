@@ -73,7 +73,7 @@ namespace DorroVik.DataView.Reports
 			stepLabel = steps.ToArray();
 
 			// X Axis formatting and considerations
-			CategoryAxis categoryAxis = new CategoryAxis(AxisPosition.Bottom, null, stepLabel);
+			CategoryAxis categoryAxis = new CategoryAxis { Position = AxisPosition.Bottom, ItemsSource = stepLabel };
 			categoryAxis.Angle = -90;
 			categoryAxis.IsZoomEnabled = false;
 			categoryAxis.IsPanEnabled = false;
@@ -145,9 +145,9 @@ namespace DorroVik.DataView.Reports
 			ColumnSeries columnSeriesA = new ColumnSeries() { Title = "Contagem PstVa", FillColor = OxyColors.Red };
 			ColumnSeries columnSeriesB = new ColumnSeries() { Title = "Contagem PstVb", FillColor = OxyColors.Blue };
 			ColumnSeries columnSeriesC = new ColumnSeries() { Title = "Contagem PstVc", FillColor = OxyColors.Green };
-			LineSeries secondarySeriesA = new LineSeries(OxyColors.Brown, 1, "Pst95% Va acumulado");
-			LineSeries secondarySeriesB = new LineSeries(OxyColors.Gold, 1, "Pst95% Vb acumulado");
-			LineSeries secondarySeriesC = new LineSeries(OxyColors.Pink, 1, "Pst95% Vc acumulado");
+			LineSeries secondarySeriesA = new LineSeries { Color = OxyColors.Brown, StrokeThickness = 1, Title = "Pst95% Va acumulado" };
+			LineSeries secondarySeriesB = new LineSeries { Color = OxyColors.Gold, StrokeThickness = 1, Title = "Pst95% Vb acumulado" };
+			LineSeries secondarySeriesC = new LineSeries { Color = OxyColors.Pink, StrokeThickness = 1, Title = "Pst95% Vc acumulado" };
 
 			// _distB, _distC and _stepList are indexed by _distA's positions, so they must be at
 			// least as long. YAxisMax fills all four from the same bins.

@@ -89,10 +89,10 @@ namespace DorroVik.DataView.Reports
 		{
 			Model = null;
 
-			LineSeries lineSeriesA = new LineSeries(OxyColors.Red, 1, "PstA");
-			LineSeries lineSeriesB = new LineSeries(OxyColors.Blue, 1, "PstB");
-			LineSeries lineSeriesC = new LineSeries(OxyColors.Green, 1, "PstC");
-			LineSeries lineRelV1 = new LineSeries(OxyColors.Black, 1, null);
+			LineSeries lineSeriesA = new LineSeries { Color = OxyColors.Red, StrokeThickness = 1, Title = "PstA" };
+			LineSeries lineSeriesB = new LineSeries { Color = OxyColors.Blue, StrokeThickness = 1, Title = "PstB" };
+			LineSeries lineSeriesC = new LineSeries { Color = OxyColors.Green, StrokeThickness = 1, Title = "PstC" };
+			LineSeries lineRelV1 = new LineSeries { Color = OxyColors.Black, StrokeThickness = 1 };
 
 			double normalVal = _logic.PstReference[Aneel.Default.DisturbancesNominalVoltage];
 			try

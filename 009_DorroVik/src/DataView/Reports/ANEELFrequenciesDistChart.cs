@@ -52,16 +52,16 @@ namespace DorroVik.DataView.Reports
 			_steps.ForEach((double x) => steps.Add(string.Format("{0:0.00}", x)));
 
 			// X Axis
-			plot.Axes.Add(new CategoryAxis(AxisPosition.Bottom, null, steps.ToArray()) { Angle = -90, IsZoomEnabled = false, IsPanEnabled = false, Key = "catAxis" });
+			plot.Axes.Add(new CategoryAxis { Position = AxisPosition.Bottom, ItemsSource = steps.ToArray(), Angle = -90, IsZoomEnabled = false, IsPanEnabled = false, Key = "catAxis" });
 
 			// Main Y Axis - Left
-			plot.Axes.Add(new LinearAxis(AxisPosition.Left, 0, _logic.RecordCount, Utils.StringLocalizavel("TXTEXPORT_Registros")) { Unit = "#", Key = string.Format("{0}", Axis.Primary), TextColor = OxyColors.Black, IsZoomEnabled = false, IsPanEnabled = false });
+			plot.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Minimum = 0, Maximum = _logic.RecordCount, Title = Utils.StringLocalizavel("TXTEXPORT_Registros"), Unit = "#", Key = string.Format("{0}", Axis.Primary), TextColor = OxyColors.Black, IsZoomEnabled = false, IsPanEnabled = false });
 
 			// Hidden Parameterized Axis
-			plot.Axes.Add(new LinearAxis(AxisPosition.Top, _stepMin, _stepMax, null) { Key = "linAxis", IsAxisVisible = false, IsZoomEnabled = false, IsPanEnabled = false });
+			plot.Axes.Add(new LinearAxis { Position = AxisPosition.Top, Minimum = _stepMin, Maximum = _stepMax, Key = "linAxis", IsAxisVisible = false, IsZoomEnabled = false, IsPanEnabled = false });
 
 			// Secondary Axis - Right
-			plot.Axes.Add(new LinearAxis(AxisPosition.Right, 0, 100, null) { MajorStep = 20, Unit = "%", Key = string.Format("{0}", Axis.Secondary), TextColor = OxyColors.Black, IsZoomEnabled = false, IsPanEnabled = false });
+			plot.Axes.Add(new LinearAxis { Position = AxisPosition.Right, Minimum = 0, Maximum = 100, MajorStep = 20, Unit = "%", Key = string.Format("{0}", Axis.Secondary), TextColor = OxyColors.Black, IsZoomEnabled = false, IsPanEnabled = false });
 		}
 
 		private void CreateSeries()
@@ -72,7 +72,7 @@ namespace DorroVik.DataView.Reports
 			ColumnSeries barSeries = new ColumnSeries() { Title = Utils.StringLocalizavel("REPORT_Count"), YAxisKey = string.Format("{0}", Axis.Primary) };
 
 			// Initialize secondary Y Axis
-			LineSeries lineSeries = new LineSeries(OxyColors.Blue, 1, Utils.StringLocalizavel("REPORT_Accumulated")) { YAxisKey = string.Format("{0}", Axis.Secondary), XAxisKey = "linAxis" };
+			LineSeries lineSeries = new LineSeries { Color = OxyColors.Blue, StrokeThickness = 1, Title = Utils.StringLocalizavel("REPORT_Accumulated"), YAxisKey = string.Format("{0}", Axis.Secondary), XAxisKey = "linAxis" };
 
 			// Fill chart lists
 			for (int i = 0, count = _distribution.Count; i < count; i++)

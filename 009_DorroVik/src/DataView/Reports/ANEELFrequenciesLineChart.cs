@@ -60,11 +60,11 @@ namespace DorroVik.DataView.Reports
             // complete.
             this.Model = null;
 
-            var mean = new LineSeries(OxyColors.Blue, 1, Utils.StringLocalizavel("INSTANTANEAS_STA_Mean_Freq"));
-            var min = new LineSeries(OxyColors.Green, 1, Utils.StringLocalizavel("INSTANTANEAS_FreqMin"));
-            var max = new LineSeries(OxyColors.Red, 1, Utils.StringLocalizavel("INSTANTANEAS_FreqMax"));
-            var minLimit = new LineSeries(OxyColors.Black, 1, null) { LineStyle = LineStyle.Dash };
-            var maxLimit = new LineSeries(OxyColors.Black, 1, null) { LineStyle = LineStyle.Dash };
+            var mean = new LineSeries { Color = OxyColors.Blue, StrokeThickness = 1, Title = Utils.StringLocalizavel("INSTANTANEAS_STA_Mean_Freq") };
+            var min = new LineSeries { Color = OxyColors.Green, StrokeThickness = 1, Title = Utils.StringLocalizavel("INSTANTANEAS_FreqMin") };
+            var max = new LineSeries { Color = OxyColors.Red, StrokeThickness = 1, Title = Utils.StringLocalizavel("INSTANTANEAS_FreqMax") };
+            var minLimit = new LineSeries { Color = OxyColors.Black, StrokeThickness = 1, LineStyle = LineStyle.Dash };
+            var maxLimit = new LineSeries { Color = OxyColors.Black, StrokeThickness = 1, LineStyle = LineStyle.Dash };
 
             // Every list is indexed by the timestamp count, so the three frequency lists must be
             // at least as long as Timestamps.

@@ -127,11 +127,11 @@ namespace DorroVik.DataView.Reports
 
         internal int GetNominalFrequency()
         {
-            var header = DataSource.GetProductAreaHeader(Quantities.ProductHeaderType.NominalFreq);
-            // With no header the frequency is taken as 60 Hz, General gives 60 Hz and any other
+            var header = DataSource.GetProductAreaHeader(Log.Quantities.ProductHeaderType.NominalFreq);
+            // With no header the frequency is taken as 60 Hz, _60Hertz gives 60 Hz and any other
             // value gives 50 Hz.
             if (header == null) return 60;
-            return (Quantities.Quantities.NominalFrequency)header.Data == Quantities.Quantities.NominalFrequency.General ? 60 : 50;
+            return (Log.Quantities.Quantities.NominalFrequency)header.Data == Log.Quantities.Quantities.NominalFrequency._60Hertz ? 60 : 50;
         }
 
         public List<(DateTime, float, float, float)> GetInvalidRecords()

@@ -118,10 +118,10 @@ namespace DorroVik.DataView.Reports
         {
             this.Model = null;
 
-            var thdAField = new LineSeries(OxyColors.Blue, 1, "DTT Fase A");
-            var thdBField = new LineSeries(OxyColors.Red, 1, "DTT Fase B");
-            var thdCField = new LineSeries(OxyColors.Green, 1, "DTT Fase C");
-            var refDT = new LineSeries(OxyColors.Black, 1, "Ref. DTT95%");
+            var thdAField = new LineSeries { Color = OxyColors.Blue, StrokeThickness = 1, Title = "DTT Fase A" };
+            var thdBField = new LineSeries { Color = OxyColors.Red, StrokeThickness = 1, Title = "DTT Fase B" };
+            var thdCField = new LineSeries { Color = OxyColors.Green, StrokeThickness = 1, Title = "DTT Fase C" };
+            var refDT = new LineSeries { Color = OxyColors.Black, StrokeThickness = 1, Title = "Ref. DTT95%" };
 
             // ElementAt throws when a phase list is shorter than the timestamps, and that is
             // rethrown as IndexOutOfRangeException. Extra THD values past the timestamp count are

@@ -404,7 +404,7 @@ namespace DorroVik.DataView.Reports
                     characteristic = tagquantitycharacteristic.ID_QC_EVEN_THD;
                     break;
                 case THDType.MultipleOfThree:
-                    characteristic = tagquantitycharacteristic.ID_QC_THD_MULTIPLE_OF_3;
+                    characteristic = tagquantitycharacteristic.ID_QC_TOTAL_THD_RMS;
                     break;
                 default:
                     characteristic = tagquantitycharacteristic.ID_QC_TOTAL_THD;
@@ -419,7 +419,7 @@ namespace DorroVik.DataView.Reports
                 // contained in the requested characteristic. First throws
                 // InvalidOperationException when nothing matches.
                 return DataSource.GetCurrentObservation().Headers.First(x => x.Phase == phase &&
-                                                                                         x.ChannelFrequency == tagharmonicrange.HARMONIC_NONE &&
+                                                                                         x.ChannelFrequency == tagchannelfrequency.ID_HARM_ALL &&
                                                                                          x.QuantityMeasured == tagquantitymeasured.ID_QM_VOLTAGE &&
                                                                                          x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG &&
                                                                                          (x.QuantityCharacteristic & characteristic) == x.QuantityCharacteristic);
@@ -428,7 +428,7 @@ namespace DorroVik.DataView.Reports
             {
 
                 return DataSource.GetCurrentObservation().Headers.First(x => x.Phase == phase &&
-                                                                                         x.ChannelFrequency == tagharmonicrange.HARMONIC_NONE &&
+                                                                                         x.ChannelFrequency == tagchannelfrequency.ID_HARM_ALL &&
                                                                                          x.QuantityMeasured == tagquantitymeasured.ID_QM_VOLTAGE &&
                                                                                          (x.QuantityCharacteristic & characteristic) == x.QuantityCharacteristic);
             }
@@ -441,9 +441,9 @@ namespace DorroVik.DataView.Reports
             {
                 // K-factor reads average current series with total-THD characteristic and watts
                 // unit.
-                var headerA = DataSource.GetCurrentObservation().Headers.Where(x => x.Phase == tagphase.ID_PHASE_AN && x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_TOTAL_THD && x.QuantityMeasured == tagquantitymeasured.ID_QM_CURRENT && x.QuantityUnit == tagquantityunit.ID_QU_WATTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG).First();
-                var headerB = DataSource.GetCurrentObservation().Headers.Where(x => x.Phase == tagphase.ID_PHASE_BN && x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_TOTAL_THD && x.QuantityMeasured == tagquantitymeasured.ID_QM_CURRENT && x.QuantityUnit == tagquantityunit.ID_QU_WATTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG).First();
-                var headerC = DataSource.GetCurrentObservation().Headers.Where(x => x.Phase == tagphase.ID_PHASE_CN && x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_TOTAL_THD && x.QuantityMeasured == tagquantitymeasured.ID_QM_CURRENT && x.QuantityUnit == tagquantityunit.ID_QU_WATTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG).First();
+                var headerA = DataSource.GetCurrentObservation().Headers.Where(x => x.Phase == tagphase.ID_PHASE_AN && x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_TOTAL_THD && x.QuantityMeasured == tagquantitymeasured.ID_QM_CURRENT && x.QuantityUnit == tagquantityunits.ID_QU_WATTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG).First();
+                var headerB = DataSource.GetCurrentObservation().Headers.Where(x => x.Phase == tagphase.ID_PHASE_BN && x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_TOTAL_THD && x.QuantityMeasured == tagquantitymeasured.ID_QM_CURRENT && x.QuantityUnit == tagquantityunits.ID_QU_WATTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG).First();
+                var headerC = DataSource.GetCurrentObservation().Headers.Where(x => x.Phase == tagphase.ID_PHASE_CN && x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_TOTAL_THD && x.QuantityMeasured == tagquantitymeasured.ID_QM_CURRENT && x.QuantityUnit == tagquantityunits.ID_QU_WATTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG).First();
 
                 var kFactorIa = ConvertObjListToDouble(DataSource.GetCurrentObservation().GetAllObjects(headerA));
                 var kFactorIb = ConvertObjListToDouble(DataSource.GetCurrentObservation().GetAllObjects(headerB));

@@ -93,8 +93,10 @@ namespace DorroVik.DataView.Reports
 
             // One label per bucket lower edge, e.g. "0.0", "0.1" and so on; the last label belongs
             // to the overflow bucket.
-            var catAxis = new CategoryAxis(AxisPosition.Bottom, null, stepCat)
+            var catAxis = new CategoryAxis
             {
+                Position = AxisPosition.Bottom,
+                ItemsSource = stepCat,
                 Angle = -90,
                 IsZoomEnabled = false,
                 IsPanEnabled = false,
@@ -207,7 +209,7 @@ namespace DorroVik.DataView.Reports
                 Title = "Contagem"
             };
 
-            LineSeries lineDist = new LineSeries(OxyPlot.OxyColors.Blue, 1, "FD95% acumulado");
+            LineSeries lineDist = new LineSeries { Color = OxyPlot.OxyColors.Blue, StrokeThickness = 1, Title = "FD95% acumulado" };
             
             try
             {

@@ -178,8 +178,8 @@ namespace DorroVik.DataView.Reports
         {
             Model = null;
 
-            LineSeries lineUnb = new LineSeries(OxyPlot.OxyColors.Red, 1, "FD%");
-            LineSeries Line2 = new LineSeries(OxyPlot.OxyColors.Black, 1, "Limite");
+            LineSeries lineUnb = new LineSeries { Color = OxyPlot.OxyColors.Red, StrokeThickness = 1, Title = "FD%" };
+            LineSeries Line2 = new LineSeries { Color = OxyPlot.OxyColors.Black, StrokeThickness = 1, Title = "Limite" };
 
 
             try

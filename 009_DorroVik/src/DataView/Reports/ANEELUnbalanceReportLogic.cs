@@ -135,7 +135,7 @@ namespace DorroVik.DataView.Reports
         {
             // Prefers the Unbalance observation and falls back to Trend. Throws if the chosen type
             // is absent or the observation is not in the checked state.
-            ObservationType type = DataSource.AvailableObservations.HasFlag(ObservationType.Unbalance) ? ObservationType.Unbalance : ObservationType.Trend;
+            ObservationType type = DataSource.AvailableObservations.HasFlag(ObservationType.Unbalance) ? ObservationType.Unbalance : ObservationType.Measures;
             if ((DataSource.AvailableObservations & type) != type || DataSource.State != ObservationBase.STATE.OK)
                 throw new FormatException("Invalid Observation.");
             // ValidateDataSource also deletes invalid records from the blob itself. The warning is
@@ -148,7 +148,7 @@ namespace DorroVik.DataView.Reports
             // A missing SysConn header yields null and is accepted. Otherwise only Delta, WYE and
             // Delta4W pass.
             SysConn? sysConnExists = GetSysConn();
-            if (sysConnExists.HasValue && sysConnExists.Value != SysConn.Delta && sysConnExists.Value != SysConn.WYE && sysConnExists.Value != SysConn.Delta4W)
+            if (sysConnExists.HasValue && sysConnExists.Value != SysConn.Delta && sysConnExists.Value != SysConn.Estrela && sysConnExists.Value != SysConn.Delta4W)
             {
                 MessageBox.Show(Utils.StringLocalizavel("WARNING_UnbalanceReportInvalidSysConn"), Utils.StringLocalizavel("WARNING_Aviso"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 throw new InvalidOperationException("Invalid SysConn.");
@@ -197,7 +197,7 @@ namespace DorroVik.DataView.Reports
         {
             // Uses the same selection rule as IsValidSuperBlob, so data comes from the observation
             // that was validated.
-            DataSource.Select((DataSource.AvailableObservations.HasFlag(ObservationType.Unbalance)) ? ObservationType.Unbalance : ObservationType.Trend);
+            DataSource.Select((DataSource.AvailableObservations.HasFlag(ObservationType.Unbalance)) ? ObservationType.Unbalance : ObservationType.Measures);
             try
             {
                 // Takes the first header of average S2/S1 voltage. A missing header throws inside

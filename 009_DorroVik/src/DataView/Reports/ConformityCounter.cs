@@ -75,19 +75,19 @@ namespace DorroVik.DataView.Reports
 			{
 				// Upper precarious is (adequateMax, precariousMax]. Lower is [precariousMin,
 				// adequateMin).
-				count = Precarious.Count((LimitValue x) => limit == ConformityLimit.Upper
+				count = Precarious.Count((LimitValue x) => limit == ConformityLimit.High
 					? x.Value > adequateMax && x.Value <= precariousMax
 					: x.Value < adequateMin && x.Value >= precariousMin);
 			}
 			else if (status == ConformityStatus.Critical)
 			{
-				count = Critical.Count((LimitValue x) => limit == ConformityLimit.Upper
+				count = Critical.Count((LimitValue x) => limit == ConformityLimit.High
 					? x.Value >= precariousMax
 					: x.Value <= precariousMin);
 			}
 			else
 			{
-				count = Adequate.Count((LimitValue x) => limit == ConformityLimit.Upper
+				count = Adequate.Count((LimitValue x) => limit == ConformityLimit.High
 					? x.Value >= adequateMax
 					: x.Value <= adequateMin);
 			}

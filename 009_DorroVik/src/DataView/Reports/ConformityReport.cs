@@ -53,7 +53,7 @@ namespace DorroVik.DataView.Reports
             const bool distributionVisible = false;
             const bool linesVisible = true;
 
-            var legendPosition = Aneel.Default.IsPercentualHistogram ? HistogramType.Percentual : HistogramType.Absolute;
+            var legendPosition = Aneel.Default.IsPercentualHistogram ? HistogramType.Percentage : HistogramType.Occurrences;
             var histogramPU = Aneel.Default.PerUnit;
 
             var valuesDictionary = new Dictionary<Header, IEnumerable<double>>();
@@ -65,7 +65,7 @@ namespace DorroVik.DataView.Reports
                 valuesDictionary.Add(data.Header, data.Values.Select(x => x.Value));
             }
 
-            var chart = new HistogramChartView(valuesDictionary, legendPosition, Aneel.Default.PerUnit ? HistogramHorizontalAxis.PerUnit : HistogramHorizontalAxis.Volts, distributionVisible, linesVisible) { IsEnabled = false };
+            var chart = new HistogramChartView(valuesDictionary, legendPosition, Aneel.Default.PerUnit ? HistogramHorizontalAxis.PerUnit : HistogramHorizontalAxis.QuantityUnit, distributionVisible, linesVisible) { IsEnabled = false };
 
             // A cap of 1008 is passed only when the 1008-records option is on and the monthly
             // template is off; -1 is passed in every other case.

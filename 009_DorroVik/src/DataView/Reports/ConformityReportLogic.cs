@@ -114,10 +114,10 @@ namespace DorroVik.DataView.Reports
         /// In relative mode the settings are percentages of the nominal voltage. For example, a
         /// nominal of 220 with 93 gives 204.6.
         /// </summary>
-        public static double AdequateMinimum => ConfigureMode == ConfigureValuesMode.Absolute ? Aneel.Default.AdequateMinimum : Aneel.Default.NominalVoltage * Aneel.Default.AdequateMinimum / 100;
-        public static double AdequateMaximum => ConfigureMode == ConfigureValuesMode.Absolute ? Aneel.Default.AdequateMaximum : Aneel.Default.NominalVoltage * Aneel.Default.AdequateMaximum / 100;
-        public static double PrecariousMinimum => ConfigureMode == ConfigureValuesMode.Absolute ? Aneel.Default.PrecariousMinimum : Aneel.Default.NominalVoltage * Aneel.Default.PrecariousMinimum / 100;
-        public static double PrecariousMaximum => ConfigureMode == ConfigureValuesMode.Absolute ? Aneel.Default.PrecariousMaximum : Aneel.Default.NominalVoltage * Aneel.Default.PrecariousMaximum / 100;
+        public static double AdequateMinimum => ConfigureMode == ConfigureValuesMode.Unit ? Aneel.Default.AdequateMinimum : Aneel.Default.NominalVoltage * Aneel.Default.AdequateMinimum / 100;
+        public static double AdequateMaximum => ConfigureMode == ConfigureValuesMode.Unit ? Aneel.Default.AdequateMaximum : Aneel.Default.NominalVoltage * Aneel.Default.AdequateMaximum / 100;
+        public static double PrecariousMinimum => ConfigureMode == ConfigureValuesMode.Unit ? Aneel.Default.PrecariousMinimum : Aneel.Default.NominalVoltage * Aneel.Default.PrecariousMinimum / 100;
+        public static double PrecariousMaximum => ConfigureMode == ConfigureValuesMode.Unit ? Aneel.Default.PrecariousMaximum : Aneel.Default.NominalVoltage * Aneel.Default.PrecariousMaximum / 100;
 
         public bool _isValidRanges => (bool)new VoltageConformityValuesConverter().Convert(new object[] { ConfigureMode,
                                                                                                           Aneel.Default.PrecariousMinimum,

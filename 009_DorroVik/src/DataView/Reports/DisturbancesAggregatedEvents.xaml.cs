@@ -170,7 +170,7 @@ namespace DorroVik.DataView.Reports
         {
             // The NaoAplicavel region prints as "*". Every other region prints its enum member
             // name.
-            if (dist.SensitivityRegion == ANEELDisturbanceSensitivityRegion.NaoAplicavel)
+            if (dist.SensitivityRegion == ANEELSensitivityRegion.None)
                 return "*";
             return dist.SensitivityRegion.ToString();
         }
