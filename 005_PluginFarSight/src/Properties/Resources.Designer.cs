@@ -52,7 +52,7 @@ namespace PluginFarSight.Properties {
         /// </summary>
         public static System.Drawing.Bitmap clientconnect {
             get {
-                object obj = ResourceManager.GetObject("clientconnect", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("PluginFarSight.Properties.clientconnect.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -62,7 +62,7 @@ namespace PluginFarSight.Properties {
         /// </summary>
         public static System.Drawing.Bitmap clientstop {
             get {
-                object obj = ResourceManager.GetObject("clientstop", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("PluginFarSight.Properties.clientstop.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -72,7 +72,7 @@ namespace PluginFarSight.Properties {
         /// </summary>
         public static System.Drawing.Bitmap copy {
             get {
-                object obj = ResourceManager.GetObject("copy", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("PluginFarSight.Properties.copy.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -379,7 +379,7 @@ namespace PluginFarSight.Properties {
         /// </summary>
         public static System.Drawing.Bitmap remote {
             get {
-                object obj = ResourceManager.GetObject("remote", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("PluginFarSight.Properties.remote.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -398,7 +398,7 @@ namespace PluginFarSight.Properties {
         /// </summary>
         public static System.Drawing.Bitmap supportconnect {
             get {
-                object obj = ResourceManager.GetObject("supportconnect", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("PluginFarSight.Properties.supportconnect.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -408,7 +408,7 @@ namespace PluginFarSight.Properties {
         /// </summary>
         public static System.Drawing.Bitmap supportstop {
             get {
-                object obj = ResourceManager.GetObject("supportstop", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("PluginFarSight.Properties.supportstop.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
