@@ -23,7 +23,7 @@ namespace PluginTheEye
         /// Shared by every view, so each constructor releases all used colours before new series
         /// take them.
         /// </summary>
-        static ColorSeries colors = new ColorSeries(ColorArrayTypes.Gradient);
+        static ColorSeries colors = new ColorSeries(ColorArrayTypes.KeepTrackOfUsedColors);
         private bool should_resetCurrentMin = false;
         public TrendingView(TheEyeLogic handler, MultiViewGrid grid)
         {
@@ -164,7 +164,7 @@ namespace PluginTheEye
             }
             // An explicit tier, when given, overrides the search so an axis that moves keeps its
             // old slot.
-            Model.Axes.Add(new LinearAxis(position, double.NaN, double.NaN, null) { Title = title, Key = title, PositionTier = !tier.HasValue ? height : tier.Value });
+            Model.Axes.Add(new LinearAxis { Position = position, Title = title, Key = title, PositionTier = !tier.HasValue ? height : tier.Value });
         }
         private bool checkPositionTier(AxisPosition position, int tier) => Model.Axes.FirstOrDefault(e => e.Position == position && e.PositionTier == tier) == null;
         private int maxY()
@@ -211,7 +211,7 @@ namespace PluginTheEye
 					}
 				}
 			}
-            Model.Update(true);
+            ((IPlotModel)Model).Update(true);
             // Without X autoscale the time axis shows a window of PointCount samples ending at the
             // newest one.
             if (!mvGrid.AS_X)
@@ -267,7 +267,7 @@ namespace PluginTheEye
                     if (axis.Key != pmTAG || mvGrid.AS_X)
                         Reset(axis);
             }
-            Model.RefreshPlot(false);
+            Model.InvalidatePlot(false);
         }
     }
 }

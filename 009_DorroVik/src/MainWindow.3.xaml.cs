@@ -20,85 +20,32 @@ using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Microsoft.Win32;
 using PnPAL;
 using PnPAL.Protocol.Modbus;
-using DorroVik.Config;
 using DorroVik.Core;
 using DorroVik.Core.Plugins;
 using DorroVik.Data;
 using DorroVik.DataView;
-using DorroVik.DataView.Analysis;
 using DorroVik.DataView.Charts;
 using DorroVik.DataView.Reports;
-using DorroVik.DataView.Scripting;
-using DorroVik.DataView.Scripting.Tables;
 using DorroVik.DataView.Tables;
-using DorroVik.DataView.Topology;
 using DorroVik.DefEquipamentos;
-using DorroVik.EnergiaTempoReal;
-using DorroVik.ExportacaoErros;
-using DorroVik.GerenciadorMemoriaInterna;
-using DorroVik.Lang;
 using DorroVik.Log;
 using DorroVik.Log.Sockets;
-using DorroVik.Log.Sockets.BlockControl;
 using DorroVik.Log.Sockets.RecordControl;
-using DorroVik.LogSync;
-using DorroVik.PQMobile;
 using DorroVik.Param;
-using DorroVik.Param.Offline;
-using DorroVik.Parametrization;
-using DorroVik.Parametrization.ParamXml;
-using DorroVik.Param.PqView;
 using DorroVik.Plugins;
-using DorroVik.Preferences;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
-using DorroVik.Initialization;
-using DorroVik.TestesControlados;
+using static DorroVik.StatusServices.ErrorCodes;
 using Error = DorroVik.StatusServices.ErrorCodes.Error;
 using Module = DorroVik.StatusServices.ErrorCodes.Modules;
 using Operation = DorroVik.StatusServices.ErrorCodes.Operations;
-using ParamColumns = DorroVik.Param.ParamColumns;
 using MenuItem = Fluent.MenuItem;
 using Button = System.Windows.Controls.Button;
 using ToggleButton = System.Windows.Controls.Primitives.ToggleButton;
-using DorroVik.DataView.Files;
 using AvalonDock;
-using DorroVik.DataView.SampleData;
-using DorroVik.SampleData;
-using PowerReport;
-using DorroVik.Stats;
-using DorroVik.Init;
-using DorroVik.SpecMatchAn;
-using DorroVik.SpecMatchAn.Activities;
-using DorroVik.SpecMatchAn.PhasorFrame;
-using DorroVik.Plugins.Diagnostics;
 using System.Windows.Markup;
-using AndroidTests;
-using VELLENO.AndroidLib.Helpers;
-using DorroVik.SampleData.Binary;
-using DorroVik.SampleData.Comtrade;
-using DorroVik.Plugins.RMS;
-using DorroVik.Plugins.Flicker;
-using DorroVik.WaveformViewer;
-using DorroVik.Certs;
-using DorroVik.DataView.Plugins.LogFile;
-using LogOpType = DorroVik.Preferences.CyclicInspector.LogOptionsTab.LogOpType;
-using MenuFolderType = DorroVik.Preferences.CyclicInspector.LogOptionsTab.MenuFolderType;
-using DorroVik.Support.QuickMeasurements;
-using DorroVik.Support.CmpBase;
-using VELLENO.QM.Core;
-using DorroVik.DataView.Plugins.Statistics;
-using InverterControl = DorroVik.DataView.Plugins.Statistics.InverterControl;
-using VELLENO.ConfigurationSerialization;
-using DorroVik.Param.Export.Csv;
-using DorroVik.JGrowing2020;
 
 #if DEBUG
-using DorroVik.Terminal;
-using DorroVik.Terminal.Tabs;
-using VELLENO.Modbus;
-using VELLENO.Modbus.Protocol;
 #endif
 
 namespace DorroVik
@@ -285,7 +232,7 @@ namespace DorroVik
             }
 
             var cw = new ChooseEquipmentWindow(ConnectedEquipments.Where(x => !Utils.IsMemoryDisabled(x)).ToObservableCollection(),
-                EquipmentCapability.LogDownload,
+                EquipmentCapability.Datalog,
                 Utils.StringLocalizavel("INFO_MemoriaMassa"), Utils.StringLocalizavel("CHOOSEWINDOW_LogDownloadDesc"));
             cw.Owner = this;
             cw.ShowDialog();
@@ -418,7 +365,7 @@ namespace DorroVik
                     }
                 }
             }
-            this.ContextIsLocked = false;
+            ContextIsLocked = false;
         }
 
         private void btnExibirInfoMem_Checked(object sender, RoutedEventArgs e)
@@ -736,7 +683,7 @@ namespace DorroVik
 
             var code = txtPluginRedeemCode.Text;
 
-            var xmlCrypto = new VELLENO.Crypto.XMLCrypto(Utils.ImageConverterData());
+            var xmlCrypto = new IMS.Crypto.XMLCrypto(Utils.ImageConverterData());
 
             try
             {

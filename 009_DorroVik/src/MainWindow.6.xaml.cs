@@ -1,36 +1,16 @@
 namespace DorroVik
 {
-	using AndroidLib.Comm;
-	using AutoUpdateSuite;
 	using AvalonDock;
-	using EquipmentCore.Comm.Parameters;
 	using Fluent;
-	using GSF.COMTRADE;
-	using PelnoRa.Comm;
-	using LibMsgLeituras;
-	using LibMsgLeituras.CurvaCarga;
 	using Microsoft.Practices.EnterpriseLibrary.Logging;
 	using Microsoft.Practices.ServiceLocation;
-	using PMComtrade;
-	using PowerAnalytics;
-	using PowerManager.Comm;
-	using DorroVik.ClosedBeta;
 	using DorroVik.Closure;
-	using DorroVik.Compensation;
 	using DorroVik.Controls;
 	using DorroVik.Core;
 	using DorroVik.Eventos;
-	using DorroVik.Interrupcao;
-	using DorroVik.LiveView;
 	using DorroVik.Param;
-	using DorroVik.PreferenciasNH;
-	using DorroVik.Sag;
 	using DorroVik.StatusServices;
-	using DorroVik.Telnet;
 	using DorroVik.TimeOfUse;
-	using PowerReport;
-	using PowerReport.Charts;
-	using Sonda.Core.Defs;
 	using System;
 	using System.IO;
 	using System.Linq;
@@ -40,7 +20,6 @@ namespace DorroVik
 	using System.Windows.Data;
 	using System.Windows.Threading;
 	using System.Xml.Serialization;
-	using Utils = DorroVik.Core.Utils;
 
 	public partial class MainWindow : System.ComponentModel.INotifyPropertyChanged
 	{
@@ -99,7 +78,7 @@ namespace DorroVik
 
 		private void btnClosure_Click(object sender, RoutedEventArgs e)
 		{
-			var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.CLOSURE_METERING, Utils.StringLocalizavel("btnFechamento"), Utils.StringLocalizavel("CHOOSEWINDOW_ClosureDesc"));
+			var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.SelfRead, Utils.StringLocalizavel("btnFechamento"), Utils.StringLocalizavel("CHOOSEWINDOW_ClosureDesc"));
 			equipWindow.Owner = this;
 			equipWindow.ShowDialog();
 
@@ -258,7 +237,7 @@ namespace DorroVik
 
 		private void btnEventos_Click(object sender, RoutedEventArgs e)
 		{
-			var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.EVENTS, Utils.StringLocalizavel("INFO_Eventos"), Utils.StringLocalizavel("CHOOSEWINDOW_EventsDesc"));
+			var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.Events, Utils.StringLocalizavel("INFO_Eventos"), Utils.StringLocalizavel("CHOOSEWINDOW_EventsDesc"));
 			equipWindow.Owner = this;
 			equipWindow.ShowDialog();
 
@@ -436,7 +415,7 @@ namespace DorroVik
 			// does, so the chooser dialog is not shown.
 			if (sender != null)
 			{
-				var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.CLOSURE_METERING, Utils.StringLocalizavel("BUTTON_PontaForaPonta"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDesc"));
+				var equipWindow = new ChooseEquipmentWindow(ConnectedEquipments, DefEquipamentos.EquipmentCapability.SelfRead, Utils.StringLocalizavel("BUTTON_PontaForaPonta"), Utils.StringLocalizavel("CHOOSEWINDOW_TouDesc"));
 				equipWindow.Owner = this;
 				equipWindow.ShowDialog();
 
@@ -679,7 +658,7 @@ namespace DorroVik
 						// The menu item's DataContext is expected to be a ConfigurationProfile.
 						// Any failure here, including a missing menu item or profile, is reported
 						// as an XML parse error.
-						TimeOfUseHandler.Import(((e.OriginalSource as Fluent.MenuItem).DataContext as EquipmentCore.Comm.Parameters.ConfigurationProfile).FileName);
+						TimeOfUseHandler.Import(((e.OriginalSource as Fluent.MenuItem).DataContext as ConfigurationProfile).FileName);
 					}
 				}
 			}

@@ -9,11 +9,10 @@ using OxyPlot;
 using DorroVik.DataView.Charts;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
-using DorroVik.StatusServices.ErrorCodes;
+using static DorroVik.StatusServices.ErrorCodes;
 using PowerReport.Data;
 using PowerReport.Elements;
 using PowerReport.Layouts;
-using PowerSave;
 using Image = System.Windows.Controls.Image;
 
 namespace DorroVik.DataView.Reports

@@ -9,9 +9,11 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Utils;
+using static DorroVik.Utils;
 
 namespace DorroVik.DataView.Tables {
+    using Header = DorroVik.Log.Header;
+
     public class TextExportModeNine : TextExportModeAny {
         private enum NominalVoltage {
             LowVoltage,
