@@ -36,6 +36,7 @@ namespace PnPAL.Protocol
         ModbusRTUOverTCP,
 
         /// <summary> No protocol chosen. </summary>
+        [Disabled]
         None,
     }
 }
