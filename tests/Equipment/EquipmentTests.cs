@@ -81,39 +81,47 @@ namespace DorroVik.Tests.Equipment
         }
 
         [Fact]
-        public void A_project_with_a_network_and_two_devices_is_saved_and_read_back()
+        public void A_project_with_a_network_and_two_devices_is_saved_and_opened_again()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ProjectUtils.ProjectExtension);
             var serial = new SerialNetworkData() { ID = 0, Name = "Bus", PortName = "COM3", BaudRate = 19200, DataBits = 8, Parity = Parity.Even, StopBits = StopBits.One, TimeOut = 1000 };
-            var lan = Network(1);
             var project = new Project() { FileName = file, Name = "Plant", EquipmentList = new EquipmentList(), NetworkList = new NetworkList() };
             project.NetworkList.Networks.Add(serial);
-            project.NetworkList.Networks.Add(lan);
-            project.EquipmentList.Equipments.Add(new ModbusEquipmentData() { EquipID = 273, DefID = 7, NetworkID = 0, Address = "5", SerialNumber = "1001", Swap = "Word", Formato = "Long" });
-            project.EquipmentList.Equipments.Add(new ModbusEquipmentData() { EquipID = 273, DefID = 7, NetworkID = 1, Address = Ip, SerialNumber = "1002", Swap = "None", Formato = "Short", Description = "Feeder" });
+            project.NetworkList.Networks.Add(Network(1));
+            project.EquipmentList.Equipments.Add(new ModbusEquipmentData() { EquipID = 273, DefID = 7, NetworkID = 1, Address = Ip, SerialNumber = "1002", Swap = "Word", Formato = "Short", Description = "Feeder" });
+            // A device saved before equipment data had a protocol: it comes back as Modbus data.
+            project.EquipmentList.Equipments.Add(new EquipmentData() { EquipID = 273, DefID = 7, NetworkID = 0, Address = "5", SerialNumber = "1001" });
+            var current = new Project();
             try
             {
                 project.SaveProject();
-                Project read;
-                using (var stream = File.OpenRead(file))
-                    read = (Project)new XmlSerializer(typeof(Project)).Deserialize(stream);
-                read.EquipmentList.AddNetworkReferences(read.NetworkList);
+                Project read = Project.AbrirProjeto(file, current);
 
+                Assert.NotSame(current, read);
+                Assert.Equal(file, read.FileName);
                 Assert.Equal("Plant", read.Name);
-                var readSerial = Assert.IsType<SerialNetworkData>(read.NetworkList.GetNetworkByID(0));
-                Assert.Equal(serial.Arguments, readSerial.Arguments);
+                Assert.Equal(serial.Arguments, Assert.IsType<SerialNetworkData>(read.NetworkList.GetNetworkByID(0)).Arguments);
                 Assert.Equal(new object[] { _slave.Port }, Assert.IsType<EthernetNetworkData>(read.NetworkList.GetNetworkByID(1)).Arguments);
                 var devices = read.EquipmentList.Equipments.Cast<ModbusEquipmentData>().ToList();
-                Assert.Equal(new[] { "5", Ip }, devices.Select(d => d.Address));
+                Assert.Equal(new[] { Ip, "5" }, devices.Select(d => d.Address));
                 Assert.Equal(new[] { "Word", "None" }, devices.Select(d => d.Swap));
-                Assert.Equal("Feeder", devices[1].Description);
-                Assert.Same(read.NetworkList.GetNetworkByID(1), devices[1].Network);
-                Assert.Equal(2, read.EquipmentList.getNextFreeID());
+                Assert.Equal(new[] { "Short", "Long" }, devices.Select(d => d.Formato));
+                Assert.Equal("Feeder", devices[0].Description);
+                read.EquipmentList.AddNetworkReferences(read.NetworkList);
+                Assert.Same(read.NetworkList.GetNetworkByID(1), devices[0].Network);
             }
             finally
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void A_project_file_that_is_missing_leaves_the_current_project()
+        {
+            var current = new Project();
+
+            Assert.Same(current, Project.AbrirProjeto(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pmp"), current));
         }
 
         [Fact]
