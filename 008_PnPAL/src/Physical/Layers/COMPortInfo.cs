@@ -20,6 +20,9 @@ namespace PnPAL.Physical.Layers
         public static List<COMPortInfo> GetCOMPortsInfo()
         {
             List<COMPortInfo> comPortInfoList = new List<COMPortInfo>();
+            // WMI is Windows' own; elsewhere (Mono) no port is listed.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return comPortInfoList;
 
             ManagementScope connectionScope = ProcessConnection.ConnectionScope(
                 Environment.MachineName,
