@@ -51,7 +51,7 @@ namespace BlobRecoveryTool.Properties {
         /// </summary>
         public static System.Drawing.Bitmap _32_downloadArea {
             get {
-                object obj = ResourceManager.GetObject("_32_downloadArea", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("BlobRecoveryTool.Properties._32_downloadArea.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -61,7 +61,7 @@ namespace BlobRecoveryTool.Properties {
         /// </summary>
         public static System.Drawing.Bitmap _32_PQExport {
             get {
-                object obj = ResourceManager.GetObject("_32_PQExport", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("BlobRecoveryTool.Properties._32_PQExport.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -116,7 +116,7 @@ namespace BlobRecoveryTool.Properties {
         /// </summary>
         public static System.Drawing.Bitmap health {
             get {
-                object obj = ResourceManager.GetObject("health", resourceCulture);
+                object obj = new System.Drawing.Bitmap(typeof(Resources).Assembly.GetManifestResourceStream("BlobRecoveryTool.Properties.health.png"));
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
