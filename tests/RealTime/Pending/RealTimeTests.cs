@@ -5,6 +5,7 @@ using DorroVik.Instantanea;
 using DorroVik.Instantanea.Harmonics;
 using DorroVik.Instantanea.Phasors;
 using DorroVik.Instantanea.TrianglePower;
+using DorroVik.Oscillography;
 using PnPAL;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
@@ -22,8 +23,7 @@ namespace DorroVik.Tests.RealTime
 {
     /// <summary>
     /// The real-time jobs read the stand-in meter over Modbus TCP on 127.0.0.1: groups of blocks
-    /// decoded into the values the view shows, harmonics, phasors and the power triangle. They go
-    /// through the parts that do not call DorroVik.Utils, which cannot load under Mono.
+    /// decoded into the values the view shows, harmonics, phasors and the power triangle.
     /// </summary>
     [Collection("PnPAL")]
     public class RealTimeTests : IDisposable
@@ -57,6 +57,10 @@ namespace DorroVik.Tests.RealTime
     <Value Name=""AngVb""><Address><Short>113</Short><Long>113</Long></Address></Value>
     <Value Name=""AngVc""><Address><Short>114</Short><Long>114</Long></Address></Value>
     <Value Name=""AngX""><Address><Short>115</Short><Long>115</Long></Address></Value>
+    <Value Name=""HabilitaAmostras""><Address><Short>120</Short><Long>120</Long></Address></Value>
+    <Value Name=""S0""><Address><Short>130</Short><Long>130</Long></Address></Value>
+    <Value Name=""S1""><Address><Short>131</Short><Long>131</Long></Address></Value>
+    <Value Name=""S2""><Address><Short>132</Short><Long>132</Long></Address></Value>
   </Table>
 </Modbus>";
 
@@ -108,14 +112,53 @@ namespace DorroVik.Tests.RealTime
             var voltages = new[] { new FloatValue(), new FloatValue(), new FloatValue() };
             var frequency = new ScaledInt { Scale = 10 };
             var thd = new THDValue();
-            var group = new Grupo { Bloco = new[] { Block("Va", voltages), Block("Freq", frequency, thd) } };
+            var handler = new RealTimeHandler(_meter);
+            handler.Grupos.Add(new Grupo { Bloco = new[] { Block("Va", voltages), Block("Freq", frequency, thd) } });
 
-            group.UpdateGroup(_meter);
+            Assert.True(handler.UpdateAllGroups());
 
             Assert.Equal(new[] { "230.1", "2.500", "-4.000" }, voltages.Select(v => v.ValueAsString));
             Assert.Equal(new[] { "", "k", "m" }, voltages.Select(v => v.GreekModifier));
             Assert.Equal("60.0", frequency.ValueAsString);
             Assert.Equal("25.30", thd.ValueAsString);
+        }
+
+        [Fact]
+        public void A_read_is_published_by_header_code_for_the_static_table()
+        {
+            string headers = Path.Combine(Path.GetTempPath(), "realtime-headers-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(headers, @"<EquipDef><Headers><Values>
+  <ValueHeaderUser Code=""V1""><ModbusRegister><string>Va</string></ModbusRegister></ValueHeaderUser>
+  <ValueHeaderUser Code=""V2""><ModbusRegister><string>Vb</string></ModbusRegister></ValueHeaderUser>
+</Values></Headers></EquipDef>");
+            _meter.SetCapability(EquipmentCapability.ModbusHeaders, headers);
+            SetFloat(0, 230.1f);
+            SetFloat(2, 231.2f);
+            var handler = new RealTimeHandler(_meter);
+            handler.Grupos.Add(new Grupo { Bloco = new[] { Block("Va", new FloatValue { Unit = "." }, new FloatValue { Unit = "." }) } });
+            Dictionary<string, Tuple<string, object>> published = null;
+            handler.RealDataAvailable += (s, e) => published = e.Data;
+
+            handler.ThreadedUpdate(CultureInfo.CurrentUICulture);
+            File.Delete(headers);
+
+            Assert.Equal(new[] { "V1", "V2" }, published.Keys);
+            Assert.Equal("Va", published["V2"].Item1);
+            Assert.Equal(231.2f, DataConversionHub.HexToFloat(published["V2"].Item2));
+        }
+
+        [Fact]
+        public void A_group_that_fails_does_not_stop_the_next_one()
+        {
+            _slave.Holding[100] = 42;
+            var frequency = new IntValue();
+            var handler = new RealTimeHandler(_meter);
+            handler.Grupos.Add(new Grupo { Bloco = new[] { Block("Missing", new IntValue()) } });
+            handler.Grupos.Add(new Grupo { Bloco = new[] { Block("Freq", frequency) } });
+
+            handler.UpdateAllGroups();
+
+            Assert.Equal("42", frequency.ValueAsString);
         }
 
         [Fact]
@@ -150,7 +193,7 @@ namespace DorroVik.Tests.RealTime
         }
 
         [Fact]
-        public void Harmonics_of_a_phase_are_kept_for_the_visible_orders()
+        public void Harmonics_are_read_in_one_block_and_kept_for_the_visible_orders()
         {
             SetFloat(16, 4.5f);
             SetFloat(18, 1f);
@@ -158,11 +201,11 @@ namespace DorroVik.Tests.RealTime
             SetFloat(22, 1f);
             SetFloat(24, float.NaN);
             var phase = new HarmonicsPhaseM200 { LocalizedName = "Va", THDAddress = "THD", StartingAddress = "H2", Length = 4 };
-            var logic = new HarmonicsLogic(new List<HarmonicsPlot> { new HarmonicsPlot { HarmonicsPhaseList = new List<HarmonicsPhase> { phase } } }, _meter, false);
+            var logic = new HarmonicsLogic(new List<HarmonicsPlot> { new HarmonicsPlot { HarmonicsPhaseList = new List<HarmonicsPhase> { phase } } }, _meter, true);
             logic.SetMaxMinimum("2-5");
             logic.SetVisibleHarmonics(new List<int> { 3, 5 });
 
-            logic.UpdateGroup(phase);
+            logic.ThreadedUpdate(null);
 
             Assert.Equal(4.5, phase.THDValue.Value);
             Assert.Equal(new[] { 3, 5 }, phase.Values.Select(v => v.Index));
@@ -190,10 +233,11 @@ namespace DorroVik.Tests.RealTime
         }
 
         [Fact]
-        public void Triangle_powers_take_their_registers_and_zero_when_the_meter_lacks_one()
+        public void The_apparent_power_is_computed_from_active_and_reactive()
         {
             SetFloat(12, 300f);
             SetFloat(14, 400f);
+            var apparent = new PowerValue { RegisterName = "S_1", PowerType = PowerType.Apparent, PowerPhase = PowerPhase.PHASE1 };
             var power = new PowerIMS
             {
                 QuantityName = "Phase 1",
@@ -201,14 +245,40 @@ namespace DorroVik.Tests.RealTime
                 {
                     new PowerValue { RegisterName = "P1", PowerType = PowerType.Active, PowerPhase = PowerPhase.PHASE1 },
                     new PowerValue { RegisterName = "Q1", PowerType = PowerType.Reactive, PowerPhase = PowerPhase.PHASE1 },
-                    new PowerValue { RegisterName = "S1", PowerType = PowerType.Apparent, PowerPhase = PowerPhase.PHASE1 }
+                    apparent
                 }
             };
             var logic = new TrianglePowerLogic(new List<Power> { power }, _meter);
+            logic.SelectMode(MODE_TRIANGLE_POWER.Ladder);
 
-            logic.UpdateGroup(power);
+            logic.ThreadedUpdate(null);
 
-            Assert.Equal(new[] { 300f, 400f, 0f }, power.Values.Select(v => DataConversionHub.HexToFloat(v.Value)));
+            Assert.True(logic.HasInitialized);
+            Assert.Equal(new[] { 300f, 400f, 500f }, power.Values.Select(v => DataConversionHub.HexToFloat(v.Value)));
+        }
+
+        [Fact]
+        public void An_oscillography_capture_is_started_awaited_and_read_as_samples()
+        {
+            var block = new OscillographyP600 { QuantityName = "Va", StartingAddress = "S0", RequestLength = 3 };
+            var axis = new OscillographyAxis { AxisName = "V", AxisPosition = LineChartView.Axis.Primary, OscillographyBlocks = new List<DorroVik.Oscillography.Oscillography> { block } };
+            var logic = new OscillographyLogic(new List<OscillographyAxis> { axis }, _meter);
+            logic.ActiveBlocks.Add(block);
+            _slave.Holding[130] = 2305;
+            _slave.Holding[131] = unchecked((ushort)-2305);
+            _slave.Holding[132] = 0;
+
+            logic.ThreadedUpdate(null);
+            Assert.Equal(255, _slave.Holding[120]);
+            Assert.Null(block.Values);
+
+            // The meter clears the flag once the capture is ready.
+            _slave.Holding[120] = 0;
+            logic.ThreadedUpdate(null);
+
+            Assert.Equal(LineChartView.Axis.Primary, block.ShowOnAxis);
+            Assert.Equal(new[] { 230.5, -230.5, 0 }, block.Values.Select(v => v.Value));
+            Assert.Equal(new[] { 0.0, 1, 2 }, block.Values.Select(v => v.Index));
         }
 
         [Fact]
