@@ -7,6 +7,8 @@ using System.Xml.Serialization;
 using DorroVik.Data;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
+using QEE761;
+using QEE7CDD;
 
 namespace DorroVik.Applications{
     using Header = DorroVik.Log.Header;

@@ -3,6 +3,8 @@ using System.Linq;
 using DorroVik.Data;
 using System.Xml.Serialization;
 using DorroVik.Log;
+using QEE761;
+using QEE7CDD;
 
 namespace DorroVik.Applications{
     using Header = DorroVik.Log.Header;

@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using static DorroVik.Applications.Utils;
+using static DorroVik.Utils;
 using static DorroVik.Data.SuperBlob;
+using QEE761;
 
 namespace DorroVik.Applications
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using DorroVik.Data;
 using System.Xml.Serialization;
 using DorroVik.Log;
+using QEE761;
 
 namespace DorroVik.Applications{
     using Header = DorroVik.Log.Header;

@@ -4,7 +4,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using static DorroVik.Applications.Utils;
+using static DorroVik.Utils;
+using QEE761;
 
 namespace DorroVik.Applications
 {

@@ -1,4 +1,5 @@
 using System;
+using QEE761;
 
 namespace DorroVik.Applications{
     /// <summary>

@@ -1,5 +1,3 @@
-using PowerAnalystLight.Documents;
-using DorroVik.Excel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +6,8 @@ using IMS.Crypto;
 using System.IO;
 using DorroVik.Data;
 using DorroVik.Log;
-using static DorroVik.Applications.Utils;
+using static DorroVik.Utils;
+using QEE761;
 
 namespace DorroVik.Applications
 {
@@ -253,6 +252,14 @@ namespace DorroVik.Applications
             {
                 return PopulateEnumObj(typeof(ValidRecord), "Valid", (uint)ValidRecord.Valid);
             }
+        }
+
+        /// <summary>
+        /// A missing validator counts as valid, as in GetValidationRecord.
+        /// </summary>
+        protected bool IsRegValid(IsValidRecord? validator)
+        {
+            return !validator.HasValue || validator.Value == IsValidRecord.Valid;
         }
 
         protected EnumObject PopulateEnumObj(Type type, string msg, uint value)

@@ -1,15 +1,13 @@
-using iMc.Tools;
-using PowerAnalystLight.Documents;
 using DorroVik.Data;
 using DorroVik.Log;
-using DorroVik.Excel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using static DorroVik.Applications.Utils;
+using static DorroVik.Utils;
 using System.IO;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
+using QEE7CDD;
 
 namespace DorroVik.Applications
 {
@@ -72,7 +70,7 @@ namespace DorroVik.Applications
                     return PopulateEnumObj(typeof(DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600), "Swell", (uint)DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600.Swell);
                 case TipoDoEvento.IMT:
                 case TipoDoEvento.ITT:
-                    return PopulateEnumObj(typeof(DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600), "Interruption", (uint)DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600.Interrupt);
+                    return PopulateEnumObj(typeof(DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600), "Interruption", (uint)DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600.Interruption);
                 default:
                     return PopulateEnumObj(typeof(DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600), "None", (uint)DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600.None);
             }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Xml.Serialization;
 using DorroVik.Data;
 using DorroVik.Log;
+using QEE761;
 
 namespace DorroVik.Applications
 {    

@@ -6,6 +6,8 @@ using System.IO;
 using DorroVik.Data;
 using DorroVik.Log;
 using DorroVik.Helpers;
+using DorroVik.DataView.Reports;
+using QEE761;
 
 namespace DorroVik.Applications
 {

@@ -429,6 +429,30 @@ namespace DorroVik.Data
 
 
         /// <summary>
+        /// Importa um documento XML de qualidade de energia (PQV, PQI ou PQE) para um novo blob,
+        /// com a ligação e a tensão nominal (Udin) informadas pelo usuário como cabeçalhos da área.
+        /// </summary>
+        public static SuperBlob GenerateBlobFromXML(string path, XMLFileType type, DataView.Reports.ConnectionType connection, float udin)
+        {
+            var blob = new SuperBlob();
+            switch (type)
+            {
+                case XMLFileType.PQV: new Applications.XMLFromBlobPQV(path, blob, connection); break;
+                case XMLFileType.PQI: new Applications.XMLFromBlobPQI(path, blob); break;
+                default: new Applications.XMLFromBlobPQE(path, blob); break;
+            }
+
+            ulong Key(Log.Quantities.ProductHeaderType header) => Log.Quantities.ProductAreaHeaderHandlers.Types.First(x => x.Value == header).Key;
+            blob.ProductAreaHeaders = new List<ProductHeaderData>
+            {
+                new ProductHeaderData(new ProductHeader { HexValue = Key(Log.Quantities.ProductHeaderType.DisturbanceUdin) }, (int)udin),
+                new ProductHeaderData(new ProductHeader { HexValue = Key(Log.Quantities.ProductHeaderType.SysConn) },
+                    connection == DataView.Reports.ConnectionType.Delta ? Log.Quantities.Quantities.SysConn.Delta : Log.Quantities.Quantities.SysConn.Estrela)
+            };
+            return blob;
+        }
+
+        /// <summary>
         ///     Open method - can run on UI thread or other thread
         /// </summary>
         /// <param name="path">path of file</param>

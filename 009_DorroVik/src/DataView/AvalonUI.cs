@@ -17,10 +17,8 @@ using DorroVik.DataView.Charts;
 using System.Data;
 using System.Runtime.CompilerServices;
 using System.Windows.Data;
-using DorroVik.DataView.Reports.ANEEL;
 using DorroVik.DataView.Charts.Waveform;
 using DorroVik.Properties;
-using DorroVik.Extensibility;
 
 namespace DorroVik.DataView
 {
@@ -491,7 +489,7 @@ namespace DorroVik.DataView
         {
             if (blob.Select(chartType == ChartType.HarmonicsChart ? ObservationType.Harmonics : ObservationType.Interharmonics))
             {
-                tagquantitymeasured quantity = quantityType == HarmonicType.Voltage ? tagquantitymeasured.Voltage : tagquantitymeasured.Current;
+                tagquantitymeasured quantity = quantityType == HarmonicType.Voltage ? tagquantitymeasured.ID_QM_VOLTAGE : tagquantitymeasured.ID_QM_CURRENT;
                 if (blob.GetCurrentObservation().Headers.Exists(x => x.QuantityMeasured == quantity))
                 {
                     switch (chartType)

@@ -55,7 +55,7 @@ namespace DorroVik.DataView.Charts
         /// <summary>
         /// Inverse of ToKey; an unknown key throws rather than returning a default.
         /// </summary>
-        public static LineChartView.Axis GetAxisFromKey(string input)
+        public static LineChartView.Axis GetAxisFromKey(this string input)
         {
             if (!keyAxisDictionary.Keys.Contains(input))
             {

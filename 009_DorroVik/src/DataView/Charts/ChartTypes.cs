@@ -56,7 +56,8 @@ namespace DorroVik.DataView.Charts
     public enum HistogramType
     {
         Samples,
-        Occurrences
+        Occurrences,
+        Percentage
     }
 
     public enum Direction {

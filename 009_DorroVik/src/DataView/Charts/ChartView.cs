@@ -10,7 +10,6 @@ using OxyPlot;
 using OxyPlot.Wpf;
 using DorroVik.Properties;
 using DorroVik.Data;
-using ColorPicker;
 using System.Reflection;
 using System.Windows.Media.Imaging;
 using System.IO;
@@ -20,8 +19,8 @@ using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using OxyPlot.Series;
 using System.Security.Policy;
-using DorroVik.Transients;
 using OxyPlot.Annotations;
+using ImageFormat = System.Drawing.Imaging.ImageFormat;
 
 namespace DorroVik.DataView.Charts
 {

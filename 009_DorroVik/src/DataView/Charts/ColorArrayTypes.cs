@@ -1,6 +1,5 @@
 using System.Reflection;
 using OxyPlot;
-using pm2 = DorroVik.Generics.WPFResProvider<OxyPlot.OxyColor>;
 
 namespace DorroVik.DataView.Charts
 {

@@ -125,6 +125,11 @@ namespace DorroVik.DataView.Charts
             }
         }
 
+        /// <summary>
+        /// Colour for a series when no other colours are in use.
+        /// </summary>
+        public OxyColor GetColorForSeries(string Header) => GetColorForSeries(Header, new OxyColor[0]);
+
         public OxyColor GetColorForSeries(string Header, IEnumerable<OxyColor> colors)
         {
             // A stored preference is returned as is, without checking it against colours already

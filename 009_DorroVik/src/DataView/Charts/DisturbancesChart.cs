@@ -221,9 +221,9 @@ namespace DorroVik.DataView.Charts
                 TrackerFormatString = $"{{{0}}}\n{{{3}}}: {{{4}}}"
             };
 
-            var cautionZone = new PolygonAnnotation { Color = OxyColors.Transparent, Fill = OxyColor.FromAColor(80, OxyColors.Orange), Layer = AnnotationLayer.BelowAxes, FontSize = 18 };
-            var discomfortZone = new PolygonAnnotation { Color = OxyColors.Transparent, Fill = OxyColor.FromAColor(80, OxyColors.Gray), Layer = AnnotationLayer.BelowAxes, FontSize = 18 };
-            var safeZone = new PolygonAnnotation { Color = OxyColors.Transparent, Fill = OxyColor.FromAColor(60, OxyColors.Green), Layer = AnnotationLayer.BelowAxes };
+            var cautionZone = new PolygonAnnotation { Stroke = OxyColors.Transparent, Fill = OxyColor.FromAColor(80, OxyColors.Orange), Layer = AnnotationLayer.BelowAxes, FontSize = 18 };
+            var discomfortZone = new PolygonAnnotation { Stroke = OxyColors.Transparent, Fill = OxyColor.FromAColor(80, OxyColors.Gray), Layer = AnnotationLayer.BelowAxes, FontSize = 18 };
+            var safeZone = new PolygonAnnotation { Stroke = OxyColors.Transparent, Fill = OxyColor.FromAColor(60, OxyColors.Green), Layer = AnnotationLayer.BelowAxes };
 
             for (int i = 0; i < XArrayOverVoltage.Count(); i++)
             {

@@ -221,11 +221,12 @@ namespace DorroVik.DataView.Charts
             // below.
             Model = null;
 
-            LineSeries series = new LineSeries(header)
+            LineSeries series = new LineSeries
             {
+                Title = header,
                 CanTrackerInterpolatePoints = false,
                 Color = color,
-                LineJoin = OxyPenLineJoin.Round
+                LineJoin = LineJoin.Round
             };
             // OxyPlot fills {0} with the series title, {2} with X and {4} with Y, here shown with
             // three decimals.

@@ -485,7 +485,7 @@ namespace DorroVik.DataView.Charts
         {
             var prodHeader = DataSource.GetProductAreaHeader(ProductHeaderType.NominalFreq);
             // Gives 50 only when the header exists and says 50 Hz; otherwise 60.
-            return prodHeader != null && (DorroVik.Log.Quantities.Quantities.NominalFrequency)prodHeader.Data == DorroVik.Log.Quantities.Quantities.NominalFrequency.Hz50 ? 50 : 60;
+            return prodHeader != null && (DorroVik.Log.Quantities.Quantities.NominalFrequency)prodHeader.Data == DorroVik.Log.Quantities.Quantities.NominalFrequency._50Hertz ? 50 : 60;
         }
         #endregion
     }

@@ -1,7 +1,6 @@
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using DorroVik.Components.Windows;
 using DorroVik.Log;
 
 using DorroVik.Properties;
@@ -161,7 +160,7 @@ namespace DorroVik.DataView.Charts {
 
                 // NaN minimum and maximum let the axis scale itself within the absolute 0–100
                 // bounds.
-                plot.Axes.Add(new LinearAxis(AxisPosition.Left, double.NaN, double.NaN) {
+                plot.Axes.Add(new LinearAxis { Position = AxisPosition.Left, Minimum = double.NaN, Maximum = double.NaN,
                     MinimumPadding = 0, // Padding bottom = 0
                     AbsoluteMinimum = 0, // Minimum value = 0
                     AbsoluteMaximum = 100, // Maximum value = 100

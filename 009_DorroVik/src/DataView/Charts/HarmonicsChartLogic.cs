@@ -5,7 +5,6 @@ using DorroVik.Data;
 using DorroVik.Param;
 using OxyPlot;
 using DorroVik.Properties;
-using DorroVik.Factories;
 using System.Linq;
 using OxyPlot.Series;
 
@@ -20,12 +19,12 @@ namespace DorroVik.DataView.Charts
         private const string HarmonicTHD = "THD";
 
         /// <summary>
-        /// Throws unless harmonics are available and the blob is in the Ok state. Observation is
+        /// Throws unless harmonics are available and the blob is in the OK state. Observation is
         /// only replaced when Select succeeds.
         /// </summary>
         protected override void ValidateDataSource()
         {
-            if (!DataSource.AvailableObservations.HasFlag(ObservationType.Harmonics) || DataSource.State != SuperBlob.States.Ok)
+            if (!DataSource.AvailableObservations.HasFlag(ObservationType.Harmonics) || DataSource.State != ObservationBase.STATE.OK)
                 throw new FormatException("Invalid observation.");
 
             if (DataSource.Select(ObservationType.Harmonics))

@@ -1,7 +1,4 @@
-using DorroVik.DataView.Utilities;
 using DorroVik.Log;
-using DorroVik.Factories;
-using DorroVik.Language;
 using DorroVik.Properties;
 using AvalonDock;
 using System.IO;
@@ -9,9 +6,7 @@ using System.Windows;
 using DorroVik.Data;
 using DorroVik.Param;
 using OxyPlot;
-using DorroVik.DataView.ChartArea.Harmonics;
 using Path = System.IO.Path;
-using ColorPicker;
 using System.Windows.Media.Animation;
 using OxyPlot.Wpf;
 using OxyPlot.Axes;

@@ -24,6 +24,8 @@ using ToggleButton = System.Windows.Controls.Primitives.ToggleButton;
 
 namespace DorroVik.DataView.Charts
 {
+    using Header = DorroVik.Log.Header;
+
     public class HistogramChartView : ChartView
     {
         private HistogramChartLogic _chartHandler;
@@ -119,7 +121,7 @@ namespace DorroVik.DataView.Charts
         {
             plot = new PlotModel() 
             {
-                AutoAdjustPlotMargins = true
+                PlotMargins = new OxyThickness(double.NaN)
             };
 
             // Any histogram type other than Occurrences or Samples gets no vertical title.
@@ -152,8 +154,9 @@ namespace DorroVik.DataView.Charts
             this.plot.Axes[0].AxisTitleDistance = (this.biggestcategorylength / 2) * this.plot.Axes[0].FontSize;
 
             //Vertical Axis
-            plot.Axes.Add(new LinearAxis(AxisPosition.Left, double.NaN, double.NaN, null) // Axis for Occurrences
+            plot.Axes.Add(new LinearAxis() // Axis for Occurrences
             {
+                Position = AxisPosition.Left,
                 MinimumPadding = 0,
                 AbsoluteMinimum = 0,
                 Title = VerticalTitle

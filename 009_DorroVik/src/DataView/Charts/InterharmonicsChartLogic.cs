@@ -22,7 +22,7 @@ namespace DorroVik.DataView.Charts {
         /// </summary>
         protected override void ValidateDataSource() {
             if ((DataSource.AvailableObservations & ObservationType.Interharmonics) != ObservationType.Interharmonics ||
-                DataSource.State != tagstateofavailability.ID_SOA_DATA_AVAILABLE) {
+                DataSource.State != ObservationBase.STATE.OK) {
                 throw new FormatException("Invalid observation.");
             }
             if (DataSource.Select(ObservationType.Interharmonics))

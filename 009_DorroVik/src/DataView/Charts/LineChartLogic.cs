@@ -206,7 +206,7 @@ namespace DorroVik.DataView.Charts
             // Freq60 is reported as 50.
             if (prod == null)
                 return 60;
-            if ((DorroVik.Log.Quantities.Quantities.NominalFrequency)prod.Data == DorroVik.Log.Quantities.Quantities.NominalFrequency.Freq60)
+            if ((DorroVik.Log.Quantities.Quantities.NominalFrequency)prod.Data == DorroVik.Log.Quantities.Quantities.NominalFrequency._60Hertz)
                 return 60;
             return 50;
         }

@@ -282,8 +282,9 @@ namespace DorroVik.DataView.Charts
             if (initialLegalTime == DateTime.MinValue || finalLegalTime == DateTime.MinValue || initialLegalTime > finalLegalTime || !_LineChartHandler.HasValidHeaders())
                 throw new InvalidCastException("Invalid Data.");
 
-            var dateAxis = new DateTimeAxis(AxisPosition.Bottom, null, Utils.StringLocalizavel("PLOT_DataTimeFormat"))
+            var dateAxis = new DateTimeAxis
             {
+                Position = AxisPosition.Bottom, StringFormat = Utils.StringLocalizavel("PLOT_DataTimeFormat"),
                 AbsoluteMinimum = DateTimeAxis.ToDouble(initialLegalTime),
                 AbsoluteMaximum = finalLegalTime == initialLegalTime ? DateTimeAxis.ToDouble(initialLegalTime.AddSeconds(interval)) : DateTimeAxis.ToDouble(finalLegalTime)
             };
@@ -602,11 +603,12 @@ namespace DorroVik.DataView.Charts
             // The colours of the series already on the chart are passed in so the new series can
             // be given a colour distinct from them.
             var colorSeries = Colors.GetColorForSeries(headerName, (plot.Series.Select(x => (x as LineSeries).Color)));
-            var lineSeries = new LineSeries(headerName)
+            var lineSeries = new LineSeries
             {
+                Title = headerName,
                 CanTrackerInterpolatePoints = false,
                 Color = colorSeries,
-                LineJoin = OxyPenLineJoin.Round,
+                LineJoin = LineJoin.Round,
                 TrackerFormatString = "{0}: \n X: {2} \n Y: {4:N3}",
             };
             // Markers are only set when the series is created. ShowSamples rebuilds every series

@@ -145,9 +145,9 @@ namespace DorroVik.DataView.Charts
                 _secondObs = DataSource.GetCurrentObservation();
             }
 
-            // At least one observation must exist and the blob must be in the Measured state.
+            // At least one observation must exist and the blob must be in the OK state.
             // Otherwise construction fails with FormatException.
-            if ((_obs == null && _secondObs == null) || blob.State != BlobState.Measured)
+            if ((_obs == null && _secondObs == null) || blob.State != ObservationBase.STATE.OK)
             {
                 throw new FormatException("Invalid Observation");
             }

@@ -64,12 +64,11 @@ namespace DorroVik.DataView.Charts
             this.plot = new PlotModel();
 
             // create DateTimeAxis
-            var dateAxis = new DateTimeAxis(
-                AxisPosition.Bottom,
-                null,
-                Utils.StringLocalizavel("PLOT_DataTimeFormat"),
-                DateTimeIntervalType.Auto)
+            var dateAxis = new DateTimeAxis
             {
+                Position = AxisPosition.Bottom,
+                StringFormat = Utils.StringLocalizavel("PLOT_DataTimeFormat"),
+                IntervalType = DateTimeIntervalType.Auto,
                 AbsoluteMinimum = DateTimeAxis.ToDouble(InitialDate.Subtract(new TimeSpan(0, 0, 0, 1, 0))),
                 AbsoluteMaximum = DateTimeAxis.ToDouble(EndDate)
             };
@@ -426,12 +425,12 @@ namespace DorroVik.DataView.Charts
             this.selectorPDE = controls[0] as Fluent.DropDownButton;
             this.galleryPDE = controls[1] as InRibbonGallery;
             this.btnShowHideTOU = controls[2] as SwitchToggleButton;
-            this.startDatePicker = controls[3] as DateTimePicker;
-            this.endDatePicker = controls[4] as DateTimePicker;
-            this.primaryAmplitudeFilter = controls[5] as AmplitudeFilter;
-            this.secondaryAmplitudeFilter = controls[6] as AmplitudeFilter;
-            this.primaryAmplitudeFilter.InitializeFilter(this);
-            this.secondaryAmplitudeFilter.InitializeFilter(this);
+            this.amq = controls[3] as DateTimePicker;
+            this.amr = controls[4] as DateTimePicker;
+            this.ams = controls[5] as AmplitudeFilter;
+            this.amt = controls[6] as AmplitudeFilter;
+            this.ams.InitializeFilter(this);
+            this.amt.InitializeFilter(this);
         }
 
         public override void UpdateUI()
@@ -442,8 +441,8 @@ namespace DorroVik.DataView.Charts
             PopulateSeriesOptions(this.galleryPDE);
             this.btnShowHideTOU.IsChecked = this.ShowTOU;
 
-            this.primaryAmplitudeFilter.InitializeFilter(this);
-            this.secondaryAmplitudeFilter.InitializeFilter(this);
+            this.ams.InitializeFilter(this);
+            this.amt.InitializeFilter(this);
 
 
         }
@@ -498,11 +497,12 @@ namespace DorroVik.DataView.Charts
                 }
                 else if (type == SeriesType.LineSeries)
                 {
-                    LineSeries s = new LineSeries(SeriesData.Label)
+                    LineSeries s = new LineSeries
                     {
+                        Title = SeriesData.Label,
                         CanTrackerInterpolatePoints = false,
                         Color = SeriesData.Color,
-                        LineJoin = OxyPenLineJoin.Round,
+                        LineJoin = LineJoin.Round,
                         TrackerFormatString = "{0}: \n X: {2} \n Y: {4:N3}",
 
                     };

@@ -1,6 +1,6 @@
 using OxyPlot;
 using OxyPlot.Axes;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 
 namespace DorroVik.DataView.Charts
 {
@@ -398,7 +398,7 @@ namespace DorroVik.DataView.Charts
         /// Tick label for an axis position. The suffix c or i marks capacitive or inductive, and a
         /// leading minus marks generation.
         /// </summary>
-        public override string FormatValue(double x)
+        protected override string FormatValueOverride(double x)
         {
             double d = ConvertDoubleToPFAxis(x);
             var result = "";
@@ -407,11 +407,11 @@ namespace DorroVik.DataView.Charts
             {
                 if (ShowConsumption == true && ShowGeneration == false)
                 {
-                    result = base.FormatValue(-d) + "c";
+                    result = base.FormatValueOverride(-d) + "c";
                 }
                 else if (ShowConsumption == false && ShowGeneration == true)
                 {
-                    result = base.FormatValue(d) + "i";
+                    result = base.FormatValueOverride(d) + "i";
                 }
                 else if (ShowConsumption == true && ShowGeneration == true)
                 {
@@ -420,7 +420,7 @@ namespace DorroVik.DataView.Charts
                     // the band boundary.
                     if (d != -0.5)
                     {
-                        result = base.FormatValue(-(2 * d + 1)) + "c";
+                        result = base.FormatValueOverride(-(2 * d + 1)) + "c";
                     }
                     else
                     {
@@ -433,17 +433,17 @@ namespace DorroVik.DataView.Charts
             {
                 if (ShowConsumption == true && ShowGeneration == false)
                 {
-                    result = base.FormatValue(d) + "i";
+                    result = base.FormatValueOverride(d) + "i";
                 }
                 else if (ShowConsumption == false && ShowGeneration == true)
                 {
-                    result = base.FormatValue(-d) + "c";
+                    result = base.FormatValueOverride(-d) + "c";
                 }
                 else if (ShowConsumption == true && ShowGeneration == true)
                 {
                     if (d != 0.5)
                     {
-                        result = base.FormatValue(-(1 - 2 * d)) + "i";
+                        result = base.FormatValueOverride(-(1 - 2 * d)) + "i";
                     }
                     else
                     {
@@ -483,7 +483,7 @@ namespace DorroVik.DataView.Charts
             }
             else
             {
-                result = base.FormatValue(d);
+                result = base.FormatValueOverride(d);
             }
             return result;
         }

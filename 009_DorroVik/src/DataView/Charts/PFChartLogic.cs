@@ -261,8 +261,8 @@ namespace DorroVik.DataView.Charts
         public PFChartLogic(DorroVik.Data.SuperBlob blob)
         {
             DataSource = blob;
-            // Needs a measures observation and a blob in the Free lock state.
-            if (((DataSource.AvailableObservations & DorroVik.Data.ObservationType.Measures) != DorroVik.Data.ObservationType.Measures) || (blob.State != DorroVik.Data.SuperBlob.Lock.Free))
+            // Needs a measures observation and a blob in the OK state.
+            if (((DataSource.AvailableObservations & DorroVik.Data.ObservationType.Measures) != DorroVik.Data.ObservationType.Measures) || (blob.State != DorroVik.Data.ObservationBase.STATE.OK))
                 throw new FormatException("Invalid Observation");
 
             _obs = DataSource.Observations.Where(x => (x.ObservationType & DorroVik.Data.ObservationType.Measures) == DorroVik.Data.ObservationType.Measures).First();

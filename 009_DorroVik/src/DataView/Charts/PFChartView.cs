@@ -145,8 +145,9 @@ namespace DorroVik.DataView.Charts
                 throw new System.InvalidCastException("Invalid Data.");
             }
 
-            DateTimeAxis dateAxis = new DateTimeAxis(AxisPosition.Bottom, null, Utils.StringLocalizavel("PLOT_DataTimeFormat"))
+            DateTimeAxis dateAxis = new DateTimeAxis
             {
+                Position = AxisPosition.Bottom, StringFormat = Utils.StringLocalizavel("PLOT_DataTimeFormat"),
                 AbsoluteMinimum = DateTimeAxis.ToDouble(dateTimeMin),
                 AbsoluteMaximum = DateTimeAxis.ToDouble(dateTimeMax)
             };
@@ -198,7 +199,7 @@ namespace DorroVik.DataView.Charts
             PFSeries series = new PFSeries(scd.Name)
             {
                 CanTrackerInterpolatePoints = false,
-                LineJoin = OxyPenLineJoin.Round,
+                LineJoin = LineJoin.Round,
                 Color = color
             };
 
@@ -384,10 +385,10 @@ namespace DorroVik.DataView.Charts
             // "as", and UpdateUI dereferences all of these except ddbChangeColor.
             galleryQuantitiesPF = controls[0] as Fluent.InRibbonGallery;
             groupPowerFactorSimulateKVar = controls[1] as Fluent.RibbonGroupBox;
-            startDatePicker = controls[2] as DateTimePicker;
-            endDatePicker = controls[3] as DateTimePicker;
-            minAmplitudeFilter = controls[4] as AmplitudeFilter;
-            maxAmplitudeFilter = controls[5] as AmplitudeFilter;
+            amq = controls[2] as DateTimePicker;
+            amr = controls[3] as DateTimePicker;
+            ams = controls[4] as AmplitudeFilter;
+            amt = controls[5] as AmplitudeFilter;
             btnShow = controls[6] as SwitchToggleButton;
             ddbChangeColor = controls[7] as ItemsControl;
             btnShowGeneration = controls[8] as SwitchToggleButton;

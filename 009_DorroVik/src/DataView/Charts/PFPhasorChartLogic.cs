@@ -99,10 +99,10 @@ namespace DorroVik.DataView.Charts
 
         private void ValidateDataSource()
         {
-            // Requires the Measures flag and a DataViewState of None; anything else throws
+            // Requires the Measures flag and a blob in the OK state; anything else throws
             // FormatException.
             if ((DataSource.AvailableObservations & DorroVik.Data.ObservationType.Measures) != DorroVik.Data.ObservationType.Measures
-                        || DataSource.State != DorroVik.Data.DataViewState.None)
+                        || DataSource.State != DorroVik.Data.ObservationBase.STATE.OK)
             {
                 throw new FormatException("Invalid observation.");
             }
@@ -224,7 +224,7 @@ namespace DorroVik.DataView.Charts
             }
             else
             {
-                if ((DorroVik.Log.Quantities.Quantities.NominalFrequency)header.Data == DorroVik.Log.Quantities.Quantities.NominalFrequency.Hertz60)
+                if ((DorroVik.Log.Quantities.Quantities.NominalFrequency)header.Data == DorroVik.Log.Quantities.Quantities.NominalFrequency._60Hertz)
                 {
                     result = 60;
                 }

@@ -54,7 +54,7 @@ namespace DorroVik.DataView.Charts
             {
                 LegendPosition = OxyPlot.LegendPosition.RightTop,
                 LegendPlacement = LegendPlacement.Outside,
-                PlotAreaBorderThickness = 0,
+                PlotAreaBorderThickness = new OxyThickness(0),
                 PlotMargins = new OxyThickness(60, 60, 4, 40),
                 PlotType = PlotType.Polar,
                 Title = Utils.StringLocalizavel("BUTTON_CriarGraficoFatorPotencia"),
@@ -172,7 +172,7 @@ namespace DorroVik.DataView.Charts
         {
             TextAnnotation result = new TextAnnotation
             {
-                Position = new DataPoint(x, y),
+                TextPosition = new DataPoint(x, y),
                 Text = text ?? string.Empty,
                 TextColor = textColor ?? OxyColors.Black,
                 FontSize = fontSize ?? 20,

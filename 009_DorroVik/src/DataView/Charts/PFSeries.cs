@@ -7,8 +7,8 @@ namespace DorroVik.DataView.Charts
     public class PFSeries : OxyPlot.Series.LineSeries
     {
         public PFSeries(string title)
-            : base(title)
         {
+            Title = title;
         }
 
         /// <summary>
@@ -37,22 +37,22 @@ namespace DorroVik.DataView.Charts
         /// Picks the valid point closest on screen by squared distance and wraps it in a PFTracker
         /// so the tooltip shows power factor text.
         /// </summary>
-        private TrackerHitResult GetNearestPointInternal(IEnumerable<IDataPoint> points, ScreenPoint point)
+        private new TrackerHitResult GetNearestPointInternal(IEnumerable<DataPoint> points, ScreenPoint point)
         {
             ScreenPoint nearestPt = new ScreenPoint();
-            IDataPoint item = null;
+            DataPoint item = DataPoint.Undefined;
             double targetIndex = -1;
             double minimumDistance = double.MaxValue;
             int targetIndexInt = 0;
 
             foreach (var dp in points)
             {
-                if (!IsValidPoint(dp, XAxis, YAxis))
+                if (!IsValidPoint(dp))
                 {
                     continue;
                 }
 
-                var screenPoint = Axis.Transform(dp, XAxis, YAxis);
+                var screenPoint = Transform(dp);
                 var d2 = (screenPoint - point).LengthSquared;
                 if (d2 < minimumDistance)
                 {

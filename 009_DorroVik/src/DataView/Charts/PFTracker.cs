@@ -12,9 +12,13 @@ namespace DorroVik.DataView.Charts
         /// 3 and 4 y title and value.
         /// </summary>
         private const string DefaultFormatString = "{0}\n{1}: {2}\n{3}: {4}";
-        public PFTracker(Series series, IDataPoint dp, ScreenPoint sp, object item = null, string text = null)
-            : base(series, dp, sp, item: item, text: text)
+        public PFTracker(Series series, DataPoint dp, ScreenPoint sp, object item = null, string text = null)
         {
+            Series = series;
+            DataPoint = dp;
+            Position = sp;
+            Item = item;
+            Text = text;
         }
 
         public override String ToString()
@@ -27,9 +31,9 @@ namespace DorroVik.DataView.Charts
 
             // get tracker format string from the series
             var trackerFormatString = DefaultFormatString;
-            if (Series is ITrackableSeries trackableSeries && !string.IsNullOrEmpty(trackableSeries.TrackerFormatString))
+            if (Series != null && !string.IsNullOrEmpty(Series.TrackerFormatString))
             {
-                trackerFormatString = trackableSeries.TrackerFormatString;
+                trackerFormatString = Series.TrackerFormatString;
             }
 
             string xAxisTitle = XAxis?.Title ?? "X";

@@ -3,8 +3,6 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using DorroVik.Controls;
 using DorroVik.Data;
-using DorroVik.DataBase;
-using DorroVik.Extensions;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
 using DorroVik.Properties;
@@ -19,6 +17,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace DorroVik.DataView.Charts
 {
+    using Header = DorroVik.Log.Header;
+
 	/// <summary>
 	/// Plots the three phase voltages against the negative-sequence voltage unbalance. Each entry
 	/// of values pairs a series name with the axis it is drawn on.
@@ -108,11 +108,11 @@ namespace DorroVik.DataView.Charts
 				}
 				_blob.Select(ObservationType.Measures);
 				// If any RMS voltage series of value type VAL exists, the phase voltages are
-				// looked up with type REAL. Otherwise they are looked up with type AC.
+				// looked up with type VAL. Otherwise they are looked up with type AVG.
 				bool hasValueVoltages = _blob.GetCurrentObservation().Headers.Exists((Header x) => x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_RMS && x.QuantityMeasured == tagquantitymeasured.ID_QM_VOLTAGE && x.QuantityUnit == tagquantityunits.ID_QU_VOLTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_VAL);
-				voltageNames[0] = GetVoltageHeaderName((connectionType == ConnectionType.Wye) ? tagphase.PHS_1 : tagphase.PHS_A, hasValueVoltages ? tagvaluetype.ID_SERIES_VALUE_TYPE_REAL : tagvaluetype.ID_SERIES_VALUE_TYPE_AC);
-				voltageNames[1] = GetVoltageHeaderName((connectionType == ConnectionType.Wye) ? tagphase.PHS_2 : tagphase.PHS_B, hasValueVoltages ? tagvaluetype.ID_SERIES_VALUE_TYPE_REAL : tagvaluetype.ID_SERIES_VALUE_TYPE_AC);
-				voltageNames[2] = GetVoltageHeaderName((connectionType == ConnectionType.Wye) ? tagphase.PHS_3 : tagphase.PHS_C, hasValueVoltages ? tagvaluetype.ID_SERIES_VALUE_TYPE_REAL : tagvaluetype.ID_SERIES_VALUE_TYPE_AC);
+				voltageNames[0] = GetVoltageHeaderName((connectionType == ConnectionType.Wye) ? tagphase.ID_PHASE_AN : tagphase.ID_PHASE_AB, hasValueVoltages ? tagvaluetype.ID_SERIES_VALUE_TYPE_VAL : tagvaluetype.ID_SERIES_VALUE_TYPE_AVG);
+				voltageNames[1] = GetVoltageHeaderName((connectionType == ConnectionType.Wye) ? tagphase.ID_PHASE_BN : tagphase.ID_PHASE_BC, hasValueVoltages ? tagvaluetype.ID_SERIES_VALUE_TYPE_VAL : tagvaluetype.ID_SERIES_VALUE_TYPE_AVG);
+				voltageNames[2] = GetVoltageHeaderName((connectionType == ConnectionType.Wye) ? tagphase.ID_PHASE_CN : tagphase.ID_PHASE_CA, hasValueVoltages ? tagvaluetype.ID_SERIES_VALUE_TYPE_VAL : tagvaluetype.ID_SERIES_VALUE_TYPE_AVG);
 				// Without an Unbalance observation, the unbalance header is searched in the
 				// Measures observation, which is still selected.
 				if (_HasUnbalanceObs)

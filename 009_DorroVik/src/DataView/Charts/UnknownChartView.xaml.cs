@@ -1,10 +1,7 @@
 using AvalonDock;
-using EquipmentCore.Services.Commands;
-using EquipmentCore.Services.Data.Commands;
 using OxyPlot;
 using OxyPlot.Axes;
 using DorroVik.Data;
-using DorroVik.Extensions;
 using DorroVik.Log;
 using DorroVik.Properties;
 using System;
@@ -13,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Xceed.Wpf.Toolkit;
 using Xceed.Wpf.Toolkit.Primitives;
+using UIElement = System.Windows.UIElement;
 
 namespace DorroVik.DataView.Charts
 {

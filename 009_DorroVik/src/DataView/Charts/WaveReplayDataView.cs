@@ -1,7 +1,6 @@
 #region Usings
 
 using DorroVik.Log;
-using StandardsLibrary.Windows.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -143,7 +143,7 @@ namespace DorroVik.DataView.Charts
 
         private bool Validate(ObservationType obsType)
         {
-            if (DataSource.State != BlobState.Succeeded)
+            if (DataSource.State != ObservationBase.STATE.OK)
             {
                 throw new FormatException("Invalid Observation.");
             }
@@ -667,7 +667,7 @@ namespace DorroVik.DataView.Charts
         /// </summary>
         public void SetActualDisturbances(Direction dir)
         {
-            if (dir == Direction.Advance)
+            if (dir == Direction.Positive)
             {
                 currentDisturbance++;
             }

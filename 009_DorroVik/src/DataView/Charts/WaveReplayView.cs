@@ -146,7 +146,7 @@ namespace DorroVik.DataView.Charts
                 Tag = tag,
                 CanTrackerInterpolatePoints = false,
                 Color = ColorsArray[(int)tag.Phase % MAX_PHASES, (int)tag.Quantity % MAX_QUANTITIES],
-                LineJoin = OxyPenLineJoin.Round,
+                LineJoin = LineJoin.Round,
                 TrackerFormatString = "{0}: \n X: {2} \n Y: {4:N3}"
             };
 
@@ -382,11 +382,11 @@ namespace DorroVik.DataView.Charts
             cbxDistCycles = controls[15] as ComboBox;
             cbxWaveCycles = controls[16] as ComboBox;
             cbxZoomChart = controls[17] as ComboBox;
-            dtpStart = controls[18] as DateTimePicker;
-            dtpEnd = controls[19] as DateTimePicker;
+            amq = controls[18] as DateTimePicker;
+            amr = controls[19] as DateTimePicker;
 
-            ampFilterPrimary = controls[20] as AmplitudeFilter;
-            ampFilterSecondary = controls[21] as AmplitudeFilter;
+            ams = controls[20] as AmplitudeFilter;
+            amt = controls[21] as AmplitudeFilter;
         }
 
         /// <summary>

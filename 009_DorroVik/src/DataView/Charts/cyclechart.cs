@@ -94,7 +94,7 @@ namespace DorroVik.DataView.Charts
             InvalidatePlot(true);
         }
 
-        void Model_MouseDown (object sender, OxyMouseEventArgs e)
+        void Model_MouseDown (object sender, OxyMouseDownEventArgs e)
         {
             // Counting starts only when enabled, with the left button and without Alt held.
             if (!IsEnabledCounting)
@@ -174,7 +174,7 @@ namespace DorroVik.DataView.Charts
                     Color = OxyColors.Black,
                     Text = Utils.StringLocalizavel("TRIGGER_Start"),
                     X = startCI,
-                    TextVerticalAlignment = VerticalAlignment.Bottom,
+                    TextVerticalAlignment = OxyPlot.VerticalAlignment.Bottom,
                     Type = LineAnnotationType.Vertical,
                     LineStyle = LineStyle.Dash,
                     StrokeThickness = 3
@@ -186,7 +186,7 @@ namespace DorroVik.DataView.Charts
                     Color = OxyColors.Black,
                     Text = ob.HasInvalidRegister ? Utils.StringLocalizavel("TRIGGER_End") : string.Empty,
                     X = end,
-                    TextVerticalAlignment = VerticalAlignment.Top,
+                    TextVerticalAlignment = OxyPlot.VerticalAlignment.Top,
                     Type = LineAnnotationType.Vertical,
                     LineStyle = LineStyle.Dash,
                     StrokeThickness = 3

@@ -37,6 +37,8 @@ namespace DorroVik.DataView.Tables
         [StringValue("OBSM500_IO")]
         IO,       
         [StringValue("")]
-        UNDEFINED
+        UNDEFINED,
+        [StringValue("OBSM500_Curva")]
+        CURVE
     }
 }

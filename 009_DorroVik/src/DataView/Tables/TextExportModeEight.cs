@@ -5,7 +5,7 @@ using System.Text;
 using DorroVik;
 using System.Data;
 using DorroVik.Data;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using DorroVik.MemoriaMassa;
 using DorroVik.Log;
 
@@ -191,8 +191,8 @@ namespace DorroVik.DataView.Tables
 
             Header currentHeader = new Header();
             Header secondHeader = new Header();
-            // A power factor whose characteristic column holds EM_ATRASO is written negative.
-            uint IND = (uint) CaracteristicaFPM500.EM_ATRASO;
+            // A power factor whose characteristic column holds IND (lagging) is written negative.
+            uint IND = (uint) CaracteristicaFPM500.IND;
             object dataToExport = null;
             for (int i = 0, n = visibleAndOrderedHeaders.Count(); i < n; i++)
             {
@@ -247,7 +247,7 @@ namespace DorroVik.DataView.Tables
             // base text.
             if (enumObj.Tipo == typeof(ValidRecord))
             {
-                return enumObj.Valor == (uint)ValidRecord.VALIDOS ? "Válido" : "*Inválido*";
+                return enumObj.Valor == (uint)ValidRecord.Valid ? "Válido" : "*Inválido*";
             }
             return base.EnumObjectToString(enumObj);
         }

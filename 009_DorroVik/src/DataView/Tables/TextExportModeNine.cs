@@ -58,7 +58,7 @@ namespace DorroVik.DataView.Tables {
         private int Udin {
             get {
                 if (!Aneel.Default.ManualVoltage) {
-                    Header udinHeader = Logic.DataSource.GetProductAreaHeader(ProductHeaderType.DisturbanceUdin);
+                    var udinHeader = Logic.DataSource.GetProductAreaHeader(ProductHeaderType.DisturbanceUdin);
                     return (int)udinHeader.Data;
                 }
                 else

@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using DorroVik;
 using System.Data;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using DorroVik.MemoriaMassa;
 using DorroVik.Log;
 
 namespace DorroVik.DataView.Tables
 {
+    using Header = DorroVik.Log.Header;
+
     /// <summary>
     /// Layout with localized file header lines, quoted column titles and an optional split of the
     /// timestamp into DATE and TIME columns.

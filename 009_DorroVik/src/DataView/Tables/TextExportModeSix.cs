@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 
 using DorroVik.Data;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using DorroVik.Log.Quantities;
 
 namespace DorroVik.DataView.Tables

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Logic = DorroVik.DataView.Tables.TableLogic;
 using Properties = DorroVik.Properties;
-using Locale = DorroVik.Log.Locale;
 using System.Windows;
 using System.Windows.Controls;
 

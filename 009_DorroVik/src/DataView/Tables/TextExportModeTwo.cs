@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Logic = DorroVik.DataView.Tables.TableLogic;
 using Properties = DorroVik.Properties;
-using Locale = DorroVik.Log.Locale;
 using System.Windows;
 
 namespace DorroVik.DataView.Tables

@@ -1,6 +1,6 @@
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
-using DorroVik.Log.Quantities.Quantities;
+using static DorroVik.Log.Quantities.Quantities;
 using DorroVik.Data;
 using System;
 using System.Linq;

@@ -5,7 +5,7 @@ using DorroVik.Data;
 using DorroVik.DataView.Tables;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
-using DorroVik.Log.Quantities.Quantities;
+using static DorroVik.Log.Quantities.Quantities;
 
 namespace DorroVik.tools.applications
 {

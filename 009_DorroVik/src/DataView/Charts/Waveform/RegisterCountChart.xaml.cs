@@ -110,8 +110,13 @@ namespace DorroVik.DataView.Charts.Waveform
         {
         }
 
-        internal class WaveformPoint : IDataPoint
+        internal class WaveformPoint
         {
+            /// <summary>
+            /// The series holds the point's position; the timestamp only travels with the point here.
+            /// </summary>
+            public static implicit operator DataPoint(WaveformPoint point) => new DataPoint(point.X, point.Y);
+
             public double X { get; set; }
             public double Y { get; set; }
             /// <summary>
