@@ -31,7 +31,7 @@ namespace DorroVik.Tests.Reports
         public void Conformity_report_counts_each_range_and_its_transgression_indices_and_compensation()
         {
             ReportFixture.VoltageLimits(220, 202, 231, 191, 233);
-            Aneel.Default.TabelaIndex = 5;
+            Aneel.Default.TabelaIndex = 0;
 
             var logic = new ConformityReportLogic(VoltageBlob(600, PhaseA));
 
@@ -43,8 +43,8 @@ namespace DorroVik.Tests.Reports
             Assert.Equal(20.0, counter.DRC, 9);
             Assert.Equal(40.0, logic.GetIndicatorMax(0), 9);
             Assert.Equal(20.0, logic.GetIndicatorMax(1), 9);
-            // (40 - 3) x 3 for DRP plus (20 - 0.5) x 7 for DRC on a low-voltage table.
-            Assert.Equal(111 + 136.5, logic.GetCompensation(), 6);
+            // (40 - 3) x 3 for DRP plus (20 - 0.5) x 3 for DRC with table 0.
+            Assert.Equal(111 + 58.5, logic.GetCompensation(), 6);
 
             // 1 % steps of 2.2 V around 220 V: step 2 is 223.3 to 225.5 V, step -13 is 190.3 to
             // 192.5 V.
@@ -58,9 +58,9 @@ namespace DorroVik.Tests.Reports
         [Fact]
         public void A_week_of_ten_minute_records_under_a_PRODIST_table_makes_a_PRODIST_report()
         {
-            // Table 5 of csv/TabANEEL_pt.csv: 220/127 V between phases.
+            // Table 0 of csv/TabANEEL_pt.csv: 220/127 V.
             ReportFixture.VoltageLimits(220, 202, 231, 191, 233);
-            Aneel.Default.TabelaIndex = 5;
+            Aneel.Default.TabelaIndex = 0;
             var week = Enumerable.Repeat(220f, 1008).ToArray();
 
             Assert.True(new ConformityReportLogic(VoltageBlob(600, week)).IsAneel);

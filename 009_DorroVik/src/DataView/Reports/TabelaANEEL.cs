@@ -1,14 +1,13 @@
 using System;
-using System.Globalization;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
 namespace DorroVik.DataView.Reports
 {
     /// <summary>
-    /// One PRODIST voltage table: the nominal voltage and the limits of the adequate, precarious
-    /// and critical ranges, in volts or, with IsPercentualValue, in percent of the nominal voltage.
-    /// The tables are the lines of csv\TabANEEL_pt.csv beside the program.
+    /// A table of the voltage limits of the conformity report (csv\TabANEEL_pt.csv, one table a line): adequate,
+    /// precarious below and above, and critical ranges around the nominal voltage, in volts or in percent of it.
     /// </summary>
     public class TabelaANEEL
     {
@@ -25,40 +24,28 @@ namespace DorroVik.DataView.Reports
         public float LimCriticoSup { get; set; }
         public bool IsPercentualValue { get; set; }
 
-        public override string ToString()
-        {
-            return Name;
-        }
-
-        /// <summary>
-        /// The table whose Index is index; an index that no line holds throws
-        /// InvalidOperationException.
-        /// </summary>
+        /// <summary>The table of that Index in the file; null when there is none.</summary>
         public static TabelaANEEL RetrieveSelectedTable(int index)
         {
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "csv", "TabANEEL_pt.csv");
-            return File.ReadAllLines(path).Where(x => x.Trim().Length > 0).Select(Parse).First(x => x.Index == index);
-        }
-
-        private static TabelaANEEL Parse(string line)
-        {
-            var values = line.Split(';');
-            Func<int, float> number = i => float.Parse(values[i], CultureInfo.InvariantCulture);
-            return new TabelaANEEL
-            {
-                Index = int.Parse(values[0], CultureInfo.InvariantCulture),
-                Name = values[1],
-                TensaoNominal = number(2),
-                LimAdequadoInf = number(3),
-                LimAdequadoSup = number(4),
-                LimPrecarioBaixoInf = number(5),
-                LimPrecarioBaixoSup = number(6),
-                LimPrecarioAltoInf = number(7),
-                LimPrecarioAltoSup = number(8),
-                LimCriticoInf = number(9),
-                LimCriticoSup = number(10),
-                IsPercentualValue = bool.Parse(values[11])
-            };
+            return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "csv", "TabANEEL_pt.csv"))
+                .Select(line => line.Split(';'))
+                .Where(values => values.Length >= 12 && int.Parse(values[0]) == index)
+                .Select(values => new TabelaANEEL
+                {
+                    Index = int.Parse(values[0]),
+                    Name = values[1],
+                    TensaoNominal = float.Parse(values[2]),
+                    LimAdequadoInf = float.Parse(values[3]),
+                    LimAdequadoSup = float.Parse(values[4]),
+                    LimPrecarioBaixoInf = float.Parse(values[5]),
+                    LimPrecarioBaixoSup = float.Parse(values[6]),
+                    LimPrecarioAltoInf = float.Parse(values[7]),
+                    LimPrecarioAltoSup = float.Parse(values[8]),
+                    LimCriticoInf = float.Parse(values[9]),
+                    LimCriticoSup = float.Parse(values[10]),
+                    IsPercentualValue = bool.Parse(values[11])
+                })
+                .FirstOrDefault();
         }
     }
 }
