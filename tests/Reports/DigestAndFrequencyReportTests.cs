@@ -18,6 +18,7 @@ namespace DorroVik.Tests.Reports
             {
                 Aneel.Default.ShowMeasures = true;
                 Aneel.Default.ShowTotals = true;
+                Settings.Default.NumCasasDecimais = 2;
                 var columns = new[] { ("Van", "Van", ReportFixture.Code(tagphase.ID_PHASE_AN, tagquantitymeasured.ID_QM_VOLTAGE, tagvaluetype.ID_SERIES_VALUE_TYPE_VAL, tagquantityunits.ID_QU_VOLTS)) };
                 var values = new[] { 220f, 218f, 225f, 219f, 230f };
                 var blob = ReportFixture.Blob(ReportFixture.Observation<MeasureObservation>(60, columns, values.Select(v => new[] { v }).ToList()));
@@ -42,6 +43,7 @@ namespace DorroVik.Tests.Reports
             ReportFixture.InEnglish(() =>
             {
                 Aneel.Default.ShowMeasures = true;
+                Settings.Default.NumCasasDecimais = 2;
                 var columns = new[] { ("Ia", "Ia", ReportFixture.Code(tagphase.ID_PHASE_AN, tagquantitymeasured.ID_QM_CURRENT, tagvaluetype.ID_SERIES_VALUE_TYPE_VAL, tagquantityunits.ID_QU_AMPS)) };
                 var blob = ReportFixture.Blob(ReportFixture.Observation<MeasureObservation>(60, columns, new[] { new[] { 5f } }));
 
