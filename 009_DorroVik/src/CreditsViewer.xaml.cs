@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using EquipmentCore.DataModel;
 
 namespace DorroVik
 {

@@ -44,7 +44,7 @@ namespace DorroVik
         /// </summary>
         public static string URLBuilder(string serviceName, bool isHttps, string folder)
         {
-            return string.Format("{0}/{2}/{1}.svc", isHttps ? AUTH_ADDRESS : POWERMANAGER_URL, serviceName, folder);
+            return string.Format("{0}/{2}/{1}.svc", isHttps ? Properties.Settings.Default.ServicesHttpsAddress : Properties.Settings.Default.ServicesAddress, serviceName, folder);
         }
         /// <summary>
         /// The DNS identity must match the name in the server certificate, or WCF rejects the
@@ -56,10 +56,20 @@ namespace DorroVik
             return new EndpointAddress(new Uri(string.Format("{0}/{1}/{2}.svc", url, folder, svcName)), endpointIdentity);
         }
         
-        public static EndpointAddress CreateEndpointAddress(string address, bool isHttps, string folder = "svc")
+        /// <summary>
+        /// A service named by asmx is served over plain HTTP on the services' own port unless default_port is set;
+        /// without useSvcSuffix the address ends at the service's name.
+        /// </summary>
+        public static EndpointAddress CreateEndpointAddress(string address = null, bool isHttps = true, string folder = "svc", bool useSvcSuffix = true, string asmx = null, bool default_port = true)
         {
             var endpointIdentity = EndpointIdentity.CreateDnsIdentity(CertificateIdentity);
-            return new EndpointAddress(new Uri(URLBuilder(address, isHttps, folder)), endpointIdentity);
+            if (asmx != null)
+            {
+                address = asmx;
+                isHttps = default_port;
+            }
+            string url = URLBuilder(address, isHttps, folder);
+            return new EndpointAddress(new Uri(useSvcSuffix ? url : url.Substring(0, url.Length - ".svc".Length)), endpointIdentity);
         }
 
         /// <summary>

@@ -17,19 +17,16 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
 
-using VELLENO.Configuration;
-using VELLENO.Controls;
 using VELLENO.Crypto;
+using IMS.Crypto;
 
 using Microsoft.Win32;
 
 using DorroVik.Controls;
-using DorroVik.Controls.Progressive;
 using DorroVik.Core.Plugins;
 using DorroVik.LicenseSvc;
 using DorroVik.StatusServices;
 
-using SF = DorroVik.StatusServices.ErrorCodes.StatusFormat;
 #endregion Namespaces
 
 namespace DorroVik

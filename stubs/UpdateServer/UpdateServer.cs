@@ -8,6 +8,7 @@ namespace UpdateServer
     using DorroVik.PowerManagerUpdaterSvc;
 
     /// <summary>
+    /// The mobile app's installer is the folder's one ".apk" file.
     /// Each installer in the folder is named "build_type_x64.exe" or "build_type_x86.exe", type
     /// numbered as the updater numbers it; "build_type_x64.txt" beside it holds its change log.
     /// An update's ID is its place in the folder's sorted list, from 1.
@@ -83,6 +84,15 @@ namespace UpdateServer
                     read += file.Read(part, read, part.Length - read);
                 return new DownloadOutput { fileStream = part, dataSize = file.Length };
             }
+        }
+
+        public DownloadOutput DownloadMobileAppFile()
+        {
+            string apk = Directory.GetFiles(_folder, "*.apk").FirstOrDefault();
+            if (apk == null)
+                return new DownloadOutput();
+            byte[] file = File.ReadAllBytes(apk);
+            return new DownloadOutput { fileStream = file, dataSize = file.Length };
         }
     }
 }

@@ -1,11 +1,12 @@
+extern alias updater;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
-using DorroVik.PowerManagerUpdaterSvc;
-using PowerManagerUpdater;
+using updater::DorroVik.PowerManagerUpdaterSvc;
+using updater::PowerManagerUpdater;
 using Xunit;
 
 namespace DorroVik.Tests.Updater
@@ -79,7 +80,7 @@ namespace DorroVik.Tests.Updater
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             string address = string.Format("http://localhost:{0}/svc/PowerManagerUpdaterSvc.svc", port);
-            PowerManagerUpdater.Properties.Settings.Default.UpdaterServiceAddress = address;
+            updater::PowerManagerUpdater.Properties.Settings.Default.UpdaterServiceAddress = address;
             return address;
         }
 

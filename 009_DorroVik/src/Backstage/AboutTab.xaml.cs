@@ -78,7 +78,7 @@ namespace DorroVik.Backstage
         /// </summary>
         private String GetVersionDate()
         {
-            DateTime date = DateTime.Parse(Publish.BuildTime, CultureInfo.GetCultureInfo("pt-BR"));
+            DateTime date = DateTime.Parse(Publish.SofwarePublish, CultureInfo.GetCultureInfo("pt-BR"));
             string cultureInfo = DorroVik.Properties.Settings.Default.Idioma;
             if (cultureInfo.Equals("default"))
             {
@@ -92,7 +92,7 @@ namespace DorroVik.Backstage
             // Both properties are set before InitializeComponent. They raise no change
             // notification, so XAML bindings only see values that exist at load.
             Equipments = new ObservableCollection<String>();
-            VersionLabel = String.Format("{0} {1} (Build {2} {3} {4})", Publish.SoftwareName, Publish.ProductVersion, Publish.BuildChangeset, (Environment.Is64BitProcess ? "64-bit" : "32-bit"), GetVersionDate());
+            VersionLabel = String.Format("{0} {1} (Build {2} {3} {4})", Publish.SoftwareName, Publish.SoftwareVersion, Publish.SoftwareBuild, (Environment.Is64BitProcess ? "64-bit" : "32-bit"), GetVersionDate());
 
             InitializeComponent();
         }

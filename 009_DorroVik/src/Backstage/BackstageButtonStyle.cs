@@ -1,6 +1,5 @@
 using DorroVik.Backstage.Preferences;
 using DorroVik.DataView.Tables;
-using DorroVik.Presentation.ViewModel;
 
 namespace DorroVik.Backstage
 {

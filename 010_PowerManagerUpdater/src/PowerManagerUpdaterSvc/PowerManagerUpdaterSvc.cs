@@ -25,6 +25,12 @@ namespace DorroVik.PowerManagerUpdaterSvc
         /// </summary>
         [OperationContract]
         DownloadOutput DownloadUpdateFile(int updateID, long offset, int length);
+
+        /// <summary>
+        /// The installer of the mobile app (an .apk) whole, and its size; fileStream is null when there is none.
+        /// </summary>
+        [OperationContract]
+        DownloadOutput DownloadMobileAppFile();
     }
 
     [DataContract]
@@ -82,6 +88,11 @@ namespace DorroVik.PowerManagerUpdaterSvc
         public DownloadOutput DownloadUpdateFile(int updateID, long offset, int length)
         {
             return Channel.DownloadUpdateFile(updateID, offset, length);
+        }
+
+        public DownloadOutput DownloadMobileAppFile()
+        {
+            return Channel.DownloadMobileAppFile();
         }
     }
 }

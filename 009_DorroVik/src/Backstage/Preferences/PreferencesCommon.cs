@@ -1,8 +1,5 @@
 using DorroVik.DataView.Reports;
 using DorroVik.DataView.Tables;
-using DorroVik.Presentation.Reports;
-using DorroVik.Presentation.Reports.Preferences;
-using DorroVik.ViewModel;
 
 namespace DorroVik.Backstage.Preferences
 {

@@ -8,6 +8,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
+using ComboBox = System.Windows.Controls.ComboBox;
 
 namespace DorroVik.Backstage.Preferences
 {

@@ -1,6 +1,4 @@
 using DorroVik.Properties;
-using PowerManager;
-using PowerOpenSave;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -139,7 +139,7 @@ namespace DorroVik.Welcome.Widgets
         {
             var proxy = WebRequest.DefaultWebProxy;
 
-            string fd = "http://www.newsportal.example/br/informativos/noticias/feed/";
+            string fd = DorroVik.Properties.Settings.Default.NewsFeedAddress;
 
             WebRequest.DefaultWebProxy = ProxyManager.GetSystemProxy(fd);
 
