@@ -16,7 +16,7 @@ namespace OnlineServices
     /// Hosts the services at the addresses that Services.URLBuilder gives: "{base}/svc/{name}.svc". The services
     /// without sessions (connection check, error reports) are on basic HTTP at the ServicesAddress setting's base; those
     /// whose contracts need a session (sign-in, licence) on net.tcp, which Mono serves (the program's own secure
-    /// binding over HTTPS needs the real servers' certificate).
+    /// binding over HTTPS needs the real servers' certificate): sign-in at the net.tcp base, the licence at the port after.
     /// </summary>
     public static class Host
     {
@@ -28,7 +28,7 @@ namespace OnlineServices
             foreach (string account in args.Skip(2))
                 AuthenticationSvc.Accounts[account.Split(':')[0]] = account.Substring(account.IndexOf(':') + 1);
             List<ServiceHost> hosts = Start(http, tcp);
-            Console.WriteLine("Serving at {0}/svc and {1}/svc; Enter stops.", http, tcp);
+            Console.WriteLine("Serving at {0}/svc, {1}/svc and {2}/svc; Enter stops.", http, tcp, NextPort(tcp));
             Console.ReadLine();
             hosts.ForEach(h => h.Close());
         }
@@ -40,9 +40,17 @@ namespace OnlineServices
                 Open(typeof(ConnectionStarterSvc), typeof(IConnectionStarterSvc), new BasicHttpBinding(), httpBase),
                 Open(typeof(ErrorReportingSvc), typeof(IErrorReportingSvc), new BasicHttpBinding { MaxReceivedMessageSize = 50000000 }, httpBase),
                 Open(typeof(AuthenticationSvc), typeof(IAuthenticationSvc), new NetTcpBinding(SecurityMode.None), netTcpBase),
-                Open(typeof(LicenseSvc), typeof(ILicenseSvc), new NetTcpBinding(SecurityMode.None), netTcpBase)
+                Open(typeof(LicenseSvc), typeof(ILicenseSvc), new NetTcpBinding(SecurityMode.None), NextPort(netTcpBase))
             };
             return hosts;
+        }
+
+        /// <summary>Mono's net.tcp shares no port between services: the licence service is on the next port.</summary>
+        public static string NextPort(string baseAddress)
+        {
+            var uri = new UriBuilder(baseAddress);
+            uri.Port++;
+            return uri.Uri.ToString().TrimEnd('/');
         }
 
         private static ServiceHost Open(Type service, Type contract, System.ServiceModel.Channels.Binding binding, string baseAddress)
