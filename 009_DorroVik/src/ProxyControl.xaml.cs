@@ -80,6 +80,7 @@ namespace DorroVik
 			CurrentOption = DorroVik.Properties.Settings.Default.ProxyOption;
 
 			InitializeComponent();
+			(CurrentOption == ProxyManager.PROXY_OPTION.MANUAL_PROXY ? rbManualProxy : CurrentOption == ProxyManager.PROXY_OPTION.SYSTEM_PROXY ? rbSystemProxy : rbNoProxy).IsChecked = true;
 
 			chkUseSystemCredentials.IsChecked = DorroVik.Properties.Settings.Default.ProxyUseSystemCredentials;
             txtAddress.Text = DorroVik.Properties.Settings.Default.ProxyAddress;
@@ -127,6 +128,11 @@ namespace DorroVik
 		public void NotifyPropertyChanged(string propertyName)
 		{
 			PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+		}
+
+		private void rbProxyOption_Checked(object sender, RoutedEventArgs e)
+		{
+			CurrentOption = sender == rbManualProxy ? ProxyManager.PROXY_OPTION.MANUAL_PROXY : sender == rbSystemProxy ? ProxyManager.PROXY_OPTION.SYSTEM_PROXY : ProxyManager.PROXY_OPTION.NO_PROXY;
 		}
 
 		private void SettingsChanged_Checked(object sender, RoutedEventArgs e)
