@@ -124,7 +124,7 @@ namespace DorroVik.Welcome.Widgets
             cats.AddRange(Publish.LoadPowerMANAGERCategories());
 
             // The setting holds IDs joined by ';', e.g. "3;7" gives [3, 7].
-            int[] ansQ=Properties.Settings.Default.AnsweredFeedbackQuestions.Split(';').Select(x=>int.Parse(x)).ToArray();
+            int[] ansQ=Properties.Settings.Default.AnsweredFeedbackQuestions.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x=>int.Parse(x)).ToArray();
             ansQ = ansQ.Concat(puladas).ToArray();
 
             try
