@@ -40,7 +40,7 @@ namespace DorroVik
 
         /// <summary>
         /// The folder goes before the service name. URLBuilder("LicenseSvc", true, "svc") gives
-        /// AUTH_ADDRESS + "/svc/LicenseSvc.svc".
+        /// the ServicesHttpsAddress setting (AUTH_ADDRESS by default) + "/svc/LicenseSvc.svc".
         /// </summary>
         public static string URLBuilder(string serviceName, bool isHttps, string folder)
         {
