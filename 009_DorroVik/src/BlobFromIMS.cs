@@ -6,7 +6,7 @@ using System.Text;
 
 using DorroVik.Data;
 using DorroVik.Log;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 
 using PnPAL;
 using PnPAL.Protocol;
@@ -19,7 +19,8 @@ namespace DorroVik
 		{
 			SMCM,
 			P300,
-			P600
+			P600,
+			P3x5x
 		}
         public enum Observacao {
             Obs0,

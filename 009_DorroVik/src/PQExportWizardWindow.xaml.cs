@@ -10,7 +10,7 @@ using System.IO;
 using DorroVik.Log.SD.PQExportConverter;
 using DorroVik.Data;
 using System.Windows.Forms;
-using DorroVik.Log.SD.LogPQExport;
+using static DorroVik.Log.SD.LogPQExport;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Xceed.Wpf.Toolkit;
 

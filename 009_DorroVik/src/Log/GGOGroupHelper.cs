@@ -1,7 +1,6 @@
 namespace DorroVik.Log {
     using System;
 
-    using DorroVik.Log.Elements;
     using DorroVik.Log.Quantities;
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Xml.Serialization;
 using DorroVik.Data;
-using DorroVik.MemoriaMassa.MemoriaMassaM500;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using Quantities = DorroVik.Log.Quantities.Quantities;
 using ProtoBuf;
 

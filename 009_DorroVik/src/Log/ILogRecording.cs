@@ -1,13 +1,6 @@
 namespace DorroVik.Log {
     using System;
-    using ErrorReportingClient;
-    using DorroVik.Connectivity;
-    using DorroVik.Exceptions;
-    using DorroVik.Model;
-    using DorroVik.UserInterface.Translation;
-    using DorroVik.UserInterface;
     using System.Windows.Data;
-    using GSF.COMTRADE;
     using System.Linq;
 
     /// <summary>

@@ -32,11 +32,6 @@ namespace DorroVik.Log {
     [ProtoInclude(922, typeof(ProductHeaderStructValue<DorroVik.Log.Quantities.Quantities.AreaMaxSize>))]
     [ProtoInclude(923, typeof(ProductHeaderStructValue<DorroVik.Log.Quantities.Quantities.MemFullAct>))]
     [ProtoInclude(924, typeof(ProductHeaderStructValue<DorroVik.Log.Quantities.Quantities.SamplesRate>))]
-    public interface IProductHeaderValue {
-        /// <summary>
-        /// Gets the value stored in this element
-        /// </summary>
-        /// <returns>The value stored in this element, or <c>null</c> if no value is stored</returns>
-        object GetObject();
+    public partial interface IProductHeaderValue {
     }
 }

@@ -3,7 +3,7 @@ namespace DorroVik.Log
     /// <summary>
     /// Common type for the surrogate's Data, letting one member carry any wrapped header value.
     /// </summary>
-    public interface IProductHeaderValue
+    public partial interface IProductHeaderValue
     {
         ///<summary>
         /// Retorna o Object do tipo do valor

@@ -217,11 +217,11 @@ namespace DorroVik.Log
             TaskbarProgressUpdated += _defaultLogLogic_TaskbarProgressUpdated;
             if (equip != null)
             {
-                if (equip.HasCapability(DefEquipamentos.EquipmentCapability.Log))
+                if (equip.HasCapability(DefEquipamentos.EquipmentCapability.Datalog))
                 {
                     // Settings are loaded only for meters with the Log capability. Otherwise
                     // Settings stays null and the handlers below receive null.
-                    Settings = LoadXMLFile.GetDeserializedXML(equip.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.Log), typeof(LogSettings)) as
+                    Settings = LoadXMLFile.GetDeserializedXML(equip.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.Datalog), typeof(LogSettings)) as
                                    LogSettings;
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(SettingsPropertyPath));
                 }

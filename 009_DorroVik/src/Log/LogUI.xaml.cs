@@ -12,7 +12,6 @@ using DorroVik.StatusServices;
 using System.ComponentModel;
 using DorroVik.Controls;
 using DorroVik.Data;
-using DorroVik.Settings;
 
 namespace DorroVik.Log
 {

@@ -1,5 +1,5 @@
 using PnPAL;
-using DorroVik.Synchro;
+using static DorroVik.Log.Quantities.Quantities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

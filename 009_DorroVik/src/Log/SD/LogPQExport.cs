@@ -608,8 +608,8 @@ namespace DorroVik.Log.SD
             observation.AddHeaders(
                 FormatHeaders(rawData),
                 Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip",
-                    Meter.GetCapabilityAddress(EquipmentCapability.ObservationsHeaders),
-                    EquipmentDefinition.GetCapability(EquipmentCapability.ObservationsHeaders)));
+                    Meter.GetCapabilityAddress(EquipmentCapability.DatalogHeaders),
+                    EquipmentDefinition.GetCapability(EquipmentCapability.DatalogHeaders)));
 
             return observation.Headers;
         }
@@ -727,8 +727,8 @@ namespace DorroVik.Log.SD
 
                     obs.AddHeaders(FormatHeaders(obsHeaders),
                         Path.Combine(appPath, "equip",
-                        Meter.GetCapabilityAddress(EquipmentCapability.ObservationsHeaders),
-                        EquipmentDefinition.GetCapability(EquipmentCapability.ObservationsHeaders)));
+                        Meter.GetCapabilityAddress(EquipmentCapability.DatalogHeaders),
+                        EquipmentDefinition.GetCapability(EquipmentCapability.DatalogHeaders)));
 
                     obs.ColumnsCount = obs.Headers.Count;
                     // RowsCount comes from the observation's INF record count, not from the data

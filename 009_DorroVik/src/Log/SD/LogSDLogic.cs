@@ -494,7 +494,7 @@ namespace DorroVik.Log.SD
                         streamHDR.Close();
 
                         //Parseamento de dados para o formato PQE
-                        t.AddHeaders(FormatHeaders(headers), Path.Combine(resourcePath, "equip", Meter.GetCapabilityAddress(EquipmentCapability.Capability00), eq.GetCapability(EquipmentCapability.Capability00)), 0, 1, 2, false);
+                        t.AddHeaders(FormatHeaders(headers), Path.Combine(resourcePath, "equip", Meter.GetCapabilityAddress(EquipmentCapability.DatalogHeaders), eq.GetCapability(EquipmentCapability.DatalogHeaders)), 0, 1, 2, false);
                         // ColumnsCount must be set before AddRecords, which is passed it for
                         // shaping the matrix. RowsCount comes from the .INF TotalRecords, not from
                         // the data file length.

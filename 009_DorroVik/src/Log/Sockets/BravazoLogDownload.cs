@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using DorroVik.Log;
 using PnPAL;
-using Core.Exceptions;
 using PnPAL.Register;
 using DorroVik.Core;
 using DorroVik.Data;
 using System.ComponentModel;
-using DorroVik.Utils;
+using static DorroVik.Utils;
 using PnPAL.Protocol.Modbus;
 using System.IO;
 using DorroVik.DefEquipamentos;
@@ -126,7 +125,7 @@ namespace DorroVik.Log.Sockets
                     e.Cancel = true;
                     return;
                 }
-                obs.AddHeaders(rawHeaders, Equipment.GetCapabilityFullPath(EquipmentCapability.BravazoConfigGroupo), 1, 2, 3);  // Prepara as informações de cabeçalho da observacao
+                obs.AddHeaders(rawHeaders, Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders), 1, 2, 3);  // Prepara as informações de cabeçalho da observacao
                 
                 object[,] finalMatrix = Utils.ToObjectMatrix(RunDownload(obs) as uint[,], obs.ColumnsCount, obs.RowsCount); // transforma os dados obtidos numa matriz        
 
@@ -220,7 +219,7 @@ namespace DorroVik.Log.Sockets
             uint[,] Headers = new uint[columnCount, 2];
             int[] Quantitys = ReadRecordedQuantities();
 
-            StreamReader stream = new StreamReader(Utils.LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(EquipmentCapability.BravazoConfigGroupo)), true);
+            StreamReader stream = new StreamReader(Utils.LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders)), true);
             Dictionary<int, ulong> data = new Dictionary<int, ulong>();
 
             while (!stream.EndOfStream)

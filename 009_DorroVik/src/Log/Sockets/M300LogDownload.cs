@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using DorroVik.Data;
 using DorroVik.Core;
 using PnPAL.Register;
-using DorroVik.Communication.Protocol;
-using StandardsLibrary.Communication;
 
 namespace DorroVik.Log.Sockets
 {

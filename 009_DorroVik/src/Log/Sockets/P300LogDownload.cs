@@ -10,7 +10,7 @@ using DorroVik.Data;
 using PnPAL;
 using PnPAL.Register;
 using DorroVik.Properties;
-using DorroVik.Controls.Windows;
+using RegIMSLegacy = PnPAL.Register.RegVELLENOLegacy;
 
 namespace DorroVik.Log.Sockets {
     public class P300LogDownload : ILogDownload {
@@ -514,7 +514,7 @@ namespace DorroVik.Log.Sockets {
                     return;
                 }
 
-                item.AddHeaders(headers, Equipment.GetCapabilityFullPath(EquipmentCapability.ReadProfileData), 1, 2, 3, false);
+                item.AddHeaders(headers, Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders), 1, 2, 3, false);
                 // null means RunDownload saw CancellationPending.
                 var result = this.RunDownload(item) as object[,];
                 if (result == null) {
@@ -1138,7 +1138,7 @@ namespace DorroVik.Log.Sockets {
             if (this._currentObservation != 3) {
                 var relevants = this._quantityList.Where(x => x.ObservationType == -1 || x.ObservationType == this._currentObservation);
                 headers = new uint[relevants.Sum(x => x.ColumnCount) + relevants.Select(x => x.VirtualColumns.Count()).Sum(), 2];
-                var csvReader = new StreamReader(Utils.LoadXMLFile.GetStream(this.Equipment.GetCapabilityFullPath(EquipmentCapability.ReadProfileData)), true);
+                var csvReader = new StreamReader(Utils.LoadXMLFile.GetStream(this.Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders)), true);
                 var columnList = new Dictionary<int, ulong>();
                 while (!csvReader.EndOfStream) {
                     var line = csvReader.ReadLine();

@@ -5,7 +5,7 @@ using DorroVik.Core;
 using PnPAL;
 using PnPAL.Protocol.Modbus;
 using PnPAL.Register;
-using DorroVik.Utils;
+using static DorroVik.Utils;
 using DorroVik.Data;
 using DorroVik.Properties;
 using DorroVik.DefEquipamentos;

@@ -8,14 +8,13 @@ using System.Linq;
 using PnPAL;
 using PnPAL.Protocol.Modbus;
 using PnPAL.Register;
-using PowerManager.Models;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
 using DorroVik.Data;
-using PowerManagerSharedLib.Models;
-using DorroVik.Utils;
+using static DorroVik.Utils;
 using DorroVik.Properties;
 using IMS;
+using RegIMSLegacy = PnPAL.Register.RegVELLENOLegacy;
 
 namespace DorroVik.Log.Sockets
 {
@@ -474,7 +473,7 @@ namespace DorroVik.Log.Sockets
 
                 // Lines other than the INDEX heading are "index,0x..." pairs. Substring(2) drops
                 // the two-character prefix before hex parsing, and a repeated index throws on Add.
-                var file = new StreamReader(LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(EquipmentCapability.Capabilities)), true);
+                var file = new StreamReader(LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders)), true);
                 var dictionary = new Dictionary<int, ulong>();
 
                 while (!file.EndOfStream)
@@ -971,7 +970,7 @@ namespace DorroVik.Log.Sockets
                     return;
                 }
 
-                obs.AddHeaders(rawHeaders, Equipment.GetCapabilityFullPath(EquipmentCapability.Capabilities), 1, 2, 3, false);
+                obs.AddHeaders(rawHeaders, Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders), 1, 2, 3, false);
 
                 // null means cancellation was pending.
                 var data = RunDownload(obs) as object[,];

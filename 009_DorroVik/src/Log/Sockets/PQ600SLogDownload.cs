@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DorroVik.Core;
 using DorroVik.Data;
 using DorroVik.DefEquipamentos;
-using PelnoRa.Exceptions;
 
 namespace DorroVik.Log.Sockets
 {

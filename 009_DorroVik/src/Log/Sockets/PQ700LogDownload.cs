@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using DorroVik.Core;
 using DorroVik.Data;
 using DorroVik.DefEquipamentos;
-using PelnoRa.Exceptions;
 using PnPAL.Register;
-using DorroVik.Communication.Protocol;
-using StandardsLibrary.Communication;
 
 namespace DorroVik.Log.Sockets
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using DorroVik.Core;
 using DorroVik.Data;
 using PnPAL.Register;
-using DorroVik.Communication.Protocol;
-using StandardsLibrary.Communication;
 
 namespace DorroVik.Log.Sockets
 {

@@ -9,13 +9,13 @@ using System.IO;
 using DefEquip = DorroVik.DefEquipamentos;
 using DorroVik.Core;
 using DorroVik.Data;
-using DorroVik.Log.Data;
 using DorroVik.Properties;
 
 using PnPAL;
 using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
 using PnPAL.Register;
+using RegIMSLegacy = PnPAL.Register.RegVELLENOLegacy;
 
 #endregion
 
@@ -712,7 +712,7 @@ namespace DorroVik.Log.Sockets
             return;
           }
 
-        observation.AddHeaders(rawHeaders, Equipment.GetCapabilityFullPath(DefEquip.EquipmentCapability.CapLogToBase2), 1,
+        observation.AddHeaders(rawHeaders, Equipment.GetCapabilityFullPath(DefEquip.EquipmentCapability.DatalogHeaders), 1,
                                2, 3, false);
 
         object[,] data = RunDownload(observation) as object[,];
@@ -1542,7 +1542,7 @@ namespace DorroVik.Log.Sockets
         virtualMapping =
           new uint[qGroupList.Sum(x => x.ColumnCount) + qGroupList.Select(x => x.VirtualColumns.Count).Sum(), 2];
 
-        StreamReader sr = new StreamReader(Utils.LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(DefEquip.EquipmentCapability.CapLogToBase2)), true);
+        StreamReader sr = new StreamReader(Utils.LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(DefEquip.EquipmentCapability.DatalogHeaders)), true);
         Dictionary<int, UInt64> taeffa = new Dictionary<int, UInt64>();
 
         // Create Header File.

@@ -10,7 +10,7 @@ using DorroVik.Data;
 using DorroVik.DefEquipamentos;
 using DorroVik.Instantanea;
 using DorroVik.Param.Controls;
-using DorroVik.Utils;
+using static DorroVik.Utils;
 using PnPAL.Register;
 
 namespace DorroVik.Log.Sockets
@@ -249,7 +249,7 @@ namespace DorroVik.Log.Sockets
                     return;
                 }
                 
-                observation.AddHeaders(rawHeaders, Equipment.GetCapabilityFullPath(EquipmentCapability.Shark200ObservationsCSV), 3, 4, 5);
+                observation.AddHeaders(rawHeaders, Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders), 3, 4, 5);
             }           
 
             // Every observation reads NumberRecordsRegister of the same log, so the first one's
@@ -509,7 +509,7 @@ namespace DorroVik.Log.Sockets
         private List<Shark200Quantity> LoadHeaderList()
         {
 
-            var disp = new StreamReader(LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(EquipmentCapability.Shark200ObservationsCSV)), true);
+            var disp = new StreamReader(LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders)), true);
             var Quantities = new List<Shark200Quantity>();
             while (!disp.EndOfStream)
             {

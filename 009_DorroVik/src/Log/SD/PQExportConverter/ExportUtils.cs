@@ -1,6 +1,5 @@
 using DorroVik.Data;
 using DorroVik.Log.Quantities;
-using DorroVik.Log.SD.PQExportConverter.SPM1Codecs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -173,7 +172,7 @@ namespace DorroVik.Log.SD.PQExportConverter
                 // Offsets add up in header order, so each block starts where the previous one
                 // ended. A scalar takes one element, while other types take Size elements.
                 header.StartPosition = currentIndex;
-                header.Length = header.tagElementType == tagelementtype.ID_ELEMENT_TYPE_SCALAR ? SPM1Codecs.PhysicalTypeLength.Length(header.tagPhysicalType) : header.Size * SPM1Codecs.PhysicalTypeLength.Length(header.tagPhysicalType);
+                header.Length = header.tagElementType == tagelementtype.ID_ELEMENT_TYPE_SCALAR ? PhysicalTypeLength.Length(header.tagPhysicalType) : header.Size * PhysicalTypeLength.Length(header.tagPhysicalType);
                 currentIndex += header.Length;
                 inf.Add(header);
             }

@@ -8,9 +8,6 @@ using System.Xml.Linq;
 
 using DorroVik.DefEquipamentos;
 using DorroVik.Log.Quantities;
-using DorroVik.Log.QWAVE;
-using DorroVik.Utilidades;
-using DorroVik.Log.SD.Analog;
 
 namespace DorroVik.Log.SD.PQExportConverter
 {
@@ -314,7 +311,7 @@ namespace DorroVik.Log.SD.PQExportConverter
                     {
                         TimeOffset = new TimeSpan(0, ExportUtils.TimeZoneIndexToMinutes[(int)(Quantities.Quantities.SupportedTimeZones)(productHeaderStatic.First(x => x.Header == GMTheader).Data)], 0),
                         IsDaylightTime = (string)(productHeaderStatic.First(x => x.Header == DSTheader).Data) == 
-                                         Utilidades.Utils.StringLocalizavel("STRING_Sim")
+                                         Utils.StringLocalizavel("STRING_Sim")
                     };
 
 

@@ -306,8 +306,8 @@ namespace DorroVik.Log.SD.PQExportConverter
                 headersRawData = GetHeadersRawDataFromFile(observationFile.HeaderFile);
 
                 obs.AddHeaders(ExportUtils.FormatHeaders(headersRawData), System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "equip",
-                    DorroVik.Core.Meter.GetCapabilityAddress(DefEquipamentos.EquipmentCapability.PQE),
-                    this.FileInformation.EquipInfo.GetCapability(DefEquipamentos.EquipmentCapability.PQE)), 0, 1, 2, false);
+                    DorroVik.Core.Meter.GetCapabilityAddress(DefEquipamentos.EquipmentCapability.DatalogHeaders),
+                    this.FileInformation.EquipInfo.GetCapability(DefEquipamentos.EquipmentCapability.DatalogHeaders)), 0, 1, 2, false);
 
 
                 obs.ColumnsCount = obs.Headers.Count;

@@ -5,6 +5,7 @@ using System.Windows.Data;
 using DorroVik.Core;
 using DorroVik.StatusServices;
 using PnPAL.Register;
+using RegIMSLegacy = PnPAL.Register.RegVELLENOLegacy;
 
 namespace DorroVik.Log.Sockets.RecordControl
 {
