@@ -103,7 +103,7 @@ namespace DorroVik.Instantanea.Phasors
             btnPhasorI2.Visibility = string.IsNullOrEmpty(p.LocalizationI2) ? Visibility.Collapsed : Visibility.Visible;
             // PF is hidden for the PLUG family, but "Select all" still checks it and calls
             // ShowPF(true).
-            btnPowerFactor.Visibility = CurrentEquipment.EquipFamily == EquipmentFamily.PLUG ? Visibility.Collapsed : Visibility.Visible;
+            btnPowerFactor.Visibility = CurrentEquipment.EquipFamily == DefEquipamentos.EquipmentFamily.PLUG ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private bool _isDocumentOpen = true;
