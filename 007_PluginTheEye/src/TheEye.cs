@@ -29,7 +29,7 @@ namespace PluginTheEye {
     [ExportMetadata("LocksOtherTabs", true)]
     public class TheEye : IPlugin, IPluginUsesMainGrid, IPluginWithConnectedEquipment {
         static readonly int pluginID = 14;
-        static readonly BitmapImage biLargeIcon = new BitmapImage(new Uri("pack://application:,,,/PluginLog;component/Resources/180-bar-graph.png", UriKind.Absolute));
+        static readonly BitmapImage biLargeIcon = new BitmapImage(new Uri("pack://application:,,,/PluginTheEye;component/Resources/180-bar-graph.png", UriKind.Absolute));
 
         /// <summary>
         /// The button, tab group and multiview are static, so every TheEye instance shares them,
