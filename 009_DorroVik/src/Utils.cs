@@ -679,7 +679,7 @@ namespace DorroVik
         /// <param name="rowCount"></param>
         /// <returns></returns>
         [Obfuscation(Feature = "renaming")]
-        public static object[,] ToObjectMatrix(uint[,] m, int columnCount, int rowCount)
+        public static object[,] ToObjectMatrix(this uint[,] m, int columnCount, int rowCount)
         {
             if (m == null)
             {

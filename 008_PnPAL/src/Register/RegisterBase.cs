@@ -81,5 +81,15 @@ namespace PnPAL.Register
         {
             return reg.Value.HexToBool();
         }
+
+        /// <summary>
+        /// Reads the value as text, one character per byte, the first in the high byte (two in a
+        /// 16-bit register).
+        /// </summary>
+        public static explicit operator string(RegisterBase reg)
+        {
+            ModbusRegister modbus = reg as ModbusRegister;
+            return DataConversionHub.HexToString(reg.Value, modbus != null && modbus.RegLength > 0 ? modbus.RegLength / 8 : 2);
+        }
     }
 }

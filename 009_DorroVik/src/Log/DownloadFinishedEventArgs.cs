@@ -23,7 +23,7 @@ namespace DorroVik.Log
         /// <summary>
         /// Constructor
         /// </summary>
-        public DownloadFinishedEventArgs(List<ObservationBase> downloadedObservations, List<ProductHeaderData>  productAreaHeaders)
+        public DownloadFinishedEventArgs(List<ObservationBase> downloadedObservations, List<ProductHeaderData>  productAreaHeaders = null)
         {
             // Stores both lists as given, without copying, so later changes to them are visible to
             // handlers. Either may be null.

@@ -67,6 +67,10 @@ namespace DorroVik.Log.Sockets
         {
             get {return 1; }
         }
+        public int AreaSize
+        {
+            get { return ObservationList.Sum(x => LoadObservationInfo(x.ObservationType).ObservationSize); }
+        }
         public void OpenArea()
         {
             // Nothing to do here...

@@ -141,7 +141,7 @@ namespace DorroVik.Log.Sockets
             // The fixed identifier goes first so the header order matches the timestamp-first
             // column order of the matrix.
             var headersIDs = new ulong[] { 0x20220B4C60 }.Concat(sourcesID).ToArray();
-            observationToExport.AddHeaders(headersIDs, Equipment.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.DatalogHeaders), 0, 1, 2, doReorder: false);
+            observationToExport.AddHeaders(headersIDs, Equipment.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.DatalogHeaders), 0, 1, 2, bitmaskHeaders: false);
             var values = Utils.ToObjectMatrix(this.RunDownload(observationToExport.RowsCount, observationToExport.ColumnsCount), observationToExport.ColumnsCount, observationToExport.RowsCount);
             observationToExport.AddRecords(values, TimeZoneValue);
             uint logInterval = 1;

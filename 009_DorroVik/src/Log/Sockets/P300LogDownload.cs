@@ -172,6 +172,10 @@ namespace DorroVik.Log.Sockets {
             }
         }
 
+        public int AreaSize {
+            get { return GetColumnCount(); }
+        }
+
         public TimeZoneInfo TimeZoneValue {
             // This is always null, and DoWork passes it to AddRecords.
             get { return default(TimeZoneInfo); }

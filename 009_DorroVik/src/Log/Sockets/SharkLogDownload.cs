@@ -449,7 +449,7 @@ namespace DorroVik.Log.Sockets
                     {
                         reg.Invalidate();
                     }
-                    if (Equipment.Protocol.LoadRegisters("LogOffset/WindowStatus", count: 2 + fileSize / 2 * rPWtemp))
+                    if (Equipment.Protocol.LoadRegisters("LogOffset/WindowStatus", amount: 2 + fileSize / 2 * rPWtemp))
                     {
 
                         // Cancellation is checked once per loaded window. Returning null makes
@@ -664,7 +664,7 @@ namespace DorroVik.Log.Sockets
         {
             // The 116 registers listing recorded quantity addresses are read on every call. The
             // CSV list is parsed once and cached.
-            Equipment.Protocol.LoadRegisters(_selectedLog.LogQuantitiesRecorded, count: 116);
+            Equipment.Protocol.LoadRegisters(_selectedLog.LogQuantitiesRecorded, amount: 116);
             var regs = Equipment.Protocol.GetRegisters(_selectedLog.LogQuantitiesRecorded, 116).Select(x => x.Value);
             if (_headerList == null) _headerList = LoadHeaderList();
             return _headerList.Where(x => regs.Contains(x.Address)).ToList();
