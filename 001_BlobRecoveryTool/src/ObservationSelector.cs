@@ -7,6 +7,8 @@ using System.Collections.Generic;
 
 namespace BlobRecoveryTool
 {
+	using Header = DorroVik.Log.Header;
+
 	public class ObservationSelector
 	{
 		public ObservationSelector(EquipmentSDObservation obs, List<Header> hdrs, List<Header> imHeaders)

@@ -17,6 +17,10 @@ namespace BlobRecoveryTool
     /// </summary>
     public class PQExportFileHandler : DorroVik.Log.SD.LogPQExport
     {
+        public PQExportFileHandler(string path) : base(path)
+        {
+        }
+
         internal List<SDAreaInformation> GetAreaInformation()
         {
             return AreaList.ToList();
@@ -174,7 +178,7 @@ namespace BlobRecoveryTool
 
                     // get all headers (including the selected ones)
                     List<Header> newHeaders = new List<Header>(observationInfo.ImmutableHeaders);
-                    newHeaders.AddRange(observationInfo.Viewer.HeaderSelection.SelectedHeaders);
+                    newHeaders.AddRange(observationInfo.Viewer.quantitySelector.SelectedHeaders);
                     obsBaseInstance.AddHeaders(newHeaders.Select(header => header.HexValue).ToArray(), Path.Combine(currPath, "DownloadedObservations", Meter.GetCapabilityAddress(default(EquipmentCapability)), this.EquipmentDefinition.GetCapability(default(EquipmentCapability))), 0, 1, 2, false);
 
 

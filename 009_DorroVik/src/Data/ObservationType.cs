@@ -46,6 +46,10 @@ namespace DorroVik.Data
         Frequency = 0x800000,
 
         // X5 exclusive
-        IO = 0x2000000
+        IO = 0x2000000,
+
+        // The blob recovery's quantity selector picks single quantities of these
+        ObservationSD = 0x1000000,
+        ObservationSE = 0x4000000
     }
 }
