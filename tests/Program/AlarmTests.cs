@@ -57,7 +57,7 @@ namespace DorroVik.Tests.Program
             _slave.Holding[307] = 1;
             _slave.Holding[308] = 1;
             _slave.Holding[300] = 2;
-            _meter.Registers["alarmMinValue"].Value = PnPAL.DataConversionHub.FloatToHex(0.92f);
+            _meter.Registers["alarmMinValue"].Value = global::PnPAL.DataConversionHub.FloatToHex(0.92f);
             _slave.Holding[305] = (ushort)PFType.c;
 
             Assert.Equal(3, _alarms.TotalAlarmes);

@@ -104,7 +104,7 @@ namespace DorroVik.Tests.TheEye
 
         private void SetFloat(int address, float value)
         {
-            int bits = PnPAL.DataConversionHub.FloatToHex(value);
+            int bits = global::PnPAL.DataConversionHub.FloatToHex(value);
             _slave.Holding[address] = (ushort)(bits >> 16);
             _slave.Holding[address + 1] = (ushort)bits;
         }

@@ -11,6 +11,8 @@ using Xunit;
 
 namespace DorroVik.Tests.Updater
 {
+    using App = updater::PowerManagerUpdater.App;
+
     public class UpdaterTests
     {
         [Theory]

@@ -21,6 +21,8 @@ using Slave = ModbusSlave.ModbusSlave;
 
 namespace DorroVik.Tests.RealTime
 {
+    using Grandeza = DorroVik.Instantanea.Grandeza;
+
     /// <summary>
     /// The real-time jobs read the stand-in meter over Modbus TCP on 127.0.0.1: groups of blocks
     /// decoded into the values the view shows, harmonics, phasors and the power triangle.
