@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Data;
+using ImageResourceConverter = DorroVik.Utils.ImageResourceConverter;
 
 namespace PluginStatisticalAnalysis {
     /// <summary>

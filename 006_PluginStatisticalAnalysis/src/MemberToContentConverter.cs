@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using PluginStatisticalAnalysis.Properties;
+using ImageResourceConverter = DorroVik.Utils.ImageResourceConverter;
 
 namespace PluginStatisticalAnalysis
 {

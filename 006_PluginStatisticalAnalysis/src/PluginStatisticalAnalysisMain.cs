@@ -7,6 +7,7 @@ using System.Windows.Media;
 using Fluent;
 using PluginStatisticalAnalysis.Properties;
 using DorroVik.Core.Plugins;
+using ImageResourceConverter = DorroVik.Utils.ImageResourceConverter;
 
 namespace PluginStatisticalAnalysis
 {

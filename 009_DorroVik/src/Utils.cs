@@ -1875,7 +1875,7 @@ namespace DorroVik
             [System.Runtime.InteropServices.DllImport("gdi32")]
             private static extern int DeleteObject(IntPtr o);
 
-            internal static ImageSource FromBitmapToImgSource(Bitmap bitmap)
+            public static ImageSource FromBitmapToImgSource(Bitmap bitmap)
             {
                 IntPtr hBitmap = bitmap.GetHbitmap();
                 BitmapSource ret = null;
