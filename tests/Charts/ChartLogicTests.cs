@@ -1,0 +1,49 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using DorroVik.Data;
+using DorroVik.DataView.Charts;
+using DorroVik.Tests.GBase;
+using Xunit;
+
+namespace DorroVik.Tests.Charts
+{
+    using Header = DorroVik.Log.Header;
+
+    public class ChartLogicTests
+    {
+        private static double[] Bins(HistogramType type, params double[] readings)
+        {
+            var logic = new HistogramChartLogic(new Dictionary<Header, IEnumerable<double>> { { new Header { Name = "Va", Label = "Va" }, readings } }) { Type = type };
+            logic.SetNominalValue(100);
+            logic.SetNewLimits(20, 10);
+            logic.EvaluateCategories(HistogramHorizontalAxis.Percentage);
+            return ((IEnumerable)logic.GetData("Va")).Cast<object>().Select(x => (double)x.GetType().GetProperty("Count").GetValue(x)).ToArray();
+        }
+
+        [Fact]
+        public void The_line_chart_plots_the_valid_readings_of_a_column()
+        {
+            var blob = new SuperBlob(ObservationType.Measures);
+            blob.Observations.Add(BlobFixture.Build(typeof(MeasureObservation)));
+
+            var logic = new LineChartLogic(blob);
+
+            Assert.Equal(new object[] { 230.5f, 229.25f }, logic.HeaderValues("Va"));
+            Assert.Equal(new object[] { 230.5f }, logic.HeaderValues("Va", true));
+        }
+
+        [Fact]
+        public void The_histogram_counts_each_reading_in_its_band_around_the_nominal_value()
+        {
+            // Range 20 % in steps of 10 % around 100: (-inf, 85], (85, 95], (95, 105), [105, 115), [115, +inf).
+            Assert.Equal(new double[] { 1, 1, 2, 1, 1 }, Bins(HistogramType.Occurrences, 80, 90, 100, 100, 110, 120));
+        }
+
+        [Fact]
+        public void A_reading_on_a_band_edge_falls_in_the_band_farther_from_nominal_and_percentages_share_the_total()
+        {
+            Assert.Equal(new double[] { 0, 50, 0, 50, 0 }, Bins(HistogramType.Percentage, 95, 105));
+        }
+    }
+}

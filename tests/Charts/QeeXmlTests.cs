@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using DorroVik.Applications;
+using DorroVik.Data;
+using DorroVik.DefEquipamentos;
+using DorroVik.Log;
+using QEE761;
+using QEE7CDD;
+using Xunit;
+
+namespace DorroVik.Tests.Charts
+{
+    using Header = DorroVik.Log.Header;
+
+    public class QeeXmlTests
+    {
+        private static readonly DateTime T0 = new DateTime(2024, 3, 1, 10, 0, 0);
+
+        private static Utils.EnumObject Enum(Type type, string name, uint value) =>
+            new Utils.EnumObject { Tipo = type, NomeEnumeracao = name, NomeLocalizacao = name, Valor = value };
+
+        private static SuperBlob Blob(ObservationBase obs, string[] names, params object[][] rows)
+        {
+            for (int i = 0; i < names.Length; i++)
+                obs.Headers.Add(new Header { Name = names[i], Label = names[i], Position = i, PositionInRawData = i });
+            foreach (object[] row in rows)
+                obs.Records.Add(new LogRecord { TimeStamp = (DateTime)row[0], Data = row });
+            obs.RowsCount = rows.Length;
+            obs.LogInterval = 600;
+            var blob = new SuperBlob(obs.ObservationType) { ExtendedSerialNumber = "123", EquipmentDescription = { Fabricante = "Contoso", Equipamento = new EquipDesc { Name = "PQ700" } } };
+            blob.Observations.Add(obs);
+            return blob;
+        }
+
+        private static T Export<T>(Func<XMLFileExportInfo, BlobFromXMLBase> exporter, string prefix)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Assert.True(exporter(new XMLFileExportInfo("ABC", "42", "7", dir, "99", false, TipoDeMedicao.Permanente)).Convert());
+                string file = Directory.GetFiles(dir).Single();
+                Assert.Equal($"{prefix}000000000ABC000000000042000000000007_{DateTime.Now:ddMMyyyy}.xml", Path.GetFileName(file));
+                using (var reader = new StreamReader(file))
+                    return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void The_voltage_document_of_a_blob_holds_its_parameters_and_one_record_per_interval()
+        {
+            SuperBlob blob = Blob(new MeasureObservation(), new[] { "tsNow", "AvgVaN", "AvgVbN", "AvgVcN" },
+                new object[] { T0, 220f, 221f, 222f }, new object[] { T0.AddMinutes(10), 219f, 220.5f, 223f });
+
+            PQV pqv = Export<PQV>(info => new BlobFromXMLPQV(blob, info), "PQV");
+
+            Assert.Equal(new[] { "Contoso", "PQ700", "123", "99" }, new[] { pqv.Parametros.Fabricante, pqv.Parametros.Modelo, pqv.Parametros.NumeroDeSerieDoFabricante, pqv.Parametros.NumeroDeSerieDoAgente });
+            Assert.Equal(new[] { T0, T0.AddMinutes(10) }, pqv.Registros.Select(x => x.Intervalo));
+            Assert.Equal(new[] { 219m, 220.5m, 223m }, new[] { pqv.Registros[1].TensaoMedia.FaseA, pqv.Registros[1].TensaoMedia.FaseB, pqv.Registros[1].TensaoMedia.FaseC });
+            Assert.Null(pqv.Registros[0].Frequencia);
+        }
+
+        [Fact]
+        public void The_event_document_lists_sags_swells_and_interruptions_and_skips_other_categories()
+        {
+            Type category = typeof(DorroVik.MemoriaMassa.MemoriaMassaM500.DisturbiosPQ600);
+            Type phase = typeof(DorroVik.MemoriaMassa.MemoriaMassaM500.FaseDisturbiosPQ600);
+            SuperBlob blob = Blob(new DisturbancesObservation(), new[] { "tsNow", "DistCatID", "DistPhaseID", "DistDuration", "DistLevel" },
+                new object[] { T0, Enum(category, "Sag", 1), Enum(phase, "A", 1), 0.25f, 0.8f },
+                new object[] { T0.AddMinutes(1), Enum(category, "Shortage", 4), Enum(phase, "B", 2), 1f, 0f },
+                new object[] { T0.AddMinutes(2), Enum(category, "Swell", 2), Enum(phase, "CA", 6), 2f, 1.2f });
+
+            PQE pqe = Export<PQE>(info => new BlobFromXMLPQE(blob, info), "PQE");
+
+            Assert.Equal(new[] { "1", "2" }, pqe.Registros.Select(x => x.NumeroDoEvento));
+            Assert.Equal(new[] { TipoDoEvento.AMT, TipoDoEvento.EMT }, pqe.Registros.Select(x => x.TipoDoEvento));
+            Assert.Equal(new[] { Fases.A, Fases.CA }, pqe.Registros.Select(x => x.FaseDoEvento));
+            Assert.Equal("250", pqe.Registros[0].DuracaoMSDoEvento);
+            Assert.Equal(T0.AddSeconds(0.25), pqe.Registros[0].Intervalof);
+        }
+    }
+}
