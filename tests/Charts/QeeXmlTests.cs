@@ -79,8 +79,8 @@ namespace DorroVik.Tests.Charts
             PQE pqe = Export<PQE>(info => new BlobFromXMLPQE(blob, info), "PQE");
 
             Assert.Equal(new[] { "1", "2" }, pqe.Registros.Select(x => x.NumeroDoEvento));
-            Assert.Equal(new[] { TipoDoEvento.AMT, TipoDoEvento.EMT }, pqe.Registros.Select(x => x.TipoDoEvento));
-            Assert.Equal(new[] { Fases.A, Fases.CA }, pqe.Registros.Select(x => x.FaseDoEvento));
+            Assert.Equal(new[] { TipoDoEvento.AMT, TipoDoEvento.EMT }, pqe.Registros.Select(x => x.TipoDoEvento).ToArray());
+            Assert.Equal(new[] { Fases.A, Fases.CA }, pqe.Registros.Select(x => x.FaseDoEvento).ToArray());
             Assert.Equal("250", pqe.Registros[0].DuracaoMSDoEvento);
             Assert.Equal(T0.AddSeconds(0.25), pqe.Registros[0].Intervalof);
         }
