@@ -15,11 +15,16 @@ namespace DorroVik.DataView.Charts
         public PFTracker(Series series, DataPoint dp, ScreenPoint sp, object item = null, string text = null)
         {
             Series = series;
+            PlotModel = series?.PlotModel;
             DataPoint = dp;
             Position = sp;
             Item = item;
             Text = text;
         }
+
+        /// <summary>The axes of the series, for the tooltip text.</summary>
+        private new Axis XAxis => (Series as XYAxisSeries)?.XAxis;
+        private new Axis YAxis => (Series as XYAxisSeries)?.YAxis;
 
         public override String ToString()
         {
