@@ -1,5 +1,6 @@
 using DorroVik.Eventos;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Xml.Serialization;
@@ -29,7 +30,7 @@ namespace DorroVik.Tests.Program
                 Assert.Equal(1.5f, read.Version);
                 Assert.Equal(new object[] { "Evento1", DiasDaSemana.Diariamente, TypeAction.Fechar, ReleType.Rele02, 3, true, new TimeSpan(7, 30, 0) },
                     new object[] { back.Name, back.Dia, back.Acao, back.Rele, back.Index, back.isEnabled, back.Time });
-                Assert.Equal(new[] { ReleType.Rele01 }, back.RelayDefinitions);
+                Assert.Equal(new List<ReleType> { ReleType.Rele01 }, back.RelayDefinitions);
             }
             finally
             {

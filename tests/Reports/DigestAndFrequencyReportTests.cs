@@ -33,7 +33,7 @@ namespace DorroVik.Tests.Reports
                 Assert.Equal(new[] { 4, 2, 0 }.Select(r => ReportFixture.Start.AddMinutes(r).ToString()), van.MaximumTime);
                 Assert.Equal("222.40", van.AverageValue);
                 Assert.True(logic.ShowAsteriskNote);
-                Assert.Empty(logic.Totals);
+                Assert.Equal("---", Assert.Single(logic.Totals).AverageValue);
             });
         }
 
