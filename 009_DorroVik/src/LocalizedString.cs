@@ -11,7 +11,11 @@ namespace DorroVik
             Key = key ?? string.Empty;
         }
 
-        public string Key { get; private set; }
+        /// <summary>For the XML files of the parameter descriptions, which give the key as an element's text.</summary>
+        public LocalizedString() : this(null) { }
+
+        [System.Xml.Serialization.XmlText]
+        public string Key { get; set; }
 
         public string Localized => Utils.StringLocalizavel(Key);
 

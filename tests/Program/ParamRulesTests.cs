@@ -1,3 +1,4 @@
+using DorroVik.Controls;
 using DorroVik.Param.Regras;
 using System;
 using Xunit;
@@ -63,6 +64,18 @@ namespace DorroVik.Tests.Program
             Assert.True(greater.Validate(10f));
             Assert.False(greater.Validate(9.5f));
             Assert.True(equals.Validate(5f));
+        }
+
+        [Fact]
+        public void Multiples_divisors_and_power_factors_have_their_own_limits()
+        {
+            Assert.True(new NumeratorDivisionRule { Denominator = "15" }.Validate(45));
+            Assert.False(new NumeratorDivisionRule { Denominator = "15" }.Validate(40));
+            Assert.True(new DenominatorDivisionRule { Numerator = "60" }.Validate(15));
+            Assert.False(new DenominatorDivisionRule { Numerator = "60" }.Validate(7));
+            Assert.False(new DenominatorDivisionRule { Numerator = "60" }.Validate(null));
+            Assert.True(new MinimumPowerFactorRule { Reference = 0.92f }.Validate(new PowerFactor { Value = 0.92f, Characteristic = PFType.c }));
+            Assert.False(new MinimumPowerFactorRule { Reference = 0.92f }.Validate(new PowerFactor { Value = 0.9f, Characteristic = PFType.i }));
         }
     }
 }

@@ -1,24 +1,48 @@
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
-using PnPAL.Physical.Layers;
+using DorroVik.Projects.Networks;
 using PnPAL.Protocol;
-using PnPAL.Protocol.Modbus;
 using Slave = ModbusSlave.ModbusSlave;
 
 namespace DorroVik.Tests.Program
 {
     /// <summary>
-    /// A meter of family 273 on the stand-in Modbus TCP meter at 127.0.0.1, with the registers of
-    /// equip/modbus/program.xml, built as a saved ModbusTCP device is.
+    /// A meter of family 273 on the stand-in Modbus TCP meter at 127.0.0.1, saved as a project holds
+    /// it (a ModbusTCP device on an Ethernet network) and built as ConnectionUtils builds it, with the
+    /// register map, parameter, alarm, event, automation and input files of equip/*/program.xml.
     /// </summary>
     internal static class StandInMeter
     {
+        public static ModbusEquipmentData Record(Slave slave)
+        {
+            return new ModbusEquipmentData
+            {
+                EquipID = 273,
+                Address = "127.0.0.1",
+                SerialNumber = "1001",
+                Swap = "None",
+                Formato = "Short",
+                Network = new EthernetNetworkData { Name = "LAN", PortNumber = slave.Port, Protocol = Protocols.ModbusTCP },
+                equipDef = new EquipInfo
+                {
+                    Fabricante = "VELLENO",
+                    Equipamento = new EquipDesc { ID = 273, Name = "M" },
+                    Modelo = new ModeloDesc { ID = 1, Name = "1" },
+                    Firmware = "2.3.4a",
+                    Tabela = "program.xml",
+                    Param = "program.xml",
+                    Alarmes = "program.xml",
+                    Eventos = "program.xml",
+                    Automation = "program.xml",
+                    DigitalInputs = "program.xml"
+                }
+            };
+        }
+
         public static Meter Connect(Slave slave)
         {
-            Meter meter = Meter.CreateMeter(273, "127.0.0.1", "2.3.4a", typeof(EthernetCommunication),
-                new object[] { SwapMode.None, AddressingMode.Short, null, null, null, "1001", false },
-                new object[] { slave.Port }, Protocols.ModbusTCP);
-            meter.SetCapability(EquipmentCapability.ModbusRegisters, "program.xml");
+            ModbusEquipmentData record = Record(slave);
+            Meter meter = record.AsMeter((NetworkData)record.Network);
             meter.CreateRegisterDictionary();
             return meter;
         }

@@ -1,0 +1,128 @@
+using DorroVik.Core;
+using DorroVik.DefEquipamentos;
+using DorroVik.Param;
+using DorroVik.Param.Controls;
+using DorroVik.Param.Regras;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+using Slave = ModbusSlave.ModbusSlave;
+
+namespace DorroVik.Tests.Program
+{
+    /// <summary>
+    /// Parameterisation on the stand-in meter: the MQTT quantity field of the meter's parameter
+    /// description (equip/param/program.xml), built, committed and refreshed as the parameter screen
+    /// does it, and the parameter files that the screen saves and opens. (The screen's grid itself
+    /// can't be built under Mono, whose WPF computes nothing.)
+    /// </summary>
+    [Collection("PnPAL")]
+    public class ParamTests : IDisposable
+    {
+        private readonly Slave _slave = new Slave();
+        private readonly Meter _meter;
+        private readonly string _file = Path.GetTempFileName();
+
+        static ParamTests()
+        {
+            // The quantity groups name their icons by pack: URIs, a scheme that WPF registers when it starts
+            // and the tests' inert WPF does not.
+            if (!UriParser.IsKnownScheme("pack"))
+                UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
+        }
+
+        public ParamTests()
+        {
+            _slave.Start();
+            _meter = StandInMeter.Connect(_slave);
+            // Quantities Va (bit 0) and Ia (bit 33) are selected: the high half at 360, the low at 362.
+            _slave.Holding[361] = 2;
+            _slave.Holding[363] = 1;
+        }
+
+        public void Dispose()
+        {
+            _meter.Dispose();
+            _slave.Dispose();
+            File.Delete(_file);
+        }
+
+        /// <summary>
+        /// A parameter screen holding the field of the meter's description, read from the file and built on the
+        /// meter as GenerateParamGrid does.
+        /// </summary>
+        private Parametrizacao Screen()
+        {
+            var description = (ParametrizacaoDesc)Utils.LoadXMLFile.GetDeserializedXML(_meter.GetCapabilityFullPath(EquipmentCapability.Parameters), typeof(ParametrizacaoDesc));
+            ParamControl field = description.TabList.Single().Controls.Single();
+            field.BuildControl(_meter);
+            return new Parametrizacao { ControlList = new List<ParamControl> { field } };
+        }
+
+        [Fact]
+        public void A_parameter_is_read_changed_written_and_read_back()
+        {
+            Parametrizacao screen = Screen();
+            ParamControl field = screen.ControlList.Single();
+            IBindableField value = screen.RetrieveField("MqttQuantities");
+            Assert.Equal("10;1", value.GetTextValue());
+
+            value.SetTextValue("01;0");
+            field.CommitRegister();
+            Assert.Equal(new ushort[] { 0, 0, 0, 2 }, _slave.Holding.Skip(360).Take(4));
+
+            _slave.Holding[363] = 3;
+            _meter.Protocol.LoadRegisters(field.EquipmentRegisters(_meter).Select(x => _meter.Registers[x]));
+            field.UpdateTarget();
+            Assert.Equal("11;0", value.GetTextValue());
+        }
+
+        [Theory]
+        [InlineData(1, true)]
+        [InlineData(3, false)]
+        public void The_quantity_field_allows_no_more_quantities_than_its_maximum(ushort lowHalf, bool valid)
+        {
+            _slave.Holding[363] = lowHalf;
+            Parametrizacao screen = Screen();
+
+            ParamRule maximum = screen.ControlList.Single().RuleList.Single();
+            Assert.Equal(valid, maximum.Validate(screen.RetrieveField("MqttQuantities").ValueAsObject));
+        }
+
+        [Theory]
+        [InlineData(5, false)]
+        [InlineData(0, true)]
+        public void A_recording_meter_refuses_new_parameters(ushort logStatus, bool accepted)
+        {
+            _slave.Holding[370] = logStatus;
+
+            Assert.Equal(accepted, Parametrizacao.ValidateParam(_meter, false));
+        }
+
+        [Fact]
+        public void A_parameter_file_saved_from_one_screen_opens_in_another()
+        {
+            Screen().SalvaXML(_meter, _file);
+            Parametrizacao other = Screen();
+            IBindableField value = other.RetrieveField("MqttQuantities");
+            value.SetTextValue("00;0");
+
+            other.AbrirXML(_meter, _file);
+
+            Assert.Equal("10;1", value.GetTextValue());
+        }
+
+        [Fact]
+        public void A_parameter_file_of_another_firmware_is_refused()
+        {
+            Screen().SalvaXML(_meter, _file);
+            EquipInfo other = StandInMeter.Record(_slave).equipDef;
+            other.Firmware = "2.4.0a";
+            _meter.Descriptor = other;
+
+            Assert.Throws<BadEquipmentException>(() => Screen().AbrirXML(_meter, _file));
+        }
+    }
+}
