@@ -1,13 +1,68 @@
+using DorroVik.Core;
+using DorroVik.DefEquipamentos;
 using DorroVik.Tools.Reset;
+using System;
 using System.IO;
 using System.Xml.Serialization;
 using Xunit;
+using Slave = ModbusSlave.ModbusSlave;
 
 namespace DorroVik.Tests.Program
 {
-    /// <summary>A meter model's reset file, and how the results of several meters add up.</summary>
-    public class ResetTests
+    /// <summary>
+    /// Counter resets as the reset tab runs them on the stand-in meter (a reset descriptor built from the
+    /// saved device, its model's reset file, Zeramentos.Reset), a model's reset file, and how the results
+    /// of several meters add up.
+    /// </summary>
+    [Collection("PnPAL")]
+    public class ResetTests : IDisposable
     {
+        private readonly Slave _slave = new Slave();
+        private readonly ResetDescriptor _descriptor;
+
+        public ResetTests()
+        {
+            _slave.Start();
+            _descriptor = new ResetDescriptor(StandInMeter.Record(_slave));
+            // The reset file of the model, read as Zeramentos.GetForEquip reads it (from the program's folder:
+            // GetForEquip's own path ends in a Windows separator that Mono does not take).
+            _descriptor.Resets = (Zeramentos)Utils.LoadXMLFile.GetDeserializedXML(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip",
+                Meter.GetCapabilityAddress(EquipmentCapability.Resets), "program.xml"), typeof(Zeramentos));
+            _slave.Holding[390] = 7;
+        }
+
+        public void Dispose()
+        {
+            _descriptor.Equip.Dispose();
+            _slave.Dispose();
+        }
+
+        [Fact]
+        public void A_demand_reset_writes_its_register_on_the_meter()
+        {
+            StatusResetHandler result = Zeramentos.Reset(_descriptor.Resets.TiposDeZeramento[0], _descriptor);
+
+            Assert.Equal(STATUS_RESET.SucessMulticast, result.Status);
+            Assert.Equal(1, _slave.Holding[390]);
+        }
+
+        [Fact]
+        public void A_broadcast_reset_is_sent_only_on_a_serial_network()
+        {
+            StatusResetHandler result = Zeramentos.Reset(_descriptor.Resets.TiposDeZeramento[0], _descriptor, true);
+
+            Assert.Equal(STATUS_RESET.ErrorCommunication, result.Status);
+            Assert.Equal(7, _slave.Holding[390]);
+        }
+
+        [Fact]
+        public void A_meter_that_does_not_answer_fails_the_reset()
+        {
+            _slave.Dispose();
+
+            Assert.Equal(STATUS_RESET.ErrorMulticast, Zeramentos.Reset(_descriptor.Resets.TiposDeZeramento[0], _descriptor).Status);
+        }
+
         [Fact]
         public void A_reset_file_lists_the_resets_with_their_registers()
         {
