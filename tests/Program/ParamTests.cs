@@ -55,10 +55,15 @@ namespace DorroVik.Tests.Program
         /// </summary>
         private Parametrizacao Screen()
         {
-            var description = (ParametrizacaoDesc)Utils.LoadXMLFile.GetDeserializedXML(_meter.GetCapabilityFullPath(EquipmentCapability.Parameters), typeof(ParametrizacaoDesc));
-            ParamControl field = description.TabList.Single().Controls.Single();
+            ParamControl field = Field<ParamMQTTQuantitySelector>(_meter);
             field.BuildControl(_meter);
             return new Parametrizacao { ControlList = new List<ParamControl> { field } };
+        }
+
+        private static T Field<T>(Meter meter)
+        {
+            var description = (ParametrizacaoDesc)Utils.LoadXMLFile.GetDeserializedXML(meter.GetCapabilityFullPath(EquipmentCapability.Parameters), typeof(ParametrizacaoDesc));
+            return description.TabList.SelectMany(x => x.Controls).OfType<T>().Single();
         }
 
         [Fact]
@@ -112,6 +117,32 @@ namespace DorroVik.Tests.Program
             other.AbrirXML(_meter, _file);
 
             Assert.Equal("10;1", value.GetTextValue());
+        }
+
+        /// <summary>The records and the time (hours, or days from a day on) that the autonomy field shows; its view is read by reflection, being a WPF control.</summary>
+        private static Tuple<int, double> Autonomy(ParamControl field)
+        {
+            object view = field.GetType().GetProperty("Control").GetValue(field);
+            return Tuple.Create((int)view.GetType().GetProperty("RegisterAutonomy").GetValue(view), Math.Round((double)view.GetType().GetProperty("TimeAutonomy").GetValue(view), 2));
+        }
+
+        [Fact]
+        public void Memory_autonomy_counts_the_records_that_fit_at_the_log_interval()
+        {
+            // Offline: a virtual meter of the model, its registers set as a parameter profile's hardware configuration sets them.
+            Meter meter = ConnectionUtils.CreateVirtualEquipment(StandInMeter.Record(_slave).equipDef);
+            meter.Registers["u32MemorySize"].Value = 64000;
+            meter.Registers["u16LogInterval"].Value = 0;
+            meter.Registers["bBlockVoltage"].Value = 1;
+            var field = Field<ParamAutonomy>(meter);
+
+            field.BuildControl(meter);
+            // 20 bytes a record and 12 for the voltage block: 2000 records, one a minute, 33.3 hours shown as days.
+            Assert.Equal(Tuple.Create(2000, 1.39), Autonomy(field));
+            field.OnReceiveParameterChanged(this, new Parametrizacao.ParameterChangedEventArgs { ParameterName = "u16LogInterval", NewValue = 1 });
+            Assert.Equal(Tuple.Create(2000, 20.83), Autonomy(field));
+            field.OnReceiveParameterChanged(this, new Parametrizacao.ParameterChangedEventArgs { ParameterName = "bBlockVoltage", NewValue = false });
+            Assert.Equal(Tuple.Create(3200, 33.33), Autonomy(field));
         }
 
         [Fact]
