@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using DorroVik.Data;
 using DorroVik.DataView.Charts;
+using DorroVik.DataView.Charts.Waveform;
+using DorroVik.Log;
+using DorroVik.Log.Quantities;
 using DorroVik.Tests.GBase;
 using Xunit;
 
@@ -31,6 +34,19 @@ namespace DorroVik.Tests.Charts
 
             Assert.Equal(new object[] { 230.5f, 229.25f }, logic.HeaderValues("Va"));
             Assert.Equal(new object[] { 230.5f }, logic.HeaderValues("Va", true));
+        }
+
+        [Fact]
+        public void The_waveform_chart_marks_its_trigger_at_the_record_that_the_blob_names()
+        {
+            var blob = new SuperBlob(ObservationType.Waveform);
+            blob.Observations.Add(BlobFixture.Build(typeof(WaveformObservation)));
+            blob.ProductAreaHeaders = new List<ProductHeaderData>();
+            Assert.Equal(-1, new RegisterCountLogic(blob).TriggerIndex);
+
+            ulong trigger = ProductAreaHeaderHandlers.Types.First(x => x.Value == ProductHeaderType.TriggerIndex).Key;
+            blob.ProductAreaHeaders.Add(new ProductHeaderData(new ProductHeader { HexValue = trigger }, 1));
+            Assert.Equal(1, new RegisterCountLogic(blob).TriggerIndex);
         }
 
         [Fact]

@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Serialization;
 using DorroVik.Applications;
 using DorroVik.Data;
+using DorroVik.DataView.Reports;
 using DorroVik.DefEquipamentos;
 using DorroVik.Log;
+using DorroVik.tools.applications;
 using QEE761;
 using QEE7CDD;
 using Xunit;
@@ -64,6 +67,48 @@ namespace DorroVik.Tests.Charts
             Assert.Equal(new[] { T0, T0.AddMinutes(10) }, pqv.Registros.Select(x => x.Intervalo));
             Assert.Equal(new[] { 219m, 220.5m, 223m }, new[] { pqv.Registros[1].TensaoMedia.FaseA, pqv.Registros[1].TensaoMedia.FaseB, pqv.Registros[1].TensaoMedia.FaseC });
             Assert.Null(pqv.Registros[0].Frequencia);
+        }
+
+        [Fact]
+        public void A_voltage_document_opens_as_a_blob_of_its_measures_with_the_connection_and_Udin_given()
+        {
+            SuperBlob exported = Blob(new MeasureObservation(), new[] { "tsNow", "AvgVaN", "AvgVbN", "AvgVcN" },
+                new object[] { T0, 220f, 221f, 222f }, new object[] { T0.AddMinutes(10), 219f, 220.5f, 223f });
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(Path.Combine(dir, "defs"));
+            Directory.CreateDirectory(Path.Combine(dir, "memory"));
+            string definitions = Utils.PathXMLEquipmentDefinitions, memory = Utils.PathXMLEquipmentMemory;
+            try
+            {
+                Assert.True(new BlobFromXMLPQV(exported, new XMLFileExportInfo("ABC", "42", "7", dir, "99", false, TipoDeMedicao.Permanente)).Convert());
+                Utils.PathXMLEquipmentDefinitions = Path.Combine(dir, "defs");
+                Utils.PathXMLEquipmentMemory = Path.Combine(dir, "memory");
+                // The header definitions of the meter memory file that the import reads (the repository holds none).
+                string[] names = new[] { "tsNow" }.Concat(from v in new[] { "Min", "Avg", "Max" } from phase in new[] { "VaN", "VbN", "VcN" } select v + phase)
+                    .Concat(new[] { "RecordValidation" }).ToArray();
+                File.WriteAllText(Utils.PathXMLEquipmentMemory + @"\memhdr_ims_PQ700_2.1.0", "<Headers><Values>"
+                    + string.Concat(names.Select((x, i) => $"<ValueHeader Code=\"{i + 1:X}\"><Name>{x}</Name><Label>{x}</Label></ValueHeader>")) + "</Values></Headers>");
+
+                SuperBlob blob = SuperBlob.GenerateBlobFromXML(Directory.GetFiles(dir, "PQV*.xml").Single(), XMLFileType.PQV, ConnectionType.Wye, 220);
+
+                ObservationBase obs = Assert.Single(blob.Observations);
+                Assert.Equal(ObservationType.Measures, obs.ObservationType);
+                Assert.Equal(names, obs.Headers.Select(x => x.Name));
+                Assert.Equal(new object[] { 221f, 220.5f }, obs.GetAllObjects(obs.GetHeaderByName("AvgVbN")));
+                Assert.Equal(new object[] { T0, T0.AddMinutes(10) }, obs.GetAllObjects(obs.GetHeaderByName("tsNow")));
+                Assert.Equal(600, obs.LogInterval);
+                Assert.Equal(new[] { "Contoso", "PQ700", "123" }, new[] { blob.EquipmentDescription.Fabricante, blob.EquipmentDescription.Equipamento.Name, blob.ExtendedSerialNumber });
+                Assert.Equal(220, blob.GetUdin());
+                Assert.Equal(DorroVik.Log.Quantities.Quantities.SysConn.Estrela, blob.GetSysConn());
+            }
+            finally
+            {
+                Utils.PathXMLEquipmentDefinitions = definitions;
+                Utils.PathXMLEquipmentMemory = memory;
+                // The definitions read from the temporary folder are not kept for later tests.
+                typeof(Utils).GetField("_allEquipments", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]

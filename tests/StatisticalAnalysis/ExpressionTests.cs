@@ -26,8 +26,9 @@ namespace DorroVik.Tests.StatisticalAnalysis
 
         /// <summary>
         /// The type checks of the operators throw InvalidExpressionException, whose message names
-        /// the ribbon button of the operator. Mono has no WPF, so there the ribbon cannot load and
-        /// the rejection surfaces as the load error raised in that exception's constructor.
+        /// the ribbon button of the operator. Under Mono the ribbon tab can't be built (the inert WPF
+        /// builds none of its named buttons), so the rejection surfaces as the tab's load error,
+        /// raised in that exception's constructor.
         /// </summary>
         private static void AssertRejected(Action evaluate)
         {
@@ -90,6 +91,37 @@ namespace DorroVik.Tests.StatisticalAnalysis
             Assert.Equal("x", Op(OperatorType.Times).Label);
             Assert.Equal("Maximum", Op(OperatorType.Maximum).Label);
             Assert.Equal("Invalid expression: operands are left without an operation.", new TooManyOperandsInStackException().Message);
+        }
+
+        [Fact]
+        public void A_vector_result_is_inspected_with_its_quartiles_and_indexed_values()
+        {
+            var result = new EvaluatedExpression(new IMember[] { A, Op(OperatorType.Plus), B }) { Alias = "C" };
+
+            var window = new VectorWindow(result);
+
+            Assert.Equal(new[] { "11", "22", "33" }, new[] { window.Quartile1, window.Quartile2, window.Quartile3 });
+            Assert.Equal(new Dictionary<string, string> { ["[0]"] = "11", ["[1]"] = "22", ["[2]"] = "33" }, window.Values);
+            Assert.Equal("C", window.VectorName);
+        }
+
+        [Fact]
+        public void The_editor_offers_after_each_symbol_only_the_symbols_that_may_follow_it()
+        {
+            var converter = new LastSymbolToBooleanConverter();
+            var expression = new OperatorCollection();
+            GroupType[] Offered() => Enum.GetValues(typeof(GroupType)).Cast<GroupType>()
+                .Where(g => (bool)converter.Convert(expression.ActualOperator, typeof(bool), g, null)).ToArray();
+            GroupType[] operand = { GroupType.LeftBracket, GroupType.Statistic, GroupType.Count, GroupType.Constant };
+
+            Assert.Equal(operand, Offered());
+            expression.Add(Op(OperatorType.Maximum));
+            Assert.Equal(new[] { GroupType.LeftBracket }, Offered());
+            expression.Add(Op(OperatorType.LeftParenthesis));
+            expression.Add(A);
+            Assert.Equal(new[] { GroupType.Arithmetic, GroupType.RightBracket, GroupType.Semicolon, GroupType.Logic }, Offered());
+            expression.Add(Op(OperatorType.Plus));
+            Assert.Equal(operand, Offered());
         }
 
         #region Precedence

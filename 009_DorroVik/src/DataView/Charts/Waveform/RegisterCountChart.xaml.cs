@@ -92,6 +92,8 @@ namespace DorroVik.DataView.Charts.Waveform
             LineSeries.Points.Add(new WaveformPoint(0, Convert.ToDouble(allData[0]), Convert.ToDateTime(allTimeStamp[0])));
             for (int i = 1; i < (allData).Count; i++)
                 LineSeries.Points.Add(new WaveformPoint(i, Convert.ToDouble(allData[i]), Convert.ToDateTime(allTimeStamp[i])));
+            // OxyPlot 2.0's tracker reads {Timestamp} from the series' ItemsSource item; the same points are drawn from it.
+            LineSeries.ItemsSource = LineSeries.Points.Select((p, i) => new WaveformPoint(p.X, p.Y, Convert.ToDateTime(allTimeStamp[i]))).ToList();
         }
 
         public string LocalizedName { get; set; }
@@ -110,12 +112,14 @@ namespace DorroVik.DataView.Charts.Waveform
         {
         }
 
-        internal class WaveformPoint
+        internal class WaveformPoint : IDataPointProvider
         {
             /// <summary>
-            /// The series holds the point's position; the timestamp only travels with the point here.
+            /// The series' Points hold the position, its ItemsSource the point with its timestamp.
             /// </summary>
             public static implicit operator DataPoint(WaveformPoint point) => new DataPoint(point.X, point.Y);
+
+            public DataPoint GetDataPoint() => this;
 
             public double X { get; set; }
             public double Y { get; set; }
