@@ -9,6 +9,7 @@ using DorroVik.DataView.Reports;
 using DorroVik.DefEquipamentos;
 using DorroVik.Log;
 using DorroVik.tools.applications;
+using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using QEE761;
 using QEE7CDD;
 using Xunit;
@@ -69,37 +70,27 @@ namespace DorroVik.Tests.Charts
             Assert.Null(pqv.Registros[0].Frequencia);
         }
 
-        [Fact]
-        public void A_voltage_document_opens_as_a_blob_of_its_measures_with_the_connection_and_Udin_given()
+        /// <summary>
+        /// Exports the blob's document and opens it again as the XML importer does
+        /// (SuperBlob.GenerateBlobFromXML), over the header definitions of the meter memory file
+        /// that the import reads (the repository holds none): the smallest such file, one header a
+        /// name, written in a temporary folder that Utils' paths point at while the test runs.
+        /// </summary>
+        private static SuperBlob Import(Func<XMLFileExportInfo, BlobFromXMLBase> exporter, XMLFileType type, string[] names)
         {
-            SuperBlob exported = Blob(new MeasureObservation(), new[] { "tsNow", "AvgVaN", "AvgVbN", "AvgVcN" },
-                new object[] { T0, 220f, 221f, 222f }, new object[] { T0.AddMinutes(10), 219f, 220.5f, 223f });
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(Path.Combine(dir, "defs"));
             Directory.CreateDirectory(Path.Combine(dir, "memory"));
             string definitions = Utils.PathXMLEquipmentDefinitions, memory = Utils.PathXMLEquipmentMemory;
             try
             {
-                Assert.True(new BlobFromXMLPQV(exported, new XMLFileExportInfo("ABC", "42", "7", dir, "99", false, TipoDeMedicao.Permanente)).Convert());
+                Assert.True(exporter(new XMLFileExportInfo("ABC", "42", "7", dir, "99", false, TipoDeMedicao.Permanente)).Convert());
                 Utils.PathXMLEquipmentDefinitions = Path.Combine(dir, "defs");
                 Utils.PathXMLEquipmentMemory = Path.Combine(dir, "memory");
-                // The header definitions of the meter memory file that the import reads (the repository holds none).
-                string[] names = new[] { "tsNow" }.Concat(from v in new[] { "Min", "Avg", "Max" } from phase in new[] { "VaN", "VbN", "VcN" } select v + phase)
-                    .Concat(new[] { "RecordValidation" }).ToArray();
                 File.WriteAllText(Utils.PathXMLEquipmentMemory + @"\memhdr_ims_PQ700_2.1.0", "<Headers><Values>"
                     + string.Concat(names.Select((x, i) => $"<ValueHeader Code=\"{i + 1:X}\"><Name>{x}</Name><Label>{x}</Label></ValueHeader>")) + "</Values></Headers>");
 
-                SuperBlob blob = SuperBlob.GenerateBlobFromXML(Directory.GetFiles(dir, "PQV*.xml").Single(), XMLFileType.PQV, ConnectionType.Wye, 220);
-
-                ObservationBase obs = Assert.Single(blob.Observations);
-                Assert.Equal(ObservationType.Measures, obs.ObservationType);
-                Assert.Equal(names, obs.Headers.Select(x => x.Name));
-                Assert.Equal(new object[] { 221f, 220.5f }, obs.GetAllObjects(obs.GetHeaderByName("AvgVbN")));
-                Assert.Equal(new object[] { T0, T0.AddMinutes(10) }, obs.GetAllObjects(obs.GetHeaderByName("tsNow")));
-                Assert.Equal(600, obs.LogInterval);
-                Assert.Equal(new[] { "Contoso", "PQ700", "123" }, new[] { blob.EquipmentDescription.Fabricante, blob.EquipmentDescription.Equipamento.Name, blob.ExtendedSerialNumber });
-                Assert.Equal(220, blob.GetUdin());
-                Assert.Equal(DorroVik.Log.Quantities.Quantities.SysConn.Estrela, blob.GetSysConn());
+                return SuperBlob.GenerateBlobFromXML(Directory.GetFiles(dir, type + "*.xml").Single(), type, ConnectionType.Wye, 220);
             }
             finally
             {
@@ -109,6 +100,43 @@ namespace DorroVik.Tests.Charts
                 typeof(Utils).GetField("_allEquipments", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public void A_voltage_document_opens_as_a_blob_of_its_measures_with_the_connection_and_Udin_given()
+        {
+            SuperBlob exported = Blob(new MeasureObservation(), new[] { "tsNow", "AvgVaN", "AvgVbN", "AvgVcN" },
+                new object[] { T0, 220f, 221f, 222f }, new object[] { T0.AddMinutes(10), 219f, 220.5f, 223f });
+            string[] names = new[] { "tsNow" }.Concat(from v in new[] { "Min", "Avg", "Max" } from phase in new[] { "VaN", "VbN", "VcN" } select v + phase)
+                .Concat(new[] { "RecordValidation" }).ToArray();
+
+            SuperBlob blob = Import(info => new BlobFromXMLPQV(exported, info), XMLFileType.PQV, names);
+
+            ObservationBase obs = Assert.Single(blob.Observations);
+            Assert.Equal(ObservationType.Measures, obs.ObservationType);
+            Assert.Equal(names, obs.Headers.Select(x => x.Name));
+            Assert.Equal(new object[] { 221f, 220.5f }, obs.GetAllObjects(obs.GetHeaderByName("AvgVbN")));
+            Assert.Equal(new object[] { T0, T0.AddMinutes(10) }, obs.GetAllObjects(obs.GetHeaderByName("tsNow")));
+            Assert.Equal(600, obs.LogInterval);
+            Assert.Equal(new[] { "Contoso", "PQ700", "123" }, new[] { blob.EquipmentDescription.Fabricante, blob.EquipmentDescription.Equipamento.Name, blob.ExtendedSerialNumber });
+            Assert.Equal(220, blob.GetUdin());
+            Assert.Equal(DorroVik.Log.Quantities.Quantities.SysConn.Estrela, blob.GetSysConn());
+        }
+
+        [Fact]
+        public void An_event_document_opens_as_a_blob_of_its_disturbances()
+        {
+            SuperBlob exported = Blob(new DisturbancesObservation(), new[] { "tsNow", "DistCatID", "DistPhaseID", "DistDuration", "DistLevel" },
+                new object[] { T0, Enum(typeof(DisturbiosPQ600), "Sag", 1), Enum(typeof(FaseDisturbiosPQ600), "A", 1), 0.25f, 0.8f },
+                new object[] { T0.AddMinutes(2), Enum(typeof(DisturbiosPQ600), "Swell", 2), Enum(typeof(FaseDisturbiosPQ600), "CA", 6), 2f, 1.2f });
+            string[] names = { "tsNow", "DistCatID", "DistPhaseID", "DistDuration", "DistLevel" };
+
+            ObservationBase obs = Assert.Single(Import(info => new BlobFromXMLPQE(exported, info), XMLFileType.PQE, names).Observations);
+
+            Assert.Equal(ObservationType.Disturbances, obs.ObservationType);
+            Assert.Equal(new[] { "Sag", "Swell" }, obs.GetAllObjects(obs.GetHeaderByName("DistCatID")).Select(x => ((Utils.EnumObject)x).NomeEnumeracao));
+            Assert.Equal(new[] { "A", "CA" }, obs.GetAllObjects(obs.GetHeaderByName("DistPhaseID")).Select(x => ((Utils.EnumObject)x).NomeEnumeracao));
+            Assert.Equal(new object[] { 0.25f, 2f }, obs.GetAllObjects(obs.GetHeaderByName("DistDuration")));
         }
 
         [Fact]
