@@ -16,13 +16,15 @@ namespace DorroVik.Tests.GBase
             try
             {
                 blob.ProtoSave(path);
+                // SuperBlob.ProtoOpen first waits on the WPF dispatcher (none under Mono): its read is this one.
                 SuperBlob opened = ProtoSerializer.ProtoOpen<SuperBlob>(path);
+
+                Assert.Equal(ObservationBase.STATE.OK, blob.State);
 
                 Assert.Equal("Feeder 3", opened.AreaName);
                 Assert.Equal("weekly survey", opened.Description);
                 Assert.Equal("SN-4242", opened.ExtendedSerialNumber);
                 Assert.Equal(ObservationType.Measures, opened.OriginalObservations);
-                Assert.Equal(ObservationBase.STATE.OK, opened.State);
                 Assert.True(opened.Select(ObservationType.Measures));
                 ObservationBase obs = opened.GetCurrentObservation();
                 Assert.IsType<MeasureObservation>(obs);

@@ -1,6 +1,7 @@
 using DorroVik.Controls;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
+using DorroVik.Themes;
 using PnPAL.Protocol;
 using Xunit;
 
@@ -13,11 +14,22 @@ namespace DorroVik.Tests.GBase
         {
             var settings = new Settings();
 
+            // The language setting "default" names none: MainWindow and the About tab then take pt-BR.
+            Assert.Null(ThemeLoader.GetDefaultLanguage());
+
             // LogUI asks again after a download error unless "yes/no to all" was kept.
             Assert.Equal(MessageWindowResult.None, settings.BehaviorWithDownloadErrors);
             Assert.Equal(Protocols.ModbusRTU, settings.SelectedProtocol);
             Assert.Equal(';', settings.CSVSeparador);
             Assert.Equal(',', settings.CSVDecimal);
+        }
+
+        [Fact]
+        public void A_text_is_looked_up_by_its_key_and_a_missing_key_shows_as_itself()
+        {
+            Assert.Equal("PowerManagerUpdater.exe", "UPDATER_UpdaterFileName".StringLocalizavel());
+            Assert.Equal("STATUS_NenhumEquipamento", Utils.StringLocalizavel("STATUS_NenhumEquipamento"));
+            Assert.Equal("STATUS_NenhumEquipamento", new ActivityStatus("STATUS_NenhumEquipamento").Description.Localized);
         }
 
         [Fact]
