@@ -1,4 +1,4 @@
-// Stand-in for a meter: a Modbus TCP slave that answers from the register tables it holds.
+// Stand-in for a meter: a Modbus TCP slave (or RTU behind a serial device server) that answers from the register tables it holds.
 using System;
 using System.IO;
 using System.Linq;
@@ -29,6 +29,13 @@ namespace ModbusSlave
         public int Patch { get; set; } = 4;
         public char Suffix { get; set; } = 'a';
         public int Build { get; set; }
+
+        /// <summary>
+        /// When set, the meter stands behind a serial device server: requests come as Modbus RTU
+        /// frames (address, PDU, CRC), one frame a burst of bytes, and only the frames for this
+        /// address are answered.
+        /// </summary>
+        public byte? RtuAddress { get; set; }
 
         private TcpListener _listener;
 
@@ -70,6 +77,11 @@ namespace ModbusSlave
                 {
                     while (true)
                     {
+                        if (RtuAddress != null)
+                        {
+                            AnswerRtu(client, ns);
+                            continue;
+                        }
                         byte[] header = ReadExactly(ns, 7);
                         byte[] pdu = ReadExactly(ns, ((header[4] << 8) | header[5]) - 1);
                         byte[] reply = Answer(pdu);
@@ -81,6 +93,38 @@ namespace ModbusSlave
                 }
                 catch (IOException) { }
             }
+        }
+
+        private void AnswerRtu(TcpClient client, NetworkStream ns)
+        {
+            byte[] buffer = new byte[300];
+            int length = ns.Read(buffer, 0, buffer.Length);
+            if (length == 0)
+                throw new IOException("Connection closed");
+            // The silence that ends an RTU frame.
+            Thread.Sleep(20);
+            while (client.Available > 0 && length < buffer.Length)
+                length += ns.Read(buffer, length, buffer.Length - length);
+            if (length < 4 || buffer[0] != RtuAddress || !Crc(buffer, length - 2).SequenceEqual(buffer.Skip(length - 2).Take(2)))
+                return;
+            byte[] reply = new[] { buffer[0] }.Concat(Answer(buffer.Skip(1).Take(length - 3).ToArray())).ToArray();
+            reply = reply.Concat(Crc(reply, reply.Length)).ToArray();
+            ns.Write(reply, 0, reply.Length);
+        }
+
+        /// <summary>
+        /// The Modbus CRC-16 of the first length bytes, low byte first.
+        /// </summary>
+        private static byte[] Crc(byte[] data, int length)
+        {
+            ushort crc = 0xFFFF;
+            for (int i = 0; i < length; i++)
+            {
+                crc ^= data[i];
+                for (int bit = 0; bit < 8; bit++)
+                    crc = (ushort)((crc & 1) != 0 ? (crc >> 1) ^ 0xA001 : crc >> 1);
+            }
+            return new[] { (byte)crc, (byte)(crc >> 8) };
         }
 
         private static byte[] ReadExactly(Stream s, int length)

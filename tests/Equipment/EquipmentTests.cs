@@ -1,17 +1,18 @@
 using DorroVik.Core;
-using DorroVik.DefEquipamentos;
-using DorroVik.Firmware;
 using DorroVik.Projects;
 using DorroVik.Projects.Equipments;
 using DorroVik.Projects.Networks;
+using DorroVik.Properties;
+using DorroVik.StatusServices;
+using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
-using PnPAL.Protocol.Modbus;
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Text;
-using System.Xml.Serialization;
+using System.Threading;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
 
@@ -19,43 +20,30 @@ namespace DorroVik.Tests.Equipment
 {
     /// <summary>
     /// Projects with their networks and equipment, and the link to a meter: the stand-in meter of
-    /// stubs/ on 127.0.0.1 behind an Ethernet network. (Code that calls DorroVik.Utils or a WPF
-    /// class can't run under Mono, whose class loader needs PresentationFramework for them.)
+    /// stubs/ on 127.0.0.1, identified against the definition in equip/defs.
     /// </summary>
     public class EquipmentTests : IDisposable
     {
         private const string Ip = "127.0.0.1";
         private readonly Slave _slave = new Slave();
+        private readonly bool _quickProject = Settings.Default.IsQuickProject;
 
+        /// <summary>
+        /// The program's context when no window is open: the equipment definitions of the tests'
+        /// folder (Utils names its own folder with a Windows separator), no equipment list.
+        /// </summary>
         public EquipmentTests()
         {
+            Utils.PathXMLEquipmentDefinitions = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip", "defs");
+            EquipmentList.Default = null;
             _slave.Start();
         }
 
         public void Dispose()
         {
             _slave.Dispose();
-        }
-
-        /// <summary>
-        /// The stand-in meter's definition, as an equipment definition file gives it.
-        /// </summary>
-        private static EquipInfo Definition()
-        {
-            return new EquipInfo()
-            {
-                ID = 7,
-                Fabricante = "VELLENO",
-                Equipamento = new EquipDesc() { ID = 273, Name = "M" },
-                Modelo = new ModeloDesc() { ID = 1, Name = "1" },
-                Firmware = "2.3.4a",
-                Tabela = "test.xml",
-                Protocolo = new DefEquipamentos.ModbusRTU()
-                {
-                    SwapModes = new SwapModeDeserialized() { None = true, Word = true },
-                    AddressingModes = new AddressingModeDeserialized() { Short = true, Long = true }
-                }
-            };
+            EquipmentList.Default = null;
+            Settings.Default.IsQuickProject = _quickProject;
         }
 
         private EthernetNetworkData Network(int id = 0)
@@ -64,20 +52,13 @@ namespace DorroVik.Tests.Equipment
         }
 
         /// <summary>
-        /// What the quick connection and the equipment tab do to find what is on the link: the
-        /// network's candidate drivers in order, the first that identifies the device wins, and
-        /// its answer makes the device record.
+        /// A UI thread that never gets to run what is posted to it, as the tests have none.
         /// </summary>
-        private EquipmentData Identify(NetworkData network)
+        private class UnpumpedContext : SynchronizationContext
         {
-            foreach (ProtocolBase protocol in ConnectionUtils.CreateGenericProtocol(network, Ip))
-                using (protocol)
-                {
-                    var id = protocol.IdentifyEquipment();
-                    if (id != null)
-                        return ConnectionUtils.CreateEquipmentData(network, Definition(), Ip, id.SerialNumber, string.Empty, id.Arguments);
-                }
-            return null;
+            public override void Post(SendOrPostCallback d, object state)
+            {
+            }
         }
 
         [Fact]
@@ -99,6 +80,7 @@ namespace DorroVik.Tests.Equipment
 
                 Assert.NotSame(current, read);
                 Assert.Equal(file, read.FileName);
+                Assert.Equal(file, Recent.Default.CurrentProject);
                 Assert.Equal("Plant", read.Name);
                 Assert.Equal(serial.Arguments, Assert.IsType<SerialNetworkData>(read.NetworkList.GetNetworkByID(0)).Arguments);
                 Assert.Equal(new object[] { _slave.Port }, Assert.IsType<EthernetNetworkData>(read.NetworkList.GetNetworkByID(1)).Arguments);
@@ -124,64 +106,111 @@ namespace DorroVik.Tests.Equipment
             Assert.Same(current, Project.AbrirProjeto(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pmp"), current));
         }
 
+        /// <summary>
+        /// The equipment tab's scan of a project's serial network through a serial device server:
+        /// the scanning window probes each address and reports the meter it finds and identifies.
+        /// </summary>
         [Fact]
-        public void The_meter_on_the_link_is_identified_with_its_serial_swap_and_addressing()
+        public void A_scan_finds_the_meter_at_its_address_behind_a_serial_device_server()
         {
-            _slave.Serial = 424242;
+            _slave.RtuAddress = 2;
+            Settings.Default.IsQuickProject = false;
+            var network = new SerialOverEthernetNetworkData() { ID = 0, Name = "Gateway", IP = Ip, PortNumber = _slave.Port, Protocol = Protocols.ModbusRTU };
+            var statuses = new List<StatusInfo>();
+            var found = new ManualResetEventSlim();
+            PropertyChangedEventHandler record = (s, e) =>
+            {
+                statuses.Add(StatusHandler.Default.Status);
+                if (StatusHandler.Default.Status is SuccessStatus)
+                    found.Set();
+            };
+            SynchronizationContext context = SynchronizationContext.Current;
+            StatusHandler.Default.PropertyChanged += record;
+            SynchronizationContext.SetSynchronizationContext(new UnpumpedContext());
+            try
+            {
+                new ScanningWindow(new[] { "1", "2" }, network);
 
-            EquipmentData data = Identify(Network());
+                Assert.True(found.Wait(30000));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                StatusHandler.Default.PropertyChanged -= record;
+            }
+            // Each probe that gets no identification at address 1 reports it; address 2 is found.
+            Assert.IsType<SuccessStatus>(statuses.Last());
+            Assert.All(statuses.Take(statuses.Count - 1), status => Assert.IsType<ErrorStatus>(status));
+        }
+
+        /// <summary>
+        /// A quick connection: the meter on the link is identified, its definition found, it joins
+        /// the quick project's list, and the meter made of it answers and reads its registers.
+        /// </summary>
+        [Fact]
+        public void A_quick_connection_identifies_the_meter_and_reads_its_registers()
+        {
+            Settings.Default.IsQuickProject = true;
+            _slave.Serial = 424242;
+            _slave.Holding[100] = 4321;
+            var network = Network();
+
+            EquipmentData data = ConnectionUtils.IdentifyEquipment(network, Ip, true);
 
             var modbus = Assert.IsType<ModbusEquipmentData>(data);
             Assert.Equal("424242", modbus.SerialNumber);
-            Assert.Equal(273, modbus.EquipID);
             Assert.Equal(7, modbus.DefID);
             Assert.Equal(Ip, modbus.Address);
             Assert.Equal("None", modbus.Swap);
             Assert.Equal("Short", modbus.Formato);
-        }
-
-        [Fact]
-        public void A_connected_meter_reads_its_registers()
-        {
-            _slave.Holding[100] = 4321;
-            var network = Network();
-
-            using (Meter meter = Identify(network).AsMeter(network))
+            Assert.Same(data, Assert.Single(EquipmentList.Default.Equipments));
+            using (Meter meter = data.AsMeter(network))
             {
+                Assert.True(Utils.IsAlive(meter));
                 meter.CreateRegisterDictionary();
 
                 Assert.Equal(4321, meter.Registers["Setpoint"].Value);
                 Assert.Equal(273, meter.EquipFamily);
-                Assert.Equal("test.xml", meter.EquipmentData.equipDef.Tabela);
             }
+        }
+
+        [Fact]
+        public void What_cannot_be_identified_gives_nothing_or_reaches_the_caller()
+        {
+            Settings.Default.IsQuickProject = false;
+            // A meter whose firmware no definition names.
+            _slave.Minor = 9;
+            Assert.Null(ConnectionUtils.IdentifyEquipment(Network(), Ip, false));
+            // Nothing listening: the connection error goes to the caller.
+            var nobody = new EthernetNetworkData() { ID = 0, Name = "LAN", PortNumber = 1, Protocol = Protocols.ModbusTCP };
+            Assert.Throws<EthernetException>(() => ConnectionUtils.IdentifyEquipment(nobody, Ip, false));
+            // A serial address that is not a number.
+            var serial = new SerialNetworkData() { ID = 0, Name = "Bus", PortName = "COM3", BaudRate = 19200, DataBits = 8, Parity = Parity.None, StopBits = StopBits.One, TimeOut = 100 };
+            Assert.Throws<FormatException>(() => ConnectionUtils.IdentifyEquipment(serial, "one", false));
         }
 
         [Fact]
         public void A_device_is_valid_once_per_address_of_a_network()
         {
+            Settings.Default.IsQuickProject = false;
             var network = Network(3);
-            EquipmentData first = Identify(network);
+            EquipmentData first = ConnectionUtils.IdentifyEquipment(network, Ip, false);
             EquipmentList.Default = new EquipmentList();
-            try
-            {
-                Assert.True(ConnectionUtils.IsValidEquipmentData(first, network));
-                EquipmentList.Default.Equipments.Add(first);
-                Assert.False(ConnectionUtils.IsValidEquipmentData(Identify(network), network));
-                Assert.True(ConnectionUtils.IsValidEquipmentData(Identify(Network(4)), Network(4)));
-                Assert.False(ConnectionUtils.IsValidEquipmentData(new ModbusEquipmentData() { Address = "9" }, network));
-                Assert.False(ConnectionUtils.IsValidEquipmentData(first, null));
-            }
-            finally
-            {
-                EquipmentList.Default = null;
-            }
+
+            Assert.True(ConnectionUtils.IsValidEquipmentData(first, network));
+            EquipmentList.Default.Equipments.Add(first);
+            Assert.False(ConnectionUtils.IsValidEquipmentData(ConnectionUtils.IdentifyEquipment(network, Ip, false), network));
+            Assert.True(ConnectionUtils.IsValidEquipmentData(ConnectionUtils.IdentifyEquipment(Network(4), Ip, false), Network(4)));
+            Assert.False(ConnectionUtils.IsValidEquipmentData(new ModbusEquipmentData() { Address = "9" }, network));
+            Assert.False(ConnectionUtils.IsValidEquipmentData(first, null));
         }
 
         [Fact]
         public void The_same_device_on_another_network_matches_only_the_loose_comparison()
         {
-            EquipmentData a = Identify(Network(1));
-            EquipmentData b = Identify(Network(2));
+            Settings.Default.IsQuickProject = false;
+            EquipmentData a = ConnectionUtils.IdentifyEquipment(Network(1), Ip, false);
+            EquipmentData b = ConnectionUtils.IdentifyEquipment(Network(2), Ip, false);
 
             Assert.False(ConnectionUtils.IsEqualEquipData(a, b));
             Assert.True(ConnectionUtils.IsEqualEquipData(a, b, false));
@@ -200,33 +229,20 @@ namespace DorroVik.Tests.Equipment
             Assert.Null(list.GetNetworkByID(1));
         }
 
+        /// <summary>
+        /// The rules that the network and equipment settings check before a network or an
+        /// Ethernet device is added: four numbers of 0 to 255, a port of 1 to 65535.
+        /// </summary>
         [Fact]
-        public void The_bootloader_identification_names_the_equipment_and_its_serial_number()
+        public void Addresses_and_ports_outside_their_ranges_are_refused()
         {
-            byte[] bidn = Encoding.ASCII.GetBytes("BIDN").Concat(new byte[] { 0x01, 0x11, 0x00, 0x01 })
-                .Concat(Encoding.ASCII.GetBytes("1.30")).Concat(new byte[] { 0x00, 0x01, 0xE2, 0x40 })
-                .Concat(Encoding.ASCII.GetBytes("VELLENO\0")).ToArray();
-
-            var fwud = new FirmwareUpgradeDescriptor(bidn);
-
-            Assert.Equal(273, fwud.Equipamento);
-            Assert.Equal(1, fwud.Modelo);
-            Assert.Equal("1.30", fwud.Firmware);
-            Assert.Equal("123456", fwud.EquipmentSerialNumber);
-            Assert.Equal("VELLENO", fwud.Fabricante);
-        }
-
-        [Fact]
-        public void A_firmware_file_whose_CRC_does_not_match_is_refused()
-        {
-            var upgrader = new IMSPowerLoaderFirmwareUpgrader();
-            upgrader.ReportUpgradeStatus = (percent, status) => { };
-            byte[] contents = Encoding.ASCII.GetBytes("123456789");
-            var fwud = new FirmwareUpgradeDescriptor() { FileContents = contents, CRCEncrypted = 0xCBF43926 };
-
-            Assert.True(upgrader.CheckCRC(fwud));
-            fwud.FileContents = contents.Reverse().ToArray();
-            Assert.False(upgrader.CheckCRC(fwud));
+            Assert.True(Ip.IsIPValid());
+            foreach (string address in new[] { null, "1.2.3", "a.b.c.d", "256.0.0.1" })
+                Assert.False(address.IsIPValid());
+            Assert.True(Utils.IsPortValid(1));
+            Assert.True(Utils.IsPortValid(65535));
+            Assert.False(Utils.IsPortValid(0));
+            Assert.False(Utils.IsPortValid(65536));
         }
     }
 }

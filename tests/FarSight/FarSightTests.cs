@@ -5,6 +5,7 @@ using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
 using System;
+using System.Linq;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
 
@@ -19,34 +20,6 @@ namespace DorroVik.Tests.FarSight
         private static readonly string[] Screen = { "V1   230.1 V    ", "I1     5.02 A   ", "P     1.15 kW   ", "< MENU    ESC > " };
 
         private readonly Slave _slave = new Slave();
-
-        /// <summary>
-        /// The display of an M200 as its FarSight definition gives it (M200Farsight's key list and
-        /// font need WPF, which the tests lack): 4 lines of 16 characters, 4 characters a register,
-        /// cursor in the register after the screen.
-        /// </summary>
-        private class M200Display : FarSightEquipmentBase
-        {
-            public override int HoldValue => 0x80;
-            public override int HoldTime => 1;
-            public override System.Collections.Generic.List<ActionKey> Keys => null;
-            public override string ImagePath => "img/M200.png";
-            public override int DisplayX => 80;
-            public override int DisplayY => 140;
-            public override int DisplayWidth => 544;
-            public override int DisplayHeight => 228;
-            public override int EquipmentWidth => 700;
-            public override int EquipmentHeight => 700;
-            public override Font Font => null;
-            public override int CharactersPerLine => 16;
-            public override int LineCount => 4;
-            public override int CharactersPerRegister => 4;
-            public override int ScreenRegisterAmount => 16;
-            public override int BitSetMask => 0x7F;
-            public override string CursorRegister => "LCD[16]";
-            public override string ScreenStartingRegister => "LCD[0]";
-            public override string KeyboardRegister => "Teclado";
-        }
 
         public FarSightTests()
         {
@@ -82,15 +55,22 @@ namespace DorroVik.Tests.FarSight
             return meter;
         }
 
+        /// <summary>
+        /// As the front panel shows the connected meter: its model's display definition, the screen
+        /// read from its registers, and each character's glyph of the display's font.
+        /// </summary>
         [Fact]
-        public void The_LCD_registers_become_the_screen_text_and_the_cursor()
+        public void The_LCD_registers_become_the_screen_text_the_cursor_and_the_glyphs()
         {
             using (Meter meter = ConnectM200())
             {
-                FarsightScreenResult result = PluginFarSight.Utils.ReadScreen(meter, new M200Display());
+                FarSightEquipmentBase display = PluginFarSight.Utils.GetEquipmentDefinition(meter);
+                FarsightScreenResult result = PluginFarSight.Utils.ReadScreen(meter, display);
+                FontCharacter[][] glyphs = display.Font.GetCharacters(result.ScreenString);
 
                 Assert.Equal(string.Join("\n", Screen), result.ScreenString);
                 Assert.Equal(21, result.CursorPosition);
+                Assert.Equal(Screen, glyphs.Select(line => new string(line.Select(g => (char)g.CharacterIndex).ToArray())));
             }
         }
 
@@ -100,7 +80,7 @@ namespace DorroVik.Tests.FarSight
             _slave.Dispose();
             using (Meter meter = ConnectM200())
             {
-                Assert.Throws<EthernetException>(() => PluginFarSight.Utils.ReadScreen(meter, new M200Display()));
+                Assert.Throws<EthernetException>(() => PluginFarSight.Utils.ReadScreen(meter, PluginFarSight.Utils.GetEquipmentDefinition(meter)));
             }
         }
 
@@ -120,6 +100,8 @@ namespace DorroVik.Tests.FarSight
         {
             Assert.Null(PluginFarSight.Utils.GetEquipmentDefinition(null));
             Assert.Null(PluginFarSight.Utils.GetEquipmentDefinition(new VirtualMeter() { EquipFamily = 273 }));
+            Assert.IsType<MMW04Farsight>(PluginFarSight.Utils.GetEquipmentDefinition(new VirtualMeter() { EquipFamily = 267, Model = 3 }));
+            Assert.IsType<M300Farsight>(PluginFarSight.Utils.GetEquipmentDefinition(new VirtualMeter() { EquipFamily = 267, Model = 5 }));
         }
     }
 }

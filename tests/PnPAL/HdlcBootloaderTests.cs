@@ -18,7 +18,7 @@ namespace DorroVik.Tests.PnPAL
         /// The frame a bootloader sends: flag, payload and FCS (low byte first) with control bytes
         /// escaped, flag.
         /// </summary>
-        private static byte[] Frame(byte[] payload, int fcsError = 0)
+        internal static byte[] Frame(byte[] payload, int fcsError = 0)
         {
             ushort fcs = (ushort)(FCS16.EvaluateFCS(payload, payload.Length, 0xFFFF) ^ fcsError);
             var frame = new List<byte> { 0x7E };

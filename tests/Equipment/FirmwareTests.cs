@@ -1,0 +1,102 @@
+using DorroVik.Core;
+using DorroVik.Firmware;
+using DorroVik.Tests.PnPAL;
+using PnPAL.Protocol;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace DorroVik.Tests.Equipment
+{
+    /// <summary>
+    /// The firmware upgrade of a meter in its bootloader: the file's check, and the HDLC commands
+    /// that carry it to a stand-in bootloader on the line.
+    /// </summary>
+    public class FirmwareTests
+    {
+        private readonly List<byte[]> _requests = new List<byte[]>();
+
+        private IMSPowerLoaderFirmwareUpgrader Upgrader()
+        {
+            return new IMSPowerLoaderFirmwareUpgrader() { ReportUpgradeStatus = (percent, status) => { } };
+        }
+
+        /// <summary>
+        /// A bootloader on the line: it keeps each request's payload and acknowledges it with the
+        /// command's name; left in error, it answers the first start with BERR.
+        /// </summary>
+        private Bootloader Connect(bool answers = true)
+        {
+            Func<byte[], byte[]> bootloader = frame =>
+            {
+                var payload = new List<byte>();
+                for (int i = 1; i < frame.Length - 1; i++)
+                    payload.Add(frame[i] == 0x7D ? (byte)(frame[++i] ^ 0x20) : frame[i]);
+                _requests.Add(payload.Take(payload.Count - 2).ToArray());
+                string command = Encoding.ASCII.GetString(payload.ToArray(), 0, 4);
+                bool inError = command == "BSTA" && Commands().Count(c => c == "BSTA") == 1;
+                return answers ? HdlcBootloaderTests.Frame(Encoding.ASCII.GetBytes(inError ? "BERR" : command)) : null;
+            };
+            return new Bootloader() { Protocol = new HDLCProtocol(null, null, ScriptedLine.Type, bootloader) };
+        }
+
+        private IEnumerable<string> Commands()
+        {
+            return _requests.Select(r => Encoding.ASCII.GetString(r, 0, 4));
+        }
+
+        [Fact]
+        public void The_firmware_goes_to_the_bootloader_in_packets_after_its_start_and_preparation()
+        {
+            byte[] file = Enumerable.Range(1, 8).Select(i => (byte)i).ToArray();
+            var fwud = new FirmwareUpgradeDescriptor() { FileContents = file, CRCOriginal = 0x11223344, Polynomial = 0x04C11DB7 };
+
+            var result = Upgrader().UpgradeFirmware(Connect(), new FirmwareUpgrade() { PacketSize = 4 }, fwud, FirmwareUpgradeMode.Equipment);
+
+            Assert.Equal(UpgradeOperationResult.Success, result);
+            Assert.Equal(new[] { "BIDN", "BSTA", "BERR", "BSTA", "BPRE", "BDOW", "BDOW", "BFIN" }, Commands());
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 0x04, 0xC1, 0x1D, 0xB7 }, _requests[1].Skip(4));
+            Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 0x44, 0, 0, 0, 8 }, _requests[4].Skip(4));
+            Assert.Equal(new byte[] { 0, 0, 0, 4, 0, 0, 0, 0, 1, 2, 3, 4 }, _requests[5].Skip(4));
+            Assert.Equal(new byte[] { 0, 0, 0, 4, 0, 0, 0, 0, 5, 6, 7, 8 }, _requests[6].Skip(4));
+        }
+
+        [Fact]
+        public void A_bootloader_that_does_not_answer_fails_the_upgrade()
+        {
+            var fwud = new FirmwareUpgradeDescriptor() { FileContents = new byte[4] };
+
+            Assert.Equal(UpgradeOperationResult.Failure, Upgrader().UpgradeFirmware(Connect(false), new FirmwareUpgrade() { PacketSize = 4 }, fwud, FirmwareUpgradeMode.Equipment));
+            Assert.Equal(new[] { "BIDN" }, Commands());
+        }
+
+        [Fact]
+        public void The_bootloader_identification_names_the_equipment_and_its_serial_number()
+        {
+            byte[] bidn = Encoding.ASCII.GetBytes("BIDN").Concat(new byte[] { 0x01, 0x11, 0x00, 0x01 })
+                .Concat(Encoding.ASCII.GetBytes("1.30")).Concat(new byte[] { 0x00, 0x01, 0xE2, 0x40 })
+                .Concat(Encoding.ASCII.GetBytes("VELLENO\0")).ToArray();
+
+            var fwud = new FirmwareUpgradeDescriptor(bidn);
+
+            Assert.Equal(273, fwud.Equipamento);
+            Assert.Equal(1, fwud.Modelo);
+            Assert.Equal("1.30", fwud.Firmware);
+            Assert.Equal("123456", fwud.EquipmentSerialNumber);
+            Assert.Equal("VELLENO", fwud.Fabricante);
+        }
+
+        [Fact]
+        public void A_firmware_file_whose_CRC_does_not_match_is_refused()
+        {
+            byte[] contents = Encoding.ASCII.GetBytes("123456789");
+            var fwud = new FirmwareUpgradeDescriptor() { FileContents = contents, CRCEncrypted = 0xCBF43926 };
+
+            Assert.True(Upgrader().CheckCRC(fwud));
+            fwud.FileContents = contents.Reverse().ToArray();
+            Assert.False(Upgrader().CheckCRC(fwud));
+        }
+    }
+}
