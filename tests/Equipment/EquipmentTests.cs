@@ -2,6 +2,7 @@ using DorroVik.Core;
 using DorroVik.Projects;
 using DorroVik.Projects.Equipments;
 using DorroVik.Projects.Networks;
+using DorroVik.Projects.Networks.UI;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
 using PnPAL.Physical.Layers;
@@ -243,6 +244,28 @@ namespace DorroVik.Tests.Equipment
             Assert.True(Utils.IsPortValid(65535));
             Assert.False(Utils.IsPortValid(0));
             Assert.False(Utils.IsPortValid(65536));
+        }
+
+        /// <summary>
+        /// A serial network's format, as the settings offer it, is read into the network and
+        /// written back the same.
+        /// </summary>
+        [Fact]
+        public void A_serial_format_is_read_and_written_back_the_same()
+        {
+            foreach (string format in Utils.SerialFormato)
+            {
+                string[] parts = format.Split('-');
+                Assert.Equal(format, NetworkData.GetFormat(int.Parse(parts[0]), SerialNetworkConfiguration.MapStringToParity[parts[1]], SerialNetworkConfiguration.MapStringToStopBits[parts[2]]));
+            }
+        }
+
+        [Fact]
+        public void The_quick_connection_offers_the_protocols_neither_disabled_nor_of_OptiView()
+        {
+            object offered = new ValidValuesConverter().Convert(Enum.GetValues(typeof(Protocols)), null, null, null);
+
+            Assert.Equal(new[] { Protocols.ModbusRTU, Protocols.ModbusTCP, Protocols.ModbusRTUOverTCP }, offered);
         }
     }
 }
