@@ -1,15 +1,9 @@
 using System;
-using System.IO;
-using System.Xml.Serialization;
 using DorroVik.Core;
-using DorroVik.DefEquipamentos;
 using DorroVik.TimeOfUse.Serialization;
 using DorroVik.TOUDownload;
 using DorroVik.TOUDownload.Data;
 using PnPAL;
-using PnPAL.Physical.Layers;
-using PnPAL.Protocol;
-using PnPAL.Protocol.Modbus;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
 
@@ -29,18 +23,9 @@ namespace DorroVik.Tests.TimeOfUse
         public TouDownloadTests()
         {
             _slave.Start();
-            _meter = Meter.CreateMeter(273, "127.0.0.1", "2.3.4a", typeof(EthernetCommunication),
-                new object[] { SwapMode.None, AddressingMode.Short, null, null, null, "1001", false },
-                new object[] { _slave.Port }, Protocols.ModbusTCP);
-            _meter.SetCapability(EquipmentCapability.ModbusRegisters, "tou.xml");
-            _meter.SetCapability(EquipmentCapability.TimeOfUse, "bravazo.xml");
-            _meter.CreateRegisterDictionary();
-
-            // TimeOfUseFullDescriptionForEquip reads the same plain XML file through Utils.
-            TimeOfUseEquipDefinition definition;
-            using (var file = File.OpenRead(_meter.GetCapabilityFullPath(EquipmentCapability.TimeOfUse)))
-                definition = (TimeOfUseEquipDefinition)new XmlSerializer(typeof(TimeOfUseEquipDefinition)).Deserialize(file);
-            _handler = definition.Download.GetHandler(null);
+            _meter = StandInTouMeter.Connect(_slave, "tou.xml", "bravazo.xml");
+            // As TimeOfUseDownloadUI takes it.
+            _handler = TimeOfUseEquipDefinition.TimeOfUseFullDescriptionForEquip(_meter).GetDownloadHandler();
         }
 
         public void Dispose()

@@ -445,9 +445,9 @@ namespace DorroVik.TimeOfUse
                     {
                         return new Tuple<bool?, HorosazonalErrors?>(false, HorosazonalErrors.RateNameExceeded);
                     }
-                    // A null mask and a zero mask are both rejected, for every definition, even
-                    // when the editor was built without seasons.
-                    if (DayDefinitions.Any(x => x.SeasonMask == 0 || x.SeasonMask == null))
+                    // On a meter with seasons, a null mask and a zero mask are both rejected, for
+                    // every definition.
+                    if (HasSeasons && DayDefinitions.Any(x => x.SeasonMask == 0 || x.SeasonMask == null))
                     {
                         return new Tuple<bool?, HorosazonalErrors?>(false, HorosazonalErrors.SeasonFieldNotSet);
                     }
@@ -464,11 +464,12 @@ namespace DorroVik.TimeOfUse
                             ID = Rates.Count
                         });
                     }
-                    // Any exception from the writer is reduced to ErrorOnSettingToEquip and the
-                    // exception itself is discarded.
+                    // A write the handler reports as failed, and any exception from it, is reduced
+                    // to ErrorOnSettingToEquip and the exception itself is discarded.
                     try
                     {
-                        writer.Write(CurrentEquip, Rates, DayDefinitions);
+                        if (!writer.Write(CurrentEquip, Rates, DayDefinitions))
+                            return new Tuple<bool?, HorosazonalErrors?>(false, HorosazonalErrors.ErrorOnSettingToEquip);
                     }
                     catch
                     {
