@@ -481,6 +481,7 @@ namespace DorroVik
 					Path = new PropertyPath(TimeOfUse.TimeOfUseUI.SelectedRateProperty),
 					Converter = Utils.cvtIsNullToVisibility
 				});
+				colorGalleryHoroSazonal.SetBinding(ColorGallery.SelectedColorProperty, new Binding("SelectedRate.Color") { Source = TimeOfUseHandler, Mode = BindingMode.TwoWay });
 				// Deletion is bound to having a selected rate only when the rate count can vary.
 				// If MaxRates does not exceed MinRates, the count is fixed and delete stays off.
 				if (touUI.MaxRates > touUI.MinRates)
