@@ -41,6 +41,16 @@ namespace DorroVik.Tests.TimeOfUse
             Assert.Equal(extendedDOW_IMS.Holiday, extendedDOW_IMSExtensions.ReverseMapDict[ExtendedDayOfWeek.Holiday]);
         }
 
+        [Fact]
+        public void A_season_mask_shows_as_one_box_per_season_and_the_boxes_give_the_mask_back()
+        {
+            var converter = new SeasonSelectedToSeasonMaskConverter();
+
+            Assert.Equal(new[] { true, false, true, false }, converter.Convert((int?)0b10101, null, 4, null));
+            Assert.Equal(new bool[3], converter.Convert(null, null, 3, null));
+            Assert.Equal(0b101, converter.ConvertBack(new[] { true, false, true }, null, null, null));
+        }
+
         [Theory]
         [InlineData(DayOfWeek.Monday, false, 20)]
         [InlineData(DayOfWeek.Wednesday, false, 15)]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using DorroVik.Core;
@@ -227,6 +228,22 @@ namespace DorroVik.Tests.TimeOfUse
             Assert.False(editor.Import(_path));
             Assert.Same(rate, Assert.Single(editor.Rates));
             Assert.Same(day, Assert.Single(editor.DayDefinitions));
+        }
+
+        [Fact]
+        public void The_rate_editor_keeps_a_copy_of_the_programme_linked_to_its_own_rates_for_cancel()
+        {
+            var rate = new Rate { ID = 4, Name = "Ponta" };
+            var day = new DayDefinition(new[] { Monday });
+            day.Ranges.Add(Range(rate, 18, 21));
+            var programme = new TimeOfUseSave(new ObservableCollection<Rate> { rate }, new ObservableCollection<DayDefinition> { day });
+
+            TimeOfUseSave copy = programme.Clone();
+            rate.Name = "Editada";
+            day.Ranges.Clear();
+
+            Assert.Equal("Ponta", Assert.Single(copy.Rates).Name);
+            Assert.Same(copy.Rates[0], Assert.Single(Assert.Single(copy.DayDefinitions).Ranges).Rate);
         }
     }
 }
