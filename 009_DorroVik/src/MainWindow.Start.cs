@@ -195,6 +195,11 @@ namespace DorroVik
                 Put(tabPluginManager, Put(new StackPanel(), staPluginModifications, txtPluginRedeemCode, btnRedeemPluginCode, staPluginRedeemCodeModifications)),
                 Put(tabLicenciado, Put(new StackPanel(), gridLicenca, btnExibeContrato)),
                 backstageNotLoggedIn, Put(backstageLoggedIn, loginBackstage), tabPreferences, tabSobre);
+            // Each recent list keeps the files of its kind in its Recent setting and opens the one chosen.
+            recentProjects.FileType = ProjectUtils.ProjectExtension.TrimStart('.');
+            recentBlbs.FileType = "blb";
+            recentProjects.SetBinding(Backstage.Recent.SettingsProperty, new Binding("RecentProjects") { Source = Properties.Recent.Default, Mode = BindingMode.TwoWay });
+            recentBlbs.SetBinding(Backstage.Recent.SettingsProperty, new Binding("RecentBlbs") { Source = Properties.Recent.Default, Mode = BindingMode.TwoWay });
             Put(status, smartStatus, Put(stpContextEquip, imgContextStatus, txtContextEquip), MensagensEquipamento);
             stpContextEquip.Orientation = Orientation.Horizontal;
             var top = Put(new DockPanel(), ribbonBackstage, btnHelp, btnEmpresa, mainRibbon);
@@ -288,14 +293,14 @@ namespace DorroVik
             btnNovoProjeto.Click += btnNovoProjeto_Click;
             btnAbrirProjeto.Click += btnAbrirProjeto_Click;
             btnFecharProjeto.Click += btnFecharProjeto_Click;
-            tabProjetosRecentes.AddHandler(Selector.SelectedEvent, new RoutedEventHandler(tabProjetosRecentes_Selected));
+            recentProjects.RecentSelected += tabProjetosRecentes_Selected;
             btnAbrirTabela.Click += btnAbrirTabela_Click;
             btnAbrirGrafico.Click += btnAbrirGrafico_Click;
             btnAbrirRelatorio.Click += btnAbrirRelatorio_Click;
             btnAbrirXmlUfu.Click += btnAbrirXmlUfu_Click;
             btnConvertPQExpToBlb.Click += btnConvertPQExpToBlb_Click;
             btnConvertImsToBlb.Click += btnConvertImsToBlb_Click;
-            tabRecentes.AddHandler(Selector.SelectedEvent, new RoutedEventHandler(tabRecentes_Selected));
+            recentBlbs.RecentSelected += tabRecentes_Selected;
             btnExibeContrato.Click += btnExibeContrato_Click;
             tabPreferences.Loaded += Preferences_Loaded;
 

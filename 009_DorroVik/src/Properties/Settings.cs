@@ -571,7 +571,7 @@ namespace DorroVik.Properties
         public bool UseValidAndInvalidRecords { get { return (bool)this["UseValidAndInvalidRecords"]; } set { this["UseValidAndInvalidRecords"] = value; } }
     }
 
-    /// <summary>What the program last used: the current project and the chart colours.</summary>
+    /// <summary>What the program last used: the current project, the chart colours and the recent files.</summary>
     public sealed partial class Recent : ApplicationSettingsBase
     {
         private static Recent defaultInstance = ((Recent)(Synchronized(new Recent())));
@@ -583,5 +583,12 @@ namespace DorroVik.Properties
 
         [UserScopedSetting, DefaultSettingValue("")]
         public string CurrentProject { get { return (string)this["CurrentProject"]; } set { this["CurrentProject"] = value; } }
+
+        /// <summary>The backstage's recent projects and BLB files, newest first, joined by ProjectUtils.RecentSeparatorCharacter.</summary>
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string RecentProjects { get { return (string)this["RecentProjects"]; } set { this["RecentProjects"] = value; } }
+
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string RecentBlbs { get { return (string)this["RecentBlbs"]; } set { this["RecentBlbs"] = value; } }
     }
 }
