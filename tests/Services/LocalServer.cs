@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace DorroVik.Tests.Services
 {
-    /// <summary>Serves one document over HTTP on a free port of this machine and keeps the requests' queries.</summary>
+    /// <summary>Serves one document over HTTP on a free port of this machine, for any address asked of it, and keeps the requests' queries.</summary>
     internal sealed class LocalServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
@@ -16,8 +16,10 @@ namespace DorroVik.Tests.Services
 
         public LocalServer(string document, string contentType = "text/xml")
         {
-            Address = string.Format("http://localhost:{0}/", FreePort());
-            _listener.Prefixes.Add(Address);
+            int port = FreePort();
+            Address = string.Format("http://localhost:{0}/", port);
+            // Any host name: as a proxy, the server is asked for the addresses of other hosts.
+            _listener.Prefixes.Add(string.Format("http://+:{0}/", port));
             _listener.Start();
             new Thread(() =>
             {

@@ -6,15 +6,14 @@ using System.Xml.Serialization;
 using DorroVik.ErrorReportingSvc;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
-using DorroVik.Tests.Services;
 using VELLENO.Core;
 using Xunit;
 
-namespace DorroVik.Tests.Services.Pending
+namespace DorroVik.Tests.Services
 {
     /// <summary>
-    /// The error report window's sending: the log report serialized as the window does, zipped, and sent to the error
-    /// reporting service (its stand-in) over the program's own binding and address.
+    /// The error report window's sending: the connection check first, then the log report serialized as the window
+    /// does, zipped, and sent to the error reporting service (its stand-in) over the program's own binding and address.
     /// </summary>
     public class ErrorReportTests
     {
@@ -31,6 +30,7 @@ namespace DorroVik.Tests.Services.Pending
                 var ms = new MemoryStream();
                 new XmlSerializer(typeof(LogReport)).Serialize(ms, report);
 
+                Assert.True(DorroVik.Services.Connect());
                 var client = new ErrorReportingSvcClient(DorroVik.Services.CreateBasicBinding(), new EndpointAddress(DorroVik.Services.URLBuilder(DorroVik.Services.ErrorReportingSvcAddress, false, "svc")));
                 int ticket = client.CreateOccurence(string.Empty, Compression.Zip(ms));
 
