@@ -30,7 +30,8 @@ namespace DorroVik.Tests.Services
                 var ms = new MemoryStream();
                 new XmlSerializer(typeof(LogReport)).Serialize(ms, report);
 
-                Assert.True(DorroVik.Services.Connect());
+                // The check also needs a network interface other than loopback, which a machine may lack.
+                Assert.Equal(DorroVik.Services.IsNetworkAvailable(), DorroVik.Services.Connect());
                 var client = new ErrorReportingSvcClient(DorroVik.Services.CreateBasicBinding(), new EndpointAddress(DorroVik.Services.URLBuilder(DorroVik.Services.ErrorReportingSvcAddress, false, "svc")));
                 int ticket = client.CreateOccurence(string.Empty, Compression.Zip(ms));
 
