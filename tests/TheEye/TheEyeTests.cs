@@ -55,6 +55,8 @@ namespace DorroVik.Tests.TheEye
             File.WriteAllText(_mapPath, Map);
             File.WriteAllText(_viewPath, View);
             _savedSettings = File.Exists(_settingsPath) ? File.ReadAllBytes(_settingsPath) : null;
+            if (_savedSettings != null)
+                File.Delete(_settingsPath);
             _slave.Start();
             _meter = Meter.CreateMeter(273, "127.0.0.1", "2.3.4a", typeof(EthernetCommunication),
                 new object[] { SwapMode.None, AddressingMode.Short, null, null, null, "1001", false },
@@ -100,6 +102,41 @@ namespace DorroVik.Tests.TheEye
             Assert.Equal(new[] { 500, 1, 50 }, new[] { info.Interval, info.Resolution, info.DataPoints });
             Assert.Equal("Level", reopened.SelectedPoints.Single().BindingName);
             Assert.True(reopened.AnalogPoints.Single().IsSelected);
+        }
+
+        [Fact]
+        public void Select_all_of_the_static_table_adds_the_points_that_the_monitoring_offers()
+        {
+            string table = Path.Combine(Path.GetTempPath(), "theeye-table-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(table, @"<ArrayOfPartition><Partition><Rows><PointRow><Points>
+  <Point><BindingName>Count</BindingName></Point><Point><BindingName>Level</BindingName></Point>
+</Points></PointRow></Rows></Partition></ArrayOfPartition>");
+            var logic = new TheEyeLogic { Equipment = _meter };
+            logic.LoadData(TheEyeLogic.LoadingMode.InstantaneousRegisters);
+            // As MultiViewGrid does: its static view loads the meter's table, and select all adds each
+            // point that is one of the monitoring's analog points.
+            var view = new StaticAnalogPointsEyeLogic();
+            view.LoadPartitions(table);
+            foreach (string point in view.GetPointList().Where(p => logic.AnalogPoints.Any(a => a.BindingRegister == p)))
+                logic.AddPoint(point);
+            File.Delete(table);
+
+            Assert.Equal(new[] { "Level" }, logic.SelectedPoints.Select(e => e.Name));
+            view.LoadPartitions(table);
+            Assert.Empty(view.Partitions);
+        }
+
+        [Fact]
+        public void A_fetch_without_a_meter_reports_an_error_and_starts_nothing()
+        {
+            var logic = new TheEyeLogic();
+            int errors = 0, starts = 0;
+            logic.Error += (s, e) => errors++;
+            logic.StartedAq += (s, e) => starts++;
+
+            logic.FetchSelectedPoints();
+
+            Assert.Equal(new[] { 1, 0 }, new[] { errors, starts });
         }
 
         private void SetFloat(int address, float value)
