@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using Fluent;
+using ReportType = DorroVik.DataView.Reports.ReportType;
 
 namespace DorroVik
 {
@@ -85,6 +86,18 @@ namespace DorroVik
         private void InitializeComponent()
         {
             InitializeLayout();
+            // The report items and the table's area report button carry the report type that their handlers read.
+            btnRelatorioUnbalance.CommandParameter = ReportType.ANEELUnbalance;
+            btnGerarRelatorioSagsSwells.CommandParameter = ReportType.ANEELDisturbances;
+            btnRelatorioFlicker.CommandParameter = ReportType.ANEELFlicker;
+            btnRelatorioHarmonics.CommandParameter = ReportType.ANEELHarmonics;
+            btnGerarRelatorio.CommandParameter = ReportType.ANEELConformity;
+            btnGerarRelatorioFaltas.CommandParameter = ReportType.Outage;
+            btnGerarRelatorioPontaForaPonta.CommandParameter = ReportType.TimeOfUse;
+            btnGerarRelatorioResumo.CommandParameter = ReportType.Digest;
+            btnGerarRelatorioMensal.CommandParameter = ReportType.MonthDigest;
+            btnGerarRelatorioFrequencia.CommandParameter = ReportType.ANEELFrequencies;
+            btnGerarRelatorioArea.CommandParameter = ReportType.Area;
             AllowDrop = true;
             SetBinding(TitleProperty, new Binding("CurrentProject") { Source = this, Converter = new Utils.TitleBarByProjectConverter() });
 

@@ -26,6 +26,7 @@ namespace OxyPlot.Wpf
 
         static Plot()
         {
+            if (DefaultStyleKeyProperty == null) return; // WPF's inert copy (the tests under Mono) registers no property
             DefaultStyleKeyProperty.OverrideMetadata(typeof(Plot), new FrameworkPropertyMetadata(typeof(Plot)));
             FrameworkElementFactory border = new FrameworkElementFactory(typeof(Border));
             border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));

@@ -1,9 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
 using DorroVik.Data;
 using DorroVik.DataView.Reports;
 using DorroVik.Log;
 using DorroVik.Properties;
+using DorroVik.Relatorios;
 using Xunit;
 
 namespace DorroVik.Tests.Reports
@@ -57,6 +59,57 @@ namespace DorroVik.Tests.Reports
             var blob = ReportFixture.Blob(ReportFixture.Observation<MeasureObservation>(300, columns, new[] { new[] { 220f } }));
 
             Assert.Throws<InvalidOperationException>(() => new MonthDigestReportLogic(blob));
+        }
+
+        static ulong AveragePhase(tagphase phase, tagquantityunits unit, tagquantitycharacteristic characteristic)
+        {
+            return ReportFixture.Code(phase, tagquantitymeasured.ID_QM_VOLTAGE, tagvaluetype.ID_SERIES_VALUE_TYPE_AVG, unit, characteristic);
+        }
+
+        [Fact]
+        public void Monthly_digest_exports_each_weeks_indicators_with_their_limits_and_comments_as_csv()
+        {
+            ReportFixture.VoltageLimits(220, 202, 231, 191, 233);
+            Aneel.Default.DisturbancesNominalVoltage = 0;
+            // One week of twenty records: two precarious voltages (200 V), unbalance 1 % to 20 %,
+            // Pst of phase A 0.1 to 2.0, THD of phase A 1 % to 20 %; phases B and C steady.
+            var measures = ReportFixture.Observation<MeasureObservation>(600, new[]
+            {
+                ("AvgVaN", "Van", ReportFixture.AverageVoltage(tagphase.ID_PHASE_AN)),
+                ("UnbAvgNeg", "Unb", AveragePhase(0, tagquantityunits.ID_QU_PERCENT, tagquantitycharacteristic.ID_QC_S2S1)),
+            }, Enumerable.Range(1, 20).Select(i => new[] { i <= 2 ? 200f : 220f, i }).ToList());
+            var flicker = ReportFixture.Observation<FlickerObservation>(600, new[] { tagphase.ID_PHASE_AN, tagphase.ID_PHASE_BN, tagphase.ID_PHASE_CN }
+                .Select(p => ("Pst" + p, "Pst", AveragePhase(p, tagquantityunits.ID_QU_PERUNIT, tagquantitycharacteristic.ID_QC_FLKR_PST))).ToList(),
+                Enumerable.Range(1, 20).Select(i => new[] { 0.1f * i, 0.5f, 0.5f }).ToList());
+            var harmonics = ReportFixture.Observation<HarmonicsObservation>(600, new[] { tagphase.ID_PHASE_AN, tagphase.ID_PHASE_BN, tagphase.ID_PHASE_CN }
+                .Select(p => ("Thd" + p, "THD", AveragePhase(p, tagquantityunits.ID_QU_PERCENT, tagquantitycharacteristic.ID_QC_TOTAL_THD))).ToList(),
+                Enumerable.Range(1, 20).Select(i => new[] { i, 4f, 6f }).ToList());
+            var path = Path.GetTempFileName();
+            try
+            {
+                ReportExport.ExportMonthDigestCsv(ReportFixture.Blob(measures, flicker, harmonics), path,
+                    new ReportExport.MonthDigestComments { VoltageSteady = "two \"low\" readings; checked" }, ";", "Client", "Unit 7");
+
+                var lines = File.ReadAllLines(path);
+                Assert.Contains("Cliente;Client — Unit 7", lines);
+                Assert.Contains("Registros válidos;20", lines);
+                var week1 = lines.SkipWhile(x => x != "## SEMANA 1").Take(25).ToList();
+                Assert.Contains("Tensão em regime permanente;DRP (%);3.00;10.00;\"two \"\"low\"\" readings; checked\"", week1);
+                Assert.Contains("Tensão em regime permanente;DRC (%);0.50;0.00;", week1);
+                Assert.Contains("Desequilíbrio de tensão;FD95 (%);3.00;19.00;", week1);
+                Assert.Contains("Flutuação de tensão;Pst95;Va;1.00;1.90;", week1);
+                Assert.Contains("Flutuação de tensão;Pst95;Vb;1.00;0.50;", week1);
+                Assert.Contains("Distorção harmônica de tensão;DTT95;Va;10.00;19.00;", week1);
+                Assert.Contains("Distorção harmônica de tensão;DTTp95;Va;2.50;;", week1);
+                Assert.Contains("Distorção harmônica de tensão;DTT95;Va;10.00;;", lines.SkipWhile(x => x != "## SEMANA 2"));
+                Assert.Contains("FI;;;", lines);
+                Assert.Single(lines, x => x.StartsWith("1;") && x.EndsWith(";20;20"));
+                Assert.Contains("2;---;0;0", lines);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

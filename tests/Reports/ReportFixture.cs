@@ -36,6 +36,12 @@ namespace DorroVik.Tests.Reports
         internal static T Observation<T>(float interval, IList<(string name, string label, ulong code)> columns, IList<float[]> rows)
             where T : ObservationBase, new()
         {
+            return Observation<T>(interval, columns, rows.Select(r => r.Cast<object>().ToArray()).ToList());
+        }
+
+        internal static T Observation<T>(float interval, IList<(string name, string label, ulong code)> columns, IList<object[]> rows)
+            where T : ObservationBase, new()
+        {
             var obs = new T();
             obs.Headers.Add(new Header
             {
@@ -53,7 +59,7 @@ namespace DorroVik.Tests.Reports
             for (int r = 0; r < rows.Count; r++)
             {
                 var time = Start.AddSeconds(interval * r);
-                obs.Records.Add(new LogRecord { TimeStamp = time, IsValid = true, Data = new object[] { time }.Concat(rows[r].Cast<object>()).ToArray() });
+                obs.Records.Add(new LogRecord { TimeStamp = time, IsValid = true, Data = new object[] { time }.Concat(rows[r]).ToArray() });
             }
             obs.ColumnsCount = columns.Count + 1;
             obs.RowsCount = rows.Count;

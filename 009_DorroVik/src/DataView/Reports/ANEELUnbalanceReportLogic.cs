@@ -25,10 +25,9 @@ namespace DorroVik.DataView.Reports
     public class ANEELUnbalanceReportLogic
     {
         /// <summary>
-        /// Indexed by DisturbancesNominalVoltage: 0 gives 2 and 1 gives 3. Any other value throws
-        /// when UnbLimit is set.
+        /// Indexed by DisturbancesNominalVoltage: 0 (up to 1 kV) gives 3 and the higher ranges 2.
         /// </summary>
-        private double[] UnbLimits = new double[] { 2, 3 };
+        private double[] UnbLimits = new double[] { 3, 2, 2 };
         private List<double> _unbData = new List<double>();
         private List<DateTime> _timeStamps = new List<DateTime>();
         private ANEELUnbalanceLineChart _unbChart;
@@ -117,15 +116,15 @@ namespace DorroVik.DataView.Reports
         public ANEELUnbalanceReportLogic(SuperBlob blob)
         {
             // Order matters. Validation throws before any data is read, and the charts copy lists
-            // from this instance, so they are built only after LoadData.
+            // and the limit from this instance, so they are built only after LoadData and UnbLimit.
             this.DataSource = blob;
             IsValidSuperBlob();
             ClearData();
             if (!LoadData())
                 return;
+            this.UnbLimit = UnbLimits[Aneel.Default.DisturbancesNominalVoltage];
             this._unbChart = new ANEELUnbalanceLineChart(this);
             this._distributionChart = new ANEELUnbalanceDistChart(this);
-            this.UnbLimit = UnbLimits[Aneel.Default.DisturbancesNominalVoltage];
         }
 
         /// <summary>
