@@ -58,6 +58,9 @@ namespace DorroVik.Tests.Reports
                 // 270 - 180 kWh in the range; the hour after its stop goes to the next stretch.
                 Assert.Equal(new[] { 0f, 90f, 10f }, logic.Energies.Select(x => x.AccumulatedEnergy));
                 Assert.True(logic.HasDemand && logic.HasEnergy);
+                // The area table: area, equipment, period, interval and record count.
+                var area = logic.AreaInfo.Rows.Select(x => x.Values.Single()).ToList();
+                Assert.Equal(("Feeder 3", "Analyzer  SN-77", "3600", "24"), (area[0], area[1], area[3], area[4]));
 
                 var total = logic.Fares[0];
                 Assert.Equal(("290.00", "35000.00"), (total.energy, total.demand));
