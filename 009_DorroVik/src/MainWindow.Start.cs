@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using Fluent;
+using ReportType = DorroVik.DataView.Reports.ReportType;
 
 namespace DorroVik
 {
@@ -85,6 +86,18 @@ namespace DorroVik
         private void InitializeComponent()
         {
             InitializeLayout();
+            // The report items and the table's area report button carry the report type that their handlers read.
+            btnRelatorioUnbalance.CommandParameter = ReportType.ANEELUnbalance;
+            btnGerarRelatorioSagsSwells.CommandParameter = ReportType.ANEELDisturbances;
+            btnRelatorioFlicker.CommandParameter = ReportType.ANEELFlicker;
+            btnRelatorioHarmonics.CommandParameter = ReportType.ANEELHarmonics;
+            btnGerarRelatorio.CommandParameter = ReportType.ANEELConformity;
+            btnGerarRelatorioFaltas.CommandParameter = ReportType.Outage;
+            btnGerarRelatorioPontaForaPonta.CommandParameter = ReportType.TimeOfUse;
+            btnGerarRelatorioResumo.CommandParameter = ReportType.Digest;
+            btnGerarRelatorioMensal.CommandParameter = ReportType.MonthDigest;
+            btnGerarRelatorioFrequencia.CommandParameter = ReportType.ANEELFrequencies;
+            btnGerarRelatorioArea.CommandParameter = ReportType.Area;
             AllowDrop = true;
             SetBinding(TitleProperty, new Binding("CurrentProject") { Source = this, Converter = new Utils.TitleBarByProjectConverter() });
 
@@ -195,6 +208,11 @@ namespace DorroVik
                 Put(tabPluginManager, Put(new StackPanel(), staPluginModifications, txtPluginRedeemCode, btnRedeemPluginCode, staPluginRedeemCodeModifications)),
                 Put(tabLicenciado, Put(new StackPanel(), gridLicenca, btnExibeContrato)),
                 backstageNotLoggedIn, Put(backstageLoggedIn, loginBackstage), tabPreferences, tabSobre);
+            // Each recent list keeps the files of its kind in its Recent setting and opens the one chosen.
+            recentProjects.FileType = ProjectUtils.ProjectExtension.TrimStart('.');
+            recentBlbs.FileType = "blb";
+            recentProjects.SetBinding(Backstage.Recent.SettingsProperty, new Binding("RecentProjects") { Source = Properties.Recent.Default, Mode = BindingMode.TwoWay });
+            recentBlbs.SetBinding(Backstage.Recent.SettingsProperty, new Binding("RecentBlbs") { Source = Properties.Recent.Default, Mode = BindingMode.TwoWay });
             Put(status, smartStatus, Put(stpContextEquip, imgContextStatus, txtContextEquip), MensagensEquipamento);
             stpContextEquip.Orientation = Orientation.Horizontal;
             var top = Put(new DockPanel(), ribbonBackstage, btnHelp, btnEmpresa, mainRibbon);
@@ -288,14 +306,14 @@ namespace DorroVik
             btnNovoProjeto.Click += btnNovoProjeto_Click;
             btnAbrirProjeto.Click += btnAbrirProjeto_Click;
             btnFecharProjeto.Click += btnFecharProjeto_Click;
-            tabProjetosRecentes.AddHandler(Selector.SelectedEvent, new RoutedEventHandler(tabProjetosRecentes_Selected));
+            recentProjects.RecentSelected += tabProjetosRecentes_Selected;
             btnAbrirTabela.Click += btnAbrirTabela_Click;
             btnAbrirGrafico.Click += btnAbrirGrafico_Click;
             btnAbrirRelatorio.Click += btnAbrirRelatorio_Click;
             btnAbrirXmlUfu.Click += btnAbrirXmlUfu_Click;
             btnConvertPQExpToBlb.Click += btnConvertPQExpToBlb_Click;
             btnConvertImsToBlb.Click += btnConvertImsToBlb_Click;
-            tabRecentes.AddHandler(Selector.SelectedEvent, new RoutedEventHandler(tabRecentes_Selected));
+            recentBlbs.RecentSelected += tabRecentes_Selected;
             btnExibeContrato.Click += btnExibeContrato_Click;
             tabPreferences.Loaded += Preferences_Loaded;
 
@@ -303,6 +321,8 @@ namespace DorroVik
             foreach (FieldInfo field in typeof(MainWindow).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
             {
                 object control = field.GetValue(this);
+                // Each control takes its field's name, as x:Name gives it: PluginManager finds the tab and group box of a plug-in by it.
+                if (control is FrameworkElement element && string.IsNullOrEmpty(element.Name) && !field.Name.StartsWith("<")) element.Name = field.Name;
                 PropertyInfo header = control == null ? null : control.GetType().GetProperties().FirstOrDefault(p => p.Name == "Header" && p.CanWrite);
                 if (header != null && header.GetValue(control) == null && (header.PropertyType == typeof(object) || header.PropertyType == typeof(string)))
                     header.SetValue(control, Utils.StringLocalizavel(field.Name));
