@@ -1,5 +1,4 @@
 using DorroVik.Core;
-using DorroVik.DefEquipamentos;
 using DorroVik.Tools.Reset;
 using System;
 using System.IO;
@@ -19,20 +18,22 @@ namespace DorroVik.Tests.Program
     {
         private readonly Slave _slave = new Slave();
         private readonly ResetDescriptor _descriptor;
+        private readonly string _appPath = Utils.appPath;
 
         public ResetTests()
         {
             _slave.Start();
-            _descriptor = new ResetDescriptor(StandInMeter.Record(_slave));
-            // The reset file of the model, read as Zeramentos.GetForEquip reads it (from the program's folder:
-            // GetForEquip's own path ends in a Windows separator that Mono does not take).
-            _descriptor.Resets = (Zeramentos)Utils.LoadXMLFile.GetDeserializedXML(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip",
-                Meter.GetCapabilityAddress(EquipmentCapability.Resets), "program.xml"), typeof(Zeramentos));
+            // The program's folder as Mono takes it: appPath ends in a Windows separator.
+            Utils.appPath = AppDomain.CurrentDomain.BaseDirectory;
+            ModbusEquipmentData record = StandInMeter.Record(_slave);
+            record.equipDef.Zeramentos = "program.xml";
+            _descriptor = new ResetDescriptor(record);
             _slave.Holding[390] = 7;
         }
 
         public void Dispose()
         {
+            Utils.appPath = _appPath;
             _descriptor.Equip.Dispose();
             _slave.Dispose();
         }
