@@ -15,8 +15,8 @@ namespace DorroVik.Tests.Program
     /// <summary>
     /// Parameterisation on the stand-in meter: the MQTT quantity field of the meter's parameter
     /// description (equip/param/program.xml), built, committed and refreshed as the parameter screen
-    /// does it, and the parameter files that the screen saves and opens. (The screen's grid itself
-    /// can't be built under Mono, whose WPF computes nothing.)
+    /// does it, the parameter files that the screen saves and opens, and the memory autonomy field of an
+    /// offline (virtual) meter. (The screen's grid itself can't be built under Mono, whose WPF computes nothing.)
     /// </summary>
     [Collection("PnPAL")]
     public class ParamTests : IDisposable
