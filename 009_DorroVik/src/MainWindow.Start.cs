@@ -310,6 +310,8 @@ namespace DorroVik
                 object control = field.GetValue(this);
                 // Each control takes its field's name, as x:Name gives it: PluginManager finds the tab and group box of a plug-in by it.
                 if (control is FrameworkElement element && string.IsNullOrEmpty(element.Name) && !field.Name.StartsWith("<")) element.Name = field.Name;
+                // The theme hides the controls that it lists by name (ThemeLoader.ItemVisibilityTheme).
+                if (control is FrameworkElement themed && Themes.ThemeLoader.ItemVisibilityTheme.ContainsKey(field.Name)) themed.Visibility = Themes.ThemeLoader.ItemVisibilityTheme[field.Name];
                 PropertyInfo header = control == null ? null : control.GetType().GetProperties().FirstOrDefault(p => p.Name == "Header" && p.CanWrite);
                 if (header != null && header.GetValue(control) == null && (header.PropertyType == typeof(object) || header.PropertyType == typeof(string)))
                     header.SetValue(control, Utils.StringLocalizavel(field.Name));
