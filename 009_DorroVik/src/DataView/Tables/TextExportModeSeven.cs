@@ -24,8 +24,9 @@ namespace DorroVik.DataView.Tables
 
         public override string[] ExportToTxt()
         {
-            // Every title and value below is joined with the separator from settings.
-            SeparatorTXT = Properties.Settings.Default.CSVSeparador;
+            // Every title and value below is joined with the separator from settings, whose codes 't' and 'e'
+            // stand for the tab and the space (Preferencias).
+            SeparatorTXT = Properties.Settings.Default.CSVSeparador == 't' ? '\t' : Properties.Settings.Default.CSVSeparador == 'e' ? ' ' : Properties.Settings.Default.CSVSeparador;
             if(Properties.Settings.Default.CSVInsertHeader)
                 InsertFileHeader();
 
