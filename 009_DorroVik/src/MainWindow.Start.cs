@@ -31,13 +31,14 @@ namespace DorroVik
         private static int tempFileCount;
 
         /// <summary>
-        /// The memory states that a meter's LOG_STATUS register reports (0 to 10; 5 is Recording), with the resource
-        /// keys of their title and description. Any other value is a memory error.
+        /// The memory states that a meter's LOG_STATUS register reports, as the recordings' status matrices hold them
+        /// (M500LogRecording 0 to 8, P600LogRecording 0 to 2), with the resource keys of their title and description.
+        /// Any other value is a memory error.
         /// </summary>
-        private static readonly Dictionary<int, string> dicTitleM500 = Enumerable.Range(0, 11).ToDictionary(x => x, x => "LOGSTATUS_Title" + x);
-        private static readonly Dictionary<int, string> dicDescM500 = Enumerable.Range(0, 11).ToDictionary(x => x, x => "LOGSTATUS_Desc" + x);
-        private static readonly Dictionary<int, string> dicTitleP600 = dicTitleM500;
-        private static readonly Dictionary<int, string> dicDescP600 = dicDescM500;
+        private static readonly Dictionary<int, string> dicTitleM500 = Enumerable.Range(0, 9).ToDictionary(x => x, x => "LOGSTATUS_Title" + x);
+        private static readonly Dictionary<int, string> dicDescM500 = Enumerable.Range(0, 9).ToDictionary(x => x, x => "LOGSTATUS_Desc" + x);
+        private static readonly Dictionary<int, string> dicTitleP600 = Enumerable.Range(0, 3).ToDictionary(x => x, x => "LOGSTATUS_Title" + x);
+        private static readonly Dictionary<int, string> dicDescP600 = Enumerable.Range(0, 3).ToDictionary(x => x, x => "LOGSTATUS_Desc" + x);
 
         internal static string ParamProfilesFolder
         {
