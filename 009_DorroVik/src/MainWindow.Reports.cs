@@ -515,7 +515,7 @@ namespace DorroVik {
 			if (_dialog.Execute ?? false) {
 				// Opening the table is deferred at Background priority, after the dialog has
 				// closed and the UI has updated.
-				Dispatcher.CurrentDispatcher.BeginInvoke(new Action<string, TableType>(OpenTable), System.Windows.Threading.DispatcherPriority.Background, _dialog.FileName, _type);
+				Dispatcher.CurrentDispatcher.BeginInvoke(new Action<string, TableType>(OpenTable), System.Windows.Threading.DispatcherPriority.Background, _dialog.FileName, Utils.dicTableType[_type]);
 			}
 			else {
 				var code = ErrorStatus.GetErrorCode(ErrorCodes.Modules.Tables, ErrorCodes.Operations.OpenBlob, ErrorCodes.Error.InvalidOperation, ErrorStatus.ErrorSeverity.Expected);

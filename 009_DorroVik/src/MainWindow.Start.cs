@@ -10,6 +10,8 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Fluent;
 using ReportType = DorroVik.DataView.Reports.ReportType;
+using ChartType = DorroVik.DataView.Charts.ChartType;
+using ObservationType = DorroVik.Data.ObservationType;
 
 namespace DorroVik
 {
@@ -99,6 +101,38 @@ namespace DorroVik
             btnGerarRelatorioMensal.CommandParameter = ReportType.MonthDigest;
             btnGerarRelatorioFrequencia.CommandParameter = ReportType.ANEELFrequencies;
             btnGerarRelatorioArea.CommandParameter = ReportType.Area;
+            // The table items carry the observation that their handlers open or switch to; the chart items their chart
+            // type, and the line chart the observation that it draws.
+            btnOpenTableMeasures.Tag = btnAlternateTableMeasures.Tag = ObservationType.Measures;
+            btnOpenTableHarmonics.Tag = btnAlternateTableHarmonics.Tag = ObservationType.Harmonics;
+            btnOpenInterharmonics.Tag = btnAlternateTableInterharmonics.Tag = ObservationType.Interharmonics;
+            btnOpenTableFlicker.Tag = btnAlternateTableFlicker.Tag = ObservationType.Flicker;
+            btnOpenTableDisturbances.Tag = btnAlternateTableDisturbances.Tag = ObservationType.Disturbances;
+            btnOpenTableInrush.Tag = btnAlternateTableInrush.Tag = ObservationType.Inrush;
+            btnOpenTableWaveform.Tag = btnAlternateTableWaveform.Tag = ObservationType.Waveform;
+            btnOpenTableCycle.Tag = btnAlternateTableCycle.Tag = ObservationType.Cycle;
+            btnOpenTableUnbalance.Tag = btnAlternateTableUnbalance.Tag = ObservationType.Unbalance;
+            btnOpenTableMains3s.Tag = btnAlternateTableMains3s.Tag = ObservationType.MainsSignalling3s;
+            btnOpenTableMains200ms.Tag = btnAlternateTableMains200ms.Tag = ObservationType.MainsSignalling200ms;
+            btnOpenRVC.Tag = btnAlternateTableRVC.Tag = ObservationType.Rvc;
+            btnOpenTableFrequency.Tag = btnAlternateTableFrequency.Tag = ObservationType.Frequency;
+            btnAlternateTableIO.Tag = ObservationType.IO;
+            btnCreateCycleChart.CommandParameter = ChartType.CycleChart;
+            btnCreateDisturbancesChart.CommandParameter = ChartType.Disturbances;
+            btnCriarGraficoFatorPotencia.CommandParameter = ChartType.PowerFactorChart;
+            btnCriarGraficoFatorPotenciaFasores.CommandParameter = ChartType.PowerFactorPhasorChart;
+            btnCriarGraficoHarmonicos.CommandParameter = ChartType.HarmonicsChart;
+            btnCriarHistogramaTensao.CommandParameter = ChartType.HistogramChart;
+            btnCriarGraficoInterharmonicos.CommandParameter = ChartType.InterharmonicsChart;
+            btnCriarGraficoFormaOnda.CommandParameter = ChartType.WaveForm;
+            btnCriarGraficoPotenciaDemanda.CommandParameter = ChartType.PowerDemandEnergyChart;
+            btnCriarGraficoWaveReplay.CommandParameter = ChartType.WaveReplayChart;
+            btnCriarGraficoLinhas.CommandParameter = ChartType.LineChart;
+            btnCriarGraficoLinhas.Tag = new DataView.Charts.ValidObservationType { ObservationType.Measures };
+            btnCreateUnbalanceChart.CommandParameter = ChartType.UnbalanceChart;
+            btnCriarGraficoLinhasFlicker.CommandParameter = ChartType.FlickerLineChart;
+            btnCriarGraficoFrequencia.CommandParameter = ChartType.FrequencyChart;
+            btnCriarGraficoLinhasHarm.CommandParameter = ChartType.HarmonicsLineChart;
             AllowDrop = true;
             SetBinding(TitleProperty, new Binding("CurrentProject") { Source = this, Converter = new Utils.TitleBarByProjectConverter() });
 
