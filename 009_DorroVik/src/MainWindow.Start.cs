@@ -12,6 +12,8 @@ using Fluent;
 using ReportType = DorroVik.DataView.Reports.ReportType;
 using ChartType = DorroVik.DataView.Charts.ChartType;
 using ObservationType = DorroVik.Data.ObservationType;
+using TableType = DorroVik.DataView.Tables.TableType;
+using ValidTableTypes = DorroVik.DataView.Tables.ValidTableTypes;
 
 namespace DorroVik
 {
@@ -133,6 +135,10 @@ namespace DorroVik
             btnCriarGraficoLinhasFlicker.CommandParameter = ChartType.FlickerLineChart;
             btnCriarGraficoFrequencia.CommandParameter = ChartType.FrequencyChart;
             btnCriarGraficoLinhasHarm.CommandParameter = ChartType.HarmonicsLineChart;
+            // The table's export buttons show for the tables whose observations their documents are written from: the
+            // QEE XML documents (PQV, PQI, PQE) and COMTRADE (the waveform).
+            btnExportarParaXML.Tag = new ValidTableTypes { TableType.MEASURES, TableType.HARMONICS, TableType.UNBALANCE, TableType.FLICKER, TableType.DISTURBANCES };
+            btnExportarParaComtrade.Tag = new ValidTableTypes { TableType.WAVEFORM };
             AllowDrop = true;
             SetBinding(TitleProperty, new Binding("CurrentProject") { Source = this, Converter = new Utils.TitleBarByProjectConverter() });
 
