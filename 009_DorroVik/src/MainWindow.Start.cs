@@ -10,6 +10,10 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Fluent;
 using ReportType = DorroVik.DataView.Reports.ReportType;
+using ChartType = DorroVik.DataView.Charts.ChartType;
+using ObservationType = DorroVik.Data.ObservationType;
+using TableType = DorroVik.DataView.Tables.TableType;
+using ValidTableTypes = DorroVik.DataView.Tables.ValidTableTypes;
 
 namespace DorroVik
 {
@@ -32,13 +36,14 @@ namespace DorroVik
         private static int tempFileCount;
 
         /// <summary>
-        /// The memory states that a meter's LOG_STATUS register reports (0 to 10; 5 is Recording), with the resource
-        /// keys of their title and description. Any other value is a memory error.
+        /// The memory states that a meter's LOG_STATUS register reports, as the recordings' status matrices hold them
+        /// (M500LogRecording 0 to 8, P600LogRecording 0 to 2), with the resource keys of their title and description.
+        /// Any other value is a memory error.
         /// </summary>
-        private static readonly Dictionary<int, string> dicTitleM500 = Enumerable.Range(0, 11).ToDictionary(x => x, x => "LOGSTATUS_Title" + x);
-        private static readonly Dictionary<int, string> dicDescM500 = Enumerable.Range(0, 11).ToDictionary(x => x, x => "LOGSTATUS_Desc" + x);
-        private static readonly Dictionary<int, string> dicTitleP600 = dicTitleM500;
-        private static readonly Dictionary<int, string> dicDescP600 = dicDescM500;
+        private static readonly Dictionary<int, string> dicTitleM500 = Enumerable.Range(0, 9).ToDictionary(x => x, x => "LOGSTATUS_Title" + x);
+        private static readonly Dictionary<int, string> dicDescM500 = Enumerable.Range(0, 9).ToDictionary(x => x, x => "LOGSTATUS_Desc" + x);
+        private static readonly Dictionary<int, string> dicTitleP600 = Enumerable.Range(0, 3).ToDictionary(x => x, x => "LOGSTATUS_Title" + x);
+        private static readonly Dictionary<int, string> dicDescP600 = Enumerable.Range(0, 3).ToDictionary(x => x, x => "LOGSTATUS_Desc" + x);
 
         internal static string ParamProfilesFolder
         {
@@ -98,6 +103,42 @@ namespace DorroVik
             btnGerarRelatorioMensal.CommandParameter = ReportType.MonthDigest;
             btnGerarRelatorioFrequencia.CommandParameter = ReportType.ANEELFrequencies;
             btnGerarRelatorioArea.CommandParameter = ReportType.Area;
+            // The table items carry the observation that their handlers open or switch to; the chart items their chart
+            // type, and the line chart the observation that it draws.
+            btnOpenTableMeasures.Tag = btnAlternateTableMeasures.Tag = ObservationType.Measures;
+            btnOpenTableHarmonics.Tag = btnAlternateTableHarmonics.Tag = ObservationType.Harmonics;
+            btnOpenInterharmonics.Tag = btnAlternateTableInterharmonics.Tag = ObservationType.Interharmonics;
+            btnOpenTableFlicker.Tag = btnAlternateTableFlicker.Tag = ObservationType.Flicker;
+            btnOpenTableDisturbances.Tag = btnAlternateTableDisturbances.Tag = ObservationType.Disturbances;
+            btnOpenTableInrush.Tag = btnAlternateTableInrush.Tag = ObservationType.Inrush;
+            btnOpenTableWaveform.Tag = btnAlternateTableWaveform.Tag = ObservationType.Waveform;
+            btnOpenTableCycle.Tag = btnAlternateTableCycle.Tag = ObservationType.Cycle;
+            btnOpenTableUnbalance.Tag = btnAlternateTableUnbalance.Tag = ObservationType.Unbalance;
+            btnOpenTableMains3s.Tag = btnAlternateTableMains3s.Tag = ObservationType.MainsSignalling3s;
+            btnOpenTableMains200ms.Tag = btnAlternateTableMains200ms.Tag = ObservationType.MainsSignalling200ms;
+            btnOpenRVC.Tag = btnAlternateTableRVC.Tag = ObservationType.Rvc;
+            btnOpenTableFrequency.Tag = btnAlternateTableFrequency.Tag = ObservationType.Frequency;
+            btnAlternateTableIO.Tag = ObservationType.IO;
+            btnCreateCycleChart.CommandParameter = ChartType.CycleChart;
+            btnCreateDisturbancesChart.CommandParameter = ChartType.Disturbances;
+            btnCriarGraficoFatorPotencia.CommandParameter = ChartType.PowerFactorChart;
+            btnCriarGraficoFatorPotenciaFasores.CommandParameter = ChartType.PowerFactorPhasorChart;
+            btnCriarGraficoHarmonicos.CommandParameter = ChartType.HarmonicsChart;
+            btnCriarHistogramaTensao.CommandParameter = ChartType.HistogramChart;
+            btnCriarGraficoInterharmonicos.CommandParameter = ChartType.InterharmonicsChart;
+            btnCriarGraficoFormaOnda.CommandParameter = ChartType.WaveForm;
+            btnCriarGraficoPotenciaDemanda.CommandParameter = ChartType.PowerDemandEnergyChart;
+            btnCriarGraficoWaveReplay.CommandParameter = ChartType.WaveReplayChart;
+            btnCriarGraficoLinhas.CommandParameter = ChartType.LineChart;
+            btnCriarGraficoLinhas.Tag = new DataView.Charts.ValidObservationType { ObservationType.Measures };
+            btnCreateUnbalanceChart.CommandParameter = ChartType.UnbalanceChart;
+            btnCriarGraficoLinhasFlicker.CommandParameter = ChartType.FlickerLineChart;
+            btnCriarGraficoFrequencia.CommandParameter = ChartType.FrequencyChart;
+            btnCriarGraficoLinhasHarm.CommandParameter = ChartType.HarmonicsLineChart;
+            // The table's export buttons show for the tables whose observations their documents are written from: the
+            // QEE XML documents (PQV, PQI, PQE) and COMTRADE (the waveform).
+            btnExportarParaXML.Tag = new ValidTableTypes { TableType.MEASURES, TableType.HARMONICS, TableType.UNBALANCE, TableType.FLICKER, TableType.DISTURBANCES };
+            btnExportarParaComtrade.Tag = new ValidTableTypes { TableType.WAVEFORM };
             AllowDrop = true;
             SetBinding(TitleProperty, new Binding("CurrentProject") { Source = this, Converter = new Utils.TitleBarByProjectConverter() });
 
@@ -323,6 +364,8 @@ namespace DorroVik
                 object control = field.GetValue(this);
                 // Each control takes its field's name, as x:Name gives it: PluginManager finds the tab and group box of a plug-in by it.
                 if (control is FrameworkElement element && string.IsNullOrEmpty(element.Name) && !field.Name.StartsWith("<")) element.Name = field.Name;
+                // The theme hides the controls that it lists by name (ThemeLoader.ItemVisibilityTheme).
+                if (control is FrameworkElement themed && Themes.ThemeLoader.ItemVisibilityTheme.ContainsKey(field.Name)) themed.Visibility = Themes.ThemeLoader.ItemVisibilityTheme[field.Name];
                 PropertyInfo header = control == null ? null : control.GetType().GetProperties().FirstOrDefault(p => p.Name == "Header" && p.CanWrite);
                 if (header != null && header.GetValue(control) == null && (header.PropertyType == typeof(object) || header.PropertyType == typeof(string)))
                     header.SetValue(control, Utils.StringLocalizavel(field.Name));
