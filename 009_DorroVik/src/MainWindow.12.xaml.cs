@@ -469,6 +469,10 @@ namespace DorroVik
             btnPararGravacao.Click += btnPararGravacao_Click;
             btnFormatarMemoriaMassa = new Fluent.Button();
             btnFormatarMemoriaMassa.Click += btnFormatarMemoriaMassa_Click;
+            btnIniciarGravacao.Tag = "Start";
+            btnPausarGravacao.Tag = "Pause";
+            btnPararGravacao.Tag = "Stop";
+            btnFormatarMemoriaMassa.Tag = "Format";
             btnFecharGravacaoMassa = new Fluent.Button();
             // This button shares btnFecharMemMassa_Click with the reading tab's close button, so
             // any change to that handler affects both mass-memory tabs.
