@@ -677,7 +677,7 @@ namespace DorroVik.Log.Sockets
                         e.Cancel = true;
                         return;
                     }
-                    obs.AddHeaders(FormatHeaders(allHeaders, bitMask: true), Equipment.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.None), 0, 1, 2, true);
+                    obs.AddHeaders(FormatHeaders(allHeaders, bitMask: true), Equipment.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.DatalogHeaders), 0, 1, 2, true);
                 }
                 else
                 {
@@ -688,7 +688,7 @@ namespace DorroVik.Log.Sockets
                         e.Cancel = true;
                         return;
                     }
-                    obs.AddHeaders(FormatHeaders(allHeaders), Equipment.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.None), 0, 1, 2, false);
+                    obs.AddHeaders(FormatHeaders(allHeaders), Equipment.GetCapabilityFullPath(DefEquipamentos.EquipmentCapability.DatalogHeaders), 0, 1, 2, false);
                 }
 
                 uint[,] data;
