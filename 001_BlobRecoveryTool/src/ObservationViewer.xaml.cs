@@ -48,7 +48,7 @@ namespace BlobRecoveryTool
 				Criterion.VariavelSimples :
 				newVal.ObservationInformation.ObservationType == DorroVik.Data.ObservationType.ObservationSE ?
 					Criterion.VariavelSimplesEspecial :
-					Criterion.Nenhum;
+					Criterion.None;
 
 			obsViewer.quantitySelector.Initialize(newVal.Headers, critType, QuantityUnitDisplayMode.None);
 			obsViewer.selectorHost.Children.Add(obsViewer.quantitySelector);

@@ -179,7 +179,7 @@ namespace BlobRecoveryTool
                     // get all headers (including the selected ones)
                     List<Header> newHeaders = new List<Header>(observationInfo.ImmutableHeaders);
                     newHeaders.AddRange(observationInfo.Viewer.quantitySelector.SelectedHeaders);
-                    obsBaseInstance.AddHeaders(newHeaders.Select(header => header.HexValue).ToArray(), Path.Combine(currPath, "DownloadedObservations", Meter.GetCapabilityAddress(default(EquipmentCapability)), this.EquipmentDefinition.GetCapability(default(EquipmentCapability))), 0, 1, 2, false);
+                    obsBaseInstance.AddHeaders(newHeaders.Select(header => header.HexValue).ToArray(), Path.Combine(currPath, "equip", Meter.GetCapabilityAddress(default(EquipmentCapability)), this.EquipmentDefinition.GetCapability(default(EquipmentCapability))), 0, 1, 2, false);
 
 
                     // Donwload the actual data

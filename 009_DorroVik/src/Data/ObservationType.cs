@@ -49,7 +49,7 @@ namespace DorroVik.Data
         IO = 0x2000000,
 
         // The blob recovery's quantity selector picks single quantities of these
-        ObservationSD = 0x1000000,
+        ObservationSD = 0x8000000,
         ObservationSE = 0x4000000
     }
 }

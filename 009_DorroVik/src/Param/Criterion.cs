@@ -8,7 +8,6 @@ namespace DorroVik.Param
         Phase,
         Demand,
         IO,
-        Nenhum,
         VariavelSimples,
         VariavelSimplesEspecial
     }
