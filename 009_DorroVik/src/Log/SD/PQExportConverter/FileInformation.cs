@@ -248,7 +248,7 @@ namespace DorroVik.Log.SD.PQExportConverter
             }
 
             //3. find the equipment
-            EquipInfo = Utils.GetAllEquipmentDefinitions().GetBestMatch("IMS", productModelID, EquipName.Contains("PQ-600S") ? 2 : 1, EquipInfoFirmwareVersion);
+            EquipInfo = Utils.GetAllEquipmentDefinitions().GetBestMatch("IMS", productModelID, EquipName != null && EquipName.Contains("PQ-600S") ? 2 : 1, EquipInfoFirmwareVersion);
 
             // Copied because productHeaderStatic is cleared and reused for every area.
             ProductHeaders.Add(("GERAL", new List<ProductHeaderData>(productHeaderStatic)));
