@@ -30,6 +30,13 @@ namespace ModbusSlave
         public char Suffix { get; set; } = 'a';
         public int Build { get; set; }
 
+        /// <summary>
+        /// Called, under the tables' lock, with the first holding address of every write: lets a
+        /// caller play a meter whose registers answer what was written before (a logger's reading
+        /// block, for one).
+        /// </summary>
+        public Action<int> Written { get; set; }
+
         private TcpListener _listener;
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
@@ -117,12 +124,14 @@ namespace ModbusSlave
                             .Concat(table.Skip(address).Take(amount).SelectMany(w => new[] { (byte)(w >> 8), (byte)w })).ToArray();
                     case 0x06:
                         Holding[address] = (ushort)amount;
+                        Written?.Invoke(address);
                         return pdu;
                     case 0x10:
                         if (address + amount > 0x10000 || pdu[5] != 2 * amount)
                             return new byte[] { (byte)(function | 0x80), 0x02 };
                         for (int i = 0; i < amount; i++)
                             Holding[address + i] = (ushort)((pdu[6 + 2 * i] << 8) | pdu[7 + 2 * i]);
+                        Written?.Invoke(address);
                         return pdu.Take(5).ToArray();
                     case 0x11:
                         return new byte[] { 0x11, 24 }.Concat(Identification()).ToArray();
