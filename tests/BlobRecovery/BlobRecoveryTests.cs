@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using BlobRecoveryTool;
 using DorroVik.Data;
 using DorroVik.Log.SD;
+using DorroVik.Param;
 using Xunit;
 
 namespace DorroVik.Tests.BlobRecovery
@@ -12,8 +16,9 @@ namespace DorroVik.Tests.BlobRecovery
     using Header = DorroVik.Log.Header;
 
     /// <summary>
-    /// The blob recovery's handler on a PQ export file of a meter of family 440 with one area and
-    /// one measure observation (OBS00) of five records, ten minutes apart with a repeated time.
+    /// The blob recovery's handler on a PQ export file of a meter of family 440 (equip/defs/pq.xml)
+    /// with one area and one measure observation (OBS00: time, voltage and current) of five
+    /// records, ten minutes apart with a repeated time.
     /// </summary>
     public class BlobRecoveryTests : IDisposable
     {
@@ -23,11 +28,13 @@ namespace DorroVik.Tests.BlobRecovery
 
         public BlobRecoveryTests()
         {
-            _path = PQExportFile.Write(440,
+            _path = PQExportFile.Write(440, PQExportFile.Product(1234567).Concat(new[]
+            {
                 ("A1\\AREA.INF", new byte[4]),
-                ("A1\\OBS00.INF", PQExportFile.Inf(5, 600, 2)),
-                ("A1\\OBS00.HDR", new byte[16]),
-                ("A1\\obs000000.dat", PQExportFile.Records(T0, T0.AddMinutes(10), T0.AddMinutes(10), T0.AddMinutes(10), T0.AddMinutes(30))));
+                ("A1\\OBS00.INF", PQExportFile.Inf(5, 600, 3)),
+                ("A1\\OBS00.HDR", PQExportFile.Hdr(PQExportFile.TimeHeader, PQExportFile.VoltageHeader, PQExportFile.CurrentHeader)),
+                ("A1\\obs000000.dat", PQExportFile.Records(2, T0, T0.AddMinutes(10), T0.AddMinutes(10), T0.AddMinutes(10), T0.AddMinutes(30)))
+            }).ToArray());
             _handler = new PQExportFileHandler(_path);
             _handler.OpenFile();
         }
@@ -71,6 +78,44 @@ namespace DorroVik.Tests.BlobRecovery
 
             Assert.Equal(-1, _handler.FindRecordIndex(observation, T0.AddHours(1), true, false));
             Assert.Equal(-1, _handler.FindRecordIndex(observation, T0.AddHours(-1), false, false));
+        }
+
+        /// <summary>
+        /// The viewer as the user leaves it after picking the quantities and the dates: a WPF
+        /// control, made without its constructor (which builds the date pickers).
+        /// </summary>
+        private static ObservationViewer Viewer(IEnumerable<Header> chosen, int first, int last)
+        {
+            var viewer = (ObservationViewer)FormatterServices.GetUninitializedObject(typeof(ObservationViewer));
+            viewer.quantitySelector = (PrefixQuantitySelectorView)FormatterServices.GetUninitializedObject(typeof(PrefixQuantitySelectorView));
+            typeof(PrefixQuantitySelectorView).GetProperty("SelectedHeaders").SetValue(viewer.quantitySelector, new ObservableCollection<Header>(chosen));
+            typeof(ObservationViewer).GetField("minimumDateTimeIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer, first);
+            typeof(ObservationViewer).GetField("maximumDateTimeIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer, last);
+            return viewer;
+        }
+
+        [Fact]
+        public void The_chosen_quantity_and_records_merge_into_one_superblob()
+        {
+            SDAreaInformation area = _handler.GetAreaInformation().Single();
+            EquipmentSDObservation obs = Observation();
+            List<Header> headers = _handler.GetObservationHeaders(area, obs);
+            // As the plug-in's area view splits them: the leading time column is always kept.
+            var selector = new ObservationSelector(obs, headers.Skip(1).ToList(), headers.Take(1).ToList());
+            selector.Viewer = Viewer(selector.Headers.Where(h => h.Name == "Current"),
+                _handler.FindRecordIndex(obs, T0.AddMinutes(10), true, false), _handler.FindRecordIndex(obs, T0.AddMinutes(10), false, false));
+            var areaSelector = new AreaSelector(area, _handler.GetProductAreaHeaders(area.AreaPath)) { Observations = new List<ObservationSelector> { selector } };
+
+            _handler.ExportSelectedObservations(areaSelector);
+
+            var blob = (SuperBlob)_handler.GetSuperBlob();
+            Assert.Equal("A1", blob.AreaName);
+            Assert.Equal(1234567, blob.SerialNumber);
+            Assert.Equal(440, blob.EquipmentDescription.Equipamento.ID);
+            ObservationBase merged = Assert.IsType<MeasureObservation>(blob.Observations.Single());
+            Assert.Equal(new[] { "tsNow", "Current" }, merged.Headers.Select(h => h.Name));
+            Assert.Equal(new object[] { 201f, 202f, 203f }, merged.Records.Select(r => r.Data[1]));
+            Assert.Equal(T0.AddMinutes(10) + ObservationTools.LocalTimeZoneInfo.TimeOffset, merged.FirstRegister);
         }
 
         [Fact]

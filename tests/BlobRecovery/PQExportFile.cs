@@ -12,6 +12,12 @@ namespace DorroVik.Tests.BlobRecovery
     /// </summary>
     internal static class PQExportFile
     {
+        static PQExportFile()
+        {
+            // Utils.appPath ends in a Windows separator, which Mono on Linux keeps in the path.
+            Utils.PathXMLEquipmentDefinitions = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip", "defs");
+        }
+
         public static string Write(int equipId, params (string Path, byte[] Data)[] files)
         {
             var header = new byte[28];
@@ -54,12 +60,39 @@ namespace DorroVik.Tests.BlobRecovery
         }
 
         /// <summary>
-        /// Records of a time stamp (seconds since 1970) and one value each.
+        /// Records of a time stamp (seconds since 1970) and the given number of real values each:
+        /// value k (from 1) of record i is 100 k + i.
         /// </summary>
-        public static byte[] Records(params DateTime[] times)
+        public static byte[] Records(int values, params DateTime[] times)
         {
             return times.SelectMany((t, i) => BitConverter.GetBytes((uint)(t - new DateTime(1970, 1, 1)).TotalSeconds)
-                .Concat(BitConverter.GetBytes((uint)i))).ToArray();
+                .Concat(Enumerable.Range(1, values).SelectMany(k => BitConverter.GetBytes(100f * k + i)))).ToArray();
+        }
+
+        /// <summary>
+        /// An observation's .HDR: each header code as its low and its high four bytes.
+        /// </summary>
+        public static byte[] Hdr(params ulong[] codes)
+        {
+            return codes.SelectMany(BitConverter.GetBytes).ToArray();
+        }
+
+        public const ulong TimeHeader = 0x80020, VoltageHeader = 0x300028, CurrentHeader = 0x380028;
+
+        /// <summary>
+        /// GERAL\PRODUCT.HDR and .DAT of a meter that states its identity in product headers: the
+        /// family as model ID, firmware 0.1.2 with table "i", a name and the serial number. They
+        /// match the equipment definition equip/defs/pq.xml (family 440).
+        /// </summary>
+        public static (string Path, byte[] Data)[] Product(int serial)
+        {
+            byte[] data = BitConverter.GetBytes(440).Concat(new byte[] { 2, 1, 0, 0, (byte)'i' })
+                .Concat(Encoding.ASCII.GetBytes("PQ TEST".PadRight(30, '\0'))).Concat(BitConverter.GetBytes(serial)).ToArray();
+            return new[]
+            {
+                ("GERAL\\PRODUCT.HDR", Hdr(9223372040614969504UL, 9223372039071465632UL, 9223372040145207882UL, 9223372038534610122UL, 9223372039541227680UL)),
+                ("GERAL\\PRODUCT.DAT", data)
+            };
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
 using DorroVik.Log;
-using DorroVik.Log.Sockets.RecordControl;
 using DorroVik.StatusServices;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
@@ -13,9 +12,9 @@ using Slave = ModbusSlave.ModbusSlave;
 namespace DorroVik.Tests.Log
 {
     /// <summary>
-    /// The recording tab's commands, as LogRecordingLogic runs them on the log recording of an M500
-    /// on the stand-in meter at 127.0.0.1 (LOG_STATUS at 300, formatMemory at 301, the area count at
-    /// 302: equip/modbus/log.xml).
+    /// The recording tab's commands, as LogRecordingLogic runs them on the log recording that the
+    /// program picks for an M500 on the stand-in meter at 127.0.0.1 (LOG_STATUS at 300, formatMemory
+    /// at 301, the area count at 302: equip/modbus/log.xml).
     /// </summary>
     [Collection("PnPAL")]
     public class LogRecordingTests : IDisposable
@@ -30,10 +29,12 @@ namespace DorroVik.Tests.Log
                 new object[] { SwapMode.None, AddressingMode.Short, null, null, null, "1001", false },
                 new object[] { _slave.Port }, Protocols.ModbusTCP);
             _meter.SetCapability(EquipmentCapability.ModbusRegisters, "log.xml");
+            _meter.SetCapability(EquipmentCapability.Datalog, "log.xml");
             _meter.CreateRegisterDictionary();
             _meter.EquipFamily = EquipmentFamily.M500;
-            _meter.socketLogRecording = new M500LogRecording(_meter);
+            // As the connection manager sets them up on connecting.
             LogRecordingLogic.Equipment = _meter;
+            _meter.socketLogRecording = Utils.GetLogRecording(_meter);
         }
 
         public void Dispose()

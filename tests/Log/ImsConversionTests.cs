@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using DorroVik.Data;
+using Xunit;
+
+namespace DorroVik.Tests.Log
+{
+    /// <summary>
+    /// The IMS conversion wizard's job, as its second page runs it: a P300 IMS file that the test
+    /// writes (comments ending in the serial number, the fixed header, then records of a time stamp
+    /// and the voltage block) turned into a blob by BlobFromIMS, with header names from a table the
+    /// test writes in the layout of equip/memory/mem_imsP300.
+    /// </summary>
+    public class ImsConversionTests : IDisposable
+    {
+        private static readonly DateTime T0 = new DateTime(2019, 11, 4, 9, 30, 0);
+        private readonly string _ims = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ims");
+        private readonly string _headers = Path.GetTempFileName();
+        private readonly string _headersPath = Utils.EnderecoMemoriaP300;
+
+        public void Dispose()
+        {
+            Utils.EnderecoMemoriaP300 = _headersPath;
+            File.Delete(_ims);
+            File.Delete(_headers);
+        }
+
+        private static byte[] BigEndian(byte[] bytes)
+        {
+            return BitConverter.IsLittleEndian ? bytes.Reverse().ToArray() : bytes;
+        }
+
+        /// <summary>
+        /// A record: hour, minute, second, day, month, year from 2000 and quarter seconds (10
+        /// bytes), three phase voltages in tenths of a volt and the frequency word (hundredths of a
+        /// hertz), padded to 20 bytes.
+        /// </summary>
+        private static byte[] Record(DateTime t, params short[] tenths)
+        {
+            return new byte[] { (byte)t.Hour, (byte)t.Minute, (byte)t.Second, (byte)t.Day, (byte)t.Month, (byte)(t.Year - 2000), 0, 0, 0, 0 }
+                .Concat(tenths.SelectMany(v => BigEndian(BitConverter.GetBytes(v))))
+                .Concat(BigEndian(BitConverter.GetBytes((short)6000))).Concat(new byte[2]).ToArray();
+        }
+
+        [Fact]
+        public void A_p300_file_converts_to_a_blob_of_its_measures()
+        {
+            // Shipped encrypted, as the program's data files are.
+            string table = string.Join("\n", Enumerable.Range(0, 150).Select(i => i == 0 ? "0,0x80021,Time,tsNow" : $"{i},0x{0x300028 + (i << 12):X},Q{i},Q{i}"));
+            File.WriteAllBytes(_headers, Convert.FromBase64String(Utils.LoadXMLFile.EncData(table)));
+            Utils.EnderecoMemoriaP300 = _headers;
+            byte[] comments = Encoding.ASCII.GetBytes("Survey of feeder 2".PadRight(173)).Concat(Encoding.ASCII.GetBytes("1234567").Select(b => (byte)(b ^ 0xA5))).ToArray();
+            byte[] header = new byte[] { 0x0A }
+                .Concat(BigEndian(BitConverter.GetBytes(2)))               // records
+                .Concat(BigEndian(BitConverter.GetBytes((short)240)))      // interval, in quarters
+                .Concat(BigEndian(BitConverter.GetBytes((short)10)))       // CT ratio, in tenths
+                .Concat(BigEndian(BitConverter.GetBytes(1f)))              // PT ratio
+                .Concat(BigEndian(BitConverter.GetBytes((short)19)))       // record size less one
+                .Concat(BigEndian(BitConverter.GetBytes((short)256)))      // memory blocks: voltage
+                .Concat(Encoding.ASCII.GetBytes("FEEDER02")).Concat(new byte[7]).ToArray(); // area name; star connection
+            File.WriteAllBytes(_ims, comments.Concat(header).Concat(Record(T0, 2200, 2210, 2220)).Concat(Record(T0.AddMinutes(1), 2230, 2240, 2250)).ToArray());
+
+            var ims = new BlobFromIMS(BlobFromIMS.Target.P300, _ims);
+            ims.GerarBlb();
+
+            SuperBlob blob = ims.Blob;
+            Assert.Equal("Survey of feeder 2", blob.Description);
+            Assert.Equal("FEEDER02", blob.AreaName);
+            Assert.Equal(1234567, blob.SerialNumber);
+            Assert.Equal(240, blob.EquipmentDescription.Equipamento.ID);
+            ObservationBase obs = Assert.IsType<MeasureObservation>(blob.Observations.Single());
+            Assert.Equal(60f, obs.LogInterval);
+            Assert.Equal(new[] { T0, T0.AddMinutes(1) }, obs.Records.Select(r => r.TimeStamp));
+            Assert.Equal(new object[] { 220f, 221f, 222f, 221f, 60f }, obs.Records[0].Data.Skip(1).Take(5));
+            Assert.Equal(new object[] { 223f, 224f, 225f }, obs.Records[1].Data.Skip(1).Take(3));
+        }
+    }
+}

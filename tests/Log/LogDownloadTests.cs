@@ -1,0 +1,146 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using DorroVik.Core;
+using DorroVik.Data;
+using DorroVik.DefEquipamentos;
+using DorroVik.Log;
+using DorroVik.StatusServices;
+using DorroVik.Tests.BlobRecovery;
+using PnPAL.Physical.Layers;
+using PnPAL.Protocol;
+using PnPAL.Protocol.Modbus;
+using Xunit;
+using Slave = ModbusSlave.ModbusSlave;
+
+namespace DorroVik.Tests.Log
+{
+    /// <summary>
+    /// The log download tab's job, as LogUI runs it through LogLogic, on an M500 on the stand-in
+    /// meter at 127.0.0.1 (registers of equip/modbus/log.xml, settings equip/memory/log.xml, header
+    /// names equip/memsettings/headers.xml). The stand-in plays the meter's logger: the reading
+    /// block (LMMLeituraStart at 400) shows the header (reading type 0xF0) or the record (15) of the
+    /// row last written to u16IndiceLinha.
+    /// </summary>
+    [Collection("PnPAL")]
+    public class LogDownloadTests : IDisposable
+    {
+        private const int Areas = 302, ReadingType = 305, AreaName = 306, LogTime = 310, RowSize = 311, RecordCount = 313, Row = 314, ObservationFlags = 315, TimeZone = 316, Block = 400;
+        private static readonly DateTime T0 = new DateTime(2022, 7, 1, 12, 0, 0);
+        private static readonly ulong[] Headers = { PQExportFile.TimeHeader, PQExportFile.VoltageHeader };
+        private readonly uint[][] _records = Enumerable.Range(0, 3).Select(i => new[]
+        {
+            (uint)(T0.AddMinutes(i) - new DateTime(1970, 1, 1)).TotalSeconds,
+            BitConverter.ToUInt32(BitConverter.GetBytes(220f + i), 0)
+        }).ToArray();
+        private readonly Slave _slave = new Slave();
+        private readonly Meter _meter;
+        private readonly string _blb = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".blb");
+
+        static LogDownloadTests()
+        {
+            // The BLB surrogates, registered as MainWindow registers them at start.
+            RuntimeHelpers.RunClassConstructor(typeof(GBase.BlobFixture).TypeHandle);
+        }
+
+        public LogDownloadTests()
+        {
+            _slave.Holding[Areas] = 1;
+            _slave.Holding[AreaName] = 'A' << 8 | '1';
+            _slave.Holding[ObservationFlags] = 1;
+            _slave.Holding[LogTime] = 60;
+            _slave.Holding[RowSize] = 4 * 2;
+            _slave.Holding[RecordCount] = 3;
+            _slave.Holding[TimeZone] = 15;
+            _slave.Written = _ => ShowReadingBlock();
+            _slave.Start();
+            _meter = Meter.CreateMeter(273, "127.0.0.1", "2.3.4a", typeof(EthernetCommunication),
+                new object[] { SwapMode.None, AddressingMode.Short, null, null, null, "1001", false },
+                new object[] { _slave.Port }, Protocols.ModbusTCP);
+            _meter.SetCapability(EquipmentCapability.ModbusRegisters, "log.xml");
+            _meter.SetCapability(EquipmentCapability.Datalog, "log.xml");
+            _meter.SetCapability(EquipmentCapability.DatalogHeaders, "headers.xml");
+            _meter.CreateRegisterDictionary();
+            _meter.EquipFamily = EquipmentFamily.M500;
+        }
+
+        public void Dispose()
+        {
+            _meter.Dispose();
+            _slave.Dispose();
+            File.Delete(_blb);
+        }
+
+        private void ShowReadingBlock()
+        {
+            int row = _slave.Holding[Row];
+            uint[] values = _slave.Holding[ReadingType] == 0xF0 && row < Headers.Length ? new[] { (uint)Headers[row], (uint)(Headers[row] >> 32) }
+                : _slave.Holding[ReadingType] == 15 && row < _records.Length ? _records[row] : new uint[2];
+            for (int i = 0; i < values.Length; i++)
+            {
+                _slave.Holding[Block + 2 * i] = (ushort)(values[i] >> 16);
+                _slave.Holding[Block + 2 * i + 1] = (ushort)values[i];
+            }
+        }
+
+        /// <summary>
+        /// Runs the download worker's progress and completion one at a time, as the window's
+        /// dispatcher does.
+        /// </summary>
+        private sealed class SerialContext : SynchronizationContext
+        {
+            private readonly object _gate = new object();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ => { lock (_gate) d(state); });
+            }
+        }
+
+        [Fact]
+        public void An_area_downloads_into_a_blb_with_its_headers_and_records()
+        {
+            var logic = new LogLogic(_meter);
+            // The tab's observation list is bound to the logic: choosing an area has it read the area's observations.
+            ObservableCollection<EquipmentObservation> observations = null;
+            logic.PropertyChanged += (s, e) => { if (e.PropertyName == LogLogic.ObservationListPropertyPath) observations = logic.ObservationList; };
+            logic.CurrentArea = 0;
+            Assert.Equal(3, observations.Single().RecordsCount);
+            var finished = new ManualResetEventSlim();
+            logic.DownloadFinished += (s, e) => { logic.SaveFile(_blb); finished.Set(); };
+            logic.DownloadCancelled += (s, e) => finished.Set();
+
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SerialContext());
+            try
+            {
+                logic.StartDownload();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+
+            Assert.True(finished.Wait(20000));
+            SuperBlob blob = ProtoSerializer.ProtoOpen<SuperBlob>(_blb);
+            Assert.Equal("A1", blob.AreaName);
+            ObservationBase obs = Assert.IsType<MeasureObservation>(blob.Observations.Single());
+            Assert.Equal(new[] { "tsNow", "Voltage" }, obs.Headers.Select(h => h.Name));
+            Assert.Equal(60f, obs.LogInterval);
+            Assert.Equal(new[] { T0, T0.AddMinutes(1), T0.AddMinutes(2) }, obs.Records.Select(r => r.TimeStamp));
+            Assert.Equal(new object[] { 220f, 221f, 222f }, obs.Records.Select(r => r.Data[1]));
+        }
+
+        [Fact]
+        public void A_meter_without_areas_offers_no_download_and_says_why()
+        {
+            _slave.Holding[Areas] = 0;
+
+            Assert.False(new LogLogic(_meter).IsDownloadEnabled);
+            Assert.Equal("ERROR_NaoHaAreas", ((ErrorStatus)StatusHandler.Default.Status).Title.Key);
+        }
+    }
+}
