@@ -173,7 +173,7 @@ namespace DorroVik.Log.Sockets {
         }
 
         public int AreaSize {
-            get { return GetColumnCount(); }
+            get { return ObservationList.Sum(x => LoadObservationInfo(x.ObservationType).ObservationSize); }
         }
 
         public TimeZoneInfo TimeZoneValue {
