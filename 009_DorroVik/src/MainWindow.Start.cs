@@ -91,6 +91,8 @@ namespace DorroVik
         private void InitializeComponent()
         {
             InitializeLayout();
+            // The connected meters' pop-up takes its item template from the window's own resources.
+            Resources["PopupEquipmentTemplate"] = TryFindResource("PopupEquipmentTemplate");
             // The report items and the table's area report button carry the report type that their handlers read.
             btnRelatorioUnbalance.CommandParameter = ReportType.ANEELUnbalance;
             btnGerarRelatorioSagsSwells.CommandParameter = ReportType.ANEELDisturbances;
