@@ -56,6 +56,15 @@ namespace DorroVik.Tests.Charts
         }
 
         [Fact]
+        public void The_space_that_the_preferences_store_as_e_separates_the_CSV_columns()
+        {
+            TableLogic logic = Table(BlobFixture.Build(typeof(MeasureObservation)), 0);
+            Settings.Default.CSVSeparador = 'e';
+
+            Assert.Equal("time Va valid", logic.ExportCSV()[0]);
+        }
+
+        [Fact]
         public void A_fixed_layout_exports_only_its_mapped_columns_under_its_own_titles()
         {
             var obs = Columns("tsNow", "Other", "AvgVaN");

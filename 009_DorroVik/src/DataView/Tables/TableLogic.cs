@@ -241,10 +241,10 @@ namespace DorroVik.DataView.Tables
             }
         }
 
-        /// <summary>Separador do CSV; 't' é o código da tabulação.</summary>
+        /// <summary>Separador do CSV; 't' é o código da tabulação e 'e' o do espaço.</summary>
         private static char CsvSeparator
         {
-            get { return Settings.Default.CSVSeparador == 't' ? '\t' : Settings.Default.CSVSeparador; }
+            get { return Settings.Default.CSVSeparador == 't' ? '\t' : Settings.Default.CSVSeparador == 'e' ? ' ' : Settings.Default.CSVSeparador; }
         }
 
         public string[] ExportTXT()
