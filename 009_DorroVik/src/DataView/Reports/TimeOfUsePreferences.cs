@@ -19,7 +19,7 @@ namespace DorroVik.DataView.Reports
             get { return DorroVik.Properties.Aneel.Default.UseDefaultTimeOfUse; }
             set
             {
-                DorroVik.Properties.Aneel.Default.UseDefaultTimeOfUse = true;
+                DorroVik.Properties.Aneel.Default.UseDefaultTimeOfUse = value;
                 if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs("UseDefaultTOU"));
             }
         }
