@@ -248,7 +248,7 @@ namespace DorroVik
                 Put(tabProjetosRecentes, recentProjects),
                 Put(tabAbrir, Put(new StackPanel(), btnAbrirTabela, btnAbrirGrafico, btnAbrirRelatorio, btnAbrirXmlUfu, btnConvertPQExpToBlb, btnConvertImsToBlb)),
                 Put(tabRecentes, recentBlbs),
-                Put(tabPluginManager, Put(new StackPanel(), staPluginModifications, txtPluginRedeemCode, btnRedeemPluginCode, staPluginRedeemCodeModifications)),
+                Put(tabPluginManager, Put(new StackPanel(), PluginList(), staPluginModifications, txtPluginRedeemCode, btnRedeemPluginCode, staPluginRedeemCodeModifications)),
                 Put(tabLicenciado, Put(new StackPanel(), gridLicenca, btnExibeContrato)),
                 backstageNotLoggedIn, Put(backstageLoggedIn, loginBackstage), tabPreferences, tabSobre);
             // Each recent list keeps the files of its kind in its Recent setting and opens the one chosen.
@@ -372,6 +372,38 @@ namespace DorroVik
                 if (header != null && header.GetValue(control) == null && (header.PropertyType == typeof(object) || header.PropertyType == typeof(string)))
                     header.SetValue(control, Utils.StringLocalizavel(field.Name));
             }
+        }
+
+        /// <summary>
+        /// The plug-in tab lists the loaded plug-ins: each row's toggle, information and remove buttons carry the
+        /// plug-in in the Tag that their handlers read.
+        /// </summary>
+        private ItemsControl PluginList()
+        {
+            var row = new FrameworkElementFactory(typeof(StackPanel));
+            row.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            var toggle = new FrameworkElementFactory(typeof(System.Windows.Controls.Primitives.ToggleButton));
+            toggle.SetBinding(ContentProperty, new Binding("Value.Button.Header"));
+            toggle.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding("Value.IsEnabled") { Mode = BindingMode.OneWay });
+            toggle.SetBinding(TagProperty, new Binding());
+            // On a click, not on Checked: the state that the row shows when it is built enables nothing.
+            toggle.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) =>
+            {
+                if (((System.Windows.Controls.Primitives.ToggleButton)s).IsChecked == true) btnEnableDisablePlugin_Checked(s, e);
+                else btnEnableDisablePlugin_Unchecked(s, e);
+            }));
+            row.AppendChild(toggle);
+            foreach (var action in new Dictionary<string, RoutedEventHandler> { { "showPluginVersionInfo", showPluginVersionInfo_Click }, { "btnRemovePlugin", btnRemovePlugin_Click } })
+            {
+                var button = new FrameworkElementFactory(typeof(System.Windows.Controls.Button));
+                button.SetValue(ContentProperty, Utils.StringLocalizavel(action.Key));
+                button.SetBinding(TagProperty, new Binding());
+                button.AddHandler(ButtonBase.ClickEvent, action.Value);
+                row.AppendChild(button);
+            }
+            var list = new ItemsControl { ItemTemplate = new DataTemplate { VisualTree = row } };
+            list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("SimplePlugins") { Source = Plugins.PluginManager.Default });
+            return list;
         }
 
         /// <summary>The drop-down lists the profiles as menu items whose DataContext is the profile, as its click handler reads it.</summary>
