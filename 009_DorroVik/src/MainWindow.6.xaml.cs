@@ -62,7 +62,11 @@ namespace DorroVik
 
 		private void btnInstallApp_Click(object sender, RoutedEventArgs e)
 		{
-
+			// The app comes from the update service; the installer window sends it to the connected device.
+			var app = new mobileApp.MobileApp();
+			app.DownloadMobileApp();
+			if (app.isDownloadSucceeded())
+				new Controls.InstallAppWindow(app.getOutputFilePath()) { Owner = this }.ShowDialog();
 		}
 
 		private void tabClosure_Selected(object sender, RoutedEventArgs e)
