@@ -96,6 +96,7 @@ namespace DorroVik.Instantanea.Static
             // The blocks of all available groups are joined into one list for the view. Aggregate
             // throws if there are no groups; the constructor always creates exactly one.
             View.SetDataSource(this.View.Logic.RealTimeHandler.AvailableGroups.Select(x => x.Bloco).Aggregate((a, b) => a.Concat(b).ToArray()).ToObservableCollection());
+            View.SetEquipmentSerialNumber(StaticLogic.RealTimeHandler.Equipamento.SerialNo);
             View.BuildUserInterface();
 
             if (this.TabInitialized != null)
