@@ -112,9 +112,11 @@ namespace ModbusSlave
             Thread.Sleep(20);
             while (client.Available > 0 && length < buffer.Length)
                 length += ns.Read(buffer, length, buffer.Length - length);
-            if (length < 4 || buffer[0] != RtuAddress || !Crc(buffer, length - 2).SequenceEqual(buffer.Skip(length - 2).Take(2)))
+            if (length < 4 || (buffer[0] != RtuAddress && buffer[0] != 0) || !Crc(buffer, length - 2).SequenceEqual(buffer.Skip(length - 2).Take(2)))
                 return;
             byte[] reply = new[] { buffer[0] }.Concat(Answer(buffer.Skip(1).Take(length - 3).ToArray())).ToArray();
+            if (buffer[0] == 0)
+                return;
             reply = reply.Concat(Crc(reply, reply.Length)).ToArray();
             ns.Write(reply, 0, reply.Length);
         }

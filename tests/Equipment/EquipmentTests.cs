@@ -7,6 +7,7 @@ using DorroVik.Properties;
 using DorroVik.StatusServices;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
+using PnPAL.Protocol.Modbus;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -142,6 +143,24 @@ namespace DorroVik.Tests.Equipment
             // Each probe that gets no identification at address 1 reports it; address 2 is found.
             Assert.IsType<SuccessStatus>(statuses.Last());
             Assert.All(statuses.Take(statuses.Count - 1), status => Assert.IsType<ErrorStatus>(status));
+        }
+
+        /// <summary>
+        /// A meter on a serial bus is given a new address by its serial number: the serial number
+        /// and the address go out as one broadcast to the set-new-address registers.
+        /// </summary>
+        [Fact]
+        public void A_meter_on_a_serial_bus_gets_its_new_address_by_a_broadcast()
+        {
+            _slave.RtuAddress = 2;
+            var written = new ManualResetEventSlim();
+            _slave.Written = address => written.Set();
+            var network = new SerialOverEthernetNetworkData() { ID = 0, Name = "Gateway", IP = Ip, PortNumber = _slave.Port, Protocol = Protocols.ModbusRTU };
+
+            DorroVik.Projects.Networks.EquipmentIdentification.SetNewAddressFromSerialNumber(network, 1001, 7, NEW_ADDRESS_TYPE.IMS, false, SwapMode.None, AddressingMode.Short);
+
+            Assert.True(written.Wait(5000));
+            Assert.Equal(new ushort[] { 0, 1001, 0, 7 }, _slave.Holding.Skip(52000).Take(4));
         }
 
         /// <summary>

@@ -26,15 +26,16 @@ namespace DorroVik.Projects.Networks
         /// </summary>
         public static void SetNewAddressFromSerialNumber(NetworkData network, int serialNumber, int newAddress, NEW_ADDRESS_TYPE type, bool tryReconnect, SwapMode swap, AddressingMode addressing)
         {
-            using (ProtocolBase protocol = ConnectionUtils.CreateGenericProtocol(network, "0").First())
+            // The protocol needs a valid address of its own (1 to 247); the broadcast frame goes to 0.
+            using (ProtocolBase protocol = ConnectionUtils.CreateGenericProtocol(network, newAddress.ToString()).First())
             {
                 ModbusBase modbus = (ModbusBase)protocol;
                 modbus.SwapMode = swap;
                 modbus.AddressingMode = addressing;
                 modbus.WriteRegisters(new RegisterBase[]
                 {
-                    new ModbusRegister("SerialNumber") { IntAddr = INT_ADD_SETNEWADDRESS_BROADCAST, FloatAddr = FLOAT_ADD_SETNEWADDRESS_BROADCAST, RegType = ModbusRegisterType.Holding, RegLength = 32 },
-                    new ModbusRegister("NewAddress") { IntAddr = INT_ADD_SETNEWADDRESS_BROADCAST + 2, FloatAddr = FLOAT_ADD_SETNEWADDRESS_BROADCAST + 1, RegType = ModbusRegisterType.Holding, RegLength = 32 }
+                    new ModbusRegister("SerialNumber") { IntAddr = INT_ADD_SETNEWADDRESS_BROADCAST, FloatAddr = FLOAT_ADD_SETNEWADDRESS_BROADCAST, RegType = ModbusRegisterType.Holding, RegLength = 32, RegBytePos = ModbusRegBytePosition.None },
+                    new ModbusRegister("NewAddress") { IntAddr = INT_ADD_SETNEWADDRESS_BROADCAST + 2, FloatAddr = FLOAT_ADD_SETNEWADDRESS_BROADCAST + 1, RegType = ModbusRegisterType.Holding, RegLength = 32, RegBytePos = ModbusRegBytePosition.None }
                 }, new object[] { serialNumber, newAddress }, true);
             }
 
