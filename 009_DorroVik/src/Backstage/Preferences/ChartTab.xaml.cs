@@ -24,6 +24,16 @@ namespace DorroVik.Backstage.Preferences
         /// </summary>
         private List<string> _chartSource = new List<string>() { Utils.StringLocalizavel("OBSERVATION_Measures"), Utils.StringLocalizavel("OBSERVATION_Harmonics") };
 
+        /// <summary>
+        /// The line chart's default observation (Settings.LineChartType, read by AvalonUI.AddChart):
+        /// index 0 is Measures, 1 is Harmonics, as ChartSource lists them.
+        /// </summary>
+        public int LineChartTypeIndex
+        {
+            get { return Settings.Default.LineChartType == (int)Data.ObservationType.Harmonics ? 1 : 0; }
+            set { Settings.Default.LineChartType = (int)(value == 1 ? Data.ObservationType.Harmonics : Data.ObservationType.Measures); }
+        }
+
         public ChartTab()
         {
             this.InitializeComponent();
