@@ -105,6 +105,14 @@ namespace DorroVik
             btnGerarRelatorioMensal.CommandParameter = ReportType.MonthDigest;
             btnGerarRelatorioFrequencia.CommandParameter = ReportType.ANEELFrequencies;
             btnGerarRelatorioArea.CommandParameter = ReportType.Area;
+            // The report items carry the observations that feed their reports, as the custom report offers them
+            // (CustomReportSettingsInterface): the table's report menu enables the items that the shown table feeds.
+            btnGerarRelatorio.Tag = btnGerarRelatorioPontaForaPonta.Tag = btnGerarRelatorioResumo.Tag = btnGerarRelatorioMensal.Tag =
+                btnGerarRelatorioFrequencia.Tag = new DataView.Charts.ValidObservationType { ObservationType.Measures };
+            btnRelatorioUnbalance.Tag = new DataView.Charts.ValidObservationType { ObservationType.Unbalance, ObservationType.Measures };
+            btnGerarRelatorioSagsSwells.Tag = btnGerarRelatorioFaltas.Tag = new DataView.Charts.ValidObservationType { ObservationType.Disturbances, ObservationType.Inrush };
+            btnRelatorioFlicker.Tag = new DataView.Charts.ValidObservationType { ObservationType.Flicker };
+            btnRelatorioHarmonics.Tag = new DataView.Charts.ValidObservationType { ObservationType.Harmonics };
             // The table items carry the observation that their handlers open or switch to; the chart items their chart
             // type, and the line chart the observation that it draws.
             btnOpenTableMeasures.Tag = btnAlternateTableMeasures.Tag = ObservationType.Measures;
@@ -197,8 +205,20 @@ namespace DorroVik
                 btnAlternateTableFlicker, btnAlternateTableDisturbances, btnAlternateTableInrush, btnAlternateTableWaveform,
                 btnAlternateTableCycle, btnAlternateTableUnbalance, btnAlternateTableMains3s, btnAlternateTableMains200ms,
                 btnAlternateTableRVC, btnAlternateTableFrequency, btnAlternateTableIO);
+            // The TP/TC ratios that the apply button reads are typed beside it, shown while the ratio toggle is on; the
+            // comment button acts only on a report that takes comments.
+            var tptcSettings = new StackPanel();
+            foreach (string ratio in new[] { "TP_Prim", "TP_Sec", "TC_Prim", "TC_Sec" })
+            {
+                var box = new Fluent.TextBox { Header = Utils.StringLocalizavel(ratio) };
+                box.SetBinding(System.Windows.Controls.TextBox.TextProperty, new Binding(ratio) { Source = this });
+                tptcSettings.Children.Add(box);
+            }
+            Put(tptcSettings, btnApplyTPTCSettings);
+            tptcSettings.SetBinding(VisibilityProperty, new Binding("ShowTPTCSettings") { Source = this, Converter = new BooleanToVisibilityConverter() });
+            btnAddCommentReport.SetBinding(IsEnabledProperty, new Binding("IsReportWithComments") { Source = this });
             Put(tabTabelasOperacoes, Group(Put(btnInfoTabela, grdInfoTable), btnGerarRelatorioArea, btnSalvarTabela),
-                Group(btnMostrarDescontinuidades, btnPreviousDiscontinuity, btnNextDiscontinuity, btnMostrarRelacaoTPTC, btnApplyTPTCSettings),
+                Group(btnMostrarDescontinuidades, btnPreviousDiscontinuity, btnNextDiscontinuity, btnMostrarRelacaoTPTC, tptcSettings),
                 Group(Put(btnFiltrarLinhas, dtInicioFiltro, dtFinalFiltro, Put(grdButtons, btnResetFiltro, btnAplicarFiltro,
                     btnResetFiltroSomenteValidos, btnAplicarFiltroSomenteValidos)), btnModificarColunas, btnAlternateTable,
                     btnCriarGraficoTabela, btnCriarRelatorioTabela, btnCustomReportOpen,
