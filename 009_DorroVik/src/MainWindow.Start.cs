@@ -251,6 +251,9 @@ namespace DorroVik
                 Put(groupFiltrosGrafico, ctrlAmplitudeFilter1, Put(btnFiltrarGraficos, dtInicioFiltroGrafico, dtFinalFiltroGrafico,
                     btnAplicarFiltroGrafico), ctrlAmplitudeFilter2),
                 Put(groupChartColors, btnEditChartElementColor), Put(groupExport, btnExportarPng), btnSaveWaveReplay, Group(btnFecharGraficoAvalon));
+            // The histogram's axis menu offers each horizontal axis, carried in the Tag that its click handler reads.
+            foreach (DataView.Charts.HistogramHorizontalAxis axis in Enum.GetValues(typeof(DataView.Charts.HistogramHorizontalAxis)))
+                Put((DropDownButton)groupHistogramCategories.Items[0], new Fluent.MenuItem { Header = Utils.StringLocalizavel(axis.ToString()), Tag = axis });
             Put(tabInstantaneasPro, Group(btnGroupPerEquipment, btnGroupSameWindow), Group(btnStartAllReadings, btnStopAllReadings),
                 Group(btnCloseAllTabs, btnCloseAllTabsAndReturn));
             Put(tabHoroSazonalEdit, Group(btnHoroSazonalAddRate, btnHoroSazonalDeleteRate, galleryHoroSazonalRates),
