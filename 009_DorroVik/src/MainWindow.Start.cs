@@ -141,6 +141,10 @@ namespace DorroVik
             btnCriarGraficoWaveReplay.CommandParameter = ChartType.WaveReplayChart;
             btnCriarGraficoLinhas.CommandParameter = ChartType.LineChart;
             btnCriarGraficoLinhas.Tag = new DataView.Charts.ValidObservationType { ObservationType.Measures };
+            // The cycle and waveform charts open only from a table of their observation (btnCreateChart_Click refuses
+            // them): the table's chart menu enables them by these.
+            btnCreateCycleChart.Tag = new DataView.Charts.ValidObservationType { ObservationType.Cycle };
+            btnCriarGraficoFormaOnda.Tag = new DataView.Charts.ValidObservationType { ObservationType.Waveform };
             btnCreateUnbalanceChart.CommandParameter = ChartType.UnbalanceChart;
             btnCriarGraficoLinhasFlicker.CommandParameter = ChartType.FlickerLineChart;
             btnCriarGraficoFrequencia.CommandParameter = ChartType.FrequencyChart;
