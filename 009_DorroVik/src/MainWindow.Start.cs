@@ -164,6 +164,9 @@ namespace DorroVik
                 group.Visibility = Visibility.Collapsed;
                 mainRibbon.ContextualGroups.Add(group);
             }
+            // The mini application's close group and the report's tools group show only while an application runs or a
+            // report with tools is selected, as their handlers show and collapse them.
+            CloseMiniAppGbx.Visibility = groupExtra.Visibility = Visibility.Collapsed;
             tabParametrizacao.Group = parametrizacaoGroup;
             tabAlarmes.Group = alarmRibbonGroup;
             tabEventos.Group = eventoRibbonGroup;
