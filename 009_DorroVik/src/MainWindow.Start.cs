@@ -105,6 +105,14 @@ namespace DorroVik
             btnGerarRelatorioMensal.CommandParameter = ReportType.MonthDigest;
             btnGerarRelatorioFrequencia.CommandParameter = ReportType.ANEELFrequencies;
             btnGerarRelatorioArea.CommandParameter = ReportType.Area;
+            // The report items carry the observations that feed their reports, as the custom report offers them
+            // (CustomReportSettingsInterface): the table's report menu enables the items that the shown table feeds.
+            btnGerarRelatorio.Tag = btnGerarRelatorioPontaForaPonta.Tag = btnGerarRelatorioResumo.Tag = btnGerarRelatorioMensal.Tag =
+                btnGerarRelatorioFrequencia.Tag = new DataView.Charts.ValidObservationType { ObservationType.Measures };
+            btnRelatorioUnbalance.Tag = new DataView.Charts.ValidObservationType { ObservationType.Unbalance, ObservationType.Measures };
+            btnGerarRelatorioSagsSwells.Tag = btnGerarRelatorioFaltas.Tag = new DataView.Charts.ValidObservationType { ObservationType.Disturbances, ObservationType.Inrush };
+            btnRelatorioFlicker.Tag = new DataView.Charts.ValidObservationType { ObservationType.Flicker };
+            btnRelatorioHarmonics.Tag = new DataView.Charts.ValidObservationType { ObservationType.Harmonics };
             // The table items carry the observation that their handlers open or switch to; the chart items their chart
             // type, and the line chart the observation that it draws.
             btnOpenTableMeasures.Tag = btnAlternateTableMeasures.Tag = ObservationType.Measures;
@@ -133,6 +141,10 @@ namespace DorroVik
             btnCriarGraficoWaveReplay.CommandParameter = ChartType.WaveReplayChart;
             btnCriarGraficoLinhas.CommandParameter = ChartType.LineChart;
             btnCriarGraficoLinhas.Tag = new DataView.Charts.ValidObservationType { ObservationType.Measures };
+            // The cycle and waveform charts open only from a table of their observation (btnCreateChart_Click refuses
+            // them): the table's chart menu enables them by these.
+            btnCreateCycleChart.Tag = new DataView.Charts.ValidObservationType { ObservationType.Cycle };
+            btnCriarGraficoFormaOnda.Tag = new DataView.Charts.ValidObservationType { ObservationType.Waveform };
             btnCreateUnbalanceChart.CommandParameter = ChartType.UnbalanceChart;
             btnCriarGraficoLinhasFlicker.CommandParameter = ChartType.FlickerLineChart;
             btnCriarGraficoFrequencia.CommandParameter = ChartType.FrequencyChart;
@@ -152,6 +164,9 @@ namespace DorroVik
                 group.Visibility = Visibility.Collapsed;
                 mainRibbon.ContextualGroups.Add(group);
             }
+            // The mini application's close group and the report's tools group show only while an application runs or a
+            // report with tools is selected, as their handlers show and collapse them.
+            CloseMiniAppGbx.Visibility = groupExtra.Visibility = Visibility.Collapsed;
             tabParametrizacao.Group = parametrizacaoGroup;
             tabAlarmes.Group = alarmRibbonGroup;
             tabEventos.Group = eventoRibbonGroup;
@@ -197,8 +212,20 @@ namespace DorroVik
                 btnAlternateTableFlicker, btnAlternateTableDisturbances, btnAlternateTableInrush, btnAlternateTableWaveform,
                 btnAlternateTableCycle, btnAlternateTableUnbalance, btnAlternateTableMains3s, btnAlternateTableMains200ms,
                 btnAlternateTableRVC, btnAlternateTableFrequency, btnAlternateTableIO);
+            // The TP/TC ratios that the apply button reads are typed beside it, shown while the ratio toggle is on; the
+            // comment button acts only on a report that takes comments.
+            var tptcSettings = new StackPanel();
+            foreach (string ratio in new[] { "TP_Prim", "TP_Sec", "TC_Prim", "TC_Sec" })
+            {
+                var box = new Fluent.TextBox { Header = Utils.StringLocalizavel(ratio) };
+                box.SetBinding(System.Windows.Controls.TextBox.TextProperty, new Binding(ratio) { Source = this });
+                tptcSettings.Children.Add(box);
+            }
+            Put(tptcSettings, btnApplyTPTCSettings);
+            tptcSettings.SetBinding(VisibilityProperty, new Binding("ShowTPTCSettings") { Source = this, Converter = new BooleanToVisibilityConverter() });
+            btnAddCommentReport.SetBinding(IsEnabledProperty, new Binding("IsReportWithComments") { Source = this });
             Put(tabTabelasOperacoes, Group(Put(btnInfoTabela, grdInfoTable), btnGerarRelatorioArea, btnSalvarTabela),
-                Group(btnMostrarDescontinuidades, btnPreviousDiscontinuity, btnNextDiscontinuity, btnMostrarRelacaoTPTC, btnApplyTPTCSettings),
+                Group(btnMostrarDescontinuidades, btnPreviousDiscontinuity, btnNextDiscontinuity, btnMostrarRelacaoTPTC, tptcSettings),
                 Group(Put(btnFiltrarLinhas, dtInicioFiltro, dtFinalFiltro, Put(grdButtons, btnResetFiltro, btnAplicarFiltro,
                     btnResetFiltroSomenteValidos, btnAplicarFiltroSomenteValidos)), btnModificarColunas, btnAlternateTable,
                     btnCriarGraficoTabela, btnCriarRelatorioTabela, btnCustomReportOpen,
@@ -231,6 +258,9 @@ namespace DorroVik
                 Put(groupFiltrosGrafico, ctrlAmplitudeFilter1, Put(btnFiltrarGraficos, dtInicioFiltroGrafico, dtFinalFiltroGrafico,
                     btnAplicarFiltroGrafico), ctrlAmplitudeFilter2),
                 Put(groupChartColors, btnEditChartElementColor), Put(groupExport, btnExportarPng), btnSaveWaveReplay, Group(btnFecharGraficoAvalon));
+            // The histogram's axis menu offers each horizontal axis, carried in the Tag that its click handler reads.
+            foreach (DataView.Charts.HistogramHorizontalAxis axis in Enum.GetValues(typeof(DataView.Charts.HistogramHorizontalAxis)))
+                Put((DropDownButton)groupHistogramCategories.Items[0], new Fluent.MenuItem { Header = Utils.StringLocalizavel(axis.ToString()), Tag = axis });
             Put(tabInstantaneasPro, Group(btnGroupPerEquipment, btnGroupSameWindow), Group(btnStartAllReadings, btnStopAllReadings),
                 Group(btnCloseAllTabs, btnCloseAllTabsAndReturn));
             Put(tabHoroSazonalEdit, Group(btnHoroSazonalAddRate, btnHoroSazonalDeleteRate, galleryHoroSazonalRates),
