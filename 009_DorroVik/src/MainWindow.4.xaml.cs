@@ -304,10 +304,10 @@ namespace DorroVik
         private void btnNovoProjeto_Click(object sender, RoutedEventArgs e)
         {
             StatusHandler.Default.Status = new ActivityStatus("Novo Projeto Clicked");
-            // NovoProjeto returns null when no project was created. Both null branches below show
-            // the same "no project open" status.
+            // NovoProjeto returns the current project (null when none is open) when no project was
+            // created. Both branches below show the same "no project open" status.
             Project parProj = Project.NovoProjeto(CurrentProject);
-            if (parProj != null)
+            if (parProj != null && parProj != CurrentProject)
             {
                 IsQuickProject = false;
                 AttemptToDisconnectCurrentEquipment();

@@ -499,6 +499,7 @@ namespace DorroVik.Firmware
 
 		public void upgradeDone(UpgradeOperationResult result)
 		{
+			Result = result;
 			if (result == UpgradeOperationResult.Success)
 			{
 				wizard.CurrentPage = DoneBootloaderPage;
