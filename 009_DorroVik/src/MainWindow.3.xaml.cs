@@ -333,6 +333,11 @@ namespace DorroVik
                 _logUI.InitializeUI();
                 Closing -= _logUI.Closing;
                 Closing += _logUI.Closing;
+                _logUI.Logic.TaskbarProgressUpdated += (s, args) => Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    taskbarInfo.ProgressState = args.ProgressPercentage > 0 ? System.Windows.Shell.TaskbarItemProgressState.Normal : System.Windows.Shell.TaskbarItemProgressState.None;
+                    taskbarInfo.ProgressValue = args.ProgressPercentage / 100.0;
+                }));
                 SetMainGridContent(_logUI);
                 LogLogic.SetBinding(btnBaixarArea, LogLogic.IsDownloadingPropertyPath, false, _logUI.Logic, true);
                 LogLogic.SetBinding(btnAbrirUltimaArea, LogLogic.IsDownloadFinishedPropertyPath, true, _logUI.Logic, false);

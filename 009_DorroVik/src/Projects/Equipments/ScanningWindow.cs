@@ -105,6 +105,8 @@ namespace DorroVik.Projects.Equipments
             this._worker.ProgressChanged += _worker_ProgressChanged;
             this._worker.RunWorkerCompleted += _worker_RunWorkerCompleted;
             this._worker.DoWork += Scan;
+            // Closing the window stops the scan at the next address, as the Cancel button does.
+            this.Closing += (s, e) => this._worker.CancelAsync();
             // The scan starts in the constructor, before the window is shown.
             this._worker.RunWorkerAsync();
         }
