@@ -151,8 +151,10 @@ namespace Xceed.Wpf.Toolkit
 
         private void FinishWizard()
         {
-            RaiseEvent(new RoutedEventArgs(FinishEvent, this));
-            if (FinishButtonClosesWindow)
+            RoutedEventArgs args = new RoutedEventArgs(FinishEvent, this);
+            RaiseEvent(args);
+            // A Finish handler that marks the event handled (PQExportWizardWindow's cancelled folder dialog) keeps the window open.
+            if (FinishButtonClosesWindow && !args.Handled)
             {
                 CloseWindow(true);
             }
