@@ -548,7 +548,7 @@ namespace DorroVik
             if (cmtWindow.ValidatedText)
             {
                 // The report is reloaded only when the edited comments differ from the current
-                // ones. Cancelling the window hides the comments instead.
+                // ones. Hide, or a cancel while comments were hidden, hides them.
                 if (cmtWindow.ReportComments != report.GetReportComments())
                 {
                     using (StackedCursorOverride bs = new StackedCursorOverride())

@@ -191,6 +191,7 @@ namespace DorroVik.DataView.Charts
         protected void OnClose(object sender, EventArgs e)
         {
             view.OnClose(sender, e);
+            Closed?.Invoke(sender, e);
         }
 
         protected void DocumentContent_Loaded(object sender, RoutedEventArgs e)

@@ -11,6 +11,7 @@ namespace DorroVik.DataView.Charts
     {
         private string _oldComments;
         private bool _status;
+        private bool _answered;
 
         [global::System.Reflection.Obfuscation(Feature = "renaming")]
         public string ReportComments { get; set; }
@@ -28,6 +29,8 @@ namespace DorroVik.DataView.Charts
 
             _oldComments = comments;
             _status = status;
+            // Closing the window by its title bar is a Cancel too.
+            Closing += (s, e) => { if (!_answered) { ReportComments = _oldComments; ValidatedText = _status; } };
 
             // The binding may have read ReportComments before it was assigned here. Raising the
             // event refreshes the text box.
@@ -48,6 +51,7 @@ namespace DorroVik.DataView.Charts
         {
             // Empty or null text counts as not validated.
             this.ValidatedText = !string.IsNullOrEmpty(this.ReportComments);
+            _answered = true;
             this.Close();
         }
 
@@ -55,6 +59,7 @@ namespace DorroVik.DataView.Charts
         {
             // Keeps the edited text but marks it as not validated.
             this.ValidatedText = false;
+            _answered = true;
             this.Close();
         }
 
