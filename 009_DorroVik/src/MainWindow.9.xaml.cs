@@ -611,6 +611,8 @@ namespace DorroVik
                         else
                         {
                             CSVText = view.ExportCSV();
+                            // A cancelled export (the third mode's details window) gives no lines: no file is written.
+                            if (CSVText == null) return;
                             SaveTextFile(psd.FileName, CSVText);
                         }
                         
@@ -665,6 +667,8 @@ namespace DorroVik
                     else
                     {
                         CSVText = view.ExportTXT();
+                        // A cancelled export (the third mode's details window) gives no lines: no file is written.
+                        if (CSVText == null) return;
                         SaveTextFile(psd.FileName, CSVText);
                     }
                     
