@@ -749,7 +749,7 @@ namespace DorroVik
                 // The orders are reset to their default text, which is mirrored into the text box
                 // before being applied. The box therefore shows what is on the chart.
                 harmonicHandler.SetDefaultText();
-                txtChartHarmonics.Text = harmonicHandler.ViewOrders;
+                (sender == btnChartPatternsIHarm ? txtChartIHarm : txtChartHarmonics).Text = harmonicHandler.ViewOrders;
                 bool success = harmonicHandler.ChangeOrders();
 
                 if (success)
@@ -773,7 +773,7 @@ namespace DorroVik
             {
                 // The text box content is applied as typed. A parse failure is reported as an
                 // expected error, and the chart is left as it was.
-                harmonicHandler.ViewOrders = txtChartHarmonics.Text;
+                harmonicHandler.ViewOrders = (sender == btnChartApplyChangesIHarm ? txtChartIHarm : txtChartHarmonics).Text;
                 bool success = harmonicHandler.ChangeOrders();
 
                 if (success)
