@@ -278,7 +278,7 @@ namespace DorroVik
 
 					Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
 					{
-						this.view.InvalidateViewAndUseClone(blob);
+						view.InvalidateViewAndUseClone(blob);
 					}), DispatcherPriority.Background);
 				}
 			}
