@@ -521,6 +521,8 @@ namespace DorroVik.DataView.Tables
         internal bool FilterLines(bool showOnlyValids)
         {
             bool modified = _logic.FilterLines(showOnlyValids);
+            // The refilled table lacks the gap rows, so they are found and added again while shown.
+            if (modified && AreDiscontinuitiesShown) ShowDiscontinuities();
             // HasBeenModified is sticky: once set, a later call that changes nothing does not
             // clear it.
             this.HasBeenModified = modified || this.HasBeenModified;
@@ -530,6 +532,8 @@ namespace DorroVik.DataView.Tables
         internal bool FilterLines(DateTime dtBegin, DateTime dtEnd)
         {
             bool modified = _logic.FilterLines(dtBegin, dtEnd);
+            // The refilled table lacks the gap rows, so they are found and added again while shown.
+            if (modified && AreDiscontinuitiesShown) ShowDiscontinuities();
             this.HasBeenModified = modified || this.HasBeenModified;
             return modified;
         }
