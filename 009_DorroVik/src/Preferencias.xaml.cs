@@ -19,6 +19,7 @@ namespace DorroVik
     {
         public bool _hasInitialized = false;
         public bool _hasLanguageChanged = false;
+        private bool _savedUseWatermark;
         public enum PrefTabs : int
         {
             TabTOU = 0
@@ -74,6 +75,10 @@ namespace DorroVik
             // This flag is set last, so Checked, Selected and ValueChanged events raised while the
             // controls are filled in neither enable Apply nor mark the language as changed.
             _hasInitialized = true;
+            // The watermark box stores its setting on each toggle, so a cancel (button, Escape or
+            // title bar) puts back the value last confirmed.
+            _savedUseWatermark = Properties.Settings.Default.UseWatermark;
+            Closing += (s, e) => { if (DialogResult != true) Properties.Settings.Default.UseWatermark = _savedUseWatermark; };
         }
 
         private void Preferencias_KeyDown(object sender, KeyEventArgs e)
@@ -136,6 +141,7 @@ namespace DorroVik
             // The open tab is remembered, and this single Save writes every setting changed above
             // to disk.
             Properties.Settings.Default.LastPrefTab = tabPreferencias.SelectedIndex;
+            _savedUseWatermark = Properties.Settings.Default.UseWatermark;
             Properties.Settings.Default.Save();
         }
 
