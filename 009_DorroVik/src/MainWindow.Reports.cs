@@ -366,11 +366,11 @@ namespace DorroVik {
 		}
 
 		/// <summary>
-		/// The blob is read from the active document before that document is closed, then reopened
-		/// with the same report type.
+		/// A copy of the active document's blob is taken before that document is closed (closing the
+		/// last view over a blob clears it), then reopened with the same report type.
 		/// </summary>
 		internal void RefreshMultiPageReport(ReportType type) {
-			var blob = GetActiveDocument().TheBlob;
+			var blob = (SuperBlob)GetActiveDocument().TheBlob.Clone();
 			btnFecharAvalon_Click(null, null);
 			OpenReport(blob, type);
 		}
