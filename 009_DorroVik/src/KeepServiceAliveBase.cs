@@ -31,6 +31,12 @@ namespace DorroVik
         }
 
 
+        /// <summary>Stops the pings when the session that the service was opened with ends.</summary>
+        internal void StopKeepAlive()
+        {
+            dt.Stop();
+        }
+
         protected abstract bool KeepServiceAlive();
         protected abstract bool StartService();
         ~KeepServiceAliveBase()

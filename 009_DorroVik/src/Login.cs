@@ -91,6 +91,8 @@ namespace DorroVik
                 IsLoggedIn = false;
                 Session = UserName = Name = null;
                 LoginInfo = null;
+                ManagementService?.StopKeepAlive();
+                SellingService?.StopKeepAlive();
                 ManagementService = null;
                 SellingService = null;
             }
@@ -159,6 +161,8 @@ namespace DorroVik
                     {
                         if (save.IsChecked == true)
                             StoreCredentials(user.Text, password.Password);
+                        // The title names the signed-in user, as after the sign-in at start.
+                        System.Windows.Data.BindingOperations.GetBindingExpression(Application.Current.MainWindow, Window.TitleProperty)?.UpdateTarget();
                         window.DialogResult = true;
                         return;
                     }
