@@ -88,6 +88,7 @@ namespace DorroVik
             {
                 try { if (IsLoggedIn) _auth.Service.Logoff(); }
                 catch (CommunicationException) { }
+                catch (TimeoutException) { }
                 IsLoggedIn = false;
                 Session = UserName = Name = null;
                 LoginInfo = null;
