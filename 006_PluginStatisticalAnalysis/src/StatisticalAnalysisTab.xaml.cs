@@ -87,6 +87,11 @@ namespace PluginStatisticalAnalysis
                 MessageBox.Show(ex.Message, Properties.Resources.ERROR_Erro);
                 return;
             }
+            finally
+            {
+                // ProtoOpen puts up a busy status that nothing after it in this tab replaces.
+                DorroVik.Utils.ClearStatus();
+            }
 
             GridBuilder(DataGrid);
             chartTab.loadBlob(DataGrid);
