@@ -88,9 +88,12 @@ namespace DorroVik
             {
                 try { if (IsLoggedIn) _auth.Service.Logoff(); }
                 catch (CommunicationException) { }
+                catch (TimeoutException) { }
                 IsLoggedIn = false;
                 Session = UserName = Name = null;
                 LoginInfo = null;
+                ManagementService?.StopKeepAlive();
+                SellingService?.StopKeepAlive();
                 ManagementService = null;
                 SellingService = null;
             }
@@ -159,6 +162,8 @@ namespace DorroVik
                     {
                         if (save.IsChecked == true)
                             StoreCredentials(user.Text, password.Password);
+                        // The title names the signed-in user, as after the sign-in at start.
+                        System.Windows.Data.BindingOperations.GetBindingExpression(Application.Current.MainWindow, Window.TitleProperty)?.UpdateTarget();
                         window.DialogResult = true;
                         return;
                     }
