@@ -91,7 +91,7 @@ namespace DorroVik.Instantanea.Static
             View = new StaticAnalogPointsView();
             View.Logic = StaticLogic;
 
-            View.Logic.RealTimeHandler.AvailableGroups.ForEach(x => View.Logic.RealTimeHandler.Grupos.Add(x));
+            View.Logic.RealTimeHandler.AvailableGroups.Where(x => !View.Logic.RealTimeHandler.Grupos.Contains(x)).ToList().ForEach(x => View.Logic.RealTimeHandler.Grupos.Add(x));
             View.Logic.RealTimeHandler.RealDataAvailable += RealTimeHandler_RealDataAvailable;
             // The blocks of all available groups are joined into one list for the view. Aggregate
             // throws if there are no groups; the constructor always creates exactly one.
