@@ -347,6 +347,8 @@ namespace PluginTheEye
             // The tab is initialized before it is wrapped and before it may be started.
             tab.InitializeTab();
 
+            // The view it replaces is stopped: nothing reaches it afterwards to stop its reading.
+            (HarmonicsView?.View as HarmonicsTab)?.Stop();
             HarmonicsView = new EyeChart(tab);
 
             if (autoStart)
@@ -369,6 +371,8 @@ namespace PluginTheEye
             // true, true.
             tab.InitializeTab(true, false, true);
 
+            // The view it replaces is stopped: nothing reaches it afterwards to stop its reading.
+            (TriangleView?.View as TriangleTab)?.Stop();
             TriangleView = new EyeChart(tab);
 
             if (autoStart)
@@ -391,6 +395,8 @@ namespace PluginTheEye
 
             tab.InitializeTab(true, true, true);
 
+            // The view it replaces is stopped: nothing reaches it afterwards to stop its reading.
+            (PhasorsView?.View as PhasorsTab)?.Stop();
             PhasorsView = new EyeChart(tab);
 
             if (autoStart)
