@@ -872,7 +872,8 @@ namespace DorroVik
             {
                 blob = SuperBlob.ProtoOpen(arq.FilePath, true);
                 // Recent files go through the overload that takes no display mode.
-                AbrirArquivoBlbComo(blob, false);
+                if (blob != null)
+                    AbrirArquivoBlbComo(blob, false);
             }
             catch (IOException)
             {
