@@ -93,6 +93,7 @@ namespace PowerManagerUpdater
                         throw new EndOfStreamException();
                 }
                 while (file.Length < size);
+                e.Cancel = _worker.CancellationPending;
             }
         }
 

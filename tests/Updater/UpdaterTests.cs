@@ -75,6 +75,38 @@ namespace DorroVik.Tests.Updater
             }
         }
 
+        [Fact]
+        public void A_cancel_while_the_last_part_comes_in_ends_the_download_cancelled()
+        {
+            var service = new CancelledDuringEachPart();
+            service.Download = new DownloadAsync(service, 1);
+            DownloadAsyncCompletedEventArgs result = null;
+            var completed = new ManualResetEvent(false);
+            service.Download.DownloadCompleted += (sender, e) => { result = e; completed.Set(); };
+            service.Download.StartAsync();
+            Assert.True(completed.WaitOne(30000));
+            Assert.Equal(0, result.ErrorCode);
+            Assert.True(result.Cancelled);
+        }
+
+        /// <summary>The user presses Cancel while each part is on its way; the whole installer is one part.</summary>
+        private class CancelledDuringEachPart : IPowerManagerUpdaterSvc
+        {
+            public DownloadAsync Download;
+
+            public bool ExistsUpdate_Int(int build, int versionType, string hash, bool isx64) { throw new System.NotSupportedException(); }
+
+            public UpdateInfo[] LoadUpdateInfo_Int(int build, int versionType, bool isx64) { throw new System.NotSupportedException(); }
+
+            public DownloadOutput DownloadMobileAppFile() { throw new System.NotSupportedException(); }
+
+            public DownloadOutput DownloadUpdateFile(int updateID, long offset, int length)
+            {
+                Download.CancelAsync();
+                return new DownloadOutput { fileStream = new byte[10], dataSize = 10 };
+            }
+        }
+
         private static string PointSettingAtFreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
