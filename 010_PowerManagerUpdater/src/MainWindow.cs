@@ -147,6 +147,7 @@ namespace PowerManagerUpdater
             {
                 MessageBoxResult answer = MessageBox.Show(Utils.Localize("ExisteUpdateDesejaAtualizar"), AppName, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 Application.Current.Shutdown(answer == MessageBoxResult.Yes ? 1 : 0);
+                return;
             }
 
             if (currentBuild == 0)
