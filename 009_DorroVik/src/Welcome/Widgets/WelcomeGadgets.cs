@@ -224,11 +224,11 @@ namespace DorroVik.Welcome.Widgets
         /// </summary>
         private void Confirma_Click(object sender, RoutedEventArgs e)
         {
-            b1.IsEnabled = false;
-            b2.IsEnabled = false;
             myanswer = _questionControl.Answer;
             if (string.IsNullOrEmpty(myanswer))
                 return;
+            b1.IsEnabled = false;
+            b2.IsEnabled = false;
             bw = new BackgroundWorker();
             bw.DoWork += new System.ComponentModel.DoWorkEventHandler(bw_SendAnswer);
             bw.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(bw_EndSendAnswer);
