@@ -4,7 +4,9 @@ using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
 using PnPAL.Register;
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
 
@@ -57,6 +59,28 @@ namespace DorroVik.Tests.PnPAL
             // The stand-in does not serve Read Exception Status (function 7).
             using (var rtu = new ModbusRTU(SwapMode.None, AddressingMode.Short, 7, null, ScriptedLine.Type, meter))
                 Assert.Equal("Modbus error. Error code 1", Assert.Throws<ModbusException>(() => { rtu.RunFunction("GetExceptionFlags", (byte)7); }).Message);
+        }
+
+        [Fact]
+        public void A_broadcast_that_fails_to_go_out_leaves_the_link_and_the_address_to_the_next_read()
+        {
+            Func<byte[], byte[]> meter = ScriptedLine.Rtu(_slave);
+            using (Meter rtu = Meter.CreateMeter(273, "7", "2.3.4a", ScriptedLine.Type,
+                new object[] { SwapMode.None, AddressingMode.Short, null, null, null, "1", false },
+                new object[] { (Func<byte[], byte[]>)(f => f[0] == 0 ? throw new TimeoutException() : meter(f)) }, Protocols.ModbusRTU))
+            {
+                rtu.SetCapability(EquipmentCapability.ModbusRegisters, "test.xml");
+                rtu.CreateRegisterDictionary();
+                _slave.Holding[100] = 42;
+
+                Assert.Throws<TimeoutException>(() => rtu.Protocol.SendBroadcastMessage(new List<RegisterBase> { rtu.Registers["Setpoint"] }, 77));
+
+                // Another thread (a reader's timer) gets the link, and asks address 7 again.
+                rtu.Registers["Setpoint"].Invalidate();
+                var read = Task.Run(() => rtu.Registers["Setpoint"].Value);
+                Assert.True(read.Wait(5000));
+                Assert.Equal(42, read.Result);
+            }
         }
 
         [Fact]

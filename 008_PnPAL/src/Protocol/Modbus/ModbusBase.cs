@@ -533,8 +533,14 @@ namespace PnPAL.Protocol.Modbus
             frame[0] = 0;
             CRC.EvaluateCRC(frame);
             PhysicalLayer.BeginTransaction();
-            PhysicalLayer.Write(frame);
-            PhysicalLayer.EndTransaction();
+            try
+            {
+                PhysicalLayer.Write(frame);
+            }
+            finally
+            {
+                PhysicalLayer.EndTransaction();
+            }
         }
 
         /// <summary>

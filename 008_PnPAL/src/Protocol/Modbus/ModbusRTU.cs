@@ -738,15 +738,20 @@ namespace PnPAL.Protocol.Modbus
 
         /// <summary>
         /// Address 0 is the Modbus broadcast address; the instance address is restored afterwards.
-        /// An exception in WriteRegisters leaves the address at 0.
         /// </summary>
         public override void SendBroadcastMessage(List<RegisterBase> regs, object[] values)
         {
             object curAddress = this.Address;
 
             this.Address = (byte)0;
-            WriteRegisters(regs, values, true);
-            this.Address = curAddress;
+            try
+            {
+                WriteRegisters(regs, values, true);
+            }
+            finally
+            {
+                this.Address = curAddress;
+            }
         }
     }
 }
