@@ -44,6 +44,12 @@ namespace ModbusSlave
         /// </summary>
         public byte? RtuAddress { get; set; }
 
+        /// <summary>
+        /// When set, the next request closes the link instead of being answered: a far end that
+        /// drops the connection. It is cleared when it has acted.
+        /// </summary>
+        public bool CloseOnRequest { get; set; }
+
         private TcpListener _listener;
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
@@ -91,6 +97,11 @@ namespace ModbusSlave
                         }
                         byte[] header = ReadExactly(ns, 7);
                         byte[] pdu = ReadExactly(ns, ((header[4] << 8) | header[5]) - 1);
+                        if (CloseOnRequest)
+                        {
+                            CloseOnRequest = false;
+                            return;
+                        }
                         byte[] reply = Answer(pdu);
                         if (header[6] == 0)
                             continue;

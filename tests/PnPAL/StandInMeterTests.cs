@@ -197,6 +197,22 @@ namespace DorroVik.Tests.PnPAL
         }
 
         [Fact]
+        public void A_link_that_the_meter_closes_is_connected_again_by_the_next_read()
+        {
+            _slave.Holding[100] = 5;
+            using (Meter meter = CreateMeter())
+            {
+                Assert.Equal(5, meter.Registers["Setpoint"].Value);
+                _slave.CloseOnRequest = true;
+                meter.Registers["Setpoint"].Invalidate();
+                Assert.Throws<EthernetException>(() => meter.Registers["Setpoint"].Value);
+
+                _slave.Holding[100] = 6;
+                Assert.Equal(6, meter.Registers["Setpoint"].Value);
+            }
+        }
+
+        [Fact]
         public void A_meter_that_does_not_answer_raises_EthernetException()
         {
             int port = _slave.Port;

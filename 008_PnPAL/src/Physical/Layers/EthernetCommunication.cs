@@ -184,7 +184,8 @@ namespace PnPAL.Physical.Layers
                 while (bytesRead < length)
                 {
                     int read = ns.Read(buffer, bytesRead, length - bytesRead);
-                    if (read == 0) break;
+                    // The far end closed the link: drop the client so the next transaction connects again.
+                    if (read == 0) { client.Close(); client = null; break; }
                     bytesRead += read;
                 }
             }
