@@ -55,6 +55,8 @@ namespace DorroVik.Tests.PnPAL
             // No PV server answers here; the failed link is left to the manager.
             var pv = new ModbusPV(new PVMeter() { SerialNumber = 1001 }, SwapMode.None, AddressingMode.Short, 1, null, typeof(PVCommunication), "http://127.0.0.1", 1, "user", "password", "PVServer");
             Assert.Equal("Connection Failed", Assert.Throws<PowerViewCommunicationException>(() => pv.IdentifyEquipment()).Message);
+            // The next try fails to start its transaction on the server, and says so.
+            Assert.Equal("Could not start transaction remotely", Assert.Throws<PowerViewCommunicationException>(() => pv.IdentifyEquipment()).Message);
         }
 
         [Fact]

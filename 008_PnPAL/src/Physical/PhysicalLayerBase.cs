@@ -247,12 +247,12 @@ namespace PnPAL.Physical
             if (Terminated)
                 throw new ObjectDisposedException("This object was already terminated.");
 
+            // The inheritor's check runs before the lock is taken, so a false result returns
+            // without blocking, and an error in it leaves the lock alone.
+            if (!BeginTransactionInternal()) return false;
+
             try
             {
-                // The inheritor's check runs before the lock is taken, so a false result returns
-                // without blocking.
-                if (!BeginTransactionInternal()) return false;
-
                 // This blocks until any other owner calls EndTransaction, which serializes whole
                 // request/response exchanges between users of a shared layer.
                 Monitor.Enter(_syncLock);
