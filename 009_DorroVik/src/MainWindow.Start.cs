@@ -75,17 +75,8 @@ namespace DorroVik
         }
 
         /// <summary>The context-menu command that opens the equipment list of the network chosen in a list.</summary>
-        public class GoToEquipmentListCommand : ICommand
+        public class GoToEquipmentListCommand : ConnectToEquipmentCommand
         {
-            public delegate void ICommandOnExecute(object item);
-
-            public ICommandOnExecute ExecuteAction { get; set; }
-
-            public event EventHandler CanExecuteChanged { add { CommandManager.RequerySuggested += value; } remove { CommandManager.RequerySuggested -= value; } }
-
-            public bool CanExecute(object parameter) { return parameter != null && ExecuteAction != null; }
-
-            public void Execute(object parameter) { ExecuteAction(parameter); }
         }
 
         private void InitializeComponent()

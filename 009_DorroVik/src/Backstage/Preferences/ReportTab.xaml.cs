@@ -105,7 +105,7 @@ namespace DorroVik.Backstage.Preferences
         public List<TabelaANEEL> Tables { get; set; }
         /// <summary>
         /// Every line of csv\TabANEEL_pt.csv is a data row of at least 12 ';'-separated fields, in
-        /// the order below. Numbers and booleans are parsed with the current culture. Any failure,
+        /// the order of TabelaANEEL.LoadTables. Numbers and booleans are parsed with the current culture. Any failure,
         /// such as a missing file, a short row or a bad number, becomes a FileLoadException, which
         /// the constructor does not catch.
         /// </summary>
@@ -113,32 +113,7 @@ namespace DorroVik.Backstage.Preferences
         {
             try
             {
-                Tables = new List<TabelaANEEL>();
-                string dir = AppDomain.CurrentDomain.BaseDirectory;
-                StreamReader reader = null;
-
-                // true lets the reader detect the encoding from a byte order mark.
-                reader = new StreamReader(dir + @"csv\TabANEEL_pt.csv", true);
-                char sep = ';';
-                while (!reader.EndOfStream)
-                {
-                    string[] values = reader.ReadLine().Split(sep);
-                    Tables.Add(new TabelaANEEL()
-                    {
-                        Index = Int32.Parse(values[0]),
-                        Name = values[1],
-                        TensaoNominal = float.Parse(values[2]),
-                        LimAdequadoInf = float.Parse(values[3]),
-                        LimAdequadoSup = float.Parse(values[4]),
-                        LimPrecarioBaixoInf = float.Parse(values[5]),
-                        LimPrecarioBaixoSup = float.Parse(values[6]),
-                        LimPrecarioAltoInf = float.Parse(values[7]),
-                        LimPrecarioAltoSup = float.Parse(values[8]),
-                        LimCriticoInf = float.Parse(values[9]),
-                        LimCriticoSup = float.Parse(values[10]),
-                        IsPercentualValue = Boolean.Parse(values[11]),
-                    });
-                }
+                Tables = TabelaANEEL.LoadTables();
             }
             catch
             {

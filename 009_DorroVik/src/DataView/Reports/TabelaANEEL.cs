@@ -24,12 +24,14 @@ namespace DorroVik.DataView.Reports
         public float LimCriticoSup { get; set; }
         public bool IsPercentualValue { get; set; }
 
-        /// <summary>The table of that Index in the file; null when there is none.</summary>
-        public static TabelaANEEL RetrieveSelectedTable(int index)
+        /// <summary>
+        /// The tables of csv\TabANEEL_pt.csv beside the program, one a line of 12 ';'-separated fields in the order
+        /// of the properties; numbers and booleans in the current culture.
+        /// </summary>
+        public static List<TabelaANEEL> LoadTables()
         {
             return File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "csv", "TabANEEL_pt.csv"))
                 .Select(line => line.Split(';'))
-                .Where(values => values.Length >= 12 && int.Parse(values[0]) == index)
                 .Select(values => new TabelaANEEL
                 {
                     Index = int.Parse(values[0]),
@@ -45,7 +47,13 @@ namespace DorroVik.DataView.Reports
                     LimCriticoSup = float.Parse(values[10]),
                     IsPercentualValue = bool.Parse(values[11])
                 })
-                .FirstOrDefault();
+                .ToList();
+        }
+
+        /// <summary>The table of that Index in the file; null when there is none.</summary>
+        public static TabelaANEEL RetrieveSelectedTable(int index)
+        {
+            return LoadTables().FirstOrDefault(table => table.Index == index);
         }
     }
 }
