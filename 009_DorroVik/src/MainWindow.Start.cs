@@ -427,12 +427,9 @@ namespace DorroVik
             return list;
         }
 
-        /// <summary>The drop-down lists the profiles as menu items whose DataContext is the profile, as its click handler reads it.</summary>
+        /// <summary>The drop-down lists the profiles by name, each in a menu item whose DataContext is the profile, as its click handler reads it.</summary>
         private static void ProfileMenu(DropDownButton button, System.Collections.IEnumerable profiles)
         {
-            var item = new FrameworkElementFactory(typeof(Fluent.MenuItem));
-            item.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding("ProfileName"));
-            button.ItemTemplate = new DataTemplate { VisualTree = item };
             button.ItemsSource = profiles;
         }
 

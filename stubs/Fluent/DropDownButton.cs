@@ -9,7 +9,8 @@ namespace Fluent
 {
     /// <summary>
     /// A button with a header whose items open below it. Opening raises DropDownOpened, so that
-    /// callers can fill the items first; a click on a menu item closes it.
+    /// callers can fill the items first; a click on a menu item closes it. An item that is an element
+    /// (a menu item, separator, button or panel) stands as it is; any other item gets a menu item.
     /// </summary>
     public class DropDownButton : HeaderedItemsControl
     {
@@ -44,6 +45,11 @@ namespace Fluent
             {
                 button.DropDownOpened(button, EventArgs.Empty);
             }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new MenuItem();
         }
 
         // A toggle button showing the header, and a pop-up holding the items, both tied to IsDropDownOpen.
