@@ -71,7 +71,8 @@ namespace DorroVik
 
             public bool CanExecute(object parameter) { return parameter != null && ExecuteAction != null; }
 
-            public void Execute(object parameter) { ExecuteAction(parameter); }
+            // The lists' menus pass their selected row; the action gets what the row stands for, its Tag.
+            public void Execute(object parameter) { ExecuteAction(parameter is CustomListViewItem row ? row.Tag : parameter); }
         }
 
         /// <summary>The context-menu command that opens the equipment list of the network chosen in a list.</summary>

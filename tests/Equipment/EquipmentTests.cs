@@ -194,6 +194,26 @@ namespace DorroVik.Tests.Equipment
             }
         }
 
+        /// <summary>
+        /// Connect in the equipment list's context menu (and the network list's "equipment list",
+        /// the same command) is given the list's selected row: the connection gets the device
+        /// that the row stands for.
+        /// </summary>
+        [Fact]
+        public void The_list_s_connect_command_hands_on_the_device_of_the_selected_row()
+        {
+            // The row's icon is a pack: URI, a scheme that WPF registers and the tests' inert WPF does not.
+            if (!UriParser.IsKnownScheme("pack"))
+                UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
+            EquipmentData device = ConnectionUtils.IdentifyEquipment(Network(), Ip, false);
+            object chosen = null;
+            var connect = new MainWindow.ConnectToEquipmentCommand() { ExecuteAction = item => chosen = item };
+
+            connect.Execute((CustomListViewItem)device);
+
+            Assert.Same(device, chosen);
+        }
+
         [Fact]
         public void What_cannot_be_identified_gives_nothing_or_reaches_the_caller()
         {

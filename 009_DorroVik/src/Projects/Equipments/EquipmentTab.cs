@@ -289,7 +289,7 @@ namespace DorroVik.Projects.Equipments
             };
             item.Command = new MainWindow.ConnectToEquipmentCommand() { ExecuteAction = action };
             // The command receives the selected item of the control the menu opened on, a
-            // CustomListViewItem, not the EquipmentData.
+            // CustomListViewItem, and hands on its Tag, the EquipmentData.
             item.SetBinding(System.Windows.Controls.MenuItem.CommandParameterProperty, new Binding("PlacementTarget.SelectedItem") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(Fluent.ContextMenu), 1) });
 
             menu.Items.Add(item);
