@@ -818,6 +818,8 @@ namespace DorroVik
                 Disconnect = () => AttemptToDisconnectCurrentEquipment(),
                 Owner = Application.Current.MainWindow
             };
+            // With a project open, the addresses go out on the network of the connected meter.
+            nwa.grdNewAddress.SelectedNetwork = CurrentEquipment?.EquipmentData?.Network as NetworkData;
 
             nwa.ShowDialog();
         }
