@@ -4,7 +4,10 @@ using DorroVik.Tests.PnPAL;
 using PnPAL.Protocol;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Xunit;
 
@@ -97,6 +100,34 @@ namespace DorroVik.Tests.Equipment
             Assert.True(Upgrader().CheckCRC(fwud));
             fwud.FileContents = contents.Reverse().ToArray();
             Assert.False(Upgrader().CheckCRC(fwud));
+        }
+
+        /// <summary>
+        /// A meter in its bootloader, upgraded with a file that names the firmware it brings, which
+        /// no definition names: the upgrade takes the routine of the equipment's definition. The
+        /// grid's Initialize runs bw_DoWork on its BackgroundWorker with these arguments.
+        /// </summary>
+        [Fact]
+        public void A_meter_in_its_bootloader_takes_a_firmware_that_no_definition_names()
+        {
+            Utils.PathXMLEquipmentDefinitions = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip", "defs");
+            string saved = FirmwareUpgrader.FirmwareUpgraderTempFilePath;
+            FirmwareUpgrader.FirmwareUpgraderTempFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            var fwud = new FirmwareUpgradeDescriptor() { Fabricante = "VELLENO", Equipamento = 273, Modelo = 1, Firmware = "2.4.0", FileContents = Encoding.ASCII.GetBytes("123456789"), CRCEncrypted = 0xCBF43926 };
+            Bootloader bootloader = Connect();
+            var work = new DoWorkEventArgs(new object[] { null, fwud, bootloader, FirmwareUpgradeMode.Bootloader });
+            try
+            {
+                typeof(UpgradeGrid).GetMethod("bw_DoWork", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new UpgradeGrid(), new object[] { null, work });
+            }
+            finally
+            {
+                File.Delete(FirmwareUpgrader.FirmwareUpgraderTempFilePath);
+                FirmwareUpgrader.FirmwareUpgraderTempFilePath = saved;
+            }
+
+            Assert.Same(bootloader, work.Result);
+            Assert.Equal("BFIN", Commands().Last());
         }
     }
 }

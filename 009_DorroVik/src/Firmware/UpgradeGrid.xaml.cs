@@ -159,7 +159,9 @@ namespace DorroVik.Firmware
                         fwud.Fabricante,
                         fwud.Equipamento,
                         fwud.Modelo,
-                        fwud.Firmware));
+                        fwud.Firmware) ?? Utils.GetAllEquipmentDefinitions().GetBestMatch(
+                        fwud.Fabricante,
+                        fwud.Equipamento));
                 fu = Utils.GetDeserializedXML(newEq.GetCapabilityFullPath(EquipmentCapability.Upgrade), typeof(FirmwareUpgrade)) as FirmwareUpgrade;
             }
             else
