@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
 using DorroVik.Log;
@@ -44,9 +46,16 @@ namespace DorroVik.Tests.Log
             _slave.Dispose();
         }
 
+        /// <summary>
+        /// The recording tab's buttons and status are bound to the recording's Status, which each
+        /// command announces.
+        /// </summary>
         [Fact]
         public void Start_pause_and_stop_write_their_commands_to_the_log_status()
         {
+            var heard = new List<string>();
+            Assert.IsAssignableFrom<INotifyPropertyChanged>(_meter.socketLogRecording).PropertyChanged += (s, e) => heard.Add(e.PropertyName);
+
             LogRecordingLogic.Default.StartDownload(true);
             Assert.Equal(1, _slave.Holding[300]);
 
@@ -56,6 +65,7 @@ namespace DorroVik.Tests.Log
 
             LogRecordingLogic.Default.StopDownload();
             Assert.Equal(0, _slave.Holding[300]);
+            Assert.Equal(new[] { "Status", "Status", "Status" }, heard);
         }
 
         [Fact]

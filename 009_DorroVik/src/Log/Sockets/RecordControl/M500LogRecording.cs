@@ -10,7 +10,7 @@ using PnPAL;
 
 namespace DorroVik.Log.Sockets.RecordControl
 {
-    internal class M500LogRecording : ILogRecording
+    internal class M500LogRecording : ILogRecording, INotifyPropertyChanged
     {
         public IValueConverter NameConverter
         {

@@ -9,7 +9,7 @@ using RegIMSLegacy = PnPAL.Register.RegVELLENOLegacy;
 
 namespace DorroVik.Log.Sockets.RecordControl
 {
-    internal class P600LogRecording : ILogRecording
+    internal class P600LogRecording : ILogRecording, INotifyPropertyChanged
     {
         private const string StatusRegName = "LOG_STATUS";
         private const string PararLog = "PararLog";
