@@ -678,7 +678,8 @@ namespace DorroVik.DataView.Reports
 
         /// <summary>
         /// Each call builds a fresh page through PrepareContent, replacing mainContent and reusing
-        /// the same _contentGrid. The margin matches CreateDocument.
+        /// the same _contentGrid, which first leaves the page that export mode built. The margin
+        /// matches CreateDocument.
         /// </summary>
         internal virtual System.Windows.Documents.PageContent GetPage()
         {
@@ -686,6 +687,7 @@ namespace DorroVik.DataView.Reports
             {
                 Margin = new Thickness(38)
             };
+            mainContent?.Children.Remove(_contentGrid);
             page.Children.Add(PrepareContent());
 
             System.Windows.Documents.PageContent pageC = new System.Windows.Documents.PageContent();
