@@ -193,7 +193,7 @@ namespace DorroVik.Properties
         [UserScopedSetting, DefaultSettingValue("False")]
         public bool OpenReport { get { return (bool)this["OpenReport"]; } set { this["OpenReport"] = value; } }
 
-        [UserScopedSetting, DefaultSettingValue("False")]
+        [UserScopedSetting, DefaultSettingValue("True")]
         public bool OpenTable { get { return (bool)this["OpenTable"]; } set { this["OpenTable"] = value; } }
 
         [UserScopedSetting, DefaultSettingValue("0")]
