@@ -54,7 +54,9 @@ namespace DorroVik
             btnGroupPerEquipment, btnGroupSameWindow, btnStartAllReadings, btnStopAllReadings, btnCloseAllTabs,
             btnCloseAllTabsAndReturn, btnHoroSazonalAddRate, btnHoroSazonalDeleteRate, btnHorosazonalAddRange,
             btnFecharHorosazonalFeriado, btnAdicionarFeriado, btnRemoverFeriado, btnIncrementarAno,
-            btnImportarFeriado, btnExportarFeriado, btnCarregarHoliday, btnSalvarHoliday, btnFecharClosure;
+            btnImportarFeriado, btnExportarFeriado, btnCarregarHoliday, btnSalvarHoliday, btnFecharClosure,
+            btnImportTimeOfUse, btnExportTimeOfUse, btnLoadTimeOfUse, btnSaveTimeOfUse, btnImportClosure,
+            btnExportClosure, btnLoadClosure, btnSaveClosure;
 
         internal RibbonGroupBox RedesGroupBox, rgxFirmwareUpdate, gbxEquipmentActions, gbxTabEquipamentoPlugins,
             gbxTabEquipamentoExtensionPlugins, gbxEntradasSaidas, gbxConfiguracao, gbxTarifacao, gbxPluginRenleto,
@@ -113,7 +115,8 @@ namespace DorroVik
             btnChartApplyChangesIHarm, btnChartPatternsIHarm, btnMostrarParesIHarm, btnMostrarImparesIHarm,
             btnMostrarTodasIHarm, btnLimparGrandezasPF, btnAtualizarkVAr, btnRemoverSimulacaokVAr, btnBackDist,
             btnFrontDist, btnCarregarXMLFaixasUso, btnSalvarXMLFaixasUso, btnEditarFaixasUso, btnMaisZoom,
-            btnMenosZoom, btnExportarPng, btnFecharGraficoAvalon, btnClosureClosePeriod, btnFecharAplicacao;
+            btnMenosZoom, btnExportarPng, btnFecharGraficoAvalon, btnClosureClosePeriod, btnFecharAplicacao,
+            btnVoltarRegistro, btnAvancarRegistro;
 
         /// <summary>
         /// System.Windows.Controls.Button is spelled out because Fluent also defines a Button type.
@@ -629,6 +632,10 @@ namespace DorroVik
             btnAlternateHarmonicsVal.Click += btnAlternateHarmonicsVal_Click;
             btnAlternateHarmonicsAvg = new Fluent.MenuItem();
             btnAlternateHarmonicsAvg.Click += btnAlternateHarmonicsAvg_Click;
+            btnVoltarRegistro = new Fluent.Button { Header = Utils.StringLocalizavel("BUTTON_VoltarRegistro") };
+            btnVoltarRegistro.Click += btnVoltarRegistro_Click;
+            btnAvancarRegistro = new Fluent.Button { Header = Utils.StringLocalizavel("BUTTON_AvancarRegistro") };
+            btnAvancarRegistro.Click += btnAvancarRegistro_Click;
 
             groupGraficoBarraIHarm = new RibbonGroupBox();
             txtChartIHarm = new Fluent.TextBox();
@@ -839,6 +846,10 @@ namespace DorroVik
             gbxTouEditFiles = new RibbonGroupBox();
             gbxTouEditFiles.Items.Add(touProfilesButton);
             ProfileMenu(touProfilesButton, TimeofUseProfiles);
+            btnImportTimeOfUse = new TipButton { Header = Utils.StringLocalizavel("HOROSAZONAL_ImportarTOU") };
+            btnExportTimeOfUse = new TipButton { Header = Utils.StringLocalizavel("HOROSAZONAL_ExportarTOU") };
+            btnLoadTimeOfUse = new TipButton();
+            btnSaveTimeOfUse = new TipButton { Header = Utils.StringLocalizavel("BUTTON_Salvar") };
             btnFecharHorosazonalFeriado = new TipButton();
 
             // Holidays tab
@@ -862,6 +873,10 @@ namespace DorroVik
             btnClosureClosePeriod = new Fluent.Button();
             btnClosureClosePeriod.Click += btnClosureClosePeriod_Click;
             btnClosureEnable = new Fluent.ToggleButton();
+            btnImportClosure = new TipButton { Header = Utils.StringLocalizavel("HINTS_Titulo_ImportarClosure") };
+            btnExportClosure = new TipButton { Header = Utils.StringLocalizavel("HINTS_Titulo_ExportarClosure") };
+            btnLoadClosure = new TipButton();
+            btnSaveClosure = new TipButton { Header = Utils.StringLocalizavel("BUTTON_Salvar") };
             btnFecharClosure = new TipButton();
 
             // Backstage

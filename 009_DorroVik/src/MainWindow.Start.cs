@@ -229,7 +229,8 @@ namespace DorroVik
                     Put(btnShowOptions, btnSaveConfiguration, btnLoadConfiguration), btnLimparGrandezasLinha),
                 Put(groupDisturbancesCharts, XAxisSelector, YAxisSelector, phaseGallery, btnHabilitarITIC, btnClearChart),
                 Put(groupGraficoBarra, txtChartHarmonics, btnChartApplyChanges, btnChartPatterns, btnMostrarPares, btnMostrarImpares,
-                    btnMostrarTodas, btnShowTHD, Put(btnAlternateHarmonics, btnAlternateHarmonicsVal, btnAlternateHarmonicsAvg)),
+                    btnMostrarTodas, btnShowTHD, Put(btnAlternateHarmonics, btnAlternateHarmonicsVal, btnAlternateHarmonicsAvg),
+                    btnVoltarRegistro, btnAvancarRegistro),
                 Put(groupGraficoBarraIHarm, txtChartIHarm, btnChartApplyChangesIHarm, btnChartPatternsIHarm, btnMostrarParesIHarm,
                     btnMostrarImparesIHarm, btnMostrarTodasIHarm, btnShowTID,
                     Put(btnAlternateInterharmonics, btnAlternateInterharmonicsVal, btnAlternateInterharmonicsAvg)),
@@ -255,10 +256,12 @@ namespace DorroVik
             Put(tabInstantaneasPro, Group(btnGroupPerEquipment, btnGroupSameWindow), Group(btnStartAllReadings, btnStopAllReadings),
                 Group(btnCloseAllTabs, btnCloseAllTabsAndReturn));
             Put(tabHoroSazonalEdit, Group(btnHoroSazonalAddRate, btnHoroSazonalDeleteRate, galleryHoroSazonalRates),
-                Group(Put(gridFormHoroSazonal, colorGalleryHoroSazonal, btnHorosazonalAddRange)), gbxTouEditFiles, Group(btnFecharHorosazonalFeriado));
+                Group(Put(gridFormHoroSazonal, colorGalleryHoroSazonal, btnHorosazonalAddRange)),
+                Put(gbxTouEditFiles, btnImportTimeOfUse, btnExportTimeOfUse, btnLoadTimeOfUse, btnSaveTimeOfUse), Group(btnFecharHorosazonalFeriado));
             Put(tabFeriado, Group(btnAdicionarFeriado, btnRemoverFeriado, btnIncrementarAno),
                 Group(btnImportarFeriado, btnExportarFeriado, btnCarregarHoliday, btnSalvarHoliday));
-            Put(tabClosure, Group(btnClosureClosePeriod, btnClosureEnable), Group(btnFecharClosure));
+            Put(tabClosure, Group(btnClosureClosePeriod, btnClosureEnable),
+                Group(btnImportClosure, btnExportClosure, btnLoadClosure, btnSaveClosure), Group(btnFecharClosure));
             Put(mainRibbon, mainTabEquipamento, tabProgramacao, tabDados, tabAplicacao, tabParametrizacao, tabAlarmes, tabEventos,
                 tabLeituraMemoriaMassa, tabGravarMemoriaMassa, tabTabelasOperacoes, tabRelatorioOpcoes, tabGraficos, resetTab,
                 tabInstantaneasPro, tabHoroSazonalEdit, tabFeriado, tabClosure);
@@ -358,6 +361,10 @@ namespace DorroVik
             btnHoroSazonalAddRate.Click += btnAddRate_Click;
             btnHoroSazonalDeleteRate.Click += btnDeleteRate_Click;
             btnHorosazonalAddRange.Click += btnAddRange_Click;
+            btnImportTimeOfUse.Click += btnImportTimeOfUse_Click;
+            btnExportTimeOfUse.Click += btnExportTimeOfUse_Click;
+            btnLoadTimeOfUse.Click += btnLoadTimeOfUse_Click;
+            btnSaveTimeOfUse.Click += btnSaveTimeOfUse_Click;
             btnFecharHorosazonalFeriado.Click += btnFecharHorosazonal_Click;
             btnAdicionarFeriado.Click += btnAdicionarFeriado_Click;
             btnRemoverFeriado.Click += btnRemoverFeriado_Click;
@@ -366,6 +373,10 @@ namespace DorroVik
             btnExportarFeriado.Click += btnExportHoliday_Click;
             btnCarregarHoliday.Click += btnCarregarHoliday_Click;
             btnSalvarHoliday.Click += btnSalvarHoliday_Click;
+            btnImportClosure.Click += btnImportClosure_Click;
+            btnExportClosure.Click += btnExportClosure_Click;
+            btnLoadClosure.Click += btnLoadClosure_Click;
+            btnSaveClosure.Click += btnSaveClosure_Click;
             btnFecharClosure.Click += btnFecharClosure_Click;
             btnNovoProjeto.Click += btnNovoProjeto_Click;
             btnAbrirProjeto.Click += btnAbrirProjeto_Click;

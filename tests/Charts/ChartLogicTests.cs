@@ -7,6 +7,7 @@ using DorroVik.DataView.Charts.Waveform;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
 using DorroVik.Tests.GBase;
+using DorroVik.Tests.Reports;
 using Xunit;
 
 namespace DorroVik.Tests.Charts
@@ -60,6 +61,24 @@ namespace DorroVik.Tests.Charts
         public void A_reading_on_a_band_edge_falls_in_the_band_farther_from_nominal_and_percentages_share_the_total()
         {
             Assert.Equal(new double[] { 0, 50, 0, 50, 0 }, Bins(HistogramType.Percentage, 95, 105));
+        }
+
+        [Fact]
+        public void The_harmonics_chart_steps_one_record_back_or_forth_and_stays_at_either_end()
+        {
+            // The chart tab's previous and next record buttons step the chart's logic by one record.
+            var thirdOrder = new[] { ("H3Van", "H3 Van", 3UL << 49) };
+            var rows = new List<float[]> { new[] { 1f }, new[] { 2f }, new[] { 3f } };
+            var logic = new HarmonicsChartLogic(ReportFixture.Blob(ReportFixture.Observation<HarmonicsObservation>(600, thirdOrder, rows)), ChartType.HarmonicsChart);
+
+            logic.AdvanceInTime(Direction.Negative);
+            Assert.Equal(ReportFixture.Start, logic.CurrentDate);
+            logic.AdvanceInTime(Direction.Positive);
+            logic.AdvanceInTime(Direction.Positive);
+            logic.AdvanceInTime(Direction.Positive);
+            Assert.Equal(ReportFixture.Start.AddMinutes(20), logic.CurrentDate);
+            logic.AdvanceInTime(Direction.Negative);
+            Assert.Equal(ReportFixture.Start.AddMinutes(10), logic.CurrentDate);
         }
     }
 }

@@ -92,5 +92,27 @@ namespace DorroVik.Tests.TimeOfUse
             new XmlSerializer(typeof(ClosureData.ClosureDataDay)).Serialize(text, day);
             Assert.Contains("<Date>P3DT6H45M</Date>", text.ToString());
         }
+
+        [Fact]
+        public void An_exported_closure_imports_with_its_days_times_and_switch()
+        {
+            // The closure tab's export and import buttons write and read the closure through these.
+            var data = new ClosureData { IsEnabled = false };
+            data.SetDay(new ClosureData.ClosureDataDay { Month = ClosureDataMonths.May, Index = 5, IsEnabled = true, Date = new TimeSpan(20, 8, 15, 0) });
+            string path = Path.GetTempFileName();
+            try
+            {
+                data.Save(path);
+                ClosureData back = ClosureData.LoadFromFile(path);
+
+                Assert.False(back.IsEnabled);
+                ClosureData.ClosureDataDay may = back.GetForMonth(ClosureDataMonths.May);
+                Assert.Equal((5, true, new TimeSpan(20, 8, 15, 0)), (may.Index, may.IsEnabled, may.Date));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
