@@ -254,7 +254,7 @@ namespace PluginFarSight
             ClientCode = code;
         }
 
-        private void bw_screen_DoWork(object sender, DoWorkEventArgs e)
+        internal void bw_screen_DoWork(object sender, DoWorkEventArgs e)
         {
             object[] arg = e.Argument as object[];
             if (arg != null)
@@ -263,11 +263,52 @@ namespace PluginFarSight
                 // The argument array holds the meter and the definition captured when the read was
                 // queued, so the worker does not read the UI fields.
                 FarSightEquipmentBase equipment = arg[1] as FarSightEquipmentBase;
+                int cursorPosition = -1;
+
+                string screenString = string.Empty;
                 try
                 {
                     if (virtualEquipment != null)
                     {
-                        e.Result = Utils.ReadScreen(virtualEquipment, equipment);
+                        string l2 = string.Empty;
+                        if (equipment != null)
+                        {
+                            List<PnPAL.Register.RegisterBase> registerList = virtualEquipment.Protocol.GetRegisters(equipment.ScreenStartingRegister, equipment.ScreenRegisterAmount).ToList();
+                            // The cursor register is added to the screen batch, so one
+                            // LoadRegisters call reads both.
+                            var cursorReg = equipment.CursorRegister != null ? virtualEquipment.Protocol.Registers[equipment.CursorRegister] : null;
+                            if (cursorReg != null)
+                                registerList.Add(cursorReg);
+                            virtualEquipment.Protocol.LoadRegisters(registerList);
+
+                            // This fetches the screen registers again after the load, so the loop
+                            // reads the values just loaded.
+                            PnPAL.Register.RegisterBase[] screenRegisters = virtualEquipment.Protocol.GetRegisters(equipment.ScreenStartingRegister, equipment.ScreenRegisterAmount);
+
+                            for (int i = 0; i < equipment.ScreenRegisterAmount; i++)
+                            {
+                                // Each register yields CharactersPerRegister characters in reverse
+                                // order, and a line break is added whenever the running text
+                                // reaches a multiple of CharactersPerLine. For example, 2
+                                // characters per register and 16 per line make one line every 8
+                                // registers. Characters left after the last full line are never
+                                // added to screenString.
+                                char[] rawChars = PnPAL.DataConversionHub.HexToString(screenRegisters[i].Value, equipment.CharactersPerRegister).ToCharArray();
+                                Array.Reverse(rawChars);
+                                l2 += new string(rawChars);
+                                if (l2.Length % equipment.CharactersPerLine == 0)
+                                {
+                                    screenString += l2 + "\n";
+                                    l2 = string.Empty;
+                                }
+                            }
+                            if (cursorReg != null)
+                                cursorPosition = cursorReg.Value.Value;
+                        }
+                        // This strips the trailing "\n". When screenString is empty (no equipment,
+                        // or not one full line), Remove(-1) throws, and the catch counts it as a
+                        // failed read.
+                        e.Result = new FarsightScreenResult(screenString.Remove(screenString.Length - 1), cursorPosition);
                         errorsInSequence = 0;
                     }
                 }
@@ -512,6 +553,22 @@ namespace PluginFarSight
         {
             // Clipboard.SetText throws on null, hence the empty-string fallback.
             System.Windows.Clipboard.SetText(ClientCode ?? string.Empty);
+        }
+    }
+
+    /// <summary>
+    /// This carries one screen read from the worker to the UI thread. A CursorPosition of -1 means
+    /// no cursor.
+    /// </summary>
+    public class FarsightScreenResult
+    {
+        public string ScreenString { get; private set; }
+        public int CursorPosition { get; private set; }
+
+        public FarsightScreenResult(string p, int cursorPosition)
+        {
+            ScreenString = p;
+            CursorPosition = cursorPosition;
         }
     }
 }

@@ -211,7 +211,7 @@ namespace PluginFarSight
                 _client.Connect(DorroVik.Properties.Settings.Default.FarSightRelayAddress, 4018);
                 _farsightNetworkStream = _client.GetStream();
 
-                code = Utils.GenerateConnectionCode(_Grid.VirtualEquipment.SerialNo, _Grid.VirtualEquipment.Protocol.Address);
+                code = GenerateConnectionCode(_Grid.VirtualEquipment.SerialNo, _Grid.VirtualEquipment.Protocol.Address);
                 dynamic descriptor = _Grid.VirtualEquipment.Descriptor;
                 byte[] data = Encoding.Default.GetBytes($"<pm><equip id=\"{_Grid.VirtualEquipment.EquipFamily}\" model=\"{_Grid.VirtualEquipment.Model}\" firmware=\"{descriptor.Firmware}\" sn=\"{_Grid.VirtualEquipment.SerialNo}\"/><farsight code=\"{code}\"/></pm>");
 
@@ -237,6 +237,29 @@ namespace PluginFarSight
             {
                 DorroVik.Utils.ShowErrorExternalLocalization(Properties.Resources.ERROR_ConexaoServidorRemotoGenerico);
             }
+        }
+
+        internal static string GenerateConnectionCode(string serialNo, object code)
+        {
+            var rnd = new Random();
+
+            byte[] serialNoBytes = BitConverter.GetBytes(int.Parse(serialNo));
+
+            byte xorKey = (byte)(rnd.Next(248) + 8);
+            for (int i = 0; i < serialNoBytes.Length; i++)
+                serialNoBytes[i] ^= xorKey;
+
+            byte controlKey = (byte)((byte)code ^ xorKey);
+
+            List<byte> bytes = new List<byte>();
+            bytes.AddRange(serialNoBytes);
+            bytes.Add(controlKey);
+            bytes.Add(xorKey);
+            bytes.Add(0x00);
+            bytes.Add(0x00);
+
+            long resultNumber = BitConverter.ToInt64(bytes.ToArray(), 0);
+            return Regex.Replace(resultNumber.ToString(), ".{3}", "$0 ");
         }
 
         private void initializeClientUpdateTimer()
@@ -368,9 +391,17 @@ namespace PluginFarSight
                 try
                 {
                     string codeCombined = window.Values[0];
-                    code = Utils.DecodeConnectionCode(codeCombined, out long buffer, out int serialNo);
+                    var buffer = long.Parse(string.Join("", codeCombined.Split(' ')));
+                    byte[] bytes = BitConverter.GetBytes(buffer);
+
+                    byte xOrKey = bytes[5];
+                    for (int i = 0; i < 5; i++)
+                        bytes[i] = (byte)(bytes[i] ^ xOrKey);
+
+                    int serialNo = BitConverter.ToInt32(bytes, 0);
                     DorroVik.Properties.Settings.Default.QuickConnectionSerialNumber = serialNo;
                     DorroVik.Properties.Settings.Default.PVMeterConnectionString = buffer;
+                    code = bytes[4];
                 }
                 catch
                 {

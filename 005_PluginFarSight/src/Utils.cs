@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace PluginFarSight
 {
@@ -73,101 +71,5 @@ namespace PluginFarSight
 			}
 			return null;
 		}
-
-		/// <summary>
-		/// Reads the screen registers of the model's display, and its cursor register when it has
-		/// one, and makes the screen text of them: one line for every CharactersPerLine characters.
-		/// A cursor position of -1 means no cursor.
-		/// </summary>
-		internal static FarsightScreenResult ReadScreen(DorroVik.Core.Meter virtualEquipment, FarSightEquipmentBase equipment)
-		{
-            int cursorPosition = -1;
-
-            string screenString = string.Empty;
-            string l2 = string.Empty;
-            if (equipment != null)
-            {
-                List<PnPAL.Register.RegisterBase> registerList = virtualEquipment.Protocol.GetRegisters(equipment.ScreenStartingRegister, equipment.ScreenRegisterAmount).ToList();
-                // The cursor register is added to the screen batch, so one
-                // LoadRegisters call reads both.
-                var cursorReg = equipment.CursorRegister != null ? virtualEquipment.Protocol.Registers[equipment.CursorRegister] : null;
-                if (cursorReg != null)
-                    registerList.Add(cursorReg);
-                virtualEquipment.Protocol.LoadRegisters(registerList);
-
-                // This fetches the screen registers again after the load, so the loop
-                // reads the values just loaded.
-                PnPAL.Register.RegisterBase[] screenRegisters = virtualEquipment.Protocol.GetRegisters(equipment.ScreenStartingRegister, equipment.ScreenRegisterAmount);
-
-                for (int i = 0; i < equipment.ScreenRegisterAmount; i++)
-                {
-                    // Each register yields CharactersPerRegister characters in reverse
-                    // order, and a line break is added whenever the running text
-                    // reaches a multiple of CharactersPerLine. For example, 2
-                    // characters per register and 16 per line make one line every 8
-                    // registers. Characters left after the last full line are never
-                    // added to screenString.
-                    char[] rawChars = PnPAL.DataConversionHub.HexToString(screenRegisters[i].Value, equipment.CharactersPerRegister).ToCharArray();
-                    Array.Reverse(rawChars);
-                    l2 += new string(rawChars);
-                    if (l2.Length % equipment.CharactersPerLine == 0)
-                    {
-                        screenString += l2 + "\n";
-                        l2 = string.Empty;
-                    }
-                }
-                if (cursorReg != null)
-                    cursorPosition = cursorReg.Value.Value;
-            }
-            // This strips the trailing "\n". When screenString is empty (no equipment,
-            // or not one full line), Remove(-1) throws, and the catch counts it as a
-            // failed read.
-            return new FarsightScreenResult(screenString.Remove(screenString.Length - 1), cursorPosition);
-		}
-
-        /// <summary>
-        /// The code that a meter's owner gives to the remote user: the serial number and the
-        /// meter's address, xored with a random key that goes along, as a number in groups of three
-        /// digits.
-        /// </summary>
-        internal static string GenerateConnectionCode(string serialNo, object code)
-        {
-            var rnd = new Random();
-
-            byte[] serialNoBytes = BitConverter.GetBytes(int.Parse(serialNo));
-
-            byte xorKey = (byte)(rnd.Next(248) + 8);
-            for (int i = 0; i < serialNoBytes.Length; i++)
-                serialNoBytes[i] ^= xorKey;
-
-            byte controlKey = (byte)(Convert.ToByte(code) ^ xorKey);
-
-            List<byte> bytes = new List<byte>();
-            bytes.AddRange(serialNoBytes);
-            bytes.Add(controlKey);
-            bytes.Add(xorKey);
-            bytes.Add(0x00);
-            bytes.Add(0x00);
-
-            long resultNumber = BitConverter.ToInt64(bytes.ToArray(), 0);
-            return Regex.Replace(resultNumber.ToString(), ".{3}", "$0 ");
-        }
-
-        /// <summary>
-        /// The serial number and the address back from a connection code; buffer is the code as a
-        /// number.
-        /// </summary>
-        internal static byte DecodeConnectionCode(string codeCombined, out long buffer, out int serialNo)
-        {
-            buffer = long.Parse(string.Join("", codeCombined.Split(' ')));
-            byte[] bytes = BitConverter.GetBytes(buffer);
-
-            byte xOrKey = bytes[5];
-            for (int i = 0; i < 5; i++)
-                bytes[i] = (byte)(bytes[i] ^ xOrKey);
-
-            serialNo = BitConverter.ToInt32(bytes, 0);
-            return bytes[4];
-        }
 	}
 }

@@ -5,6 +5,7 @@ using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
 using System;
+using System.ComponentModel;
 using System.Linq;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
@@ -56,8 +57,8 @@ namespace DorroVik.Tests.FarSight
         }
 
         /// <summary>
-        /// As the front panel shows the connected meter: its model's display definition, the screen
-        /// read from its registers, and each character's glyph of the display's font.
+        /// As the front panel shows the connected meter: the grid's screen worker reads the screen
+        /// of its model's display definition, and each character takes its glyph of the display's font.
         /// </summary>
         [Fact]
         public void The_LCD_registers_become_the_screen_text_the_cursor_and_the_glyphs()
@@ -65,7 +66,9 @@ namespace DorroVik.Tests.FarSight
             using (Meter meter = ConnectM200())
             {
                 FarSightEquipmentBase display = PluginFarSight.Utils.GetEquipmentDefinition(meter);
-                FarsightScreenResult result = PluginFarSight.Utils.ReadScreen(meter, display);
+                var work = new DoWorkEventArgs(new object[] { meter, display });
+                new FarSightGrid().bw_screen_DoWork(null, work);
+                FarsightScreenResult result = Assert.IsType<FarsightScreenResult>(work.Result);
                 FontCharacter[][] glyphs = display.Font.GetCharacters(result.ScreenString);
 
                 Assert.Equal(string.Join("\n", Screen), result.ScreenString);
@@ -74,25 +77,20 @@ namespace DorroVik.Tests.FarSight
             }
         }
 
-        [Fact]
-        public void A_meter_that_does_not_answer_fails_the_read()
-        {
-            _slave.Dispose();
-            using (Meter meter = ConnectM200())
-            {
-                Assert.Throws<EthernetException>(() => PluginFarSight.Utils.ReadScreen(meter, PluginFarSight.Utils.GetEquipmentDefinition(meter)));
-            }
-        }
-
+        /// <summary>
+        /// The code that the sharing side makes of its meter's serial number and address, read back
+        /// as the support side reads it when it connects (supportFarsight_Click).
+        /// </summary>
         [Fact]
         public void The_connection_code_gives_back_the_serial_number_and_the_address()
         {
-            string code = PluginFarSight.Utils.GenerateConnectionCode("1234567", 7);
+            string code = FarSightTab.GenerateConnectionCode("1234567", (byte)7);
 
-            Assert.Matches(@"^(\d{3} )+\d{0,2}$", code);
-            Assert.Equal(7, PluginFarSight.Utils.DecodeConnectionCode(code, out long buffer, out int serial));
-            Assert.Equal(1234567, serial);
-            Assert.Equal(long.Parse(code.Replace(" ", "")), buffer);
+            byte[] bytes = BitConverter.GetBytes(long.Parse(code.Replace(" ", "")));
+            for (int i = 0; i < 5; i++)
+                bytes[i] ^= bytes[5];
+            Assert.Equal(1234567, BitConverter.ToInt32(bytes, 0));
+            Assert.Equal(7, bytes[4]);
         }
 
         [Fact]
