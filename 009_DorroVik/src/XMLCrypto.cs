@@ -7,8 +7,10 @@ using System.Xml.Serialization;
 namespace IMS.Crypto
 {
     /// <summary>
-    /// Reads and writes the program's XML files (equipment definitions, headers, descriptors) and
-    /// short texts, AES-encrypted with the key it is given. A file that is plain XML is read as it is.
+    /// Reads the program's data files (equipment definitions, headers, descriptors) and writes its
+    /// descriptors as plain text, and encrypts its own short texts (saved passwords) with the key it
+    /// is given. A data file that is not plain text, as the product's hidden ones, is refused: no key
+    /// to them is held here.
     /// </summary>
     public class XMLCrypto
     {
@@ -49,14 +51,16 @@ namespace IMS.Crypto
             return Encoding.UTF8.GetString(Transform(Convert.FromBase64String(data), false));
         }
 
-        /// <summary>The file's XML text, decrypted when it is not plain XML.</summary>
+        /// <summary>
+        /// The file as it is: XML, or the CSV header tables that the log downloads and the IMS
+        /// conversion read. A file with control characters (not plain text) throws CryptographicException.
+        /// </summary>
         public Stream GetStream(string path)
         {
             byte[] data = File.ReadAllBytes(path);
-            int i = 0;
-            while (i < data.Length && (data[i] == 0xEF || data[i] == 0xBB || data[i] == 0xBF || char.IsWhiteSpace((char)data[i])))
-                i++;
-            return new MemoryStream(i < data.Length && data[i] == '<' ? data : Transform(data, false));
+            if (Array.Exists(data, b => b < 0x20 && b != '\t' && b != '\r' && b != '\n'))
+                throw new CryptographicException(path + " is not a plain text file.");
+            return new MemoryStream(data);
         }
 
         public object GetDeserializedXML(string path, Type type)
@@ -69,10 +73,9 @@ namespace IMS.Crypto
 
         public void SerializeXML(string outputPath, Type type, object data)
         {
-            using (var ms = new MemoryStream())
+            using (Stream stream = File.Create(outputPath))
             {
-                new XmlSerializer(type).Serialize(ms, data);
-                File.WriteAllBytes(outputPath, Transform(ms.ToArray(), true));
+                new XmlSerializer(type).Serialize(stream, data);
             }
         }
     }

@@ -47,9 +47,8 @@ namespace DorroVik.Tests.Log
         [Fact]
         public void A_p300_file_converts_to_a_blob_of_its_measures()
         {
-            // Shipped encrypted, as the program's data files are.
             string table = string.Join("\n", Enumerable.Range(0, 150).Select(i => i == 0 ? "0,0x80021,Time,tsNow" : $"{i},0x{0x300028 + (i << 12):X},Q{i},Q{i}"));
-            File.WriteAllBytes(_headers, Convert.FromBase64String(Utils.LoadXMLFile.EncData(table)));
+            File.WriteAllText(_headers, table);
             Utils.EnderecoMemoriaP300 = _headers;
             byte[] comments = Encoding.ASCII.GetBytes("Survey of feeder 2".PadRight(173)).Concat(Encoding.ASCII.GetBytes("1234567").Select(b => (byte)(b ^ 0xA5))).ToArray();
             byte[] header = new byte[] { 0x0A }
