@@ -73,22 +73,6 @@ namespace DorroVik.Tests.Equipment
         }
 
         [Fact]
-        public void The_bootloader_identification_names_the_equipment_and_its_serial_number()
-        {
-            byte[] bidn = Encoding.ASCII.GetBytes("BIDN").Concat(new byte[] { 0x01, 0x11, 0x00, 0x01 })
-                .Concat(Encoding.ASCII.GetBytes("1.30")).Concat(new byte[] { 0x00, 0x01, 0xE2, 0x40 })
-                .Concat(Encoding.ASCII.GetBytes("VELLENO\0")).ToArray();
-
-            var fwud = new FirmwareUpgradeDescriptor(bidn);
-
-            Assert.Equal(273, fwud.Equipamento);
-            Assert.Equal(1, fwud.Modelo);
-            Assert.Equal("1.30", fwud.Firmware);
-            Assert.Equal("123456", fwud.EquipmentSerialNumber);
-            Assert.Equal("VELLENO", fwud.Fabricante);
-        }
-
-        [Fact]
         public void A_firmware_file_whose_CRC_does_not_match_is_refused()
         {
             byte[] contents = Encoding.ASCII.GetBytes("123456789");

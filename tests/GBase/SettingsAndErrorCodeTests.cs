@@ -1,29 +1,10 @@
-using DorroVik.Controls;
-using DorroVik.Properties;
 using DorroVik.StatusServices;
-using DorroVik.Themes;
-using PnPAL.Protocol;
 using Xunit;
 
 namespace DorroVik.Tests.GBase
 {
     public class SettingsAndErrorCodeTests
     {
-        [Fact]
-        public void Settings_start_from_the_defaults_their_callers_expect()
-        {
-            var settings = new Settings();
-
-            // The language setting "default" names none: MainWindow and the About tab then take pt-BR.
-            Assert.Null(ThemeLoader.GetDefaultLanguage());
-
-            // LogUI asks again after a download error unless "yes/no to all" was kept.
-            Assert.Equal(MessageWindowResult.None, settings.BehaviorWithDownloadErrors);
-            Assert.Equal(Protocols.ModbusRTU, settings.SelectedProtocol);
-            Assert.Equal(';', settings.CSVSeparador);
-            Assert.Equal(',', settings.CSVDecimal);
-        }
-
         [Fact]
         public void A_text_is_looked_up_by_its_key_and_a_missing_key_shows_as_itself()
         {

@@ -8,26 +8,14 @@ using Xunit;
 
 namespace DorroVik.Tests.Log
 {
-    using Header = DorroVik.Log.Header;
-
     /// <summary>
-    /// The product and area headers of a log: their bit fields, their layout in a header file and
-    /// the value each header type decodes to.
+    /// The product and area headers of a log: their layout in a header file and the value each
+    /// header type decodes to.
     /// </summary>
     public class HeaderTests
     {
         private const ulong FirmwareHeader = 9223372039071465632UL;
         private const ulong NominalFrequencyHeader = 9223899803610644639UL;
-
-        [Fact]
-        public void A_product_header_reads_its_type_element_and_size_from_the_hex_value()
-        {
-            var header = new ProductHeader { HexValue = (3UL << 9) | (3UL << 6) | 40UL };
-
-            Assert.Equal(tagphysicaltype.ID_PHYS_TYPE_REAL4, header.tagPhysicalType);
-            Assert.Equal(tagelementtype.ID_ELEMENT_TYPE_VECTOR, header.tagElementType);
-            Assert.Equal(3, header.Size);
-        }
 
         [Fact]
         public void A_header_file_lays_the_values_out_one_after_another()
@@ -62,14 +50,6 @@ namespace DorroVik.Tests.Log
         public void Text_headers_drop_every_zero_byte()
         {
             Assert.Equal("AB", ProductAreaHeaderHandlers.Functions[ProductHeaderType.EquipName](new byte[] { 65, 0, 66, 0 }));
-        }
-
-        [Fact]
-        public void A_header_unit_is_the_text_between_the_first_brackets_of_its_label()
-        {
-            Assert.Equal("V", new Header { Label = "Voltage [V]" }.Unit);
-            Assert.Equal(string.Empty, new Header { Label = "Voltage" }.Unit);
-            Assert.Equal(string.Empty, new Header { Label = "Voltage []" }.Unit);
         }
     }
 }

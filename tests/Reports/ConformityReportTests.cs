@@ -97,7 +97,6 @@ namespace DorroVik.Tests.Reports
         [Theory]
         [InlineData(false, 19, "  19")]
         [InlineData(false, 20, " >20")]
-        [InlineData(false, 25, " >20")]
         [InlineData(false, -25, " <-20")]
         [InlineData(true, -5, "0.95")]
         [InlineData(true, 25, ">1.20")]

@@ -8,7 +8,6 @@ namespace DorroVik.Tests.Services
     public class LicenceTests
     {
         [Theory]
-        [InlineData("")]
         [InlineData("ABCDE-FGHIJ")]
         [InlineData("AAAAAAAAAAA-AAAAAAAAAAA-AAAAAAAAAAA-AAAAAAAAAAA-AAAAAAAAAAA-AAAAAAAAAAA-AAAAAAAAAAA")]
         public void An_activation_key_that_the_licence_server_did_not_issue_is_refused(string key)

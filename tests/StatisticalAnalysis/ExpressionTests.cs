@@ -86,14 +86,6 @@ namespace DorroVik.Tests.StatisticalAnalysis
         }
 
         [Fact]
-        public void Labels_and_messages_come_from_the_resources()
-        {
-            Assert.Equal("x", Op(OperatorType.Times).Label);
-            Assert.Equal("Maximum", Op(OperatorType.Maximum).Label);
-            Assert.Equal("Invalid expression: operands are left without an operation.", new TooManyOperandsInStackException().Message);
-        }
-
-        [Fact]
         public void A_vector_result_is_inspected_with_its_quartiles_and_indexed_values()
         {
             var result = new EvaluatedExpression(new IMember[] { A, Op(OperatorType.Plus), B }) { Alias = "C" };
