@@ -265,6 +265,8 @@ namespace DorroVik
 				this.SetMainGridContent(g);
 			};
 			this.mainRibbon.Tabs.Insert(mainRibbon.Tabs.IndexOf(tabInstantaneasPro), this.touDownloadTab);
+			// The tabs built here get their header and name as InitializeComponent gave the others.
+			LabelControls();
 			ConnManager.Connected += ConnManager_Connected;
 			ConnManager.Disconnected += ConnManager_Disconnected;
 			ConnManager.StatusChanged += ConnManager_StatusChanged;

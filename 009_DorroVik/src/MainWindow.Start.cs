@@ -392,8 +392,18 @@ namespace DorroVik
             recentBlbs.RecentSelected += tabRecentes_Selected;
             btnExibeContrato.Click += btnExibeContrato_Click;
             tabPreferences.Loaded += Preferences_Loaded;
+            LabelControls();
+            // The table's chart and report menus copied the open menus' items before the loop gave those their headers.
+            btnGraficoTabela_Initialized(btnCriarGraficoTabela, EventArgs.Empty);
+            btnRelatorioTabela_Initialized(btnCriarRelatorioTabela, EventArgs.Empty);
+        }
 
-            // Each control without a header shows the text of its own name's resource.
+        /// <summary>
+        /// Each control without a header shows the text of its own name's resource. It runs again once the
+        /// constructor has added the tabs that it builds after InitializeComponent.
+        /// </summary>
+        private void LabelControls()
+        {
             foreach (FieldInfo field in typeof(MainWindow).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
             {
                 object control = field.GetValue(this);

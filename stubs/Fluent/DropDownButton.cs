@@ -4,6 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
+using System.Windows.Media;
+using System.Windows.Shapes;
 
 namespace Fluent
 {
@@ -52,13 +54,26 @@ namespace Fluent
             return new MenuItem();
         }
 
-        // A toggle button showing the header, and a pop-up holding the items, both tied to IsDropDownOpen.
+        // A toggle button showing the header and a down arrow, and a pop-up holding the items, both tied to IsDropDownOpen.
         private static ControlTemplate CreateTemplate()
         {
             Binding isOpen = new Binding("IsDropDownOpen") { RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay };
 
+            FrameworkElementFactory header = new FrameworkElementFactory(typeof(ContentPresenter));
+            header.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(HeaderProperty));
+            header.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            FrameworkElementFactory arrow = new FrameworkElementFactory(typeof(Path));
+            arrow.SetValue(Path.DataProperty, Geometry.Parse("M0,0 L3.5,4 L7,0 Z"));
+            arrow.SetValue(Shape.FillProperty, SystemColors.ControlTextBrush);
+            arrow.SetValue(MarginProperty, new Thickness(3, 0, 0, 0));
+            arrow.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            FrameworkElementFactory content = new FrameworkElementFactory(typeof(StackPanel));
+            content.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            content.AppendChild(header);
+            content.AppendChild(arrow);
+
             FrameworkElementFactory toggle = new FrameworkElementFactory(typeof(System.Windows.Controls.Primitives.ToggleButton));
-            toggle.SetValue(ContentControl.ContentProperty, new TemplateBindingExtension(HeaderProperty));
+            toggle.AppendChild(content);
             toggle.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, isOpen);
 
             FrameworkElementFactory items = new FrameworkElementFactory(typeof(ItemsPresenter));

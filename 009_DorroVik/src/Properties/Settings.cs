@@ -349,7 +349,8 @@ namespace DorroVik.Properties
         [UserScopedSetting, DefaultSettingValue("0")]
         public int WeatherZipCode { get { return (int)this["WeatherZipCode"]; } set { this["WeatherZipCode"] = value; } }
 
-        [UserScopedSetting, DefaultSettingValue("")]
+        // The program's own widgets (WidgetDescriptor), each placed in the first free spot (0:0), until the user moves or closes them.
+        [UserScopedSetting, DefaultSettingValue("C:0:0:WidgetWeather;C:0:0:WidgetNewsFeed;C:0:0:WidgetUserFeedback")]
         public string WidgetPosition { get { return (string)this["WidgetPosition"]; } set { this["WidgetPosition"] = value; } }
 
         [UserScopedSetting, DefaultSettingValue("")]
