@@ -140,13 +140,13 @@ namespace BlobRecoveryTool
 
             }
 
-            // The loop only exits once min reaches max, so this branch is not reached and max is
-            // the result.
+            // The loop only exits once min reaches max, so this branch is not reached and max, or
+            // max - 1 for a forward search, is the result.
             if(min != max)
             {
                 return mid;
             }
-            return max;
+            return backward ? max : max - 1;
         }
 
         /// <summary>

@@ -72,6 +72,12 @@ namespace DorroVik.Tests.BlobRecovery
         }
 
         [Fact]
+        public void An_end_time_between_two_records_finds_the_last_record_before_it()
+        {
+            Assert.Equal(3, _handler.FindRecordIndex(Observation(), T0.AddMinutes(20), false, false));
+        }
+
+        [Fact]
         public void A_time_outside_the_records_is_not_found()
         {
             EquipmentSDObservation observation = Observation();
