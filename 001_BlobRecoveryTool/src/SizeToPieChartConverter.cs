@@ -39,7 +39,7 @@ namespace BlobRecoveryTool
             //Create the PathFigureCollectionConverter to create the path from the given string
             var pathFigureCollectionConverter = new PathFigureCollectionConverter();
             //Construct the string for the path
-            var figuresStr = string.Format("M {0},{1} A {2},{3} 0 {4} 1 {5},{6}", 60, 50, 60, 0, 50, 50, angle > 180 && angle != 360 ? 1 : 0, (Math.Sin(angle * Math.PI / 180) * 50 + 60).ToString().Replace(',', '.'), (50 - Math.Cos(angle * Math.PI / 180) * 50).ToString().Replace(',', '.'));
+            var figuresStr = string.Format("M {0},{1} L {2},{3} A {4},{5} 0 {6} 1 {7},{8} z", 60, 50, 60, 0, 50, 50, angle > 180 && angle != 360 ? 1 : 0, (Math.Sin(angle * Math.PI / 180) * 50 + 60).ToString().Replace(',', '.'), (50 - Math.Cos(angle * Math.PI / 180) * 50).ToString().Replace(',', '.'));
             //Update the path with the calculated value
             progressPath.Figures = (PathFigureCollection)pathFigureCollectionConverter.ConvertFrom(figuresStr);
 
