@@ -11,8 +11,8 @@ namespace DorroVik.Core
         }
 
         /// <summary>
-        /// The getter writes true to IN_AFER and reports true only if that write succeeds; any
-        /// exception gives false, so reading it has a side effect on the device.
+        /// The getter reads IN_AFER and reports true only if it holds the true value; any
+        /// exception gives false.
         /// </summary>
         public override bool InGauging
         {
@@ -20,8 +20,7 @@ namespace DorroVik.Core
             {
                 try
                 {
-                    Equipment.Registers[IN_AFER].Value = DataConversionHub.BoolToHex(true);
-                    return true;
+                    return Equals(Equipment.Registers[IN_AFER].Value, DataConversionHub.BoolToHex(true));
                 }
                 catch
                 {
