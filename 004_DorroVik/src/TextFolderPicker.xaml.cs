@@ -109,8 +109,8 @@ namespace DorroVik
         {
             // The text box contents are read directly, so the check runs on every keystroke.
             string filePath = txtFile.Text;
-            // An empty path counts as valid; any other text must name an existing file.
-            this.ExistsFile = (File.Exists(filePath)) || (string.IsNullOrEmpty(filePath));
+            // An empty path counts as valid; any other text must name an existing file, or an existing folder when HasFolder is set.
+            this.ExistsFile = (HasFolder ? Directory.Exists(filePath) : File.Exists(filePath)) || (string.IsNullOrEmpty(filePath));
         }
     }
 }
