@@ -396,6 +396,8 @@ namespace PluginFarSight
         private void Grid_KeyDown(object sender, KeyEventArgs e)
         {
             grdClickEquipment.Visibility = Visibility.Hidden;
+            if (FarsightDefinition == null)
+                return;
             var currentKey = FarsightDefinition.Keys.FirstOrDefault(x => x.KeyboardShortcut == e.Key);
             // Verifica se existe local/control na mesma sessão
             if (HasExternalConnection && currentKey != null)
@@ -462,7 +464,7 @@ namespace PluginFarSight
 
         private void Grid_KeyUp(object sender, KeyEventArgs e)
         {
-            if (VirtualEquipment != null)
+            if (VirtualEquipment != null && FarsightDefinition != null)
             {
                 int bitSet = 0;
                 // A hold was already sent from KeyDown, so the release sends nothing and only
