@@ -26,8 +26,8 @@ namespace PluginStatisticalAnalysis
 
         /// <summary>
         /// Keeps only complete sets. The display name is looked up by the raw name of the min
-        /// header, so a complete set whose min name is not a key in dicObservationName throws
-        /// KeyNotFoundException.
+        /// header, so a complete set whose min name is not a key in dicObservationName is
+        /// skipped.
         /// </summary>
         public static List<CompleteHeaders> FinalizeList(List<CompleteHeaders> myL)
         {
@@ -36,7 +36,12 @@ namespace PluginStatisticalAnalysis
             {
                 if (item.avg != null && item.min != null && item.max != null)
                 {
-                    item.name = dicObservationName[item.min.Name];
+                    string displayName;
+                    if (!dicObservationName.TryGetValue(item.min.Name, out displayName))
+                    {
+                        continue;
+                    }
+                    item.name = displayName;
                     // "False" in the name table marks quantities that must not be listed.
                     if (item.name != "False") //Use for validation purpose
                     {

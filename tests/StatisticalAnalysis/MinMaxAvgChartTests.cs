@@ -56,6 +56,16 @@ namespace DorroVik.Tests.StatisticalAnalysis
         }
 
         [Fact]
+        public void A_complete_quantity_without_a_name_in_the_table_is_left_out_of_the_list()
+        {
+            var logic = new ChartLogic(Blob(new MeasureObservation(),
+                ("MinThdB", PhaseB | Min), ("AvgThdB", PhaseB), ("MaxThdB", PhaseB | Max),
+                ("MaxVaN", Volts | Max), ("AvgVaN", Volts), ("MinVaN", Volts | Min)));
+
+            Assert.Equal("MinVaN", Assert.Single(logic.Headers).min.Name);
+        }
+
+        [Fact]
         public void A_blob_whose_current_observation_is_not_charted_is_refused()
         {
             Assert.Throws<FormatException>(() => new ChartLogic(Blob(new DisturbancesObservation(), ("MinVaN", Volts | Min))));
