@@ -52,9 +52,8 @@ namespace PluginStatisticalAnalysis {
                 Quartile3 = Single.IsNaN(value) ? NAN : value.ToString();
             }
             else if (valuesCount == 2) {
-                // With two values, Q1 and Q3 are the first and last values in stored order,
-                // unsorted.
-                float value = v.Values.First();
+                // With two values, Q1 and Q3 are the smallest and largest values.
+                float value = v.Values.Min();
 
                 Quartile1 = Single.IsNaN(value) ? NAN : value.ToString();
 
@@ -63,7 +62,7 @@ namespace PluginStatisticalAnalysis {
 
                 Quartile2 = Single.IsNaN(median) ? NAN : median.ToString();
 
-                float lastValue = v.Values.Last();
+                float lastValue = v.Values.Max();
 
                 Quartile3 = Single.IsNaN(lastValue) ? NAN : lastValue.ToString();
             }

@@ -98,6 +98,16 @@ namespace DorroVik.Tests.StatisticalAnalysis
         }
 
         [Fact]
+        public void A_vector_of_two_values_shows_the_smaller_as_first_quartile_and_the_larger_as_third()
+        {
+            var result = new EvaluatedExpression(new IMember[] { new Variable("D", new Vector<float>("D", new float[] { 30, 10 })) });
+
+            var window = new VectorWindow(result);
+
+            Assert.Equal(new[] { "10", "20", "30" }, new[] { window.Quartile1, window.Quartile2, window.Quartile3 });
+        }
+
+        [Fact]
         public void The_editor_offers_after_each_symbol_only_the_symbols_that_may_follow_it()
         {
             var converter = new LastSymbolToBooleanConverter();
