@@ -243,7 +243,7 @@ namespace PluginTheEye
         /// </summary>
         internal void HideDocument(DocumentContent tab)
         {
-            // Without an active pane the document is shown rather than hidden.
+            // Without an active pane the document is closed directly.
             Pane tabControl = CurrentTab();
             if (tabControl != null)
             {
@@ -252,8 +252,7 @@ namespace PluginTheEye
             }
             else
             {
-                tab.Show(dockingManager);
-                tab.IsCloseable = true;
+                tab.Close();
             }
         }
 
