@@ -105,9 +105,8 @@ namespace PluginTheEye {
         }
 
         internal void ClearPartitions() {
-            // This removes every child of the grid, including the select-all button and
-            // partitionsPanel, not only the partition views.
-            Children.Clear();
+            // This removes only the partition views held by partitionsPanel.
+            partitionsPanel.Children.Clear();
         }
     }
 }
