@@ -226,7 +226,7 @@ namespace PluginTheEye
 
             // The trending view is checked first, and its key is the view itself, the object
             // returned by CreateTrendingView.
-            if ((TrendingView?.View as TrendingView) == chartKeyInstance)
+            if (chartKeyInstance != null && (TrendingView?.View as TrendingView) == chartKeyInstance)
             {
                 return TrendingView.Grid;
             }
