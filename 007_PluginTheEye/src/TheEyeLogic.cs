@@ -491,6 +491,7 @@ namespace PluginTheEye
                 {
                     //Add All Registers
                     this.Registers = Equipment.Registers.Keys.OrderBy(e => e).ToList();
+                    this.AnalogPoints = new List<AnalogPoint>();
                 }
             }
 
