@@ -186,7 +186,10 @@ namespace PluginTheEye
 				{
                     // The series changed axis: the old axis is removed only when this series was
                     // its sole user, and its tier is then reused for the new axis.
-                    if (serie.YAxisKey != dp.Axis)
+                    string axisKey = dp.Axis.ToString();
+                    if (axisKey == pmTAG)
+                        axisKey += "Magnitude";
+                    if (serie.YAxisKey != axisKey)
                     {
                         Axis oldAxis = getAxis(serie.YAxisKey);
                         var oldAxisPoints = getAxisSeries(serie.YAxisKey); int? position = oldAxis.PositionTier;
@@ -194,10 +197,10 @@ namespace PluginTheEye
                             Model.Axes.Remove(oldAxis);
                         else
                             position = null;
-                        var newAxis = getAxis(dp.Axis);
+                        var newAxis = getAxis(axisKey);
                         if (newAxis == null)
-                            createLinearAxis(dp.Axis, position);
-                        serie.YAxisKey = dp.Axis;
+                            createLinearAxis(axisKey, position);
+                        serie.YAxisKey = axisKey;
                         vakue_changed();
                     }
                     var collection = dp.Samples;
