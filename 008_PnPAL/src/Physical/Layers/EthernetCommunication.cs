@@ -18,7 +18,7 @@ namespace PnPAL.Physical.Layers
         {
             get
             {
-                return client != null ? client.Connected : false;
+                return client != null && client.Client != null ? client.Connected : false;
             }
         }
 
