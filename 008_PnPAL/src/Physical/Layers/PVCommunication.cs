@@ -154,6 +154,7 @@ namespace PnPAL.Physical.Layers
             {
                 if (_client != null && _client.State == CommunicationState.Opened)
                     CloseConnection();
+                _isopen = false;
             }
         }
 
