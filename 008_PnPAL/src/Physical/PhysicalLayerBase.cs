@@ -259,7 +259,14 @@ namespace PnPAL.Physical
 
                 // An already open port is cleared of leftover bytes so a late reply from an
                 // earlier exchange is not read as this one's answer.
-                if (!IsOpen) Open();
+                if (!IsOpen)
+                {
+                    if (!Open())
+                    {
+                        Monitor.Exit(_syncLock);
+                        return false;
+                    }
+                }
                 else ClearBuffers();
             }
             catch (SynchronizationLockException)
