@@ -99,6 +99,8 @@ namespace PnPAL.Protocol.Modbus
             }
             /*Remove LSB of querry, as all of its data are into MSB (as realized into if cycle before) */
 
+            if (query.Any(l => l.Register.RegBytePos == Register.ModbusRegBytePosition.LSB && !query.Any(m => m.Register.FloatAddr == l.Register.FloatAddr && m.Register.RegBytePos == Register.ModbusRegBytePosition.MSB)))
+                throw new ArgumentException("If LSB is in list, MSB should be there too");
             query = query.Where(o => !(o.Register.RegBytePos == Register.ModbusRegBytePosition.LSB));
             int firstAddr = query.First().Register.FloatAddr;
             // If every remaining entry is a bit range of the same register, the entries are merged
