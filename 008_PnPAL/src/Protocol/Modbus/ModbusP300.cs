@@ -315,6 +315,7 @@ namespace PnPAL.Protocol.Modbus
         public byte[] SendReceiveLegacyFunction(byte[] message, int responseLength)
         {
             PhysicalLayer.BeginTransaction();
+            bool transactionEnded = false;
             try
             {
                 PhysicalLayer.Write(message);
@@ -355,14 +356,14 @@ namespace PnPAL.Protocol.Modbus
             }
             catch
             {
-                // EndTransaction is also called in finally, so a failure ends the transaction
-                // twice.
+                // On failure the transaction is ended here, and finally does not end it again.
+                transactionEnded = true;
                 this.PhysicalLayer.EndTransaction();
                 throw;
             }
             finally
             {
-                this.PhysicalLayer.EndTransaction();
+                if (!transactionEnded) this.PhysicalLayer.EndTransaction();
             }
         }
 
