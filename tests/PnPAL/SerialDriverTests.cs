@@ -5,6 +5,7 @@ using PnPAL.Protocol.Modbus;
 using PnPAL.Register;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -81,6 +82,28 @@ namespace DorroVik.Tests.PnPAL
                 Assert.True(read.Wait(5000));
                 Assert.Equal(42, read.Result);
             }
+        }
+
+        [Fact]
+        public void T160_writes_a_bit_range_at_its_short_address()
+        {
+            // The bit range's short address (103) is not its long one (51).
+            string map = Path.Combine(Path.GetTempPath(), "t160-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(map, @"<Modbus><Table Name=""Settings"" Type=""Holding"" ByteSize=""Short"">
+  <Value Name=""Mode""><Address><Short>103</Short><Long>51</Long><Byte>BitRange</Byte><BitRange>7:4</BitRange></Address></Value>
+</Table></Modbus>");
+            using (Meter t160 = Meter.CreateMeter(260, "5", "1.0", ScriptedLine.Type,
+                new object[] { null, null, null, null, null, "1", false },
+                new object[] { ScriptedLine.Rtu(_slave) }, Protocols.ModbusRTU))
+            {
+                t160.SetCapability(EquipmentCapability.ModbusRegisters, map);
+                t160.CreateRegisterDictionary();
+
+                t160.Protocol.WriteRegisters(new[] { "Mode" }, new[] { 3 }, false);
+
+                Assert.Equal(new ushort[] { 0x30, 0 }, new[] { _slave.Holding[103], _slave.Holding[51] });
+            }
+            File.Delete(map);
         }
 
         [Fact]

@@ -113,7 +113,7 @@ namespace PnPAL.Protocol.Modbus
                     // masked, so extra high bits spill past the field.
                     res = (res & complemnetInv) | (w_pair.Value << end);
                 }
-                var pckt = (byte[])this.WriteRegister(firstAddr, addrMode, res);
+                var pckt = (byte[])this.WriteRegister(this.AddressingMode == AddressingMode.Short ? writeValues.First().Register.IntAddr : firstAddr, addrMode, res);
                 if (broadcast)
                 {
                     if (modbusRegs.Count() == 1 && FunctionType == Register.ModbusRegisterType.Coil)
