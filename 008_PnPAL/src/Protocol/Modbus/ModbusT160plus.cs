@@ -33,7 +33,7 @@ namespace PnPAL.Protocol.Modbus
             uint val = (uint)rb.cachedValue;
 
             // u16CycleTime is sent as BCD and u32CTRate as float bits; the byte-swap branches
-            // below rebuild val from cachedValue and drop these encodings.
+            // below work on the encoded val.
             if (reg.Key == "u16CycleTime")
                 val = (uint)DataConversionHub.ConvertToBCD((int)val);
             if (reg.Key == "u32CTRate")
@@ -44,14 +44,14 @@ namespace PnPAL.Protocol.Modbus
                 case AddressingMode.Short:
                     // Byte swap of a 16-bit value, e.g. 0x1234 becomes 0x3412.
                     if (this.SwapMode == SwapMode.Byte || this.SwapMode == SwapMode.Both)
-                        val = (uint)(((rb.cachedValue << 8) & 0xFF00) | ((rb.cachedValue >> 8) & 0xFF));
+                        val = (uint)(((val << 8) & 0xFF00) | ((val >> 8) & 0xFF));
 
                     break;
                 case AddressingMode.Long:
                     // Swaps bytes inside each word, e.g. 0x11223344 becomes 0x22114433; the word
                     // swap then runs on that result.
                     if (this.SwapMode == SwapMode.Byte || this.SwapMode == SwapMode.Both)
-                        val = (uint)(((rb.cachedValue << 8) & 0xFF00_FF00) | (((rb.cachedValue >> 8) & 0xFF_00FF)));
+                        val = (uint)(((val << 8) & 0xFF00_FF00) | (((val >> 8) & 0xFF_00FF)));
                     if (this.SwapMode == SwapMode.Word || this.SwapMode == SwapMode.Both)
                         val = ((val << 16) & 0xFFFF_0000) | ((val >> 16) & 0xFFFF);
 
