@@ -107,6 +107,32 @@ namespace DorroVik.Tests.PnPAL
         }
 
         [Fact]
+        public void A_T500_long_write_that_gets_no_answer_leaves_short_addressing_to_the_next_read()
+        {
+            // Register 400 is written as a long one; the setpoint's short address (100) is not its
+            // long one (50).
+            string map = Path.Combine(Path.GetTempPath(), "t500-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(map, @"<Modbus><Table Name=""Settings"" Type=""Holding"" ByteSize=""Short"">
+  <Value Name=""Setpoint""><Address><Short>100</Short><Long>50</Long></Address></Value>
+  <Value Name=""Ratio""><Address><Short>400</Short><Long>400</Long></Address></Value>
+</Table></Modbus>");
+            Func<byte[], byte[]> meter = ScriptedLine.Rtu(_slave);
+            _slave.Holding[100] = 42;
+            using (Meter t500 = Meter.CreateMeter(174, "5", "1.0", ScriptedLine.Type,
+                new object[] { null, null, null, null, null, "1", false },
+                new object[] { (Func<byte[], byte[]>)(f => f[1] == 0x06 && (f[2] << 8 | f[3]) == 400 ? null : meter(f)) }, Protocols.ModbusRTU))
+            {
+                t500.SetCapability(EquipmentCapability.ModbusRegisters, map);
+                t500.CreateRegisterDictionary();
+
+                Assert.Throws<TimeoutException>(() => t500.Registers["Ratio"].Value = 7);
+
+                Assert.Equal(42, t500.Registers["Setpoint"].Value);
+            }
+            File.Delete(map);
+        }
+
+        [Fact]
         public void T161plus_identifies_by_firmware_and_writes_its_BCD_serial()
         {
             _slave.Holding[0] = 0x0012;

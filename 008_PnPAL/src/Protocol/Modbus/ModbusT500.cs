@@ -41,10 +41,15 @@ namespace PnPAL.Protocol.Modbus
             {
                 this.AddressingMode = AddressingMode.Long;
                 (reg as ModbusRegister).RegLength = 32;
-                // If the write throws, AddressingMode stays Long.
-                bool result = base.WriteRegisterOnCommit(reg);
-                this.AddressingMode = AddressingMode.Short;
-                return result;
+                // Short addressing is restored even if the write throws.
+                try
+                {
+                    return base.WriteRegisterOnCommit(reg);
+                }
+                finally
+                {
+                    this.AddressingMode = AddressingMode.Short;
+                }
             }
                 return base.WriteRegisterOnCommit(reg);
         }
@@ -60,9 +65,15 @@ namespace PnPAL.Protocol.Modbus
             if (findLongShortRegisters(startAddr, msg[1]))
             {
                 this.AddressingMode = AddressingMode.Long;
-                List<ModbusRegister> retValue = base.GetRegistersToUpdate(msg, resp, AddressingMode.Long, readRegistersFunction);
-                this.AddressingMode = AddressingMode.Short;
-                return retValue;
+                // Short addressing is restored even if a reply of the wrong size throws.
+                try
+                {
+                    return base.GetRegistersToUpdate(msg, resp, AddressingMode.Long, readRegistersFunction);
+                }
+                finally
+                {
+                    this.AddressingMode = AddressingMode.Short;
+                }
             }
             else
             {
@@ -88,10 +99,15 @@ namespace PnPAL.Protocol.Modbus
             {
                 this.AddressingMode = AddressingMode.Long;
                 // Read 400 is sent as 200 with long addressing, and short addressing is restored
-                // afterwards; an exception leaves Long set.
-                object retValue = base.ReadMultipleBlocks(function, startAddr - 200, AddressingMode.Long, length);
-                this.AddressingMode = AddressingMode.Short;
-                return retValue;
+                // afterwards, also when an exception is thrown.
+                try
+                {
+                    return base.ReadMultipleBlocks(function, startAddr - 200, AddressingMode.Long, length);
+                }
+                finally
+                {
+                    this.AddressingMode = AddressingMode.Short;
+                }
             }
             else
                 return base.ReadMultipleBlocks(function, startAddr, regType, length);
