@@ -40,12 +40,12 @@ namespace PnPAL.Protocol.Modbus
             }
             string manufacturer = this.GetFactoryString();
             // Bytes 3 to 5 must match the first three characters of the factory string; the length
-            // check runs after indexing, so a short reply throws.
+            // check runs before indexing, so a short reply gives null.
             if (resp != null &&
+                resp.Length >= 27 &&
                 resp[3] == manufacturer[0] &&
                 resp[4] == manufacturer[1] &&
-                resp[5] == manufacturer[2] &&
-                resp.Length >= 27)
+                resp[5] == manufacturer[2])
             {
                 // Serial is little-endian in bytes 6 to 9, e.g. 0x78, 0x56, 0x34, 0x12 give
                 // 0x12345678.
