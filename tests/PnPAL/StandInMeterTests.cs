@@ -123,6 +123,32 @@ namespace DorroVik.Tests.PnPAL
         }
 
         [Fact]
+        public void A_byte_set_to_the_value_of_the_whole_word_is_written()
+        {
+            _slave.Holding[101] = 0x0012;
+            using (Meter meter = CreateMeter())
+            {
+                Assert.Equal(0, meter.Registers["StatusHigh"].Value);
+
+                meter.Registers["StatusHigh"].Value = 0x12;
+
+                Assert.Equal(0x1212, _slave.Holding[101]);
+            }
+        }
+
+        [Fact]
+        public void A_value_wider_than_its_bit_range_leaves_the_other_bits_alone()
+        {
+            _slave.Holding[103] = 0x00A5;
+            using (Meter meter = CreateMeter())
+            {
+                meter.Registers["Mode"].Value = 0x13;
+
+                Assert.Equal(0x0035, _slave.Holding[103]);
+            }
+        }
+
+        [Fact]
         public void A_long_register_on_short_addressing_spans_two_words()
         {
             using (Meter meter = CreateMeter())

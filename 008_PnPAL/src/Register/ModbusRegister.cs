@@ -104,7 +104,7 @@ namespace PnPAL.Register
                     value = value << bitIndex; // value deve ser 0 ou 1
                 }
 
-                if (value != this.cachedValue)
+                if (value != this.cachedValue || this.RegBytePos == ModbusRegBytePosition.MSB || this.RegBytePos == ModbusRegBytePosition.LSB || this.RegBytePos == ModbusRegBytePosition.BitRange)
                 {
                     switch (this.RegBytePos)
                     {
@@ -159,9 +159,9 @@ namespace PnPAL.Register
                             // keeps mask 0xFF0F.
                             int reset = reg ^ 0xFFFF;
 
-                            // value is not masked, so bits wider than the range spill into
-                            // neighbouring bits.
-                            this.cachedValue = (this.cachedValue & reset) | (value << bitLsb);
+                            // value is masked to the range, so bits wider than the range are
+                            // dropped.
+                            this.cachedValue = (this.cachedValue & reset) | ((value << bitLsb) & reg);
                             break;
                         default:
                             this.cachedValue = value;
