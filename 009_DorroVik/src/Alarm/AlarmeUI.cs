@@ -153,7 +153,7 @@ namespace DorroVik.Alarm
             {
                 Header = Utils.StringLocalizavel("ALARME_ValorMaximo"),
                 Width = 115,
-                CellTemplate = Application.Current.Resources["ALARMMaximumColumnTemplateSelector"] as DataTemplate
+                CellTemplateSelector = Application.Current.Resources["ALARMMaximumColumnTemplateSelector"] as DataTemplateSelector
             };
             AlarmData.MaximumColumn = maximumColumn;
             gridView1.Columns.Add(maximumColumn);
