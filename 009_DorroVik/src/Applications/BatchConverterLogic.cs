@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using DorroVik.Data;
 using DorroVik.DataView.Tables;
@@ -163,23 +164,23 @@ namespace DorroVik.Applications
 				                    case ConvertType.Csv:
 				                        var table1 = new TableView(blob, TableType.MEASURES);
 				                        stringArray = table1.ExportCSV();
-				                        MainWindow.SaveTextFile(fileName.Replace(".blb", ".csv"), stringArray);
+				                        MainWindow.SaveTextFile(ReplaceIgnoreCase(fileName, ".blb", ".csv"), stringArray);
 				                        break;
 				                    case ConvertType.Txt:
 				                        var table2 = new TableView(blob, TableType.MEASURES);
 				                        stringArray = table2.ExportTXT();
-				                        MainWindow.SaveTextFile(fileName.Replace(".blb", ".txt"), stringArray);
+				                        MainWindow.SaveTextFile(ReplaceIgnoreCase(fileName, ".blb", ".txt"), stringArray);
 				                        break;
 				                    case ConvertType.Blbx:
 				                        // Re-saving writes a new timestamped file beside the
 				                        // original instead of overwriting it.
 				                        blob.ProtoSave(
-				                            fileName.Replace(".blb",
+				                            ReplaceIgnoreCase(fileName, ".blb",
 				                                " - Novo -" + DateTime.Now.ToString("ddMMyyyy HHmmss") + ".blb"), false);
 				                        break;
 				                    case ConvertType.Comtrade:
 				                        var comtrade = new ComtradeExport(blob);
-				                        comtrade.ToComtrade(fileName.Replace(".blb", ".dat"), "Local");
+				                        comtrade.ToComtrade(ReplaceIgnoreCase(fileName, ".blb", ".dat"), "Local");
 				                        break;
 				                    default:
 				                        break;
@@ -213,6 +214,11 @@ namespace DorroVik.Applications
         public string GetId()
         {
             return AppId;
+        }
+
+        private static string ReplaceIgnoreCase(string text, string oldValue, string newValue)
+        {
+            return Regex.Replace(text, Regex.Escape(oldValue), m => newValue, RegexOptions.IgnoreCase);
         }
     }
 }
