@@ -157,5 +157,19 @@ namespace DorroVik.Tests.Charts
             Assert.Equal("250", pqe.Registros[0].DuracaoMSDoEvento);
             Assert.Equal(T0.AddSeconds(0.25), pqe.Registros[0].Intervalof);
         }
+
+        [Fact]
+        public void Events_on_all_three_phases_or_the_neutral_are_written_to_the_event_document()
+        {
+            SuperBlob blob = Blob(new DisturbancesObservation(), new[] { "tsNow", "DistCatID", "DistPhaseID", "DistDuration", "DistLevel" },
+                new object[] { T0, Enum(typeof(DisturbiosPQ600), "Sag", 1), Enum(typeof(FaseDisturbiosPQ600), "ABC", 7), 0.5f, 0.7f },
+                new object[] { T0.AddMinutes(1), Enum(typeof(DisturbiosPQ600), "Swell", 2), Enum(typeof(FaseDisturbiosPQ600), "N", 8), 1f, 1.1f });
+
+            PQE pqe = Export<PQE>(info => new BlobFromXMLPQE(blob, info), "PQE");
+
+            Assert.Equal(new[] { TipoDoEvento.AMT, TipoDoEvento.EMT }, pqe.Registros.Select(x => x.TipoDoEvento).ToArray());
+            Assert.Equal(Fases.ABC, pqe.Registros[0].FaseDoEvento);
+            Assert.False(pqe.Registros[1].FaseDoEventoSpecified);
+        }
     }
 }

@@ -69,9 +69,13 @@ namespace DorroVik.Applications{
 
                         Header phaseTypeHeader = distObs.GetHeaderByName("DistPhaseID");
                         if (phaseTypeHeader != null){
-                            registers[counter].FaseDoEvento =
-                                    GetPhase((Utils.EnumObject) eventObj.Data[phaseTypeHeader.Position]).Value;
-                            registers[counter].FaseDoEventoSpecified = true;
+                            Fases? phase =
+                                    GetPhase((Utils.EnumObject) eventObj.Data[phaseTypeHeader.Position]);
+                            if (phase.HasValue){
+                                registers[counter].FaseDoEvento = phase.Value;
+                            }
+
+                            registers[counter].FaseDoEventoSpecified = phase.HasValue;
                         }
 
                         Header eventCatHeader = distObs.GetHeaderByName("DistCatID");
@@ -124,6 +128,8 @@ namespace DorroVik.Applications{
                     return Fases.BC;
                 case "CA":
                     return Fases.CA;
+                case "ABC":
+                    return Fases.ABC;
                 default:
                     return null;
             }
