@@ -45,13 +45,6 @@ namespace DorroVik.Applications{
                         if (blob.Select(ObservationType.Measures)){
                             ObservationBase observation = blob.GetCurrentObservation();
                             (registers[i].Intervalo, registers[i].IntervaloSpecified) = GetTimestampObjects(i, observation);
-                            // _validRegExport is assigned in GetHarmonicsComponents, which runs
-                            // later in this loop. The value read here is whatever an earlier
-                            // harmonics block left.
-                            if (_validRegExport){
-                                registers[i].RegistroValido = GetValidationRegister(i, observation);
-                                registers[i].RegistroValidoSpecified = true;
-                            }
                             // Neutral voltage is always written as 0.
                             registers[i].TensaoMaxima = GetConjuntoFasesNeutro(i, new[]{"MaxVaN", "MaxVbN", "MaxVcN"},
                                                                                observation);
@@ -95,6 +88,14 @@ namespace DorroVik.Applications{
                                                                                                                                  "ChCavg",
                                                                                                                                  i)
                                                                                                         };
+                        }
+
+                        // _validRegExport is assigned in GetHarmonicsComponents, which has run
+                        // for this row by this point.
+                        if (_validRegExport && blob.Select(ObservationType.Measures)){
+                            ObservationBase observation = blob.GetCurrentObservation();
+                            registers[i].RegistroValido = GetValidationRegister(i, observation);
+                            registers[i].RegistroValidoSpecified = true;
                         }
 
                         if (blob.Select(ObservationType.Unbalance)){
