@@ -175,10 +175,10 @@ namespace DorroVik.Applications
                                 var export = new ReportExport(
                                     (rpt.DocumentViewer.Document as FixedDocument));
                                 string suffix = GeneratedReport.GetSuffix(type) + ".pdf";
-                                // Either case of the extension is replaced with the per-type
+                                // The file's extension is replaced with the per-type
                                 // suffix, giving names like "log_tensao.pdf", one PDF per report
                                 // type.
-                                export.FixedDocumentToPDF(fileName.Replace(".blb", suffix).Replace(".BLB", suffix), null);
+                                export.FixedDocumentToPDF(System.IO.Path.ChangeExtension(fileName, null) + suffix, null);
                                 window.Close();
                                 generatedReport.SetExportResult(type, true);
                             }
@@ -286,7 +286,7 @@ namespace DorroVik.Applications
                         window.Close();
                         var export = new ReportExport(finalDocument);
                         // The combined PDF takes the log's name with a ".pdf" extension.
-                        export.FixedDocumentToPDF(fileName.Replace(".blb", ".pdf").Replace(".BLB", ".pdf"), null);
+                        export.FixedDocumentToPDF(System.IO.Path.ChangeExtension(fileName, ".pdf"), null);
                         GeneratedReports.Add(generatedReport);
                         // Waiting at SystemIdle priority on this thread's dispatcher lets all
                         // pending higher-priority work finish before the pages are cleared.
