@@ -380,11 +380,15 @@ namespace DorroVik.Applications
             #endregion
             #region HEADERS HARMONICAS
             //Headers Harmonicas
+            // tsNow is added to the harmonics list when either distortion block is present in
+            // the first record.
+            if (registros[0].DistorcaoHarmonicaTotal != null || registros[0].DistorcaoHarmonicaIndividual != null)
+            {
+                HarmonicsObservationHeaders.Add("tsNow");
+            }
+
             if (registros[0].DistorcaoHarmonicaTotal != null)
             {
-                // tsNow is added to the harmonics list only when the DistorcaoHarmonicaTotal block
-                // is present in the first record.
-                HarmonicsObservationHeaders.Add("tsNow");
 
                 if (registros[0].DistorcaoHarmonicaTotal.Total != null)
                 {
