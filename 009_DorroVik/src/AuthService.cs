@@ -14,6 +14,7 @@ namespace DorroVik
                 if (_service == null || _service.State == CommunicationState.Faulted)
                 {
                     _service = new AuthenticationSvc.AuthenticationSvcClient(Services.CreateWsHttpBinding(), Services.CreateEndpointAddress("AuthenticationSvc"));
+                    Services.SetCredentialsValidation<AuthenticationSvc.IAuthenticationSvc>(_service);
                 }
                 return _service;
             }
