@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using DorroVik.Core;
+using DorroVik.StatusServices;
 
 namespace DorroVik.Automation
 {
@@ -35,7 +36,7 @@ namespace DorroVik.Automation
         }
 
         /// <summary>
-        /// Switching on writes 1 to the relay status register. Any failure is swallowed.
+        /// Switching on writes 1 to the relay status register. On failure the slider is set back and the error shown.
         /// </summary>
         private void SlideToggleButton_Checked(object sender, RoutedEventArgs e)
         {
@@ -47,7 +48,13 @@ namespace DorroVik.Automation
                 (this.Category.Output._equipment
                    as EquipmentBase).Registers[RelayStatusRegisterDescription].Value = 1;
             }
-            catch { }
+            catch
+            {
+                this.slider.Unchecked -= SlideToggleButton_Unchecked;
+                this.slider.IsChecked = false;
+                this.slider.Unchecked += SlideToggleButton_Unchecked;
+                StatusHandler.Default.Status = new ErrorStatus("AUTOMATION_ErroCommTentarZerar", "AUTOMATION_AlgumasMudancasNaoForamSalvas_Hint");
+            }
         }
 
         /// <summary>
@@ -63,7 +70,13 @@ namespace DorroVik.Automation
                 (this.Category.Output._equipment
                    as EquipmentBase).Registers[RelayStatusRegisterDescription].Value = 0;
             }
-            catch { }
+            catch
+            {
+                this.slider.Checked -= SlideToggleButton_Checked;
+                this.slider.IsChecked = true;
+                this.slider.Checked += SlideToggleButton_Checked;
+                StatusHandler.Default.Status = new ErrorStatus("AUTOMATION_ErroCommTentarZerar", "AUTOMATION_AlgumasMudancasNaoForamSalvas_Hint");
+            }
         }
     }
 }
