@@ -79,14 +79,17 @@ namespace DorroVik.Backstage.Preferences
             // The snapshot must be taken before the paths below are overwritten with the default
             // text. If it were moved after, it would store that text, and the custom mode would
             // write the text back as a path.
-            XmlConfigs[0] = Settings.Default.ConfigMedidas ? Settings.Default.XMLConfigMedidas : null;
-            XmlConfigs[1] = Settings.Default.ConfigHarmonicos ? Settings.Default.XMLConfigHarmonicos : null;
-            XmlConfigs[2] = Settings.Default.ConfigInterharmonicos ? Settings.Default.XMLConfigInterharmonicos : null;
-            XmlConfigs[3] = Settings.Default.ConfigFlutuacaoTensao ? Settings.Default.XMLConfigFlutuacaoTensao : null;
-            XmlConfigs[4] = Settings.Default.ConfigDisturbioTensao ? Settings.Default.XMLConfigDisturbioTensao : null;
-            XmlConfigs[5] = Settings.Default.ConfigDisturbioCorrente ? Settings.Default.XMLConfigDisturbioCorrente : null;
-            XmlConfigs[6] = Settings.Default.ConfigOscilografia ? Settings.Default.XMLConfigOscilografia : null;
-            XmlConfigs[7] = Settings.Default.ConfigCicloaCiclo ? Settings.Default.XMLConfigCicloaCiclo : null;
+            if (Cmedidas.IsEnabled)
+            {
+                XmlConfigs[0] = Settings.Default.ConfigMedidas ? Settings.Default.XMLConfigMedidas : null;
+                XmlConfigs[1] = Settings.Default.ConfigHarmonicos ? Settings.Default.XMLConfigHarmonicos : null;
+                XmlConfigs[2] = Settings.Default.ConfigInterharmonicos ? Settings.Default.XMLConfigInterharmonicos : null;
+                XmlConfigs[3] = Settings.Default.ConfigFlutuacaoTensao ? Settings.Default.XMLConfigFlutuacaoTensao : null;
+                XmlConfigs[4] = Settings.Default.ConfigDisturbioTensao ? Settings.Default.XMLConfigDisturbioTensao : null;
+                XmlConfigs[5] = Settings.Default.ConfigDisturbioCorrente ? Settings.Default.XMLConfigDisturbioCorrente : null;
+                XmlConfigs[6] = Settings.Default.ConfigOscilografia ? Settings.Default.XMLConfigOscilografia : null;
+                XmlConfigs[7] = Settings.Default.ConfigCicloaCiclo ? Settings.Default.XMLConfigCicloaCiclo : null;
+            }
             // Each row below is unchecked, locked and given the localized default text in place of
             // its path. Unchecking also raises Unchecked for that row and, through the TwoWay
             // IsChecked binding, sets its Config flag to false. The custom mode enables the
@@ -530,7 +533,8 @@ namespace DorroVik.Backstage.Preferences
                 catch (NotSupportedException)
                 {
 
-                    Settings.Default.XMLConfigMedidas = string.Empty;
+                    if ((sender as Button).Name == "bcarregamedidas")
+                        Settings.Default.XMLConfigMedidas = string.Empty;
                    
                 }
             }
