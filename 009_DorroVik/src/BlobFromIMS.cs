@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -1091,7 +1092,7 @@ namespace DorroVik
 			}
 			else
 			{
-				ColPFTotal = column + 3;
+				ColPFTotal = -1;
 			}
 			this.BufferPos = Pos;
 			return column;
@@ -1157,7 +1158,8 @@ namespace DorroVik
 					float totalPf = this.CalculaPFTotal(SumP, SumQ, SumS);
 
 					// Writes into the column reserved by InserirPF, not at the current column.
-					RawData[row, this.ColPFTotal] = (uint)totalPf.FloatToHex();
+					if (this.ColPFTotal >= 0)
+						RawData[row, this.ColPFTotal] = (uint)totalPf.FloatToHex();
 					Pos += 2;
 				}
 				this.BufferPos = Pos;
@@ -1166,7 +1168,7 @@ namespace DorroVik
 			{
 				//Equipamento bugado. O primeiro registro da potencia é a tensao, o segundo é a potencia. 
 				//Outros registros são a potencia.
-				if ((this.BlocoReg.Tensao.IsEnabled) && (this.Ligacao > 0))
+				if ((this.BlocoReg.Tensao.IsEnabled) && (this.Ligacao > 0) && (this.BlocoReg.Potencia.IsEnabled))
 				{
 					Pos += 8;
 					this.BufferPos = Pos;
@@ -1392,10 +1394,10 @@ namespace DorroVik
 		private void InserirFaltaDeEnergia(object[,] RawData, int row, int column, int BufferPos, int Year)
 		{
 			// C# evaluates the arguments left to right. Each 5-byte half is day, month, hour,
-			// minute, second, with Year inserted third. The text is parsed under the current
-			// culture's date order.
-			DateTime startTime = Convert.ToDateTime(String.Format("{0:d2}/{1:d2}/{2:d2} {3:d2}:{4:d2}:{5:d2}", Buffer[BufferPos++], Buffer[BufferPos++], Year, Buffer[BufferPos++], Buffer[BufferPos++], Buffer[BufferPos++]));
-			DateTime endTime = Convert.ToDateTime(String.Format("{0:d2}/{1:d2}/{2:d2} {3:d2}:{4:d2}:{5:d2}", Buffer[BufferPos++], Buffer[BufferPos++], Year, Buffer[BufferPos++], Buffer[BufferPos++], Buffer[BufferPos++]));
+			// minute, second, with Year inserted third. The text is parsed as day/month/year
+			// regardless of the current culture.
+			DateTime startTime = DateTime.ParseExact(String.Format("{0:d2}/{1:d2}/{2:d2} {3:d2}:{4:d2}:{5:d2}", Buffer[BufferPos++], Buffer[BufferPos++], Year, Buffer[BufferPos++], Buffer[BufferPos++], Buffer[BufferPos++]), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+			DateTime endTime = DateTime.ParseExact(String.Format("{0:d2}/{1:d2}/{2:d2} {3:d2}:{4:d2}:{5:d2}", Buffer[BufferPos++], Buffer[BufferPos++], Year, Buffer[BufferPos++], Buffer[BufferPos++], Buffer[BufferPos++]), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
 			// Five columns: start as long hex, start as hex, 0, duration, and 4. They match the
 			// four Obs3 headers after the timestamp.

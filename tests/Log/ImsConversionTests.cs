@@ -1,8 +1,11 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using DorroVik.Data;
+using DorroVik.Log;
 using Xunit;
 
 namespace DorroVik.Tests.Log
@@ -19,10 +22,12 @@ namespace DorroVik.Tests.Log
         private readonly string _ims = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ims");
         private readonly string _headers = Path.GetTempFileName();
         private readonly string _headersPath = Utils.EnderecoMemoriaP300;
+        private readonly string _p600HeadersPath = Utils.EnderecoMemoriaP600;
 
         public void Dispose()
         {
             Utils.EnderecoMemoriaP300 = _headersPath;
+            Utils.EnderecoMemoriaP600 = _p600HeadersPath;
             File.Delete(_ims);
             File.Delete(_headers);
         }
@@ -74,6 +79,72 @@ namespace DorroVik.Tests.Log
             Assert.Equal(new[] { T0, T0.AddMinutes(1) }, obs.Records.Select(r => r.TimeStamp));
             Assert.Equal(new object[] { 220f, 221f, 222f, 221f, 60f }, obs.Records[0].Data.Skip(1).Take(5));
             Assert.Equal(new object[] { 223f, 224f, 225f }, obs.Records[1].Data.Skip(1).Take(3));
+        }
+
+        [Fact]
+        public void A_p300_file_gives_its_outages_day_first_on_a_month_first_machine()
+        {
+            string table = string.Join("\n", Enumerable.Range(0, 150).Select(i => i == 0 ? "0,0x80021,Time,tsNow" : $"{i},0x{0x300028 + (i << 12):X},Q{i},Q{i}"));
+            File.WriteAllText(_headers, table);
+            Utils.EnderecoMemoriaP300 = _headers;
+            byte[] comments = Encoding.ASCII.GetBytes("Survey of feeder 2".PadRight(173)).Concat(Encoding.ASCII.GetBytes("1234567").Select(b => (byte)(b ^ 0xA5))).ToArray();
+            byte[] header = new byte[] { 0x0A }
+                .Concat(BigEndian(BitConverter.GetBytes(1)))               // records
+                .Concat(BigEndian(BitConverter.GetBytes((short)240)))      // interval, in quarters
+                .Concat(BigEndian(BitConverter.GetBytes((short)10)))       // CT ratio, in tenths
+                .Concat(BigEndian(BitConverter.GetBytes(1f)))              // PT ratio
+                .Concat(BigEndian(BitConverter.GetBytes((short)19)))       // record size less one
+                .Concat(BigEndian(BitConverter.GetBytes((short)256)))      // memory blocks: voltage
+                .Concat(Encoding.ASCII.GetBytes("FEEDER02")).Concat(new byte[7]).ToArray(); // area name; star connection
+            // The outage table after the records: 20 slots of start and end as day, month, hour,
+            // minute, second; here 4 November 09:40:00 to 09:45:30.
+            byte[] outages = new byte[] { 4, 11, 9, 40, 0, 4, 11, 9, 45, 30 }.Concat(new byte[190]).ToArray();
+            File.WriteAllBytes(_ims, comments.Concat(header).Concat(Record(T0, 2200, 2210, 2220)).Concat(outages).ToArray());
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                var ims = new BlobFromIMS(BlobFromIMS.Target.P300, _ims);
+                ims.GerarBlb();
+
+                ObservationBase outage = Assert.Single(ims.Blob.Observations.OfType<DisturbancesObservation>());
+                LogRecord record = Assert.Single(outage.Records);
+                Assert.Equal(new DateTime(2019, 11, 4, 9, 40, 0), record.TimeStamp);
+                Assert.Equal(330f, record.Data[3]);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void A_p600_file_logging_power_without_power_factor_keeps_its_reactive_power()
+        {
+            string table = string.Join("\n", Enumerable.Range(0, 60).Select(i => i == 0 ? "0,0x80021,Time,tsNow" : $"{i},0x{0x300028 + (i << 12):X},Q{i},Q{i}"));
+            File.WriteAllText(_headers, table);
+            Utils.EnderecoMemoriaP600 = _headers;
+            byte[] comments = Encoding.ASCII.GetBytes("Survey of feeder 3".PadRight(173)).Concat(Encoding.ASCII.GetBytes("1234567").Select(b => (byte)(b ^ 0xA5))).ToArray();
+            byte[] header = new byte[] { 0x0A }
+                .Concat(BigEndian(BitConverter.GetBytes(1)))               // records
+                .Concat(BigEndian(BitConverter.GetBytes((short)240)))      // interval, in quarters
+                .Concat(BigEndian(BitConverter.GetBytes((short)10)))       // CT ratio, in tenths
+                .Concat(BigEndian(BitConverter.GetBytes(1f)))              // PT ratio
+                .Concat(BigEndian(BitConverter.GetBytes((short)35)))       // record size less one
+                .Concat(BigEndian(BitConverter.GetBytes((short)16384)))    // memory blocks: power
+                .Concat(Encoding.ASCII.GetBytes("FEEDER03")).Concat(new byte[13]).ToArray(); // area name; clamp, scale, star connection
+            // Active then reactive power of each phase in kW and kvar, padded to the block's 26 bytes.
+            byte[] power = new[] { 3f, 4f, 6f, 4f, 3f, 8f }.SelectMany(v => BigEndian(BitConverter.GetBytes(v))).Concat(new byte[2]).ToArray();
+            byte[] record = new byte[] { (byte)T0.Hour, (byte)T0.Minute, (byte)T0.Second, (byte)T0.Day, (byte)T0.Month, (byte)(T0.Year - 2000), 0, 0, 0, 0 }.Concat(power).ToArray();
+            File.WriteAllBytes(_ims, comments.Concat(header).Concat(record).ToArray());
+
+            var ims = new BlobFromIMS(BlobFromIMS.Target.P600, _ims);
+            ims.GerarBlb();
+
+            ObservationBase obs = Assert.IsType<MeasureObservation>(ims.Blob.Observations.Single());
+            // Active, reactive and apparent power of each phase, then their totals.
+            Assert.Equal(new object[] { 3000f, 4000f, 6000f, 4000f, 3000f, 8000f, 5000f, 5000f, 10000f, 13000f, 15000f, 20000f },
+                obs.Records.Single().Data.Skip(1));
         }
     }
 }
