@@ -142,8 +142,8 @@ namespace DorroVik.Closure.BRAVAZO
 
         void Fetch(Meter e)
         {
-            // Cleared first, so when LoadRegisters reports false nothing is added and ConvertOut
-            // later adds no days.
+            // Cleared first, so when LoadRegisters reports false nothing is added and the load
+            // failure is raised to the caller.
             innerData.Clear();
             RegisterBase[] regs = GetRegisters(e);
             bool result = e.Protocol.LoadRegisters(regs);
@@ -168,6 +168,10 @@ namespace DorroVik.Closure.BRAVAZO
                     if (data.IsValid == true)
                         innerData.Add(data);
                 }
+            }
+            else
+            {
+                throw new IOException("BRAVAZO closure registers could not be loaded");
             }
         }
 
@@ -259,12 +263,13 @@ namespace DorroVik.Closure.BRAVAZO
         }
 
         /// <summary>
-        /// Appends to data.Days without clearing it. IsEnabled is always set to true, because
+        /// Replaces data.Days with the months read. IsEnabled is always set to true, because
         /// disabled closures are not represented.
         /// </summary>
         void ConvertOut(ClosureData data)
         {
             data.IsEnabled = true;
+            data.Days.Clear();
             foreach (ClosureDataBRAVAZO i in innerData)
             {
                 if (i.IsValid == true)
