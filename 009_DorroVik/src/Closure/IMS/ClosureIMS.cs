@@ -166,6 +166,7 @@ namespace DorroVik.Closure.IMS
             }
 
             data.IsEnabled = true;
+            data.Days.Clear();
 
             foreach (IMSClosureData closure in this.dataList)
             {
