@@ -203,7 +203,15 @@ namespace DorroVik
                 }
                 catch (Exception ex2)
                 {
-
+                    textWriter.Close();
+                    StatusServices.StatusHandler.Default.Status = new StatusServices.ErrorStatus()
+                    {
+                        Title = Utils.StringLocalizavel("ERRO_ColunasConfig"),
+                        Description = Utils.StringLocalizavel("ERRO_ColunasConfig"),
+                        Severity = StatusServices.ErrorStatus.ErrorSeverity.Fatal,
+                        InnerException = ex2,
+                        ErrorCode = 1
+                    };
                 }
 
             }
