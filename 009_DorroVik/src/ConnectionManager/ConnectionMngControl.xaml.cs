@@ -924,6 +924,11 @@ namespace DorroVik.ConnectionManager
             meter.Dispose();
             if (ConnectedEquipments.Count == 0)
                 CurrentEquipment = null;
+            else if (meter == this._currentEquipment)
+            {
+                this._currentEquipment = ConnectedEquipments.Last();
+                OnPropertyChanged("CurrentEquipment");
+            }
             UpdateEquipStatus();
             // Disconnected is raised last, after the meter is disposed and the status is updated.
             RaiseDisconnectedEvent(meter);
