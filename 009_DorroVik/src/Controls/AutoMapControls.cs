@@ -244,7 +244,7 @@ namespace DorroVik.Controls
             // update selections
             var intersection = ((this.DoubleListSelection.ItemsSource as IList<object>).Select(x => (ParamDoubleListSelectionShark.SharkQuantity)x).Where(x => newValues.Contains(x.RegisterAddress))).ToList();
 
-            intersection.Take(descRegs.Select(x => x.Value).Where(y => y != 255).Count());
+            intersection = intersection.Take(descRegs.Select(x => x.Value).Where(y => y != 255).Count()).ToList();
 
             foreach (var combItem in intersection)
             {
@@ -396,7 +396,7 @@ namespace DorroVik.Controls
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double d = (double)value;
-            return d / Increment;
+            return (int)Math.Round(d / Increment.Value);
         }
         #endregion
 
