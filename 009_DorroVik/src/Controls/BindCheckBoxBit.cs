@@ -85,7 +85,7 @@ namespace DorroVik.Controls
                 return (DataConversionHub.HexToInt(Reg.Value) - BoolValue);
             }
 
-            return null;
+            return Binding.DoNothing;
         }
 
     }
