@@ -67,7 +67,7 @@ namespace DorroVik.Controls
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return (((int)value) != 0);
+            return (value != null && ((int)value) != 0);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
