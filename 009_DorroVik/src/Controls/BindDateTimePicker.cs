@@ -511,7 +511,7 @@ namespace DorroVik.Controls
             }
             if (_isUTC)
             { // UTC
-                Utils.CorrectTimezone(dtPicker.Value.Value, false);
+                dtPicker.Value = Utils.CorrectTimezone(dtPicker.Value.Value, true);
             }
             // Aplica na hora porque o picker acima não esta com UpdateSourceTrigger como LostFocus onde aplica
             if (Parametrizacao.ValidateParam(_equip, true) && !(_converter is BravazoDateTimeConverter))
