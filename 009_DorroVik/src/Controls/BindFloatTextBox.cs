@@ -120,7 +120,7 @@ namespace DorroVik.Controls
 
                 Select(Text.Length, 0);
             }
-            else if (Text != "-")
+            else if (Text != "-" && Text != NaNRepresentation)
             {
                 // Only reached for text other than a lone "-", so a minus sign can be typed first
                 // without resetting Value.
@@ -257,6 +257,10 @@ namespace DorroVik.Controls
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Writes the committed value back into Text, which runs OnTextChanged again.
+            if (value == null)
+            {
+                return null;
+            }
             Text = value.ToString();
             return DataConversionHub.FloatToHex((float)value);
         }
