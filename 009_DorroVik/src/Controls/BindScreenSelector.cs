@@ -58,7 +58,7 @@ namespace DorroVik.Controls
         {
             string[] parts = value.Split(';');
             int selectedScreen = int.Parse(parts.ElementAt(0));
-            string[] screensInList = parts.Skip(1).ToArray();
+            string[] screensInList = parts.Skip(1).Where(x => x.Length > 0).ToArray();
             List<EquipmentScreen> CurrentScreenList = new List<EquipmentScreen>();
 
             foreach (var screen in screensInList)
