@@ -73,7 +73,7 @@ namespace DorroVik.Controls
                 Select(Text.Length, 0);
                 return;
             }
-            if (Text != "-") {
+            if (Text != "-" && Text != NaNRepresentation) {
                 TimeSpan t;
                 if (TimeSpan.TryParseExact(Text, Format, CultureInfo.CurrentCulture, out t))
                 {
@@ -99,7 +99,7 @@ namespace DorroVik.Controls
             BindTimeSpanTextBox t = o as BindTimeSpanTextBox;
             var newValue = e.NewValue as float?;
 
-            if (newValue == null)
+            if (newValue == null || float.IsNaN(newValue.Value))
             {
                 t.Text = NaNRepresentation;
                 return;
@@ -136,7 +136,6 @@ namespace DorroVik.Controls
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Text = value.ToString();
             return DataConversionHub.FloatToHex((float)value);
         }
     }
