@@ -41,7 +41,7 @@ namespace DorroVik.Controls {
         /// the value name when the attribute is missing.
         /// </summary>
         public override object ProvideValue(IServiceProvider serviceProvider) {
-            var enumValues = from object enumValue in Enum.GetValues(this.EnumType)
+            var enumValues = from object enumValue in Enum.GetValues(Nullable.GetUnderlyingType(this.EnumType) ?? this.EnumType)
                              select new EnumerationMember {
                                  Value = enumValue,
                                  Description = this.GetDescription(enumValue)
@@ -50,7 +50,7 @@ namespace DorroVik.Controls {
         }
 
         private string GetDescription(object enumValue) {
-            DescriptionAttribute descriptionAttribute = this.EnumType.GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
+            DescriptionAttribute descriptionAttribute = enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() as DescriptionAttribute;
             return descriptionAttribute != null
                 ? descriptionAttribute.Description
                 : enumValue.ToString();
