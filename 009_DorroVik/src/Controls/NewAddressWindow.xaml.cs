@@ -27,8 +27,8 @@ namespace DorroVik.Controls {
 
         #region Constructor
         /// <summary>
-        /// Saves the current protocol and clears it while the window is open. Close_Click, reached
-        /// from the Close button and from Escape, puts it back.
+        /// Saves the current protocol and clears it while the window is open. Closing the window,
+        /// by any way, puts it back.
         /// </summary>
         public NewAddressWindow() {
             selected = Properties.Settings.Default.SelectedProtocol;
@@ -43,6 +43,11 @@ namespace DorroVik.Controls {
         private void Close_Click(object sender, RoutedEventArgs e) {
             Properties.Settings.Default.SelectedProtocol = selected;
             Close();
+        }
+
+        protected override void OnClosed(EventArgs e) {
+            Properties.Settings.Default.SelectedProtocol = selected;
+            base.OnClosed(e);
         }
 
         #endregion
