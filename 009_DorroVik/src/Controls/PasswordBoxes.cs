@@ -287,6 +287,7 @@ namespace DorroVik.Controls
 		{
 			this.Reg = r;
 			this.pass.MaxLength = max;
+			this.PasswordChanged += BindIntPasswordBox_PasswordChanged;
 
 			Binding valueBinding = new Binding
 			{
@@ -312,8 +313,17 @@ namespace DorroVik.Controls
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
 			// Writes Text directly, in addition to what ValueChanged does.
-			Text = value.ToString();
+			Text = value == null ? null : value.ToString();
 			return value;
+		}
+
+		private void BindIntPasswordBox_PasswordChanged(object sender, EventArgs e)
+		{
+			int parsed;
+			if (string.IsNullOrEmpty(Text))
+				SetCurrentValue(ValueProperty, null);
+			else if (int.TryParse(Text, out parsed))
+				SetCurrentValue(ValueProperty, parsed);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
