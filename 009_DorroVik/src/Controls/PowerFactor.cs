@@ -56,7 +56,7 @@ namespace DorroVik.Controls
                 // NaN fails both comparisons and is stored unchanged, which is why the picker
                 // checks for it.
                 _value = value < 0.0f ? 0.0f : value >= 1.0f ? 1.0f : value;
-                if (value == 1.0f)
+                if (_value == 1.0f)
                     _characteristic = PFType.r;
                 else if (_characteristic == PFType.r)
                     _characteristic = PFType.i;
