@@ -109,6 +109,7 @@ namespace DorroVik.Controls
         public PowerFactorPicker()
         {
             InitializeComponent();
+            SetCurrentValue(ValueProperty, new PowerFactor(PowerFactor.PureResistive));
         }
 
         /// <summary>
@@ -126,6 +127,11 @@ namespace DorroVik.Controls
         private void PFValue_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             float pfValue;
+            if (Value == null)
+            {
+                e.Handled = true;
+                return;
+            }
             TextBox tb = sender as TextBox; // Control being typed into
             // Builds the text as it would read after this keystroke: the selection is removed,
             // then the input is inserted at the caret.
