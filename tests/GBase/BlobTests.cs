@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using DorroVik.Data;
+using DorroVik.Log;
 using Xunit;
 
 namespace DorroVik.Tests.GBase
@@ -54,6 +56,23 @@ namespace DorroVik.Tests.GBase
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void A_blob_converted_to_a_longer_interval_keeps_its_oldest_record()
+        {
+            var obs = BlobFixture.Build(typeof(MeasureObservation));
+            DateTime third = BlobFixture.First.AddMinutes(2);
+            obs.Records.Add(new LogRecord { TimeStamp = third, IsValid = true, Data = new object[] { third, 231f, obs.Records[0].Data[2] } });
+            obs.RowsCount = 3;
+            obs.FirstLogInterval = 60;
+            var blob = new SuperBlob(ObservationType.Measures) { EquipmentDescription = { Equipamento = new DorroVik.DefEquipamentos.EquipDesc() } };
+            blob.Observations.Add(obs);
+
+            // As the table's interval box does (TableView.ConvertObservationInterval): 1 min to 2 min.
+            blob.ConvertObservationInterval(120);
+
+            Assert.Equal(new[] { BlobFixture.First, third }, obs.Records.Select(x => x.TimeStamp));
         }
 
         [Theory]

@@ -414,7 +414,7 @@ namespace DorroVik.Data
                 // the timestamps in (lastReg - newInterval, lastReg], turned back to ascending
                 // order. For example, with the newest record at 10:10:00 and 600 s, the window is
                 // 10:00:01 through 10:10:00.
-                while (lastReg > sortedCopyRecs.Last().TimeStamp)
+                while (lastReg >= sortedCopyRecs.Last().TimeStamp)
                 {
                     List<LogRecord> concatRecordsResp = sortedCopyRecs.SkipWhile(x => x.TimeStamp > lastReg).
                         TakeWhile(x => x.TimeStamp > lastReg.AddSeconds(-newInterval)).
