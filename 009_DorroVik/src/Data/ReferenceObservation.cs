@@ -21,8 +21,9 @@ namespace DorroVik.Data
         }
 
         /// <summary>
-        /// An empty record list gives OK. A record stamped DateTime.MinValue gives
-        /// DUPLICATED_TIMESTAMPS.
+        /// Timestamps must rise strictly. For example, 10:00, 10:10, 10:10 gives
+        /// DUPLICATED_TIMESTAMPS, and 10:00, 10:10, 10:05 gives UNORDERED_TIMESTAMPS. An empty
+        /// record list gives OK, and a first record stamped DateTime.MinValue counts as a duplicate.
         /// </summary>
         public override ObservationBase.STATE GetState()
         {
@@ -38,6 +39,7 @@ namespace DorroVik.Data
                     }
                     return ObservationBase.STATE.UNORDERED_TIMESTAMPS;
                 }
+                timeStamp = logRecord.TimeStamp;
             }
             return ObservationBase.STATE.OK;
         }
