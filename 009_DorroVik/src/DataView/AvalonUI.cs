@@ -232,7 +232,7 @@ namespace DorroVik.DataView
         /// </summary>
         void ws_RangeSelectionChanged(object sender, RangeSelectionChangedEventArgs e)
         {
-            if (this.Dock.ActiveDocument.Content is ChartView)
+            if (this.Dock.ActiveDocument != null && this.Dock.ActiveDocument.Content is ChartView)
             {
                 IDockPaneWithSlider chart = (this.Dock.ActiveDocument.Content as ChartView).GetSliderObject();
                 if (chart != null && !chart.UpdateDisabled)
@@ -265,7 +265,7 @@ namespace DorroVik.DataView
                     IDockPaneWithSlider chart = (this.Dock.ActiveDocument.Content as ChartView).GetSliderObject();
                     if (chart != null)
                     {
-                        gridSlider.Visibility = chart.ImplementsDockSlider ? Visibility.Visible : Visibility.Collapsed;
+                        gridSlider.SetCurrentValue(UIElement.VisibilityProperty, chart.ImplementsDockSlider ? Visibility.Visible : Visibility.Collapsed);
                         // ret is never set false, so only the first two conditions decide here.
                         if (chart.ImplementsDockSlider && lastDockWithSlider != chart && ret)
                         {
@@ -307,14 +307,14 @@ namespace DorroVik.DataView
                     else
                     {
                         // Clearing lastDockWithSlider makes the next slider chart always rebind.
-                        gridSlider.Visibility = Visibility.Collapsed;
+                        gridSlider.SetCurrentValue(UIElement.VisibilityProperty, Visibility.Collapsed);
                         lastDockWithSlider = null;
                         return;
                     }
                 }
                 else
                 {
-                    gridSlider.Visibility = Visibility.Collapsed;
+                    gridSlider.SetCurrentValue(UIElement.VisibilityProperty, Visibility.Collapsed);
                     lastDockWithSlider = null;
                     return;
 
