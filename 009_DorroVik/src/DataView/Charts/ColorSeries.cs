@@ -117,7 +117,7 @@ namespace DorroVik.DataView.Charts
                 case ColorArrayTypes.Standard:
                     return this.ColorArray[(index) % ColorArray.Count()];
                 case ColorArrayTypes.Phase:
-                    return this.ColorArray[(index) % ColorArray.Count()];
+                    return this.PhaseArray[(index) % PhaseArray.Count()];
                 case ColorArrayTypes.Similar:
                     return this.SimilarArray[(index) % SimilarArray.Count()];
                 default:
@@ -139,6 +139,10 @@ namespace DorroVik.DataView.Charts
             {
                 Color col = DefinedColor.Value;
                 return OxyColor.FromRgb(col.R, col.G, col.B);
+            }
+            if (SelectedArray == ColorArrayTypes.KeepTrackOfUsedColors)
+            {
+                return NextColor();
             }
             int StartIndex = this.index;
             var ObtainedColor = NextColor();
