@@ -187,7 +187,8 @@ namespace DorroVik.DataView.Charts
             }
             // The secondary range gets 10% of its span below and 120% above. Example: data from 0
             // to 10 is shown from -1 to 22.
-            Zoom(axis1, minValue2 - increment10Percent2, maxValue2 + increment2 + (2 * increment10Percent2));
+            if (minValue2 <= maxValue2)
+                Zoom(axis1, minValue2 - increment10Percent2, maxValue2 + increment2 + (2 * increment10Percent2));
         }
 
         private void ModifyFilters(bool Selector)
