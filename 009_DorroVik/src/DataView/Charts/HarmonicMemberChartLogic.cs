@@ -223,13 +223,13 @@ namespace DorroVik.DataView.Charts
             {            
                 case Parity.Even:
                     visible.AddRange(DataCollection.Where(x => x.IndexHarmonic > 0 && x.Parity == Parity.Even && Orders.Exists(y => y == x.IndexHarmonic)));
-                    // && binds tighter than ||, so every order missing from Orders is hidden too,
-                    // including order 0.
-                    hidden.AddRange(DataCollection.Where(x => x.IndexHarmonic > 0 && x.Parity == Parity.Odd || !Orders.Exists(y => y == x.IndexHarmonic)));
+                    // Orders above 0 of the other parity or missing from Orders are hidden too;
+                    // order 0 is handled below.
+                    hidden.AddRange(DataCollection.Where(x => x.IndexHarmonic > 0 && (x.Parity == Parity.Odd || !Orders.Exists(y => y == x.IndexHarmonic))));
                     break;
                 case Parity.Odd:
                     visible.AddRange(DataCollection.Where(x => x.IndexHarmonic > 0 && x.Parity == Parity.Odd && Orders.Exists(y => y == x.IndexHarmonic)));
-                    hidden.AddRange(DataCollection.Where(x => x.IndexHarmonic > 0 && x.Parity == Parity.Even || !Orders.Exists(y => y == x.IndexHarmonic)));                    
+                    hidden.AddRange(DataCollection.Where(x => x.IndexHarmonic > 0 && (x.Parity == Parity.Even || !Orders.Exists(y => y == x.IndexHarmonic))));                    
                     break;
                 case Parity.Both:
                     visible.AddRange(DataCollection.Where(x => x.IndexHarmonic > 0 && Orders.Exists(y => y == x.IndexHarmonic)));
