@@ -37,7 +37,7 @@ namespace DorroVik.DataView.Charts
         private LineAnnotation nominalV = new LineAnnotation
         {
             Color = OxyColors.Black,
-            Type = LineAnnotationType.Horizontal,
+            Type = LineAnnotationType.Vertical,
             X = Aneel.Default.NominalVoltage,
             Layer = AnnotationLayer.BelowSeries
         };
@@ -107,6 +107,7 @@ namespace DorroVik.DataView.Charts
         public HistogramChartView(SuperBlob blob, HistogramType type = HistogramType.Occurrences, HistogramHorizontalAxis? category = null, bool perUnit = false, bool attachToAvalon = true)
         {
             _chartHandler = new HistogramChartLogic(blob);
+            _chartHandler.IsPerUnit = perUnit;
             _chartHandler.Type = type;
 
             InitializeChart(category);
@@ -327,7 +328,7 @@ namespace DorroVik.DataView.Charts
 
                 // Only the first call picks a default. Later calls re-check whichever item matches
                 // SelectedHeaderType.
-                if (item == Available.First() && !GalleryAxisInitialized)
+                if (!GalleryAxisInitialized)
                 {
                     itemPrimary.IsChecked = true;
                     SelectedHeaderType = (tagquantityunits)itemPrimary.Tag;
