@@ -80,5 +80,16 @@ namespace DorroVik.Tests.Charts
             logic.AdvanceInTime(Direction.Negative);
             Assert.Equal(ReportFixture.Start.AddMinutes(10), logic.CurrentDate);
         }
+
+        [Fact]
+        public void The_power_and_energy_chart_builds_from_a_file_that_holds_only_demand()
+        {
+            ulong demand = ReportFixture.Code(tagphase.ID_PHASE_NONE, tagquantitymeasured.ID_QM_POWER, tagvaluetype.ID_SERIES_VALUE_TYPE_AVG,
+                tagquantityunits.ID_QU_WATTS, tagquantitycharacteristic.ID_QC_P_DEMAND);
+            var rows = new List<float[]> { new[] { 10f }, new[] { 12f } };
+            var logic = new PDEChartLogic(ReportFixture.Blob(ReportFixture.Observation<DemandObservation>(900, new[] { ("DemP", "P demand", demand) }, rows)));
+
+            Assert.Equal("P demand", Assert.Single(logic.Data).Label);
+        }
     }
 }

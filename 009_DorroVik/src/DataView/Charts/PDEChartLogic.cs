@@ -162,8 +162,8 @@ namespace DorroVik.DataView.Charts
 
             PopulateHeaderNames();
 
-            // The timestamp header is looked up only in the measures observation.
-            Header timeHeader = this._obs.GetHeaderByName(PDEChartLogic.time);
+            // The timestamp header is looked up in the measures observation first, then in demand.
+            Header timeHeader = this.GetHeaderByName(PDEChartLogic.time);
 
             if (timeHeader == null)
             {
