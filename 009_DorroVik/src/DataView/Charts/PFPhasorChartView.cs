@@ -246,6 +246,7 @@ namespace DorroVik.DataView.Charts
                 }
             }
             UpdateAnnotations();
+            Model = plot;
         }
         #endregion
 
