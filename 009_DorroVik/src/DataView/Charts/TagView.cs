@@ -19,8 +19,7 @@ namespace DorroVik.DataView.Charts
         }
 
         /// <summary>
-        /// Channels are ordered by phase alone; quantity only decides whether two views count as
-        /// equal.
+        /// Channels are ordered by phase; views with the same phase are ordered by quantity.
         /// </summary>
         public int CompareTo(object obj)
         {
@@ -28,8 +27,9 @@ namespace DorroVik.DataView.Charts
             if (!(obj is TagView)) throw new ArgumentException();
 
             TagView compare = (TagView)obj;
-            if (Phase == compare.Phase && Quantity == compare.Quantity) return 0;
-            return (Phase < compare.Phase) ? -1 : 1;
+            if (Phase != compare.Phase) return (Phase < compare.Phase) ? -1 : 1;
+            if (Quantity == compare.Quantity) return 0;
+            return (Quantity < compare.Quantity) ? -1 : 1;
         }
 
         /// <summary>
