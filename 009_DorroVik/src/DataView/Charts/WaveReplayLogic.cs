@@ -70,7 +70,7 @@ namespace DorroVik.DataView.Charts
         /// </summary>
         public bool CanAdvanceDisturbances()
         {
-            return this.currentDisturbance < this.MaxDisturbances;
+            return this.HasDisturbances && this.currentDisturbance < this.MaxDisturbances;
         }
 
         public bool CanRecedeDisturbances()
@@ -537,7 +537,7 @@ namespace DorroVik.DataView.Charts
                     // Se nao ouver fundamental, recria a fundamental com o mesmo valor.
                     if (!this.ExistFundamental())
                     {
-                        Harmonics hmr = new Harmonics() { ChannelFrequency = 1, Value = this._fundamentalValue};
+                        Harmonics hmr = new Harmonics() { ChannelFrequency = 1, Value = 100.0 };
                         this.GenerateReconstructWave(iPhase, this._fundamentalValue, reconstructWave, hmr, 0.0);
                     }
 
