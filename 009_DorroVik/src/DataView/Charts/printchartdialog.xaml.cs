@@ -91,10 +91,10 @@ namespace DorroVik.DataView.Charts
                 image.Source = PngExporter.ExportToBitmap(view.Model, 904, 585, OxyPlot.OxyColors.Transparent, 96);
                 chartsize = new Size(696, 450);
             }
-            // The panel is printed without ever being shown in a window, so the image is measured
-            // and arranged here by hand.
-            image.Measure(chartsize);
-            image.Arrange(new Rect(chartsize));
+            // The panel's layout below would stretch the image to the page width, so its size is
+            // fixed here.
+            image.Width = chartsize.Width;
+            image.Height = chartsize.Height;
 
             stk.Children.Add(image);
 
@@ -178,6 +178,9 @@ namespace DorroVik.DataView.Charts
 
             if (PrintAllowed)
             {
+                // The panel is never shown in a window, so it is laid out here before printing.
+                stk.Measure(new Size(printDialog.PrintableAreaWidth, printDialog.PrintableAreaHeight));
+                stk.Arrange(new Rect(stk.DesiredSize));
                 // AreaName becomes the job description shown in the print queue.
                 printDialog.PrintVisual(stk, view.GetDataSource().AreaName);
             }
