@@ -99,6 +99,37 @@ namespace DorroVik.Tests.Reports
         }
 
         [Fact]
+        public void A_star_interruption_lasts_from_the_latest_start_to_the_earliest_end()
+        {
+            DisturbanceSettings(byPhase: true, byTime: false);
+            var blob = ReportFixture.Blob(Events(
+                (0, Interruption, 10f, 5, Van, 0.05f),
+                (1, Interruption, 4f, 4, Vbn, 0.04f),
+                (2, Interruption, 6f, 6, Vcn, 0.06f)));
+
+            var interruption = Assert.Single(new ANEELDisturbancesReportLogic(blob).Disturbances);
+
+            Assert.Equal((ReportFixture.Start.AddSeconds(2), TimeSpan.FromSeconds(3)), (interruption.Start.Value, interruption.Duration.Value));
+        }
+
+        [Fact]
+        public void A_phase_still_out_after_a_star_interruption_joins_the_next_one()
+        {
+            DisturbanceSettings(byPhase: true, byTime: false);
+            var blob = ReportFixture.Blob(Events(
+                (0, Interruption, 10f, 5, Van, 0.05f),
+                (0, Interruption, 4f, 4, Vbn, 0.04f),
+                (0, Interruption, 4f, 6, Vcn, 0.06f),
+                (5, Interruption, 4f, 4, Vbn, 0.04f),
+                (6, Interruption, 2f, 6, Vcn, 0.06f)));
+
+            var logic = new ANEELDisturbancesReportLogic(blob);
+
+            Assert.Equal(new[] { (0.0, 4.0), (6.0, 2.0) },
+                logic.Disturbances.Select(x => ((x.Start.Value - ReportFixture.Start).TotalSeconds, x.Duration.Value.TotalSeconds)));
+        }
+
+        [Fact]
         public void Outage_report_lists_each_outage_with_its_start_and_duration()
         {
             var blob = ReportFixture.Blob(Events(

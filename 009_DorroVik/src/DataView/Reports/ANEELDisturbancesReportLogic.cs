@@ -43,8 +43,8 @@ namespace DorroVik.DataView.Reports
                 // daylight saving and moves both ends one hour later.
                 var hasDST = (dstString == "Não" || dstString == "No") ? false : true;
 
-                var firstRecordTimestamp = (DateTime?)DataSource.GetObservation(ObservationType.Measures).Records.FirstOrDefault().TimeStamp;
-                var lastRecordTimestamp = (DateTime?)DataSource.GetObservation(ObservationType.Measures).Records.LastOrDefault().TimeStamp;
+                var firstRecordTimestamp = (DateTime?)DataSource.GetObservation(ObservationType.Measures).Records.FirstOrDefault()?.TimeStamp;
+                var lastRecordTimestamp = (DateTime?)DataSource.GetObservation(ObservationType.Measures).Records.LastOrDefault()?.TimeStamp;
 
                 if (firstRecordTimestamp != null && lastRecordTimestamp != null)
                 {
@@ -333,19 +333,20 @@ namespace DorroVik.DataView.Reports
                     ANEELDisturbance currentDisturbance = groupDisturbances.First();
 
                     DateTime maxEnd = (DateTime)currentDisturbance.Start + currentDisturbance.Duration.Value;
+                    DateTime minEnd = maxEnd;
 
                     // Index 0 is the seed itself. With a non-negative duration it always passes
                     // the overlap test, so each pass removes at least one event.
                     for (int i = 0; i < groupDisturbances.Count; i++)
                     {
                         // Interruptions merge as an intersection instead. Only events starting
-                        // inside the seed's span join. The start moves to the latest start and the
-                        // end to the earliest end, giving the time all phases were out together.
+                        // before the earliest end so far join. The start moves to the latest start and
+                        // the end to the earliest end, giving the time all phases were out together.
                         if (groupDisturbance.Key == DisturbiosPQ600.Interruption)
                         {
                             DateTime end = (DateTime)groupDisturbances[i].Start + groupDisturbances[i].Duration.Value;
                             
-                            if (groupDisturbances[i].Start >= currentDisturbance.Start && groupDisturbances[i].Start <= maxEnd)
+                            if (groupDisturbances[i].Start >= currentDisturbance.Start && groupDisturbances[i].Start <= minEnd)
                             {
                                 discardedDisturbances.Add(groupDisturbances[i]);
                                 discardedPhases.Add(groupDisturbances[i].Phase);
@@ -353,8 +354,10 @@ namespace DorroVik.DataView.Reports
                                 if (groupDisturbances[i].Start > currentDisturbance.Start)
                                     currentDisturbance.Start = groupDisturbances[i].Start;
 
-                                if (end < maxEnd)
-                                    currentDisturbance.Duration = end - (DateTime)currentDisturbance.Start;
+                                if (end < minEnd)
+                                    minEnd = end;
+
+                                currentDisturbance.Duration = minEnd - (DateTime)currentDisturbance.Start;
 
                                 // Interruptions keep the lowest per-unit level. A comparison with
                                 // NaN is never true, so a NaN level never replaces another, and a
@@ -414,7 +417,8 @@ namespace DorroVik.DataView.Reports
 
                         foreach (var item in discardedDisturbances)
                         {
-                            DateTime end = (DateTime)item.Start + (TimeSpan)item.Duration;
+                            // The seed now holds the merged span; its own end is maxEnd.
+                            DateTime end = item == currentDisturbance ? maxEnd : (DateTime)item.Start + (TimeSpan)item.Duration;
                             if (end > currentDisturbance.Start + currentDisturbance.Duration)
                             {
                                 var newLoosedEvent = new ANEELDisturbance();
@@ -424,7 +428,7 @@ namespace DorroVik.DataView.Reports
                                 newLoosedEvent.QuantityLevelPU = item.QuantityLevelPU;
                                 newLoosedEvent.Start = currentDisturbance.Start + currentDisturbance.Duration;
                                 newLoosedEvent.Duration = end - (DateTime)newLoosedEvent.Start;
-                                groupDisturbances.Add(item);
+                                groupDisturbances.Add(newLoosedEvent);
                             }
                         }
                     }
@@ -438,6 +442,9 @@ namespace DorroVik.DataView.Reports
                         // to a merged one in start, duration, phase and type are removed with it.
                         groupDisturbances.RemoveAll(y => y.Start == x.Start && y.Duration == x.Duration && y.Phase == x.Phase && y.Type == x.Type);
                     });
+
+                    // Remainders go back in start order, so they join the events that follow them.
+                    groupDisturbances = groupDisturbances.OrderBy(x => x.Start).ToList();
 
                     discardedDisturbances.Clear();
                     discardedPhases.Clear();
