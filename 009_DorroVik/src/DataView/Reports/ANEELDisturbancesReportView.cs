@@ -399,9 +399,9 @@ namespace DorroVik.DataView.Reports
             // Trailing empty bins are cut. The series keeps points up to the last nonzero bin plus
             // 15% of that bin's index, or 5 more when that 15% rounds to 0. A last nonzero bin at
             // index 40 keeps points up to 46.
-            var lastPoint = points.Where(x => x.Y != 0).Last();
-            var redundancy = (int) (points.LastIndexOf(lastPoint) * 0.15);
-            var LimitIndex = points.LastIndexOf(lastPoint) + (redundancy > 0?redundancy:5);
+            var lastPointIndex = points.FindLastIndex(x => x.Y != 0);
+            var redundancy = (int) (lastPointIndex * 0.15);
+            var LimitIndex = lastPointIndex < 0 ? -1 : lastPointIndex + (redundancy > 0?redundancy:5);
 
             // The cut never runs past the last available point.
             if (LimitIndex == -1 || LimitIndex > points.Count - 1)
