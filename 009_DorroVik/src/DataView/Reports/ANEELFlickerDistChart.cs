@@ -84,11 +84,15 @@ namespace DorroVik.DataView.Reports
 			// MajorStep formatting for Y Axis
 			double majorStep = (maxValue) / 10d;
 			int divider = 10;
-			while (majorStep == 0)
+			while (majorStep == 0 && divider > 0)
 			{
 				majorStep = (maxValue) / divider;
 				divider = divider / 2;
 			}
+
+			// With no counted readings, let the axis choose its own step.
+			if (majorStep == 0)
+				majorStep = double.NaN;
 
 			// Y Axis formatting and considerations
 			plot.Axes.Add(new LinearAxis()
