@@ -307,7 +307,10 @@ namespace DorroVik.DataView.Reports
                     _pst95C = Calculate95(_pstC);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                throw new FormatException("Invalid Observation.", ex);
+            }
         }
 
         void CreateCharts()
