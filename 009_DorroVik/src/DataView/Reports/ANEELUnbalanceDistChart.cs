@@ -110,11 +110,15 @@ namespace DorroVik.DataView.Reports
             double seperatorPrimaryAxis = max / 10d;
             int decrement = 10;
 
-            while(seperatorPrimaryAxis == 0)
+            while(seperatorPrimaryAxis == 0 && decrement > 0)
             {
                 seperatorPrimaryAxis = max / decrement;
                 decrement /= 2;
             }
+
+            // With no counted records, let the axis choose its own step.
+            if (seperatorPrimaryAxis == 0)
+                seperatorPrimaryAxis = double.NaN;
 
             plot.Axes.Add(new LinearAxis
             {
