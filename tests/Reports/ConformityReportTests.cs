@@ -72,6 +72,44 @@ namespace DorroVik.Tests.Reports
         }
 
         [Fact]
+        public void Filtering_out_records_with_events_leaves_them_in_the_log_for_the_next_refresh()
+        {
+            ReportFixture.VoltageLimits(220, 202, 231, 191, 233);
+            Aneel.Default.TabelaIndex = 0;
+            var events = new[] { tagphase.ID_PHASE_AN, tagphase.ID_PHASE_BN, tagphase.ID_PHASE_CN }
+                .Select(p => ("Events", "Events", ReportFixture.Code(p, 0, 0, 0)));
+            var columns = new[] { ("AvgVaN", "Van [V]", ReportFixture.AverageVoltage(tagphase.ID_PHASE_AN)), ("RecordValidation", "RecordValidation", 0UL) }
+                .Concat(events).ToList();
+            // The second record, a momentary sag on phase A, reads 180 V.
+            var rows = new[] { 0u, 2u, 0u }.Select((e, i) => new object[]
+            {
+                new[] { 220f, 180f, 225f }[i], 0f, new Utils.EnumObject { Valor = e }, new Utils.EnumObject { Valor = 0u }, new Utils.EnumObject { Valor = 0u },
+            }).ToList();
+            var obs = ReportFixture.Observation<MeasureObservation>(600, columns, rows);
+            obs.Headers.Skip(3).ToList().ForEach(x => x.Type = typeof(MemoriaMassa.MemoriaMassaM500.RecordVoltageEvents));
+            Aneel.Default.AllowFilterEventRecords = true;
+            Aneel.Default.SelectedIndexFilterEventRecord = 1;
+            try
+            {
+                var logic = new ConformityReportLogic(ReportFixture.Blob(obs));
+
+                var counter = Assert.Single(logic.TableCounter);
+                Assert.Equal(new[] { (220f, ReportFixture.Start), (225f, ReportFixture.Start.AddMinutes(20)) },
+                    counter.Adequate.Select(x => ((float)x.Value, x.TimeStamp)));
+                Assert.Empty(counter.Critical);
+
+                Aneel.Default.AllowFilterEventRecords = false;
+                logic.Refresh();
+
+                Assert.Equal(new[] { 180f }, Assert.Single(logic.TableCounter).Critical.Select(x => (float)x.Value));
+            }
+            finally
+            {
+                Aneel.Default.AllowFilterEventRecords = false;
+            }
+        }
+
+        [Fact]
         public void Limits_in_percent_are_taken_from_the_nominal_voltage()
         {
             ReportFixture.VoltageLimits(220, 92, 105, 87, 106);

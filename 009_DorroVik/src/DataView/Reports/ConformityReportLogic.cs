@@ -496,7 +496,7 @@ namespace DorroVik.DataView.Reports
 
                     // removedRecords ends up holding the records that remain after the flagged
                     // ones are taken out, and the voltage values are read from these.
-                    removedRecords = blob.GetCurrentObservation().Records;
+                    removedRecords = blob.GetCurrentObservation().Records.ToList();
 
                     foreach (var record in filteredRecords)
                     {
@@ -505,7 +505,7 @@ namespace DorroVik.DataView.Reports
                     foreach (var header in headers)
                     {
                         allValues = removedRecords.Select(x => x.Data[header.PositionInRawData]).Select(x => (double)(float)x).ToList();
-                        allTimestamps = blob.GetCurrentObservation().GetAllObjects(tsNow, false).Select(x => (DateTime)x).ToList();
+                        allTimestamps = removedRecords.Select(x => x.Data[tsNow.PositionInRawData]).Select(x => (DateTime)x).ToList();
 
                         if(DeliveryPointVoltageDropMode ==  DeliveryPointVoltageDropMode.Percentage) {
                             for (int i = 0; i < allValues.Count; i++)
