@@ -51,9 +51,9 @@ namespace DorroVik.DataView.Reports
         public bool IsFull => (this.ActualHeight - _currentHeight) < 15;
         private bool CanFit(double elementHeight)
         {
-            // Current height plus twice the element's height must stay below Height + 0.01. With
-            // Height 1000, current 400 and element 300, 700 < 700.01, so it fits.
-            return (elementHeight + _currentHeight) < (this.Height + 0.01 - elementHeight); // gambi
+            // Current height plus the element's height must stay below Height + 0.01. With
+            // Height 1000, current 400 and element 300, 700 < 1000.01, so it fits.
+            return (elementHeight + _currentHeight) < (this.Height + 0.01); // gambi
         }
 
 
