@@ -57,6 +57,24 @@ namespace DorroVik.Tests.Reports
         }
 
         [Fact]
+        public void Digest_report_lists_the_power_factor_of_a_log_without_inductive_or_capacitive_series()
+        {
+            ReportFixture.InEnglish(() =>
+            {
+                Aneel.Default.ShowMeasures = true;
+                Settings.Default.NumCasasDecimais = 2;
+                var columns = new[] { ("AvgPFa", "PFa", 0UL), ("MinPFa", "PFa", 0UL), ("MaxPFa", "PFa", 0UL) };
+                var rows = new[] { new[] { 0.9f, 0.8f, 0.95f }, new[] { 0.92f, 0.85f, 0.97f } };
+                var blob = ReportFixture.Blob(ReportFixture.Observation<MeasureObservation>(60, columns, rows));
+
+                var pf = Assert.Single(new DigestReportLogic(blob).Quantities);
+
+                Assert.Equal(new[] { "0.80", "0.85", "---" }, pf.MinimumValue);
+                Assert.Equal(new[] { "0.97", "0.95", "---" }, pf.MaximumValue);
+            });
+        }
+
+        [Fact]
         public void A_blob_without_measures_or_harmonics_has_no_digest()
         {
             var columns = new[] { ("Pst", "Pst", 0UL) };

@@ -338,8 +338,8 @@ namespace DorroVik.DataView.Reports
                 else if (h.Length == 2)
                 {
                     hAvg = h[0];
-                    hMin = null;
-                    hMax = h[1];
+                    hMin = h[1].Name.StartsWith("Min") || h[1].Name.Contains("min") ? h[1] : null;
+                    hMax = hMin == null ? h[1] : null;
                     hMinCap = null;
                     hMaxCap = null;
                 }
@@ -387,7 +387,7 @@ namespace DorroVik.DataView.Reports
                 // sorting again.
                 List<LogRecord> minOrderRecords = hMin == null ? new List<LogRecord>() : ((Object)hMin == (Object)hAvg) ? avgOrderRecords :
                                         observation.Records.OrderBy(x => x.Data[hMin.PositionInRawData]).Where(x => !float.IsNaN((Single)x.Data[hMin.PositionInRawData])).ToList();
-                List<LogRecord> maxOrderRecords = ((Object)hMax == (Object)hAvg) ? avgOrderRecords :
+                List<LogRecord> maxOrderRecords = hMax == null ? new List<LogRecord>() : ((Object)hMax == (Object)hAvg) ? avgOrderRecords :
                                         observation.Records.OrderBy(x => x.Data[hMax.PositionInRawData]).Where(x => !float.IsNaN((Single)x.Data[hMax.PositionInRawData])).ToList();
 
 
@@ -402,9 +402,9 @@ namespace DorroVik.DataView.Reports
                                                         observation.Records.OrderBy(x => x.Data[hMaxCap.PositionInRawData]).Where(x => !float.IsNaN((Single)x.Data[hMaxCap.PositionInRawData])).ToList();
                 }
 
-                // PF[0], PF[1] and PF[2] must be the LCa, LCb and LCc groups in that order, each
-                // with at least Avg, Min and Max, so that indexes 1 and 2 exist.
-                Header[][] PF = !isPF ? FindMinMaxAvgFields(_PFType, FindStatisticsHeadersMode.Prefix) : null;
+                // PF[0], PF[1] and PF[2] are the LCa, LCb and LCc groups in that order, holding the
+                // Min and Max headers at indexes 1 and 2, or null where a header is missing.
+                Header[][] PF = !isPF ? _PFType.Select(x => new Header[] { null, observation.GetHeaderByName("Min" + x, false), observation.GetHeaderByName("Max" + x, false) }).ToArray() : null;
                 // These placeholders are read only when PFCatHarmonic is set.
                 Header hMinPFType = new Header();
                 Header hMaxPFType = new Header();
@@ -431,6 +431,7 @@ namespace DorroVik.DataView.Reports
                         default:
                             break;
                     }
+                    PFCatHarmonic = PFCatHarmonic && hMinPFType != null && hMaxPFType != null && hMinPFType.IsVisible && hMaxPFType.IsVisible;
                 }
                 
                 DigestReportQuantity quantitiesResultMinMax = new DigestReportQuantity(NUMBER_OF_MINMAX_VALUES);
@@ -591,6 +592,7 @@ namespace DorroVik.DataView.Reports
 
             bool foundFwdEnergy = false;
             bool foundInductiveReactiveEnergy = false;
+            Array.Clear(_directEnergies, 0, _directEnergies.Length);
 
             foreach (Header h in list)
             {
