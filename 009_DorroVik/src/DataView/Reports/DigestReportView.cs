@@ -51,6 +51,7 @@ namespace DorroVik.DataView.Reports
         {
             _logic = new DigestLogic(blob);
             _pages = new List<DigestPage>();
+            CreatePages();
             
         }
 
