@@ -13,7 +13,7 @@ namespace DorroVik.DataView.Reports
         private List<StatisticValue> _quantities;
 
         /// <summary>
-        /// Each minimum and maximum cell lists exactly this many entries. Entries beyond the third
+        /// Each minimum and maximum cell lists at most this many entries. Entries beyond the third
         /// are ignored.
         /// </summary>
         private readonly int minMaxAmount = 3;
@@ -75,15 +75,12 @@ namespace DorroVik.DataView.Reports
 
         private Grid CreateChildGrid<T>(IEnumerable<T> values, int row, int column)
         {
-            // With fewer than three entries, no grid is built for this cell.
-            if (values.Count() < minMaxAmount)
-            {
-                return null;
-            }
+            // With fewer than three entries, the grid lists only the entries that exist.
+            var count = Math.Min(values.Count(), minMaxAmount);
 
             var grid = new Grid();
 
-            for (int i = 0; i < minMaxAmount; i++)
+            for (int i = 0; i < count; i++)
             {
                 grid.RowDefinitions.Add(CreateRowDefinition());
                 grid.Children.Add(CreateTextBlock(values.ElementAt(i).ToStringValue(), i, 0));
