@@ -203,7 +203,7 @@ namespace DorroVik.DataView.Reports
             InitializeComponent();
 
             txtAn.Text = isDelta ? Utils.StringLocalizavel("REPORT_Uab") : Utils.StringLocalizavel("REPORT_Van");
-            txtBn.Text = isDelta ? Utils.StringLocalizavel("REPORT_Uac") : Utils.StringLocalizavel("REPORT_Vbn");
+            txtBn.Text = isDelta ? Utils.StringLocalizavel("REPORT_Ubc") : Utils.StringLocalizavel("REPORT_Vbn");
             txtCn.Text = isDelta ? Utils.StringLocalizavel("REPORT_Uca") : Utils.StringLocalizavel("REPORT_Vcn");
         }
     }
