@@ -303,7 +303,7 @@ namespace DorroVik.DataView.Reports
             // Counting a cell also stamps that cell's sensitivity region onto every event that
             // passes its filters.
             return _disturbances
-                    .FilterByPuRange(minLevels[row], maxLevels[row])
+                    .FilterByPuRange(maxLevels[row], minLevels[row])
                     .FilterByDuration(column, minDurations[column], maxDurations[column])
                     .ApplySensitivityRegion(row, column)
                     .Count();
