@@ -67,6 +67,34 @@ namespace DorroVik.Tests.Reports
         }
 
         [Fact]
+        public void Monthly_digest_of_a_delta_wiring_takes_the_flicker_and_THD_of_the_line_voltages()
+        {
+            ReportFixture.VoltageLimits(220, 202, 231, 191, 233);
+            Aneel.Default.DisturbancesNominalVoltage = 0;
+            Aneel.Default.ConnectionMode = (int)ConnectionType.Delta;
+            var lines = new[] { tagphase.ID_PHASE_AB, tagphase.ID_PHASE_BC, tagphase.ID_PHASE_CA };
+            var measures = ReportFixture.Observation<MeasureObservation>(600, new[] { ("AvgUab", "Uab", ReportFixture.AverageVoltage(tagphase.ID_PHASE_AB)) },
+                Enumerable.Range(1, 20).Select(i => new[] { 380f }).ToList());
+            var flicker = ReportFixture.Observation<FlickerObservation>(600, lines
+                .Select(p => ("Pst" + p, "Pst", AveragePhase(p, tagquantityunits.ID_QU_PERUNIT, tagquantitycharacteristic.ID_QC_FLKR_PST))).ToList(),
+                Enumerable.Range(1, 20).Select(i => new[] { 0.1f * i, 0.5f, 0.6f }).ToList());
+            var harmonics = ReportFixture.Observation<HarmonicsObservation>(600, lines
+                .Select(p => ("Thd" + p, "THD", AveragePhase(p, tagquantityunits.ID_QU_PERCENT, tagquantitycharacteristic.ID_QC_TOTAL_THD))).ToList(),
+                Enumerable.Range(1, 20).Select(i => new[] { i, 4f, 6f }).ToList());
+            try
+            {
+                var logic = new MonthDigestReportLogic(ReportFixture.Blob(measures, flicker, harmonics));
+
+                Assert.Equal((1.9f, 0.5f, 0.6f), (logic.Pst95[0].Va, logic.Pst95[0].Vb, logic.Pst95[0].Vc));
+                Assert.Equal((19f, 4f, 6f), (logic.Dtt95[0].Va, logic.Dtt95[0].Vb, logic.Dtt95[0].Vc));
+            }
+            finally
+            {
+                Aneel.Default.ConnectionMode = (int)ConnectionType.Wye;
+            }
+        }
+
+        [Fact]
         public void Monthly_digest_exports_each_weeks_indicators_with_their_limits_and_comments_as_csv()
         {
             ReportFixture.VoltageLimits(220, 202, 231, 191, 233);

@@ -304,20 +304,23 @@ namespace DorroVik.DataView.Reports
                 foreach (Header hdr in hdrs)
                 {
                     var x = Calculate95Max(records[i].Select(y => Convert.ToSingle(y.Data[hdr.PositionInRawData])));
-                    // Only the AN, BN and CN phases are stored, and any other phase is ignored.
+                    // Phases AN or AB, BN or BC and CN or CA are stored, and any other phase is ignored.
                     // When both a VAL and an AVG header exist for one phase, the later header
                     // overwrites the earlier.
                     switch (hdr.Phase)
                     {
                         case tagphase.ID_PHASE_AN:
+                        case tagphase.ID_PHASE_AB:
                             _pst95[i].Va = x;
                             break;
 
                         case tagphase.ID_PHASE_BN:
+                        case tagphase.ID_PHASE_BC:
                             _pst95[i].Vb = x;
                             break;
 
                         case tagphase.ID_PHASE_CN:
+                        case tagphase.ID_PHASE_CA:
                             _pst95[i].Vc = x;
                             break;
                     }
@@ -376,14 +379,17 @@ namespace DorroVik.DataView.Reports
                         switch (hdr.Phase)
                         {
                             case tagphase.ID_PHASE_AN:
+                            case tagphase.ID_PHASE_AB:
                                 _dtt95[i].Va = x;
                                 break;
 
                             case tagphase.ID_PHASE_BN:
+                            case tagphase.ID_PHASE_BC:
                                 _dtt95[i].Vb = x;
                                 break;
 
                             case tagphase.ID_PHASE_CN:
+                            case tagphase.ID_PHASE_CA:
                                 _dtt95[i].Vc = x;
                                 break;
                         }
@@ -393,14 +399,17 @@ namespace DorroVik.DataView.Reports
                         switch (hdr.Phase)
                         {
                             case tagphase.ID_PHASE_AN:
+                            case tagphase.ID_PHASE_AB:
                                 _dttp95[i].Va = x;
                                 break;
 
                             case tagphase.ID_PHASE_BN:
+                            case tagphase.ID_PHASE_BC:
                                 _dttp95[i].Vb = x;
                                 break;
 
                             case tagphase.ID_PHASE_CN:
+                            case tagphase.ID_PHASE_CA:
                                 _dttp95[i].Vc = x;
                                 break;
                         }
@@ -410,14 +419,17 @@ namespace DorroVik.DataView.Reports
                         switch (hdr.Phase)
                         {
                             case tagphase.ID_PHASE_AN:
+                            case tagphase.ID_PHASE_AB:
                                 _dtti95[i].Va = x;
                                 break;
 
                             case tagphase.ID_PHASE_BN:
+                            case tagphase.ID_PHASE_BC:
                                 _dtti95[i].Vb = x;
                                 break;
 
                             case tagphase.ID_PHASE_CN:
+                            case tagphase.ID_PHASE_CA:
                                 _dtti95[i].Vc = x;
                                 break;
                         }
@@ -427,14 +439,17 @@ namespace DorroVik.DataView.Reports
                         switch (hdr.Phase)
                         {
                             case tagphase.ID_PHASE_AN:
+                            case tagphase.ID_PHASE_AB:
                                 _dtt395[i].Va = x;
                                 break;
 
                             case tagphase.ID_PHASE_BN:
+                            case tagphase.ID_PHASE_BC:
                                 _dtt395[i].Vb = x;
                                 break;
 
                             case tagphase.ID_PHASE_CN:
+                            case tagphase.ID_PHASE_CA:
                                 _dtt395[i].Vc = x;
                                 break;
                         }
