@@ -83,6 +83,7 @@ namespace DorroVik.DataView.Reports
 			if (pageIndex == 0)
 			{
 				// The comments sit in column 2 and span all four header rows.
+				(_logic.Comments.Parent as Panel)?.Children.Remove(_logic.Comments);
 				Grid.SetColumn(_logic.Comments, 2);
 				Grid.SetRowSpan(_logic.Comments, 4);
 				view.grdHeader.Children.Add(_logic.Comments);
