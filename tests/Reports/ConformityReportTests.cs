@@ -110,6 +110,19 @@ namespace DorroVik.Tests.Reports
         }
 
         [Fact]
+        public void A_log_without_its_equipment_description_gets_a_conformity_report()
+        {
+            ReportFixture.VoltageLimits(220, 202, 231, 191, 233);
+            Aneel.Default.TabelaIndex = 0;
+            var blob = VoltageBlob(600, PhaseA);
+            blob.EquipmentDescription.Equipamento = null;
+
+            var area = new ConformityReportLogic(blob).AreaInfo.Rows.Select(x => x.Values.Single()).ToList();
+
+            Assert.Equal((Utils.StringLocalizavel("REPORT_DadosNaoDisponiveis") + "  SN-77", "10"), (area[1], area[4]));
+        }
+
+        [Fact]
         public void Limits_in_percent_are_taken_from_the_nominal_voltage()
         {
             ReportFixture.VoltageLimits(220, 92, 105, 87, 106);

@@ -130,7 +130,7 @@ namespace DorroVik.DataView.Reports
                 Utils.StringLocalizavel("REPORT_Equipo"),
                 Utils.StringLocalizavel("REPORT_Periodo"),
                 Utils.StringLocalizavel("REPORT_IntervaloRegistros"),
-                onlyValidRecords && ConnectionUtils.IsAnalyzerEquipment(blob.EquipmentDescription.Equipamento.ID) ?
+                onlyValidRecords && blob.EquipmentDescription.Equipamento != null && ConnectionUtils.IsAnalyzerEquipment(blob.EquipmentDescription.Equipamento.ID) ?
                     Utils.StringLocalizavel("HEADER_ValidRecords") : Utils.StringLocalizavel("REPORT_TotalRecords")
             };
 
@@ -201,7 +201,7 @@ namespace DorroVik.DataView.Reports
                 Utils.StringLocalizavel("REPORT_Equipo"),
                 Utils.StringLocalizavel("REPORT_Periodo"),
                 Utils.StringLocalizavel("REPORT_IntervaloRegistros"),
-                onlyValidRecords && ConnectionUtils.IsAnalyzerEquipment(blob.EquipmentDescription.Equipamento.ID) ? 
+                onlyValidRecords && blob.EquipmentDescription.Equipamento != null && ConnectionUtils.IsAnalyzerEquipment(blob.EquipmentDescription.Equipamento.ID) ? 
                     Utils.StringLocalizavel("HEADER_ValidRecords") : Utils.StringLocalizavel("REPORT_TotalRecords")
             };
 
