@@ -128,9 +128,8 @@ namespace DorroVik.DataView.Reports
         {
             Fares = new List<MyFare>();
             HasDemand = CalculateEnergys(); // Checa se log contem demanda.
-            // This needs at least one counter, which exists only when the log has at least one
-            // timestamp.
-            HasEnergy = Energies[0].EnergyActive.Count != 0;
+            // With no counters, which happens when the log has no timestamps, there is no energy.
+            HasEnergy = Energies.Count != 0 && Energies[0].EnergyActive.Count != 0;
             CalculateAccumulatedEnergy();
             List<Color> colored = new List<Color>();
             // The first fare is built with no day definition or ranges. It is added even when no
@@ -162,7 +161,8 @@ namespace DorroVik.DataView.Reports
         private bool CalculateEnergys()
         {
             ObservationBase curent = DataSource.GetCurrentObservation();
-            List<float> activeEnergy = curent.GetAllObjects(curent.GetHeaderByName(ACTIVE_ENERGY_DIR)).Select(x => (float)x).ToList();
+            string energyName = new PDEChartLogic( DataSource ).Data.Exists( x => x.Name == ACTIVE_ENERGY_DIR ) ? ACTIVE_ENERGY_DIR : ACTIVE_ENERGY;
+            List<float> activeEnergy = curent.GetAllObjects(curent.GetHeaderByName(energyName)).Select(x => (float)x).ToList();
             List<float> activeDemand = curent.GetAllObjects(curent.GetHeaderByName(ACTIVE_DEMAND)).Select(x => (float)x).ToList();
             List<DateTime> dates = curent.GetAllObjects(curent.GetHeaderByName("tsNow")).Select(x => (DateTime)x).ToList();
 
