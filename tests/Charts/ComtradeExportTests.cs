@@ -50,5 +50,31 @@ namespace DorroVik.Tests.Charts
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void An_upper_case_DAT_extension_still_gives_the_segment_its_own_cfg_beside_its_dat()
+        {
+            var t0 = new DateTime(2024, 3, 1, 10, 0, 0);
+            var obs = new WaveformObservation();
+            obs.Headers.Add(new Header { Name = "tsNow", Position = 0, PositionInRawData = 0 });
+            obs.Headers.Add(new Header { Name = "Va", Position = 1, PositionInRawData = 1 });
+            obs.Records.Add(new LogRecord { TimeStamp = t0, IsValid = true, Data = new object[] { t0, 100f } });
+            obs.Records.Add(new LogRecord { TimeStamp = t0.AddMilliseconds(1), IsValid = true, Data = new object[] { t0.AddMilliseconds(1), -50f } });
+            var blob = new SuperBlob(ObservationType.Waveform) { EquipmentDescription = { Equipamento = new EquipDesc { Name = "PQ700" } } };
+            blob.Observations.Add(obs);
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                new ComtradeExport(blob).ToComtrade(Path.Combine(dir, "wave.DAT"), "Station");
+
+                Assert.Equal("Station,PQ700,1999", File.ReadAllLines(Path.Combine(dir, "wave0.cfg"))[0]);
+                Assert.Equal(new[] { "1,0,100", "2,1000,-50" }, File.ReadAllLines(Path.Combine(dir, "wave0.dat")));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

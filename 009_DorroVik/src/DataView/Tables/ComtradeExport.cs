@@ -51,8 +51,8 @@ namespace DorroVik.DataView.Tables
             {
                 // The segment index goes in front of ".dat", e.g. "log.dat" gives "log0.dat" and
                 // "log0.cfg", then "log1.dat" and "log1.cfg".
-                string pathDat = path.Replace(".dat", string.Format("{0}.dat", i++));
-                string pathCfg = pathDat.Replace(".dat", ".cfg");
+                string pathDat = string.Format("{0}{1}.dat", Path.ChangeExtension(path, null), i++);
+                string pathCfg = Path.ChangeExtension(pathDat, ".cfg");
 
                 var schema = CreateSchema(obs, stationName);
 
