@@ -564,9 +564,12 @@ namespace DorroVik.DataView.Tables
                 HasChangedHeaders = true;
             }
 
-            // The indexer throws KeyNotFoundException for observation types absent from
-            // ObservationTypesToCriteria.
-            ColumnFilter columnFilter = new ColumnFilter(BlobOriginalHeaders, obs.Headers, ObservationTypesToCriteria[obs.ObservationType]);
+            // Observation types absent from ObservationTypesToCriteria are grouped with no
+            // criterion.
+            Param.Criterion criterion;
+            if (!ObservationTypesToCriteria.TryGetValue(obs.ObservationType, out criterion))
+                criterion = Param.Criterion.None;
+            ColumnFilter columnFilter = new ColumnFilter(BlobOriginalHeaders, obs.Headers, criterion);
             columnFilter.Owner = Application.Current.MainWindow;
             columnFilter.ShowDialog();
             bool columnsModified = columnFilter.Modified;
@@ -594,10 +597,6 @@ namespace DorroVik.DataView.Tables
                     // The table is rebuilt from the same blob so the new header positions and
                     // visibility take effect.
                     InvalidateViewAndUseClone(this.GetDataSource());
-                    if (AreDiscontinuitiesShown)
-                    {
-                        ShowDiscontinuities();
-                    }
                 }
             }
             return columnsModified;
