@@ -83,10 +83,10 @@ namespace DorroVik.DataView.Tables
             {"MaxIc", "I3MAX"},
             {"MinPFa", "FP1MIN"},
             {"MinPFb", "FP2MIN"},
-            {"MinPFc", "FP2MIN"},
+            {"MinPFc", "FP3MIN"},
             {"MaxPFa", "FP1MAX"},
             {"MaxPFb", "FP2MAX"},
-            {"MaxPFc", "FP2MAX"},
+            {"MaxPFc", "FP3MAX"},
             {"Phfwd", "KHW_TOTAL"},
             {"Qhfwdc", "KVAR_CAP"},
             {"Qhfwdi", "KVAR_IND"},
@@ -197,10 +197,10 @@ namespace DorroVik.DataView.Tables
             for (int i = 0, n = visibleAndOrderedHeaders.Count(); i < n; i++)
             {
                 int index = useAllColumns ? i : indices[i];
-                currentHeader = visibleAndOrderedHeaders.FirstOrDefault(x => x.Position == indices[i]);
+                currentHeader = visibleAndOrderedHeaders.FirstOrDefault(x => x.Position == index);
                 // Matches every power factor column, including the Avg, Min and Max variants such
                 // as MinPFa.
-                if (currentHeader.Name.Contains("PF"))
+                if (currentHeader != null && currentHeader.Name.Contains("PF"))
                 {
                     // The total "PF" takes the general characteristic column. Per-phase ones take
                     // the CaracteristicaFPM500 column with the same phase and value type.
