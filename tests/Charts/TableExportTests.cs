@@ -74,6 +74,22 @@ namespace DorroVik.Tests.Charts
         }
 
         [Fact]
+        public void The_harmonics_layout_keeps_each_value_under_its_title_when_some_of_its_columns_are_missing()
+        {
+            var measures = Columns("tsNow", "AvgVaN");
+            Row(measures, T0, 230.5f);
+            measures.RowsCount = 1;
+            var harmonics = new HarmonicsObservation();
+            harmonics.Headers.Add(new Header { Name = "tsNow", Label = "tsNow", Position = 0, PositionInRawData = 0 });
+            harmonics.Headers.Add(new Header { Name = "THDVa", Label = "THDVa", Position = 1, PositionInRawData = 1 });
+            Row(harmonics, T0, 2.5f);
+            TableLogic logic = Table(measures, 5);
+            logic.DataSource.Observations.Add(harmonics);
+
+            Assert.Equal(new[] { "DATA\tHORA;V1;THDV1", "01/03/2024\t10:00:00:00;230,50;2,50" }, logic.ExportCSV());
+        }
+
+        [Fact]
         public void A_time_gap_becomes_a_marked_row_at_the_expected_time_that_can_be_removed()
         {
             var obs = Columns("tsNow", "Va");

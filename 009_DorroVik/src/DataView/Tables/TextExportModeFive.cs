@@ -84,6 +84,7 @@ namespace DorroVik.DataView.Tables
                     : _wyeHeaders;
 
             List<Log.Header> formattedHeadersGroup = new List<Log.Header>();
+            List<ObservationType> formattedTypesGroup = new List<ObservationType>();
 
             // Switches CurrentObservation for each entry, and First throws if the data source has
             // no observation of that type. After the loop, CurrentObservation is the observation
@@ -95,7 +96,10 @@ namespace DorroVik.DataView.Tables
                 // is taken. An entry with no match adds nothing.
                 var currHeader = CurrentObservation.Headers.FirstOrDefault(x => x.Name.Contains(header.Item1));
                 if(currHeader != null)
+                {
                     formattedHeadersGroup.Add(currHeader);
+                    formattedTypesGroup.Add(header.Item3);
+                }
             }
 
             foreach (var fh in formattedHeadersGroup)
@@ -118,11 +122,10 @@ namespace DorroVik.DataView.Tables
             for (int x = 0, count = observationMeasures.RowsCount; x < count; x++)
             {
                 var rowBuilder = new StringBuilder();
-                var typeGroup = format.Select(t => t.Item3);
+                var typeGroup = formattedTypesGroup;
 
-                // Reads Indices[y] for every format entry, so it expects one index per entry in
-                // format order, which means a header must be found for each entry.
-                for (int y = 0, num = format.Count; y < num; y++)
+                // Reads Indices[y] for every header found, in the order the headers were found.
+                for (int y = 0, num = formattedTypesGroup.Count; y < num; y++)
                 {
                     // Each cell is read from the observation type named by its entry, so a THD
                     // cell and a voltage cell in the same line share record index x.
@@ -158,7 +161,7 @@ namespace DorroVik.DataView.Tables
                 $"{Logic.DataSource.EquipmentDescription.Fabricante} {Logic.DataSource.EquipmentDescription.Equipamento.Name}-{Utils.StringLocalizavel("LABEL_Versao")}  2.11.65",
                 $"{Utils.StringLocalizavel("LABEL_Equipnum")}: {SerialNumber}",
                 $"{Utils.StringLocalizavel("LABEL_Area")}: {Logic.DataSource.AreaName}\t{Utils.StringLocalizavel("TXTEXPORT_NumeroRegistros")}: {CurrentObservation.Records.Count}\t{Utils.StringLocalizavel("TXTEXPORT_IntervaloRegistros")}: {FormatTimeSpan(CurrentObservation.LogInterval)}",
-                $"{Utils.StringLocalizavel("HOROSAZONAL_Start")}:  {CurrentObservation.FirstRegister.ToString("dd/MM/yyyy hh:mm:ss:ff")}\t{Utils.StringLocalizavel("HOROSAZONAL_End")}:  {CurrentObservation.LastRegister.ToString("dd/MM/yyyy hh:mm:ss:ff")}",
+                $"{Utils.StringLocalizavel("HOROSAZONAL_Start")}:  {CurrentObservation.FirstRegister.ToString("dd/MM/yyyy HH:mm:ss:ff")}\t{Utils.StringLocalizavel("HOROSAZONAL_End")}:  {CurrentObservation.LastRegister.ToString("dd/MM/yyyy HH:mm:ss:ff")}",
                 $"{Utils.StringLocalizavel("LABEL_originalTP")}: {RTP ?? "---"}\t{Utils.StringLocalizavel("TP")}: {RTP ?? "---"}\t{Utils.StringLocalizavel("INSTANTANEAS_TipoLigacao")}: {ConnectionType ?? "---"}",
             });
         }
