@@ -124,7 +124,7 @@ namespace DorroVik.DataView.Tables
                 $"{Logic.DataSource.EquipmentDescription.Fabricante} {Logic.DataSource.EquipmentDescription.Equipamento.Name}-{Utils.StringLocalizavel("LABEL_Versao")}  2.11.65",
                 $"{Utils.StringLocalizavel("LABEL_Equipnum")}: {SerialNumber}",
                 $"{Utils.StringLocalizavel("LABEL_Area")}:  {Logic.DataSource.AreaName}\t{Utils.StringLocalizavel("TXTEXPORT_NumeroRegistros")}: {CurrentObservation.Records.Count}\t{Utils.StringLocalizavel("TXTEXPORT_IntervaloRegistros")}: {FormatTimeSpan(CurrentObservation.LogInterval)}",
-                $"{Utils.StringLocalizavel("HOROSAZONAL_Start")}:  {CurrentObservation.FirstRegister.ToString("dd/MM/yyyy hh:mm:ss:ff")}\t{Utils.StringLocalizavel("HOROSAZONAL_End")}:  {CurrentObservation.LastRegister.ToString("dd/MM/yyyy hh:mm:ss:ff")}",
+                $"{Utils.StringLocalizavel("HOROSAZONAL_Start")}:  {CurrentObservation.FirstRegister.ToString("dd/MM/yyyy HH:mm:ss:ff")}\t{Utils.StringLocalizavel("HOROSAZONAL_End")}:  {CurrentObservation.LastRegister.ToString("dd/MM/yyyy HH:mm:ss:ff")}",
                 $"{Utils.StringLocalizavel("LABEL_originalTP")}: {RTP ?? "---"}\t{Utils.StringLocalizavel("TP")}: {RTP ?? "---"}\t{Utils.StringLocalizavel("INSTANTANEAS_TipoLigacao")}: {ConnectionType ?? "---"}",
             });
         }
