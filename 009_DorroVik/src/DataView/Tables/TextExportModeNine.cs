@@ -234,7 +234,7 @@ namespace DorroVik.DataView.Tables {
             // GetCurrentObservation is read.
             superBlob.Select(ObservationType.Measures);
             Indicators.PfAvg = (float)superBlob.GetCurrentObservation()
-                .GetAllObjects(superBlob.GetCurrentObservation().Headers.FirstOrDefault(x => x.Name.Equals("AvgPF"))).First();
+                .GetAllObjects(superBlob.GetCurrentObservation().Headers.FirstOrDefault(x => x.Name.Equals("AvgPF"))).Cast<float>().Average();
 
             try {
                 var disturbancesLogic = new ANEELDisturbancesReportLogic(superBlob);
