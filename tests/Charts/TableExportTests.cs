@@ -90,6 +90,17 @@ namespace DorroVik.Tests.Charts
         }
 
         [Fact]
+        public void A_split_timestamp_puts_the_configured_separator_between_date_and_time()
+        {
+            var obs = Columns("tsNow", "Va");
+            Row(obs, T0, 230.5f);
+            TableLogic logic = Table(obs, 7);
+            Settings.Default.CSVSeparateTSNow = true;
+
+            Assert.Equal(new[] { "\"DATE\";\"TIME\";\"Va\"", "01/03/2024;10:00:00:000;230,50" }, logic.ExportCSV());
+        }
+
+        [Fact]
         public void A_time_gap_becomes_a_marked_row_at_the_expected_time_that_can_be_removed()
         {
             var obs = Columns("tsNow", "Va");

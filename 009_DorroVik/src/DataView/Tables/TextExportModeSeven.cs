@@ -37,7 +37,7 @@ namespace DorroVik.DataView.Tables
             {
                 // Indices gets positions in the same order the titles are written.
                 Indices.Add(visibleHeader.Position);
-                // Two titles here keep the title count equal to the two tab-separated fields
+                // Two titles here keep the title count equal to the two separator-joined fields
                 // DateTimeToString writes for this column.
                 if (visibleHeader.Name == "tsNow" && Properties.Settings.Default.CSVSeparateTSNow)
                 {
@@ -60,11 +60,11 @@ namespace DorroVik.DataView.Tables
         {
            
 
-            // Only column index 0 gets the split form, and it always puts a tab between date and
+            // Only column index 0 gets the split form, and it puts the separator between date and
             // time.
             if (index == 0 && Properties.Settings.Default.CSVSeparateTSNow)
             {
-                return timestamp.ToString("dd/MM/yyyy\tHH:mm:ss:fff");
+                return timestamp.ToString("dd/MM/yyyy") + SeparatorTXT + timestamp.ToString("HH:mm:ss:fff");
             }
             else {
                 // Timestamps from a year before the first register's year print "-".
