@@ -74,6 +74,15 @@ namespace DorroVik.Tests.Charts
         }
 
         [Fact]
+        public void The_utility_layout_writes_an_afternoon_record_on_the_24_hour_clock()
+        {
+            var obs = Columns("tsNow", "AvgVaN");
+            Row(obs, T0.AddHours(4), 230.5f);
+
+            Assert.Equal(new[] { "DATA\tHORA;V1", "01/03/2024 14:00:00:00;230,50" }, Table(obs, 2).ExportCSV());
+        }
+
+        [Fact]
         public void The_harmonics_layout_keeps_each_value_under_its_title_when_some_of_its_columns_are_missing()
         {
             var measures = Columns("tsNow", "AvgVaN");

@@ -107,7 +107,7 @@ namespace DorroVik.DataView.Tables
         {
             // ff adds hundredths of a second after a further colon, so 9.25 seconds is written as
             // 09:25.
-            return String.Format("{0:dd/MM/yyyy hh:mm:ss:ff}", timestamp);
+            return String.Format("{0:dd/MM/yyyy HH:mm:ss:ff}", timestamp);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace DorroVik.DataView.Tables
                 $"{Utils.StringLocalizavel("TXTEXPORT_NumSerieMedidor")}: {SerialNumber}",
                 $"{Utils.StringLocalizavel("TXTEXPORT_CodLocal")}: {Logic.DataSource.AreaName}\t{Utils.StringLocalizavel("TXTEXPORT_NumeroRegistros")}: {CurrentObservation.Records.Count}\t{Utils.StringLocalizavel("TXTEXPORT_IntervaloRegistros")}: {FormatTimeSpan(CurrentObservation.LogInterval)}",
                 $"{Utils.StringLocalizavel("TXTEXPORT_IntervaloAmostragem")}: 00:00:00:20",
-                $"{Utils.StringLocalizavel("HOROSAZONAL_Start")}: {CurrentObservation.FirstRegister.ToString("dd/MM/yyyy hh:mm:ss:ff")}\t{Utils.StringLocalizavel("HOROSAZONAL_End")}: {CurrentObservation.LastRegister.ToString("dd/MM/yyyy hh:mm:ss:ff")}",
+                $"{Utils.StringLocalizavel("HOROSAZONAL_Start")}: {CurrentObservation.FirstRegister.ToString("dd/MM/yyyy HH:mm:ss:ff")}\t{Utils.StringLocalizavel("HOROSAZONAL_End")}: {CurrentObservation.LastRegister.ToString("dd/MM/yyyy HH:mm:ss:ff")}",
                 $"{Utils.StringLocalizavel("LABEL_RelacaoTP")}: {RTP ?? "---"}\t{Utils.StringLocalizavel("INSTANTANEAS_TipoLigacao")}: {ConnectionType ?? "---"}\t{Utils.StringLocalizavel("LABEL_RelacaoTC")}: {RTC ?? "---"}",
                 $"V1max:\t{FormatFloat(this.Calculate<float>(CurrentObservation, "MaxVaN", a => a.Max()))}" +
                 $"\tV1min:\t{FormatFloat(Calculate<float>(CurrentObservation, "MinVaN", a => a.Min()))}",
