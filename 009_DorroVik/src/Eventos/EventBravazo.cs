@@ -115,6 +115,7 @@ namespace DorroVik.Eventos
             int Inicio, Termino;
             string RegPrimeiro, RegUltimo;
             TypeStatus status = TypeStatus.Success;
+            lstValores.Clear();
 
             
             for (int i = 0; i < Definition.Blocos.Count; i++)
