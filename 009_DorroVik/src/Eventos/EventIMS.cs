@@ -75,7 +75,7 @@ namespace DorroVik.Eventos
         private const int DefaultValue = 1;
 
         /// <summary>
-        /// Appends each device event to lstEventos. The event registers are selected by number, so
+        /// Replaces lstEventos with the device events. The event registers are selected by number, so
         /// the order of steps matters here.
         /// </summary>
         public void Fetch(Meter equip)
@@ -96,6 +96,8 @@ namespace DorroVik.Eventos
             int? Total = regTotal.Value;
 
             TypeStatus TypeStatus = TypeStatus.Success;
+
+            lstEventos.Clear();
 
             // Reads at most Total events, and never past index MaxEventos.
             for (int i = 0; i <= Definition.MaxEventos && i < Total; i++)
