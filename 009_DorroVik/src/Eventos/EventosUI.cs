@@ -62,7 +62,7 @@ namespace DorroVik.Eventos
 
             // The enabled column is shown only when the definitions allow events to be switched on
             // and off.
-            if (Definition.Ativar)
+            if (Definition != null && Definition.Ativar)
                 view.Columns.Add(aux);
           
             listaEventos = new ListView()
