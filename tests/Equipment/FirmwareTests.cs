@@ -28,9 +28,9 @@ namespace DorroVik.Tests.Equipment
 
         /// <summary>
         /// A bootloader on the line: it keeps each request's payload and acknowledges it with the
-        /// command's name; left in error, it answers the first start with BERR.
+        /// command's name; left in error, it answers the first start (or as many as told) with BERR.
         /// </summary>
-        private Bootloader Connect(bool answers = true)
+        private Bootloader Connect(bool answers = true, int rejectedStarts = 1)
         {
             Func<byte[], byte[]> bootloader = frame =>
             {
@@ -39,7 +39,7 @@ namespace DorroVik.Tests.Equipment
                     payload.Add(frame[i] == 0x7D ? (byte)(frame[++i] ^ 0x20) : frame[i]);
                 _requests.Add(payload.Take(payload.Count - 2).ToArray());
                 string command = Encoding.ASCII.GetString(payload.ToArray(), 0, 4);
-                bool inError = command == "BSTA" && Commands().Count(c => c == "BSTA") == 1;
+                bool inError = command == "BSTA" && Commands().Count(c => c == "BSTA") <= rejectedStarts;
                 return answers ? HdlcBootloaderTests.Frame(Encoding.ASCII.GetBytes(inError ? "BERR" : command)) : null;
             };
             return new Bootloader() { Protocol = new HDLCProtocol(null, null, ScriptedLine.Type, bootloader) };
@@ -73,6 +73,24 @@ namespace DorroVik.Tests.Equipment
 
             Assert.Equal(UpgradeOperationResult.Failure, Upgrader().UpgradeFirmware(Connect(false), new FirmwareUpgrade() { PacketSize = 4 }, fwud, FirmwareUpgradeMode.Equipment));
             Assert.Equal(new[] { "BIDN" }, Commands());
+        }
+
+        [Fact]
+        public void A_bootloader_that_rejects_the_start_again_fails_the_upgrade_before_the_download()
+        {
+            var fwud = new FirmwareUpgradeDescriptor() { FileContents = new byte[4] };
+
+            Assert.Equal(UpgradeOperationResult.Failure, Upgrader().UpgradeFirmware(Connect(rejectedStarts: 2), new FirmwareUpgrade() { PacketSize = 4 }, fwud, FirmwareUpgradeMode.Equipment));
+            Assert.Equal(new[] { "BIDN", "BSTA", "BERR", "BSTA" }, Commands());
+        }
+
+        [Fact]
+        public void A_restore_takes_a_backup_that_holds_a_register_without_a_value()
+        {
+            var fwud = new FirmwareUpgradeDescriptor() { FileContents = new byte[4], BackupString = "Ia:5;Ib:" };
+
+            Assert.Equal(UpgradeOperationResult.Success, Upgrader().UpgradeFirmware(Connect(), new FirmwareUpgrade() { PacketSize = 4 }, fwud, FirmwareUpgradeMode.Restoring));
+            Assert.Equal("BFIN", Commands().Last());
         }
 
         [Fact]

@@ -148,9 +148,9 @@ namespace DorroVik.Firmware
                 {
                     // Backup firmware file on the device and get ready to restore its parameters after the firmware upgrading has finished
                     BackupValues = new Dictionary<string, int?>();
-                    foreach (var item in _fwud.BackupString.Split(';'))
+                    foreach (var item in _fwud.BackupString.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
-                        BackupValues.Add(item.Split(':')[0], int.Parse(item.Split(':')[1]));
+                        BackupValues.Add(item.Split(':')[0], item.Split(':')[1] == "" ? (int?)null : int.Parse(item.Split(':')[1]));
                     }
 
                     _hwInputs = new List<HWInput>();
@@ -171,7 +171,11 @@ namespace DorroVik.Firmware
                 if (!ok)
                 {
                     _bootloader.Protocol.RPCHandler.CallFunction("BERR");
-                    _bootloader.Protocol.RPCHandler.CallFunction("BSTA", _fwud.Polynomial);
+                    ok = (bool)_bootloader.Protocol.RPCHandler.CallFunction("BSTA", _fwud.Polynomial);
+                    if (!ok)
+                    {
+                        return UpgradeOperationResult.Failure;
+                    }
                 }
                 _bootloader.Protocol.RPCHandler.CallFunction("BPRE", _fwud.CRCOriginal, _fwud.FileContents.Length);
 
