@@ -131,5 +131,50 @@ namespace DorroVik.Tests.Equipment
             Assert.Same(bootloader, work.Result);
             Assert.Equal("BFIN", Commands().Last());
         }
+
+        /// <summary>
+        /// The grid's BackgroundWorker: bw_DoWork with these arguments, then bw_RunWorkerCompleted
+        /// with its result or error, which the grid reports upwards.
+        /// </summary>
+        private static UpgradeOperationResult RunGrid(UpgradeGrid grid, object[] arguments)
+        {
+            var reported = new List<UpgradeOperationResult>();
+            grid.ReportUpgradeResult = result => reported.Add(result);
+            Utils.PathXMLEquipmentDefinitions = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip", "defs");
+            string saved = FirmwareUpgrader.FirmwareUpgraderTempFilePath;
+            FirmwareUpgrader.FirmwareUpgraderTempFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            var work = new DoWorkEventArgs(arguments);
+            Exception error;
+            try
+            {
+                error = Record.Exception(() => typeof(UpgradeGrid).GetMethod("bw_DoWork", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { null, work }))?.InnerException;
+            }
+            finally
+            {
+                File.Delete(FirmwareUpgrader.FirmwareUpgraderTempFilePath);
+                FirmwareUpgrader.FirmwareUpgraderTempFilePath = saved;
+            }
+            typeof(UpgradeGrid).GetMethod("bw_RunWorkerCompleted", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(grid, new object[] { null, new RunWorkerCompletedEventArgs(error == null ? work.Result : null, error, false) });
+            return Assert.Single(reported);
+        }
+
+        [Fact]
+        public void A_restore_whose_meter_does_not_come_back_is_reported_as_failed()
+        {
+            var fwud = new FirmwareUpgradeDescriptor() { Fabricante = "VELLENO", Equipamento = 273, Modelo = 1, Firmware = "2.3.4a", FileContents = Encoding.ASCII.GetBytes("123456789"), CRCEncrypted = 0xCBF43926, BackupString = "Ia:5", EquipmentAddress = (byte)1 };
+            var grid = new UpgradeGrid() { ConnectToEquipmentHandler = (address, wide) => null };
+
+            Assert.Equal(UpgradeOperationResult.Failure, RunGrid(grid, new object[] { null, fwud, Connect(), FirmwareUpgradeMode.Restoring }));
+            Assert.Equal("BFIN", Commands().Last());
+        }
+
+        [Fact]
+        public void An_upgrade_for_a_meter_family_without_a_definition_is_reported_as_failed()
+        {
+            var fwud = new FirmwareUpgradeDescriptor() { Fabricante = "VELLENO", Equipamento = 999, Modelo = 1, Firmware = "1.0", FileContents = Encoding.ASCII.GetBytes("123456789"), CRCEncrypted = 0xCBF43926 };
+
+            Assert.Equal(UpgradeOperationResult.Failure, RunGrid(new UpgradeGrid(), new object[] { null, fwud, Connect(), FirmwareUpgradeMode.Bootloader }));
+        }
     }
 }

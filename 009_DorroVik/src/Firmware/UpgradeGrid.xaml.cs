@@ -119,7 +119,7 @@ namespace DorroVik.Firmware
         void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Pass the result upwards the view stack
-            if (e.Result != null)
+            if (e.Error == null && e.Result != null)
             {
                 OperationResult = UpgradeOperationResult.Success;
             }
@@ -216,13 +216,13 @@ namespace DorroVik.Firmware
                         try
                         {
                             eq = ResettingAndReconnection(e, eq, fwud, mode, updateTarget, fu, firmwareUpgraderSocket);
-                            e.Result = eq ?? (object)b;
+                            e.Result = eq ?? (updateTarget == UpgradeTarget.Equipment || mode == FirmwareUpgradeMode.Restoring ? null : (object)b);
                         }
                         catch
                         {
                             Utils.ShowInfo("ATUALIZACAO_ReconecteUSB");
                             eq = ResettingAndReconnection(e, eq, fwud, mode, updateTarget, fu, firmwareUpgraderSocket);
-                            e.Result = eq ?? (object)b;
+                            e.Result = eq ?? (updateTarget == UpgradeTarget.Equipment || mode == FirmwareUpgradeMode.Restoring ? null : (object)b);
                         }
                     }
                 }
