@@ -129,7 +129,7 @@ namespace DorroVik.Instantanea
         {
             foreach( var bloco in this.Bloco )
             {
-                if( bloco.MaxRate > 0 )
+                if( bloco.MaxRate > 1 )
                 {
                     // With MaxRate 3 the counter goes 1, 2, 0, 1, ... and the block is read only
                     // when it reaches 1. That is the first pass and every third pass after it.
