@@ -6,12 +6,14 @@ using DorroVik.Instantanea.Harmonics;
 using DorroVik.Instantanea.Phasors;
 using DorroVik.Instantanea.TrianglePower;
 using DorroVik.Oscillography;
+using DorroVik.StatusServices;
 using PnPAL;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -354,6 +356,37 @@ namespace DorroVik.Tests.RealTime
             Assert.Equal(new[] { 2.5, 0 }, phase.Values.Select(v => v.Value));
             Assert.Equal(Parity.Odd, phase.Values[0].Parity);
             Assert.False(logic.ExistParity());
+        }
+
+        /// <summary>
+        /// The failures that a read reports as a status, while the read runs as the timer's worker
+        /// thread runs it.
+        /// </summary>
+        private static List<Exception> Reported(Action read)
+        {
+            var reported = new List<Exception>();
+            PropertyChangedEventHandler record = (s, e) => { if (StatusHandler.Default.Status is ErrorStatus error) reported.Add(error.InnerException); };
+            StatusHandler.Default.PropertyChanged += record;
+            try
+            {
+                read();
+            }
+            finally
+            {
+                StatusHandler.Default.PropertyChanged -= record;
+            }
+            return reported;
+        }
+
+        [Fact]
+        public void A_harmonics_read_of_a_register_the_map_lacks_is_reported_and_not_thrown()
+        {
+            HarmonicsPlotList plots = new InstantaneaUI(_meter).HarmonicsPlotList;
+            plots.PlotList[0].HarmonicsPhaseList[0].StartingAddress = "H99";
+            var logic = new HarmonicsLogic(plots.PlotList, _meter, plots.ReadInOneBlock);
+
+            Assert.Contains(Reported(() => logic.ThreadedUpdate(null)), e => e is KeyNotFoundException);
+            Assert.False(logic.IsDownloading);
         }
 
         [Fact]

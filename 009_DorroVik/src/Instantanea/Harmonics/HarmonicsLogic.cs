@@ -141,8 +141,14 @@ namespace DorroVik.Instantanea.Harmonics
             }
             else
             {
-                // Any other exception is rethrown on the worker thread with its original stack.
-                throw;
+                // Any other exception is reported as a status, since nothing handles it on the worker thread.
+                StatusHandler.Default.Status = new ErrorStatus
+                {
+                    Title = ex.GetType().Name,
+                    Description = ex.Message,
+                    Severity = ErrorStatus.ErrorSeverity.Expected,
+                    InnerException = ex
+                };
             }
         }
     }
