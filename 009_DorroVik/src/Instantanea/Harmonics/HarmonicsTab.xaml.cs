@@ -300,9 +300,11 @@ namespace DorroVik.Instantanea.Harmonics
 
         private void InitializeCharts(bool hasPlotTitle = true, bool? showTHD = null, bool? showTable = null, bool? showChart = null)
         {
+            if (!_initialized)
+                _histograms.Clear();
             foreach (HarmonicsPlot block in _harmonicLogic.HarmonicsBlocks)
             {
-                // Charts are rebuilt and appended to _histograms on every call while _initialized
+                // Charts are rebuilt and _histograms is refilled on every call while _initialized
                 // is false. It only turns true after ChartInitialized has been raised with at
                 // least one subscriber.
                 if (!_initialized)
@@ -453,9 +455,7 @@ namespace DorroVik.Instantanea.Harmonics
             {
                 if (Min <= Max)
                 {
-                    // The voltage filter always passes index 0 and the current filter index 1.
-                    // Each filter matches its chart only while the voltage block comes first in
-                    // HarmonicsBlocks and the current block second.
+                    // Each filter passes the position of its own block in HarmonicsBlocks.
                     var block = _harmonicLogic.HarmonicsBlocks[Index];
                     if (block.Chart is HarmonicHistogram)
                     {
@@ -484,7 +484,7 @@ namespace DorroVik.Instantanea.Harmonics
             FilterButtonGrid btn = sender as FilterButtonGrid;
             string Max = btn.Max;
             string Min = btn.Min;
-            if (!ApplyFilter(Min, Max, 0))
+            if (!ApplyFilter(Min, Max, _harmonicLogic.HarmonicsBlocks.FindIndex(x => x.LocalizedName == "GRAFICO_HarmonicosTensao")))
             {
                 if (btn.Min == String.Empty || btn.Max == String.Empty)
                 {
@@ -515,7 +515,7 @@ namespace DorroVik.Instantanea.Harmonics
             FilterButtonGrid btn = sender as FilterButtonGrid;
             string Min = btn.Min;
             string Max = btn.Max;
-            if (!ApplyFilter(Min, Max, 1))
+            if (!ApplyFilter(Min, Max, _harmonicLogic.HarmonicsBlocks.FindIndex(x => x.LocalizedName == "GRAFICO_HarmonicosCorrente")))
             {
                 if (btn.Min == String.Empty || btn.Max == String.Empty)
                 {
