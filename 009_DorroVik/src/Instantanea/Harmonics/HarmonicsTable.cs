@@ -26,8 +26,8 @@ namespace DorroVik.Instantanea.Harmonics
             this.dt = new DataTable();            
             ResetPlot(list, harmList, plotName, showTHD);
 
-            // The grid binds to the table's live view, so later row and column rebuilds show
-            // without rebinding.
+            // The grid binds to the table's live view, so later row rebuilds show without
+            // rebinding; ResetPlot rebinds after a column rebuild.
             this.ItemsSource = dt.DefaultView;
 
         }
@@ -75,6 +75,9 @@ namespace DorroVik.Instantanea.Harmonics
                 dt.Columns.Add(new DataColumn { Caption = i.ToString(), ColumnName = i.ToString() });
 
             RedrawHarmonicsHistogram(harmList, showTHD);
+
+            this.ItemsSource = null;
+            this.ItemsSource = dt.DefaultView;
         }
     }
 }
