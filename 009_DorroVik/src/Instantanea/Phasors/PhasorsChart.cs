@@ -213,12 +213,17 @@ namespace DorroVik.Instantanea.Phasors
 			}
 			// The handler rebuilds the scale labels from the latest list whenever the magnitude
 			// axis transform changes.
-			CreateScale(phList);
-			(this.Plot.Axes[1] as MagnitudeAxis).TransformChanged += (src, ev) => 
-			{
-				if (this._actualList != null)
-					CreateScale(this._actualList);
-			};
+			if (phList != null)
+				CreateScale(phList);
+			var magAxis = this.Plot.Axes[1] as MagnitudeAxis;
+			magAxis.TransformChanged -= MagnitudeAxis_TransformChanged;
+			magAxis.TransformChanged += MagnitudeAxis_TransformChanged;
+		}
+
+		private void MagnitudeAxis_TransformChanged(object src, EventArgs ev)
+		{
+			if (this._actualList != null)
+				CreateScale(this._actualList);
 		}
 
 		/// <summary>
