@@ -433,6 +433,17 @@ namespace DorroVik.Tests.RealTime
         }
 
         [Fact]
+        public void A_phasor_read_of_a_register_the_map_lacks_is_reported_and_not_thrown()
+        {
+            var phasors = (PhasorShark)new InstantaneaUI(_meter).Phasors;
+            phasors.Angles = "Ang99";
+            var logic = new PhasorsLogic(phasors, _meter);
+
+            Assert.Contains(Reported(() => logic.ThreadedUpdate(null)), e => e is KeyNotFoundException);
+            Assert.False(logic.IsDownloading);
+        }
+
+        [Fact]
         public void IMS_phasors_take_the_neutral_pair_only_where_the_map_holds_it()
         {
             SetFloat(40, 230f);

@@ -93,8 +93,14 @@ namespace DorroVik.Instantanea.Phasors
 				}
 				else
 				{
-					// Other exceptions are rethrown unchanged to the caller.
-					throw;
+					// Any other exception is reported as a status, since nothing handles it on the worker thread.
+					StatusHandler.Default.Status = new ErrorStatus
+					{
+						Title = exception.GetType().Name,
+						Description = exception.Message,
+						Severity = DorroVik.StatusServices.ErrorStatus.ErrorSeverity.Expected,
+						InnerException = exception
+					};
 				}
 			}
 		}
