@@ -81,7 +81,7 @@ namespace DorroVik.Instantanea
         /// Note : RealTime only supports measures addresses.
         /// </summary>
 
-        private List<ValueHeaderUser> ModbusHeaders;
+        private List<ValueHeaderUser> ModbusHeaders = new List<ValueHeaderUser>();
 
         #endregion
 
