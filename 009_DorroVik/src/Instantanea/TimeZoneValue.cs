@@ -27,7 +27,7 @@ namespace DorroVik.Instantanea
             {
                 // Hours are truncated toward zero and minutes use two digits. For example, 330
                 // gives 5 and "30", and -180 gives -3 and "00".
-                return string.Format(Utils.StringLocalizavel("MAP_UTC_VAR"), (int)(_value / 60.0), (_value % 60).ToString("00"));
+                return string.Format(Utils.StringLocalizavel("MAP_UTC_VAR"), (int)(_value / 60.0), System.Math.Abs(_value % 60).ToString("00"));
             }
         }
 
