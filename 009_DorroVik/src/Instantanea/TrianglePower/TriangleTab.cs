@@ -215,7 +215,7 @@ namespace DorroVik.Instantanea.TrianglePower
             PowerSaveDialog saveControl = new PowerSaveDialog(PowerSaveDialog.TipoArquivo.PNG,
                 Utils.StringLocalizavel("SALVAR_PNG"), string.Empty, null);
 
-            if (saveControl.Execute == true)
+            if (saveControl.Execute == true && ChartGrid?.Chart != null)
             {
                 var str = saveControl.FileName;
 
