@@ -836,14 +836,21 @@ namespace DorroVik.Log
                 // free gives 60%, and areas of 250,000 and 100,000 give 25% and 10%. The system
                 // slice takes the remaining 5%.
                 observableCollection.Add(new AreaMap() { Name = Utils.StringLocalizavel("MASSA_EspacoLivre"), Percentage = (float)(freeMemory * 100.0 / memorySize) });
-                for (int index = 0; index < areaCount; ++index)
+                int selectedArea = _currentArea;
+                try
                 {
-                    _logHandler.CurrentArea = index;
-                    // Setting CurrentArea for each area raises its notifications and rewrites the
-                    // stored partial date range. The last area is left selected when the loop
-                    // ends.
-                    CurrentArea = index;
-                    observableCollection.Add(new AreaMap() { Name = _logHandler.AreaName, Percentage = (float)(AreaSize * 100.0 / memorySize) });
+                    for (int index = 0; index < areaCount; ++index)
+                    {
+                        _logHandler.CurrentArea = index;
+                        // The area index is set directly for each area, without notifications,
+                        // and the selected area is restored when the loop ends.
+                        _currentArea = index;
+                        observableCollection.Add(new AreaMap() { Name = _logHandler.AreaName, Percentage = (float)(AreaSize * 100.0 / memorySize) });
+                    }
+                }
+                finally
+                {
+                    _currentArea = selectedArea;
                 }
                 // The system slice is whatever free space and areas do not account for, so all
                 // slices add up to 100.
