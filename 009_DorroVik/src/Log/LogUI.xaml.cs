@@ -30,6 +30,8 @@ namespace DorroVik.Log
         /// separate-file mode.
         /// </summary>
         private int _currentObservationIndex;
+        private bool[] _userSelection;
+        private System.Collections.Generic.HashSet<string> _savedFileNames;
 
         public bool DownloadInSeparateFiles { get; set; }
 
@@ -501,9 +503,11 @@ namespace DorroVik.Log
                                 _isSeparateDownloadFinishedSet = true;
                             }
 
-                            // Recordings are fetched one at a time from position 0.
-                            // Separate_DownloadFinished starts each next one.
-                            _currentObservationIndex = 0;
+                            // Checked recordings are fetched one at a time from the first checked
+                            // position. Separate_DownloadFinished starts each next one.
+                            _userSelection = Logic.ObservationList.Select(x => x.IsSelectedForDownload).ToArray();
+                            _currentObservationIndex = Array.IndexOf(_userSelection, true);
+                            _savedFileNames = new System.Collections.Generic.HashSet<string>();
                             UpdateObservationsInSeparateDownload();
 
                             Logic.StartDownload();
@@ -570,15 +574,22 @@ namespace DorroVik.Log
                         break;
                 }
                 // For example, folder C:\Data with prefix P and Harmonics gives
-                // C:\Data\P_Harmonicos.blb.
+                // C:\Data\P_Harmonicos.blb. A name already saved by this download gets the
+                // entry's position, e.g. C:\Data\P_Harmonicos_3.blb, so no file is overwritten.
+                if (!_savedFileNames.Add(extra))
+                    extra += "_" + (_currentObservationIndex + 1);
                 extra += ".blb";
 
                 Logic.SaveFile(extra);
-                _currentObservationIndex += 1;
+                _currentObservationIndex = Array.IndexOf(_userSelection, true, _currentObservationIndex + 1);
+                if (_currentObservationIndex < 0)
+                    _currentObservationIndex = Logic.ObservationList.Count;
 
-                // Success is shown only after the entry at the last position has been saved.
+                // Success is shown only after the last checked entry has been saved.
                 if (_currentObservationIndex >= Logic.ObservationList.Count)
                 {
+                    for (int i = 0; i < Logic.ObservationList.Count && i < _userSelection.Length; i++)
+                        Logic.ObservationList.ElementAt(i).IsSelectedForDownload = _userSelection[i];
                     StatusHandler.Default.Status = new SuccessStatus()
                     {
                         Title = "MEMMASSA_Completo",
