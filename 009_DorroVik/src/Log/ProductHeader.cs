@@ -58,7 +58,7 @@ namespace DorroVik.Log
         /// Get or Set a value in the header that indicates the Header Render Type.
         /// </summary>
         [ProtoMember(9)]
-        public tagrendertype tagRenderType { get { return (tagrendertype)((HexValue >> 25) & 31UL); } set { } }
+        public tagrendertype tagRenderType { get { return (tagrendertype)((HexValue >> 24) & 31UL); } set { } }
         /// <summary>
         /// Get or Set a value in the header that indicates the Header ID.
         /// </summary>
