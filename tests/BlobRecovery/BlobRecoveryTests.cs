@@ -125,6 +125,48 @@ namespace DorroVik.Tests.BlobRecovery
         }
 
         [Fact]
+        public void A_meter_without_a_serial_number_header_gets_the_serial_number_of_its_product_file()
+        {
+            // No product headers: the model at byte 208, the serial number as seven digits at 232
+            // and the firmware as four decimal digits at 240 ("0258" is 0.1.2i).
+            var product = new byte[244];
+            BitConverter.GetBytes((ushort)440).CopyTo(product, 208);
+            System.Text.Encoding.ASCII.GetBytes("7654321").CopyTo(product, 232);
+            System.Text.Encoding.ASCII.GetBytes("0258").CopyTo(product, 240);
+            string path = PQExportFile.Write(440, new[]
+            {
+                ("GERAL\\PRODUCT.HDR", new byte[0]),
+                ("GERAL\\PRODUCT.DAT", product),
+                ("A1\\AREA.INF", new byte[4]),
+                ("A1\\OBS00.INF", PQExportFile.Inf(2, 600, 3)),
+                ("A1\\OBS00.HDR", PQExportFile.Hdr(PQExportFile.TimeHeader, PQExportFile.VoltageHeader, PQExportFile.CurrentHeader)),
+                ("A1\\obs000000.dat", PQExportFile.Records(2, T0, T0.AddMinutes(10)))
+            });
+            var handler = new PQExportFileHandler(path);
+            handler.OpenFile();
+            try
+            {
+                SDAreaInformation area = handler.GetAreaInformation().Single();
+                EquipmentSDObservation obs = handler.GetObservations(area.AreaPath).Single();
+                List<Header> headers = handler.GetObservationHeaders(area, obs);
+                var selector = new ObservationSelector(obs, headers.Skip(1).ToList(), headers.Take(1).ToList());
+                selector.Viewer = Viewer(selector.Headers, 0, 1);
+                var areaSelector = new AreaSelector(area, handler.GetProductAreaHeaders(area.AreaPath)) { Observations = new List<ObservationSelector> { selector } };
+
+                handler.ExportSelectedObservations(areaSelector);
+
+                var blob = (SuperBlob)handler.GetSuperBlob();
+                Assert.Equal(7654321, blob.SerialNumber);
+                Assert.Equal("7654321", blob.ExtendedSerialNumber);
+            }
+            finally
+            {
+                handler.CloseFile();
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void The_area_size_counts_four_bytes_a_header_and_record_and_the_selection_sums_the_latest_counts()
         {
             var area = new AreaSelector(_handler.GetAreaInformation().Single(), null);

@@ -845,7 +845,7 @@ namespace DorroVik.Log.SD
             if (tsHeader == null || msHeader == null)
                 return;
 
-            obs.Headers[0].HexValue = msHeader.HexValue;
+            tsHeader.HexValue = msHeader.HexValue;
             obs.Headers.Remove(msHeader);
             obs.ColumnsCount--;
             // Positions are captured before the loop below shifts them. Record data keeps the old
@@ -896,22 +896,22 @@ namespace DorroVik.Log.SD
                 {
                     MemoryStream mem = new MemoryStream();
                     CopyStream(fs, FileTable.GetFilePosition(EquipmentInfoFile), FileTable.GetFileSize(EquipmentInfoFile), mem);
-                    BinaryReader r = new BinaryReader(fs);
+                    BinaryReader r = new BinaryReader(mem);
                     r.BaseStream.Position = 0;
                     byte[] bytes = new byte[16 * 1024];
                     byte[] data = null;
                     using (var ms = new MemoryStream())
                     {
                         int read;
-                        while ((read = fs.Read(bytes, 0, bytes.Length)) > 0)
+                        while ((read = mem.Read(bytes, 0, bytes.Length)) > 0)
                         {
                             ms.Write(bytes, 0, read);
                         }
 
                         data = ms.ToArray();
                     }
-                    // Offset 232 counts from the start of the whole archive, which was read from
-                    // position 0.
+                    // Offset 232 counts from the start of the copied equipment info, which was
+                    // read from position 0.
                     SN = Utils.SubArray(data, 232, 7);
                 }
                 catch
