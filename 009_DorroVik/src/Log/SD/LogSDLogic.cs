@@ -608,7 +608,7 @@ namespace DorroVik.Log.SD
                         int ts = (int)(record.Data[tsPosition]);
                         // For example, a timestamp of 12:00:00.000 with ts 250 becomes
                         // 12:00:00.250.
-                        time = time.AddMilliseconds(ts);
+                        time = timestampHeader.GreekPrefix == taghintgreekprefix.ID_GREEK_MICRO ? time.AddTicks(ts * 10L) : time.AddMilliseconds(ts);
 
                         //Updates both the data and timestamp of the record
                         record.TimeStamp = time;
