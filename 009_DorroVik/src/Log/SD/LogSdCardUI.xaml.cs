@@ -133,6 +133,7 @@ namespace DorroVik.Log.SD
 
         private void Default_DownloadFinished(object sender, EventArgs e)
         {
+            LogSDLogic.Default.DownloadFinished -= Default_DownloadFinished;
             if (DownloadFinished != null)
             {
                 DownloadFinished.Invoke(this, new EventArgs());
