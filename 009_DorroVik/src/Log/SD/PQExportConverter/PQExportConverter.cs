@@ -125,9 +125,10 @@ namespace DorroVik.Log.SD.PQExportConverter
             foreach (Header header in observation.Headers)
             {
                 {
+                    data = new List<object> { };
                     for (int registerRow = 0; registerRow < observation.RowsCount; registerRow++)
                     {
-                        var currentLine = ExportUtils.GetRow(rawData, 0);
+                        var currentLine = ExportUtils.GetRow(rawData, registerRow);
                         if (header.Type.BaseType.FullName == "System.Enum")
                         {
                             data.Add(new Utils.EnumObject()
