@@ -83,7 +83,7 @@ public class AnalyzerLogDownload : M500LogDownload
     {
         if (tsHeader != null && msHeader != null)
         {
-            obs.Headers[0].HexValue = msHeader.HexValue;
+            tsHeader.HexValue = msHeader.HexValue;
             obs.Headers.Remove(msHeader);
             obs.ColumnsCount--;
             // Both positions are taken before the shift below, while the records still hold the
