@@ -150,7 +150,7 @@ namespace DorroVik.Log.Sockets
 
             int rowCount = obs.RowsCount;
             int colCount = obs.ColumnsCount;
-            int startingSector = 0;
+            int startingSector = (int)Equipment.Registers[mbStartingSector];
 
             int[] blocksPerSector = LoadSectorCapacity();
             uint[,] downloadData = new uint[rowCount, colCount];
@@ -207,11 +207,11 @@ namespace DorroVik.Log.Sockets
                     }
                     else
                     {
-                        // Stopping here still returns the matrix read so far, with unread rows
-                        // left at zero. Only cancellation seen in the column loop returns null.
+                        // Stopping here returns null, like a cancellation seen in the column loop,
+                        // so no partial matrix is stored.
                         CancelDownload();
 
-                        break;
+                        return null;
                     }
                 }                
             }
@@ -263,7 +263,9 @@ namespace DorroVik.Log.Sockets
         {
             // DownloadFinished fires only when not cancelled and subscribed. Otherwise
             // IsDownloadFinished stays false.
-            if (DownloadFinished != null && !IsDownloadCancelled)
+            if (e.Error != null)
+                CancelDownload();
+            else if (DownloadFinished != null && !IsDownloadCancelled)
             {
                 IsDownloadFinished = true;
                 DownloadFinished(this, new DownloadFinishedEventArgs(e.Result as List<ObservationBase>));                
