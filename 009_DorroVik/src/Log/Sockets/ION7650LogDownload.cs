@@ -183,7 +183,6 @@ namespace DorroVik.Log.Sockets
                 // An exception from a handler marks the download cancelled and is reported as a
                 // communication timeout error.
                 this.CancelDownload();
-                this.DownloadCancelled(this, new EventArgs());
                 StatusServices.StatusHandler.Default.Status = new StatusServices.ErrorStatus
                 {
                     Title = "EXCEPTION_IOexception",
@@ -228,6 +227,8 @@ namespace DorroVik.Log.Sockets
             // ObservationSize.
             for (int i = 0; i < RowsCount; i++)
             {
+                if (_downloadDataThread.CancellationPending)
+                    break;
 
                 Equipment.Registers["StartingRecordRequest"].Value = startReadingRecord + i;
 
