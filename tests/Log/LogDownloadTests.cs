@@ -74,10 +74,17 @@ namespace DorroVik.Tests.Log
             File.Delete(_blb);
         }
 
+        /// <summary>
+        /// The bitmask header block (reading type 0xF1), one row of two words per 64 header keys:
+        /// none of keys 0 to 127 is set, and key 128 (bit 0 of the third row) is.
+        /// </summary>
+        private static readonly uint[][] BitmaskRows = { new uint[2], new uint[2], new uint[] { 1, 0 } };
+
         private void ShowReadingBlock()
         {
             int row = _slave.Holding[Row];
             uint[] values = _slave.Holding[ReadingType] == 0xF0 && row < Headers.Length ? new[] { (uint)Headers[row], (uint)(Headers[row] >> 32) }
+                : _slave.Holding[ReadingType] == 0xF1 && row < BitmaskRows.Length ? BitmaskRows[row]
                 : _slave.Holding[ReadingType] == 15 && row < _records.Length ? _records[row] : new uint[2];
             for (int i = 0; i < values.Length; i++)
             {
@@ -131,6 +138,38 @@ namespace DorroVik.Tests.Log
             Assert.Equal(new[] { "tsNow", "Voltage" }, obs.Headers.Select(h => h.Name));
             Assert.Equal(60f, obs.LogInterval);
             Assert.Equal(new[] { T0, T0.AddMinutes(1), T0.AddMinutes(2) }, obs.Records.Select(r => r.TimeStamp));
+            Assert.Equal(new object[] { 220f, 221f, 222f }, obs.Records.Select(r => r.Data[1]));
+        }
+
+        [Fact]
+        public void Bitmask_headers_of_several_rows_choose_the_quantities_of_each_row()
+        {
+            // Header keys of headers.xml: tsNow -1 (always), Current 64, Voltage 128.
+            var logic = new LogLogic(_meter);
+            logic.Settings.BitMaskHeaders = true;
+            // The tab's observation list is bound to the logic: choosing an area has it read the area's observations.
+            ObservableCollection<EquipmentObservation> observations = null;
+            logic.PropertyChanged += (s, e) => { if (e.PropertyName == LogLogic.ObservationListPropertyPath) observations = logic.ObservationList; };
+            logic.CurrentArea = 0;
+            Assert.Equal(3, observations.Single().RecordsCount);
+            var finished = new ManualResetEventSlim();
+            logic.DownloadFinished += (s, e) => { logic.SaveFile(_blb); finished.Set(); };
+            logic.DownloadCancelled += (s, e) => finished.Set();
+
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SerialContext());
+            try
+            {
+                logic.StartDownload();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+
+            Assert.True(finished.Wait(20000));
+            ObservationBase obs = ProtoSerializer.ProtoOpen<SuperBlob>(_blb).Observations.Single();
+            Assert.Equal(new[] { "tsNow", "Voltage" }, obs.Headers.Select(h => h.Name));
             Assert.Equal(new object[] { 220f, 221f, 222f }, obs.Records.Select(r => r.Data[1]));
         }
 

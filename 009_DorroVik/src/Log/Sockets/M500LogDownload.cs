@@ -501,9 +501,13 @@ namespace DorroVik.Log.Sockets
             catch(Exception ex)
             {
                 //mostra o erro
-                CancelDownload();
+                _isDownloadCancelled = true;
+                this.IsDownloading = false;
                 _downloadDataThread = null;
-                DownloadCancelled.Invoke(this, new EventArgs());
+                if (DownloadCancelled != null)
+                {
+                    DownloadCancelled.Invoke(this, new EventArgs());
+                }
 
                 // InvalidDataException is reported as invalid headers and every other exception as
                 // an I/O error.
@@ -919,9 +923,8 @@ namespace DorroVik.Log.Sockets
             }
             catch (Exception ex)
             {
-                // Communication errors are shown and then swallowed, so the caller carries on as
-                // if the mode were set and a timeout here never reaches CheckResume. Other
-                // exceptions propagate.
+                // Communication errors are shown and then passed on to the caller, so a timeout
+                // here reaches CheckResume. Other exceptions propagate as well.
                 if (ex is PnPAL.PnPALException ||
                     ex is TimeoutException)
                 {
@@ -929,6 +932,7 @@ namespace DorroVik.Log.Sockets
                     ErrorCodes.Error error = (ex is PnPAL.Protocol.Modbus.ModbusException) ? ErrorCodes.Error.ModbusError : (ex is TimeoutException) ? ErrorCodes.Error.CommunicationTimeout : ErrorCodes.Error.CommunicationError;
                     errorStatus.ErrorCode = ErrorStatus.GetErrorCode(ErrorCodes.Modules.Log, ErrorCodes.Operations.DownloadFromEquip, error, ErrorStatus.ErrorSeverity.Expected);
                     Utils.ShowErrorModbus(ex, errorStatus);
+                    throw;
                 }
                 else
                 {
@@ -996,11 +1000,11 @@ namespace DorroVik.Log.Sockets
                     {
                         if (left)
                         {
-                            headers[(i + j) / 2] |= ((ulong)data[i, j]) << 32;
+                            headers[(i * data.GetLength(1) + j) / 2] |= ((ulong)data[i, j]) << 32;
                         }
                         else
                         {
-                            headers[(i + j) / 2] |= (ulong)data[i, j];
+                            headers[(i * data.GetLength(1) + j) / 2] |= (ulong)data[i, j];
                         }
 
                         left = !left;
