@@ -614,6 +614,7 @@ namespace DorroVik.Log.Sockets {
                     //Pega em cada bloco de 50 registros.
                     for (int blocoAtual = 0; blocoAtual < maxbloco; blocoAtual++)
                     {
+                        totalTries = 3;
                         // With 123 rows this loop reads records 1–50 and 51–100, and the remainder
                         // branch reads 101–123. Starting with retry set makes the first pass
                         // reselect area and observation before anything is read.
@@ -629,8 +630,8 @@ namespace DorroVik.Log.Sockets {
                                 if (retry)
                                 {
                                     // Every pass reaches this point, the first one included, so
-                                    // each takes one from totalTries. The count is shared by all
-                                    // blocks of this observation and is reset only when
+                                    // each takes one from totalTries. The count starts again at
+                                    // each block and is also reset when
                                     // CanResumeLogDownloadHandler allows a resume.
                                     totalTries--;
                                     var temp = this.AreaCount;
@@ -747,6 +748,7 @@ namespace DorroVik.Log.Sockets {
                     }
                     if (resto > 0)
                     {
+                        totalTries = 3;
                         retry = true;
                         while (retry)
                         {
@@ -878,9 +880,14 @@ namespace DorroVik.Log.Sockets {
                         }
                         catch (Exception e) {
                             // Only out-of-range dates are logged; any other exception is dropped.
-                            // Either way the date cell stays null and no step is counted.
+                            // Either way the date cell stays null and no step is counted, and the
+                            // read still moves past the date bytes.
                             if (e is ArgumentOutOfRangeException) {
                                 Console.WriteLine(string.Format("[{0}] Erro na Interpretação da data [{1}][{2}][{3}][{4}][{5}][{6}]  ", System.DateTime.Now, Utils.SubArray(response, respIndex, 6)[0], Utils.SubArray(response, respIndex, 6)[1], Utils.SubArray(response, respIndex, 6)[2], Utils.SubArray(response, respIndex, 6)[3], Utils.SubArray(response, respIndex, 6)[4], Utils.SubArray(response, respIndex, 6)[5]));
+                            }
+                            respIndex += 10;
+                            if (this._currentObservation == 1) {
+                                respIndex += this.SkipUnusedQuantities(this._quantityList);
                             }
                         }
                         break;
@@ -1020,14 +1027,14 @@ namespace DorroVik.Log.Sockets {
         private float ConvertVolt(byte[] buffer, float tp) {
             var decValue = BitConverter.ToInt16(buffer, 0);
 
-            // The range test divides by tp, while the result multiplies by it. With tp 1, raw 2200
+            // The range test uses the raw reading, while the result multiplies it by tp. With tp 1, raw 2200
             // passes and gives 220.0, and raw 500 gives 0. Wiring other than Star or Delta skips
             // both tests.
-            if ((decValue / tp < 600 || decValue / tp > 3000) && this._wiringType == P300WiringType.Star) {
+            if ((decValue < 600 || decValue > 3000) && this._wiringType == P300WiringType.Star) {
                 return 0;
             }
 
-            if ((decValue / tp < 600 || decValue / tp > 5200) && this._wiringType == P300WiringType.Delta) {
+            if ((decValue < 600 || decValue > 5200) && this._wiringType == P300WiringType.Delta) {
                 return 0;
             }
 
@@ -1062,11 +1069,10 @@ namespace DorroVik.Log.Sockets {
                         index++;
                         break;
                     case P300QuantityGroupType.VoltageUP300:
-                        // tempIndex counts only groups whose StartingIndex is below 11, but
-                        // Frequency and RecordValidation (21 and 311) also sit before this group
-                        // in the row. With Star wiring and bits 0x100, 0x200 and 0x4000 set, 1 + 3
-                        // + 6 = 10 columns lie below 11, and the group starts at column 12.
-                        tempIndex += 2;
+                        // Columns are written in list order, so the group starts after every
+                        // column of the groups before it. With Star wiring and bits 0x100, 0x200
+                        // and 0x4000 set, 1 + 3 + 1 + 1 + 6 = 12 columns come first.
+                        tempIndex = quantities.TakeWhile(x => x.Identifier != item.Identifier).Sum(x => x.ColumnCount);
                         for (int i = 0; i < recordCount; i++) {
                             data[i, index] = (uint)DataConversionHub.FloatToHex((DataConversionHub.HexToFloat(data[i, tempIndex]) + DataConversionHub.HexToFloat(data[i, tempIndex + 1]) + DataConversionHub.HexToFloat(data[i, tempIndex + 2])) / 3.0f);
                             this._stepCounter += 1;
@@ -1125,6 +1131,9 @@ namespace DorroVik.Log.Sockets {
         private void _downloadDataThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             // When DoWork sets e.Cancel, reading e.Result throws. That happens only after
             // CancelDownload has set IsDownloadCancelled, so this branch is not taken then.
+            if (e.Error != null) {
+                this.CancelDownload();
+            }
             if (this.DownloadFinished != null && !this.IsDownloadCancelled) {
                 this.IsDownloadFinished = true;
                 this.DownloadFinished(this, new DownloadFinishedEventArgs(e.Result as List<ObservationBase>, null));
