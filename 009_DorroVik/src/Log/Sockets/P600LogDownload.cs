@@ -941,7 +941,12 @@ namespace DorroVik.Log.Sockets
                 // e.Cancel is set only after CancelDownload has set IsDownloadCancelled. Result is
                 // therefore not read for a cancelled run, where reading
                 // RunWorkerCompletedEventArgs.Result would throw.
-                if (DownloadFinished != null && !IsDownloadCancelled)
+                if (e.Error != null)
+                {
+                    IsDownloading = false;
+                    IsDownloadCancelled = true;
+                }
+                else if (DownloadFinished != null && !IsDownloadCancelled)
                 {
                     IsDownloadFinished = true;
                     DownloadFinished(this, new DownloadFinishedEventArgs(e.Result as List<ObservationBase>, null));
@@ -1091,10 +1096,10 @@ namespace DorroVik.Log.Sockets
 
                     for (int block = 0; block < block_cnt; block++)
                    {
-                       error = 0;
                        // Starting with timeout set makes the first pass also reselect the area and
                        // reload the group layout before reading.
                        timeout = true;
+                       timeoutCount = TIMEOUT_RETRY_COUNT;
                        while (timeout)
                        {
 
@@ -1135,8 +1140,8 @@ namespace DorroVik.Log.Sockets
 
                                for (int i = 0; i < BLOCKSIZE; i++)
                                {
-                                   // Within a block, the records after a dropped one move up a
-                                   // row, so rows stay contiguous.
+                                   // Records after a dropped one, in this or an earlier block,
+                                   // move up a row, so rows stay contiguous.
                                    int index = i + (BLOCKSIZE * block)  - error;                                
                                    try
                                    {
@@ -1196,8 +1201,8 @@ namespace DorroVik.Log.Sockets
                    if (block_cnt_rem > 0)
                    {
 
-                       error = 0;
                        timeout = true;
+                       timeoutCount = TIMEOUT_RETRY_COUNT;
                        while (timeout)
                        {
                            try
@@ -1358,6 +1363,11 @@ namespace DorroVik.Log.Sockets
                         {
                             if(e is System.ArgumentOutOfRangeException)
                                 Console.WriteLine(String.Format("[{0}] Erro na Interpretação da data [{1}][{2}][{3}][{4}][{5}][{6}]  ", DateTime.Now, response.SubArray(responseCount, 6)[0], response.SubArray(responseCount, 6)[1], response.SubArray(responseCount, 6)[2], response.SubArray(responseCount, 6)[3], response.SubArray(responseCount, 6)[4], response.SubArray(responseCount, 6)[5]));
+                            responseCount = responseCount + 10;
+                            if (_currentObservation == 1)
+                            {
+                                responseCount += SkipUnusedQuantities(_quantityList);
+                            }
                         }
                         break;
                     case P600QuantityGroupType.VoltageV:
