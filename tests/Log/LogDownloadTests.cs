@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using DorroVik.Core;
 using DorroVik.Data;
 using DorroVik.DefEquipamentos;
@@ -29,9 +30,11 @@ namespace DorroVik.Tests.Log
     public class LogDownloadTests : IDisposable
     {
         private const int Areas = 302, ReadingType = 305, AreaName = 306, LogTime = 310, RowSize = 311, RecordCount = 313, Row = 314, ObservationFlags = 315, TimeZone = 316, Block = 400;
+        // The 32-bit registers that analyzers (PQ700) read instead, each as its high and low word.
+        private const int ObservationFlags32 = 320, RecordCount32 = 322, Row32 = 324;
         private static readonly DateTime T0 = new DateTime(2022, 7, 1, 12, 0, 0);
         private static readonly ulong[] Headers = { PQExportFile.TimeHeader, PQExportFile.VoltageHeader };
-        private readonly uint[][] _records = Enumerable.Range(0, 3).Select(i => new[]
+        private uint[][] _records = Enumerable.Range(0, 3).Select(i => new[]
         {
             (uint)(T0.AddMinutes(i) - new DateTime(1970, 1, 1)).TotalSeconds,
             BitConverter.ToUInt32(BitConverter.GetBytes(220f + i), 0)
@@ -82,7 +85,7 @@ namespace DorroVik.Tests.Log
 
         private void ShowReadingBlock()
         {
-            int row = _slave.Holding[Row];
+            int row = _meter.EquipFamily == EquipmentFamily.PQ700 ? _slave.Holding[Row32 + 1] : _slave.Holding[Row];
             uint[] values = _slave.Holding[ReadingType] == 0xF0 && row < Headers.Length ? new[] { (uint)Headers[row], (uint)(Headers[row] >> 32) }
                 : _slave.Holding[ReadingType] == 0xF1 && row < BitmaskRows.Length ? BitmaskRows[row]
                 : _slave.Holding[ReadingType] == 15 && row < _records.Length ? _records[row] : new uint[2];
@@ -171,6 +174,53 @@ namespace DorroVik.Tests.Log
             ObservationBase obs = ProtoSerializer.ProtoOpen<SuperBlob>(_blb).Observations.Single();
             Assert.Equal(new[] { "tsNow", "Voltage" }, obs.Headers.Select(h => h.Name));
             Assert.Equal(new object[] { 220f, 221f, 222f }, obs.Records.Select(r => r.Data[1]));
+        }
+
+        [Fact]
+        public void A_partial_download_from_an_analyzer_whose_probed_record_is_being_written_starts_at_the_first_record_of_the_range()
+        {
+            // Five records logged a minute apart with a gap after the third, which the meter is
+            // writing (its time reads -1): 12:00, 12:01, -1, 12:10, 12:11.
+            _meter.EquipFamily = EquipmentFamily.PQ700;
+            _records = new[] { 0, 1, -1, 10, 11 }.Select(m => new[]
+            {
+                m < 0 ? uint.MaxValue : (uint)(T0.AddMinutes(m) - new DateTime(1970, 1, 1)).TotalSeconds,
+                BitConverter.ToUInt32(BitConverter.GetBytes(220f + m), 0)
+            }).ToArray();
+            _slave.Holding[ObservationFlags32 + 1] = 1;
+            _slave.Holding[RecordCount32 + 1] = 5;
+            var logic = new LogLogic(_meter);
+            // The tab's observation list is bound to the logic: choosing an area has it read the area's observations.
+            ObservableCollection<EquipmentObservation> observations = null;
+            logic.PropertyChanged += (s, e) => { if (e.PropertyName == LogLogic.ObservationListPropertyPath) observations = logic.ObservationList; };
+            logic.CurrentArea = 0;
+            Assert.Equal(5, observations.Single().RecordsCount);
+            // The tab's partial download: from 12:04 on.
+            logic.Settings.PartialDataDownload = true;
+            logic.StartAreaDateTime = T0.AddMinutes(4);
+            logic.EndAreaDateTime = T0.AddMinutes(12);
+            var finished = new ManualResetEventSlim();
+            logic.DownloadFinished += (s, e) => { logic.SaveFile(_blb); finished.Set(); };
+            logic.DownloadCancelled += (s, e) => finished.Set();
+
+            // The range is searched while the download starts, on the window's thread.
+            Task start = Task.Run(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new SerialContext());
+                try
+                {
+                    logic.StartDownload();
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(null);
+                }
+            });
+
+            Assert.True(start.Wait(20000));
+            Assert.True(finished.Wait(20000));
+            ObservationBase obs = ProtoSerializer.ProtoOpen<SuperBlob>(_blb).Observations.Single();
+            Assert.Equal(new[] { T0.AddMinutes(10), T0.AddMinutes(11) }, obs.Records.Select(r => r.TimeStamp));
         }
 
         [Fact]

@@ -77,19 +77,26 @@ namespace DorroVik.Log.Sockets
                 //dealing with the r/w freq when pq600 is opened.
                 DateTime time;
                 // Records that read -1 come back as the default DateTime, so the probe steps back
-                // one index until a timestamp is read.
+                // one index until a timestamp is read, but not below first.
+                int midIndex = possibleIndex;
                 do
                 {
                     time = EvaluateRegisterDateTime(possibleIndex);
                     if (time == default(DateTime)) possibleIndex--;
-                } while (time == default(DateTime));
+                } while (time == default(DateTime) && possibleIndex >= first);
+
+                if (time == default(DateTime))
+                {
+                    first = midIndex + 1;
+                    continue;
+                }
 
                 if (time == target)
                     return possibleIndex;
                 if (target < time)
                     last = possibleIndex;
                 else
-                    first = (possibleIndex + 1);
+                    first = (midIndex + 1);
             }
             // Once first == last, that index is the result.
             if (first == last)
