@@ -81,21 +81,28 @@ namespace DorroVik.Log.Sockets
             {
                 // The midpoint rounds down: first 0 and last 9 probe 4.
                 possibleIndex = (int)((first + last) / 2.0);
+                int midIndex = possibleIndex;
                 //dealing with the r/w freq when pq600 is opened.
                 DateTime time;
                 // A default DateTime means the record read -1, so the probe steps back one record
-                // until a readable timestamp is found.
+                // until a readable timestamp is found, but not below first.
                 do
                 {
                     time = EvaluateRegisterDateTime(possibleIndex);
                     if (time == default(DateTime)) possibleIndex--;
-                } while (time == default(DateTime));
+                } while (time == default(DateTime) && possibleIndex >= first);
+
+                if (time == default(DateTime))
+                {
+                    first = midIndex + 1;
+                    continue;
+                }
                 if (time == target)
                     return possibleIndex;
                 if (target < time)
                     last = possibleIndex;
                 else
-                    first = (possibleIndex + 1);
+                    first = (midIndex + 1);
             }
             // The loop narrows the range until first == last, and that index is returned.
             if (first == last)
