@@ -837,6 +837,7 @@ namespace DorroVik.Log.Sockets
           int leftover = _rowsCount % BLOCKSIZE;
           for (int b = 0; b < blockCount; b++)
           {
+            retryTimes = TIMEOUT_RETRY_COUNT;
             doRetry = true;
 
             while (doRetry)
@@ -955,6 +956,7 @@ namespace DorroVik.Log.Sockets
           }
           if (leftover > 0)
           {
+            retryTimes = TIMEOUT_RETRY_COUNT;
             doRetry = true;
 
             while (doRetry)
@@ -1103,6 +1105,12 @@ namespace DorroVik.Log.Sockets
                 response.SubArray(offset, 6)[4],
                 response.SubArray(offset, 6)[5]));
 
+              // The date cell stays null, but the read still moves past the date bytes.
+              offset += 10;
+              if(_currentObservation == (int)ObservationType.Harmonics)
+              {
+                offset+=SkipUnusedQuantities(_quantityList);
+              }
             }
             break;
 
@@ -1354,12 +1362,13 @@ namespace DorroVik.Log.Sockets
 
       foreach (SMCMQuantityGroup qGroup in qGroups)
       {
-        // The +1 stands for the RecordValidation column. It follows Frequency in every row, but
+        // The added 1 stands for the RecordValidation column, when present. It follows Frequency in every row, but
         // its StartingIndex of 311 keeps it out of this sum. With only VoltageV and Current
         // recorded, the row is DateTime 0, voltages 1–3, Frequency 4, RecordValidation 5, Current
         // 6–9. Current gets 1 + 3 + 1 + 1 = 6 and VoltageV gets 1 + 1 = 2. These positions hold
-        // only while the RecordValidation group is present.
-        int offset = quantities.Where(x => x.StartingIndex < qGroup.StartingIndex).Sum(x => x.ColumnCount) + 1;
+        // only while the RecordValidation group is present; without it nothing is added.
+        int offset = quantities.Where(x => x.StartingIndex < qGroup.StartingIndex).Sum(x => x.ColumnCount) +
+                     (quantities.Any(x => x.Identifier == SMCMQuantityGroupType.RecordValidation) ? 1 : 0);
 
         switch (qGroup.Identifier)
         {
@@ -1521,6 +1530,11 @@ namespace DorroVik.Log.Sockets
     {
       // Result is read only when IsDownloadCancelled is false. A worker that set e.Cancel arrives
       // here after CancelDownload has set it true; reading Result then would throw.
+      if (e.Error != null)
+      {
+        CancelDownload();
+        return;
+      }
       if (DownloadFinished != null && !IsDownloadCancelled)
       {
         IsDownloadFinished = true;
