@@ -223,9 +223,13 @@ namespace DorroVik.Log.Sockets
                 // ignored
             }
 
-            // DownloadFinished carries the observations from DoWork only while IsDownloadCancelled
-            // is false.
-            if (DownloadFinished != null && !IsDownloadCancelled)
+            // A worker that threw is cancelled, which raises DownloadCancelled. DownloadFinished
+            // carries the observations from DoWork only while IsDownloadCancelled is false.
+            if (e.Error != null)
+            {
+                CancelDownload();
+            }
+            else if (DownloadFinished != null && !IsDownloadCancelled)
             {
                 IsDownloadFinished = true;
                 DownloadFinished(this, new DownloadFinishedEventArgs(e.Result as List<ObservationBase>, null));
@@ -386,7 +390,7 @@ namespace DorroVik.Log.Sockets
                 2000 + (YearMonth >> 8),
                 YearMonth & 255,
                 DayHour >> 8 & 31,
-                DayHour & 255 & 15,
+                DayHour & 255 & 31,
                 MinuteSecond >> 8 & 63,
                 0);
         }
@@ -426,6 +430,7 @@ namespace DorroVik.Log.Sockets
             int offsetRetrieval = 0;
 
             int rPWtemp = RecordsPerWindow;
+            int fullWindow = rPWtemp;
 
             int timeoutCounter = TIMEOUT_RETRY_COUNT;
 
@@ -436,7 +441,7 @@ namespace DorroVik.Log.Sockets
                 {
                     if (j == numberTimes - 1)
                     {
-                        rPWtemp = recordCount % RecordsPerWindow;
+                        rPWtemp = recordCount % fullWindow;
                         RecordsPerWindow = rPWtemp;
                     }
 
