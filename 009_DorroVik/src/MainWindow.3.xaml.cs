@@ -527,25 +527,25 @@ namespace DorroVik
                         {
                             _logUI.Logic._logHandler.CancelDownload();
                         }
-                    }
-                    else if (CurrentEquipment.socketLogRecording is P600LogRecording)
-                    {
-                        CurrentEquipment.Registers["LOG_STATUS"].Invalidate();
-                        CurrentEquipment.Protocol.LoadRegister(CurrentEquipment.Registers["LOG_STATUS"]);
-                        int log_status = ((CurrentEquipment.Registers["LOG_STATUS"] as PnPAL.Register.RegVELLENOLegacy).Response)[4];
-                        (CurrentEquipment.socketLogRecording as ILogRecording).Status = log_status;
-
-                        if (!dicTitleP600.ContainsKey(log_status) || !dicDescP600.ContainsKey(log_status))
+                        else if (CurrentEquipment.socketLogRecording is P600LogRecording)
                         {
-                            StatusHandler.Default.Status = new ErrorStatus
+                            CurrentEquipment.Registers["LOG_STATUS"].Invalidate();
+                            CurrentEquipment.Protocol.LoadRegister(CurrentEquipment.Registers["LOG_STATUS"]);
+                            int log_status = ((CurrentEquipment.Registers["LOG_STATUS"] as PnPAL.Register.RegVELLENOLegacy).Response)[4];
+                            (CurrentEquipment.socketLogRecording as ILogRecording).Status = log_status;
+
+                            if (!dicTitleP600.ContainsKey(log_status) || !dicDescP600.ContainsKey(log_status))
                             {
-                                Title = "ERROR_Memory",
-                                Description = "MENSAGEM_MemoryError",
-                                Severity = ErrorStatus.ErrorSeverity.Expected,
-                                InnerException = null,
-                                ErrorCode = ErrorStatus.GetErrorCode(Module.Log, Operation.ReadFromEquip, Error.MemoryError,
-                                    ErrorStatus.ErrorSeverity.Expected)
-                            }; // Dizer que a memoria do equipamento não pode ser lida
+                                StatusHandler.Default.Status = new ErrorStatus
+                                {
+                                    Title = "ERROR_Memory",
+                                    Description = "MENSAGEM_MemoryError",
+                                    Severity = ErrorStatus.ErrorSeverity.Expected,
+                                    InnerException = null,
+                                    ErrorCode = ErrorStatus.GetErrorCode(Module.Log, Operation.ReadFromEquip, Error.MemoryError,
+                                        ErrorStatus.ErrorSeverity.Expected)
+                                }; // Dizer que a memoria do equipamento não pode ser lida
+                            }
                         }
                     }
                 }
