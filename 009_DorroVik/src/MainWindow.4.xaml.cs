@@ -389,13 +389,22 @@ namespace DorroVik
         private void tabProjetosRecentes_Selected(object sender, RoutedEventArgs e)
         {
             RecentFileDescriptor selItem = sender as RecentFileDescriptor;
+            Project parProj = Project.AbrirProjeto(selItem.FilePath, CurrentProject);
+            // AbrirProjeto gives back the current project, or null when none is open, if the
+            // file could not be opened.
+            if (parProj == null || parProj == CurrentProject)
+            {
+                StatusHandler.Default.Status =
+                        new InfoStatus("PROJETOS_NenhumProjetoAberto", "PROJETOS_NenhumProjetoAberto");
+                return;
+            }
+
             StatusHandler.Default.Status = new SuccessStatus
             {
                     Title = "PROJETOS_ProjetoAbertoSucesso",
                     LocalizedDescription = String.Format(Utils.StringLocalizavel("MENSAGEM_ProjetoAbertoSucesso"), Path.GetFileNameWithoutExtension(selItem.FilePath))
             };
 
-            Project parProj = Project.AbrirProjeto(selItem.FilePath, CurrentProject);
             IsQuickProject = false;
             AttemptToDisconnectCurrentEquipment();
 
