@@ -573,7 +573,7 @@ namespace DorroVik
                 {
                     try
                     {
-                        CurrentEquipment.RunFunction("StartProtectedSession", eq.Registers);
+                        eq.RunFunction("StartProtectedSession", eq.Registers);
                     }
                     catch (System.Security.Authentication.AuthenticationException authEx)
                     {
@@ -587,6 +587,7 @@ namespace DorroVik
                 }
 
                 Parametrizacao param;
+                bool gridReady = true;
 
                 #endregion
 
@@ -615,16 +616,20 @@ namespace DorroVik
                     {
                         ulong errorCode = ErrorStatus.GetErrorCode(ErrorCodes.Modules.Parameterization, ErrorCodes.Operations.ReadFromEquip, ErrorCodes.Error.ParseError, ErrorStatus.ErrorSeverity.Expected);
                         WriteError("PARAM_FalhaNaParametrização", "MENSAGEM_FalhaNaParametrizacao", ErrorStatus.ErrorSeverity.Expected, errorCode, ex);
+                        gridReady = false;
+                        succeeded = false;
                     }
 
                     // Copies the selected meter's serialized values into this meter's grid,
                     // limited to the checked tabs.
-                    param.OpenXml(paramSerialize, checkedControlsTabNames);
+                    if (gridReady)
+                        param.OpenXml(paramSerialize, checkedControlsTabNames);
                 }
 
                 // &= always evaluates the save, so every meter is written even after an earlier
                 // failure. One false result still makes the overall result false.
-                succeeded &= param.SalvarParametrizacao(controls.Select(x => x.BindingName));
+                if (gridReady)
+                    succeeded &= param.SalvarParametrizacao(controls.Select(x => x.BindingName));
 
                 #region Finalizando Sessão Protegida
 
@@ -632,7 +637,7 @@ namespace DorroVik
                 {
                     try
                     {
-                        CurrentEquipment.RunFunction("EndProtectedSession");
+                        eq.RunFunction("EndProtectedSession");
                     }
                     catch (System.Security.Authentication.AuthenticationException)
                     {
