@@ -124,7 +124,7 @@ namespace DorroVik.Oscillography
         /// </summary>
         public void Start()
         {
-            btnStartOscillographyReading_Checked(this, null);
+            this.btnStartOscillographyReading.IsChecked = true;
             btnSelecionarTodas_Click(this, null);
         }
 
