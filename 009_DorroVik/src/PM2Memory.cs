@@ -244,7 +244,6 @@ namespace DorroVik
                     IsEnabled = false,
                     Observacao = BlobFromIMS.Observacao.Obs1
                 };
-                TotalFields += 3;
             }
             //THD Corrente
             if (thdCorrenteMask == thdCorrenteBits && target != BlobFromIMS.Target.P300)
