@@ -237,7 +237,7 @@ namespace DorroVik
                             {
                                 // SuperBlobFileName is read only after StartConversion has run for
                                 // the current area.
-                                this.saved = converter.StartConversion(item.VisibleAreaName);
+                                this.saved &= converter.StartConversion(item.VisibleAreaName);
                             }
                             // Yes overwrites the existing file. No opens a save dialog. Cancelling
                             // that dialog marks the run as not fully saved and moves on to the
