@@ -66,6 +66,8 @@ namespace DorroVik.Param.Controls
                 new BindDateTimePickerSync(e, Converter.Bindings.Select(x => e.Registers[x]).ToArray(), System.Windows.Data.UpdateSourceTrigger.Explicit, Converter.ConverterType.AsConverter(), IsUTC) :
                 new BindDateTimePickerSync(e, e.Registers[BindingName], System.Windows.Data.UpdateSourceTrigger.Explicit, IsUTC, TimeZones);
 
+            if (Converter == null)
+                _register = e.Registers[BindingName];
             dp.reg = _register;
             dp.TimeZoneUpdated += UpdateTimeZone;
             dp.Width = 188;
