@@ -84,6 +84,20 @@ namespace DorroVik.Tests.Program
             Assert.Equal("11;0", value.GetTextValue());
         }
 
+        [Fact]
+        public void A_field_scaled_by_the_meter_ratio_reads_its_own_register_with_the_ratio()
+        {
+            _slave.Holding[396] = 1;
+            _slave.Holding[397] = 4;
+            _slave.Holding[398] = 235;
+            ParamControl field = Field<ParamIntTextBox>(_meter);
+
+            // As the screen loads a field's registers before it builds the field.
+            _meter.Protocol.LoadRegisters(field.EquipmentRegisters(_meter).Select(x => _meter.Registers[x]));
+
+            Assert.Equal(new int?[] { 235, 1, 4 }, new[] { "u16VoltageLimit", "u16RatioPrimary", "u16RatioSecondary" }.Select(x => _meter.Registers[x].GetCachedValue()));
+        }
+
         [Theory]
         [InlineData(1, true)]
         [InlineData(3, false)]

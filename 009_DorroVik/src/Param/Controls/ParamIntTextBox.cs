@@ -20,8 +20,8 @@ namespace DorroVik.Param.Controls
         public string IsPassword { get; set; }
 
         /// <summary>
-        /// With a converter only its Bindings are reported, and BindingName is not added unless it
-        /// is listed there. The list returned is a new copy.
+        /// With a converter its Bindings are reported, and BindingName is added too unless the
+        /// converter is DoubleRegs. The list returned is a new copy.
         /// </summary>
         public override List<string> EquipmentRegisters(Core.Meter e)
         {
@@ -30,7 +30,10 @@ namespace DorroVik.Param.Controls
                 return base.EquipmentRegisters(e);
             }
 
-            return Converter.Bindings.Select(x => x).ToList();
+            var registers = Converter.Bindings.Select(x => x).ToList();
+            if (Converter.ConverterType != TextBoxConverterType.DoubleRegs && !registers.Contains(BindingName))
+                registers.Add(BindingName);
+            return registers;
         }
         public override void BuildControl(Core.Meter e)
         {
