@@ -49,7 +49,7 @@ namespace DorroVik.Param.Controls
 
             int isFixed = (int)_equip.Registers[this.FixedScreenRegister];
             Control=new DorroVik.Controls.BindScreenSelector(e.Protocol.GetRegisters(this.BindingName, RegistersCount), Screens, isFixed);
-            (Control as ScreenSelector).UpdateParam = () => this.ParameterValueChanged.Invoke(this, new EventArgs());
+            (Control as ScreenSelector).UpdateParam = () => this.ParameterValueChanged?.Invoke(this, new EventArgs());
         }
         
 
