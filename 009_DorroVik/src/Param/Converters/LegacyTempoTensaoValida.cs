@@ -15,8 +15,8 @@ namespace DorroVik.Param.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Divides by 0.05 and returns a double. Null writes 0.
-            return ((double?)value).GetValueOrDefault() / 0.05;
+            // Divides by 0.05, rounded to the nearest step, and returns a double. Null writes 0.
+            return Math.Round(((double?)value).GetValueOrDefault() / 0.05);
         }
     }
 }
