@@ -335,8 +335,8 @@ namespace DorroVik.Param
                                 {
                                     ParamControl prControl1 = group.ControlList[i];
 
-                                    // Each entry's enabled state is taken from the group's rules.
-                                    IsEnabled = CanIgnoreFields(prControl);
+                                    // Each entry's enabled state is taken from the entry's own rules.
+                                    IsEnabled = CanIgnoreFields(prControl1);
 
                                     VisualGrid.RowDefinitions.Add(CreateNewLine());
                                     TextBlock txbInfo = CreateTextBlock(prControl1, VisualGrid);
@@ -756,7 +756,7 @@ namespace DorroVik.Param
                         found = found == true ? ValidationResult :
                             ValidationResult == false ? false : found;
 
-                        if (!ValidationResult.Value)
+                        if (ValidationResult == false)
                         {
                             // Every failing tab is marked red and selected, so the last one to
                             // fail ends up shown.
