@@ -89,12 +89,21 @@ namespace DorroVik.Param
                                           var param_obj_temp = new Parametrizacao() { IsMultiEquipment = true };
                                           try
                                           {
-                                              // A meter whose grid fails to build is not reported;
-                                              // Update then runs on whatever controls its
-                                              // ControlList holds.
+                                              // A meter whose grid fails to build is reported in the
+                                              // status and its update is skipped.
                                               Grid gridContentTemp = param_obj_temp.GenerateParamGrid(met, tabNames);
                                           }
-                                          catch { }
+                                          catch (Exception exTemp)
+                                          {
+                                              DorroVik.StatusServices.StatusHandler.Default.Status = new DorroVik.StatusServices.ErrorStatus
+                                              {
+                                                  Title = "PARAM_FalhaNaParametrização",
+                                                  Description = "MENSAGEM_FalhaNaParametrizacao",
+                                                  Severity = DorroVik.StatusServices.ErrorStatus.ErrorSeverity.Expected,
+                                                  InnerException = exTemp
+                                              };
+                                              continue;
+                                          }
                                           param_obj_temp.ControlList.Where(x => x.Control is IUpdateControl).ToList().ForEach(x => (x.Control as IUpdateControl).Update());
                                       }
                                   }
