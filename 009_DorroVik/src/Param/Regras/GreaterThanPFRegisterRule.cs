@@ -24,6 +24,7 @@ namespace DorroVik.Param.Regras
             if (ReferenceField == null) throw new System.InvalidCastException("No register found.");
 
             var mínimo = ReferenceField.ValueAsObject as PowerFactor;
+            if (mínimo == null) return false;
 
             // Characteristics differ: a reference of i always passes and c always fails. A
             // reference of r passes only a capacitive comparer. Any other characteristic falls
