@@ -1,6 +1,9 @@
 using DorroVik.Controls;
+using DorroVik.Param.Controls;
 using DorroVik.Param.Regras;
 using System;
+using System.Collections.Generic;
+using System.Windows.Data;
 using Xunit;
 
 namespace DorroVik.Tests.Program
@@ -11,6 +14,31 @@ namespace DorroVik.Tests.Program
     /// </summary>
     public class ParamRulesTests
     {
+        /// <summary>A field of the screen, as a rule reads its value.</summary>
+        private class Field : IBindableField
+        {
+            public object ValueAsObject { get; set; }
+            public BindingExpressionBase bindExpression { get; set; }
+            public string GetTextValue() { return null; }
+            public void SetTextValue(string s) { }
+        }
+
+        /// <summary>The screen's fields by binding name, as Parametrizacao hands them to a rule.</summary>
+        private class Screen : IDependencySolver
+        {
+            public readonly Dictionary<string, IBindableField> Fields = new Dictionary<string, IBindableField>();
+            public IBindableField RetrieveField(string fieldName) { return Fields[fieldName]; }
+        }
+
+        private static T Resolved<T>(T rule, params object[] namesAndValues) where T : ParamRule
+        {
+            var screen = new Screen();
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+                screen.Fields[(string)namesAndValues[i]] = new Field { ValueAsObject = namesAndValues[i + 1] };
+            rule.RegisterDependencies(screen);
+            return rule;
+        }
+
         [Fact]
         public void Numeric_bounds_are_inclusive_and_an_empty_field_fails()
         {
@@ -64,6 +92,15 @@ namespace DorroVik.Tests.Program
             Assert.True(greater.Validate(10f));
             Assert.False(greater.Validate(9.5f));
             Assert.True(equals.Validate(5f));
+        }
+
+        [Fact]
+        public void A_not_equal_rule_ignores_the_field_only_while_its_reference_differs()
+        {
+            Func<int, bool?> ignore = mode => Resolved(new IgnoreFieldWhen { Reference = "mode", ReferenceValue = 2, NotEqual = true }, "mode", mode).Validate(null);
+
+            Assert.Null(ignore(1));
+            Assert.True(ignore(2));
         }
 
         [Fact]

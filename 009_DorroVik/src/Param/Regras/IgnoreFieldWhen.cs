@@ -12,8 +12,8 @@ namespace DorroVik.Param.Regras
         public bool? NotEqual { get; set; }
         
         /// <summary>
-        /// Returns null (ignore) when the field equals ReferenceValue, or when it differs and
-        /// NotEqual is true. Otherwise returns true. A null field value gives false.
+        /// Returns null (ignore) when the field equals ReferenceValue, or with NotEqual true when
+        /// it differs from it instead. Otherwise returns true. A null field value gives false.
         /// </summary>
         public override bool? Validate(object comparer)
         {
@@ -25,9 +25,9 @@ namespace DorroVik.Param.Regras
             if (NotEqual == true)
             {
                 if (valor != ReferenceValue)
-                    return true;
-                else
                     return null;
+                else
+                    return true;
             }
             else
             {
