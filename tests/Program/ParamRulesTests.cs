@@ -104,6 +104,15 @@ namespace DorroVik.Tests.Program
         }
 
         [Fact]
+        public void A_condition_on_an_empty_field_fails_the_field()
+        {
+            var rule = Resolved(new InvalidateWhenAndCondition { Reference = new[] { "a", "b" }, ReferenceValue = new[] { 1, 1 }, NotEqual = new[] { true, true }, IgnoreWhenRefDifferent = new int[0], Expression = "0*1" },
+                "a", 1, "b", null);
+
+            Assert.False(rule.Validate(null));
+        }
+
+        [Fact]
         public void Multiples_divisors_and_power_factors_have_their_own_limits()
         {
             Assert.True(new NumeratorDivisionRule { Denominator = "15" }.Validate(45));

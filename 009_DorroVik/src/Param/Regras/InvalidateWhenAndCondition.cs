@@ -61,6 +61,8 @@ namespace DorroVik.Param.Regras
 
                 int? val = (int?)ReferenceFields[i].ValueAsObject;
 
+                if (val == null) return false;
+
                 if (NotEqual[i])
                     valores[x] = (val.Value == ReferenceValue[i]);
                 else
