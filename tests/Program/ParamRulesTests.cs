@@ -113,6 +113,14 @@ namespace DorroVik.Tests.Program
         }
 
         [Fact]
+        public void A_formula_takes_a_negative_field_as_an_operand()
+        {
+            var sum = Resolved(new MathRule { Formula = "{0}+{1}", Type = MathRule.RULE_TYPE.Equals, Reference = new[] { "a", "b" } }, "a", 5, "b", -3);
+
+            Assert.True(sum.Validate(2f));
+        }
+
+        [Fact]
         public void Multiples_divisors_and_power_factors_have_their_own_limits()
         {
             Assert.True(new NumeratorDivisionRule { Denominator = "15" }.Validate(45));

@@ -88,7 +88,10 @@ namespace DorroVik.Param.Regras
 		{
 			var NewFormula = Formula;
 			for (var i = 0; i < ReferenceFields.Length; i++)
-				NewFormula = NewFormula.Replace("{" + i.ToString() + "}", ((int?)ReferenceFields[i].ValueAsObject).Value.ToString());
+			{
+				var value = ((int?)ReferenceFields[i].ValueAsObject).Value;
+				NewFormula = NewFormula.Replace("{" + i.ToString() + "}", value < 0 ? "(0" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")" : value.ToString());
+			}
 			return NewFormula;
 		}
 
