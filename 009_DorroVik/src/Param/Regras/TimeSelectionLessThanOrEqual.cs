@@ -16,7 +16,7 @@ namespace DorroVik.Param.Regras
 		/// </summary>
 		public override bool? Validate(object comparer)
 		{
-			return (double)comparer < (double)(ReferenceField as IBindableField).ValueAsObject;
+			return (double)comparer <= (double)(ReferenceField as IBindableField).ValueAsObject;
 		}
 
 		/// <summary>
