@@ -98,6 +98,7 @@ namespace DorroVik.Param
             btnDeselectAll_Click_1(this, new RoutedEventArgs());
 
             ctrlScreenSlider.InitializeScreens(screens.ToList());
+            ctrlScreenSlider.Items.CollectionChanged += Items_CollectionChanged;
             FixScreen(fixedScreen);
         }
 
