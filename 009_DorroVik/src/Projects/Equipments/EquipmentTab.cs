@@ -317,7 +317,7 @@ namespace DorroVik.Projects.Equipments
                 EquipmentData equip = ContentConfig.GetEquipment();
                 // Network plus address identify an equipment, so a second one with the same pair
                 // is rejected.
-                bool allinfoselected = EquipmentList.Default.Equipments.FirstOrDefault(x => x.Network == equip.Network && x.Address == equip.Address) != null;
+                bool allinfoselected = equip != null && EquipmentList.Default.Equipments.FirstOrDefault(x => x.Network == equip.Network && x.Address == equip.Address) != null;
 
                 if (equip == null || allinfoselected)
                 {
@@ -362,7 +362,7 @@ namespace DorroVik.Projects.Equipments
                 EquipmentData equip = ContentConfig.GetEquipment();
                 // The clash test runs only when the address or network ID changed, so saving an
                 // equipment under its own address passes.
-                bool allinfochanged = (this.SelectedEquipment.Address != equip.Address || this.SelectedEquipment.NetworkID != equip.NetworkID) && EquipmentList.Default.Equipments.FirstOrDefault(x => x.Network == equip.Network && x.Address == equip.Address) != null;
+                bool allinfochanged = equip != null && (this.SelectedEquipment.Address != equip.Address || this.SelectedEquipment.NetworkID != equip.NetworkID) && EquipmentList.Default.Equipments.FirstOrDefault(x => x.Network == equip.Network && x.Address == equip.Address) != null;
                 if (equip == null || allinfochanged)
                 {
                     StatusHandler.Default.Status = new ErrorStatus("ERRO_RedeJaCadastrada", "ERRO_RedeJaCadastradaDesc");
