@@ -93,7 +93,7 @@ namespace DorroVik.Projects.Pro
             var e = values[0] as EquipmentData;
             var list = values[1] as ObservableCollection<Meter>;
 
-            if (list != null)
+            if (e != null && list != null)
                 foreach (var eq in list)
                     if (e.equipDef.Equals(eq.Descriptor as EquipInfo) && e.SerialNumber == eq.SerialNo)
                         return System.Windows.Media.Brushes.Green;
