@@ -18,10 +18,10 @@ namespace DorroVik.Tests.GBase
         {
             ulong code = ErrorStatus.GetErrorCode(ErrorCodes.Modules.Utils, ErrorCodes.Operations.OpenBlob, ErrorCodes.Error.ParseError, ErrorStatus.ErrorSeverity.Fatal);
 
-            Assert.Equal((ulong)ErrorCodes.Modules.Utils, (code >> 16) & 0xFF);
+            Assert.Equal((ulong)ErrorCodes.Modules.Utils, (code >> 48) & 0xFFFF);
             Assert.Equal((ulong)ErrorCodes.Operations.OpenBlob, (code >> 24) & 0xFFFF);
             Assert.Equal((ulong)ErrorCodes.Error.ParseError, code & 0xFFFF);
-            Assert.Equal((ulong)ErrorStatus.ErrorSeverity.Fatal, code >> 40);
+            Assert.Equal((ulong)ErrorStatus.ErrorSeverity.Fatal, (code >> 40) & 0xFF);
             Assert.Equal(ErrorStatus.GetErrorCode(ErrorCodes.Modules.Utils, ErrorCodes.Operations.OpenBlob, ErrorCodes.Error.ParseError, ErrorStatus.ErrorSeverity.Expected),
                 ErrorStatus.GetErrorCode(ErrorCodes.Modules.Utils, ErrorCodes.Operations.OpenBlob, ErrorCodes.Error.ParseError));
         }

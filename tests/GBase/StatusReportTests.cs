@@ -43,7 +43,7 @@ namespace DorroVik.Tests.GBase
                 LogMessage error = Assert.Single(report.EventEntries, x => x.Title == "ERROR_BlobInvalido");
                 Assert.Equal(StatusInfo.StatusType.Error, error.Category);
                 Assert.Equal("ERROR_Load", error.Message);
-                Assert.Equal("000001000C12003C", error.ExtendedProperties.ErrorCode);
+                Assert.Equal("001201000C00003C", error.ExtendedProperties.ErrorCode);
                 Assert.Contains("<bad> & broken", error.ExtendedProperties.InnerException);
             }
             finally

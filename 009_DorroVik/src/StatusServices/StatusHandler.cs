@@ -366,7 +366,7 @@ namespace DorroVik.StatusServices
         {
             // Severity is shifted as ulong into bits 40 to 47. Example: module 0, operation 0,
             // error 0x12, Fatal (2) gives 0x20000000012.
-            return ((module & moduleIDMask) << 16) | (((ulong)severity & severityMask) << 40) | ((operation & operationIDMask) << 24) | (((uint)error & errorIDMask) << 0);
+            return (((ulong)module & moduleIDMask) << 48) | (((ulong)severity & severityMask) << 40) | (((ulong)operation & operationIDMask) << 24) | (((uint)error & errorIDMask) << 0);
         }
 
         public override LogEntry AsLogEntry()
