@@ -79,5 +79,17 @@ namespace DorroVik.Tests.TimeOfUse
 
             Assert.False(_handler.CheckConfig(_meter, config));
         }
+
+        [Fact]
+        public void Each_download_reads_the_time_of_use_status_anew()
+        {
+            var config = new DownloadConfig();
+            config.InfoColumns.Add(TimeOfUseInformations.StatusTOU);
+
+            _slave.Holding[1100] = 0x10;
+            Assert.Equal(new object[] { 0x10 }, _handler.Download(_meter, config));
+            _slave.Holding[1100] = 0x20;
+            Assert.Equal(new object[] { 0x20 }, _handler.Download(_meter, config));
+        }
     }
 }

@@ -213,7 +213,13 @@ namespace DorroVik.TOUDownload.BRAVAZO
                         break;
                     case TimeOfUseInformations.StatusTOU:
                         // Keeps only bits 4 to 6 of TouStatus; 0x7F gives 0x70.
-                        o = 0x70 & (int)e.Registers["TouStatus"];
+                        var touReg = e.Registers["TouStatus"];
+                        if (e.Protocol.LoadRegisters(new[] { touReg }))
+                        {
+                            int? touVal = touReg.Value;
+                            if (touVal.HasValue)
+                                o = 0x70 & touVal.Value;
+                        }
                         break;
                     // Other info columns stay null.
                     default:
