@@ -91,5 +91,35 @@ namespace DorroVik.Tests.TimeOfUse
             _slave.Holding[1100] = 0x20;
             Assert.Equal(new object[] { 0x20 }, _handler.Download(_meter, config));
         }
+
+        [Fact]
+        public void Each_reactive_quadrant_of_an_IMS_meter_downloads_from_its_own_register()
+        {
+            using (Meter ims = StandInTouMeter.Connect(_slave, "ims.xml", "ims.xml"))
+            {
+                _slave.Holding[3002] = 1;      // rate 0 in use,
+                _slave.Holding[3011] = 0x466F; // named "Fora"
+                _slave.Holding[3012] = 0x7261;
+                string[] registers =
+                {
+                    "fpTOUdEnergiaReativa[IDX_ENERGY_IMPORT_CAPACITIVE]", "fpTOUdEnergiaReativa[IDX_ENERGY_IMPORT_INDUCTIVE]",
+                    "fpTOUdEnergiaReativa[IDX_ENERGY_EXPORT]", "fpTOUdEnergiaReativa[IDX_ENERGY_EXPORT_CAPACITIVE]",
+                    "fpTOUdEnergiaReativa[IDX_ENERGY_EXPORT_INDUCTIVE]", "fpTOUDemandaReativaCapacitiva_Max", "fpTOUDemandaReativaIndutiva_Max"
+                };
+                for (int i = 0; i < registers.Length; i++)
+                    ims.Registers[registers[i]].Value = DataConversionHub.FloatToHex(i + 1);
+                ITOUDownloadHandler handler = TimeOfUseEquipDefinition.TimeOfUseFullDescriptionForEquip(ims).GetDownloadHandler();
+                var config = new DownloadConfig();
+                config.MeasureColumns.Add(new DownloadColumns
+                {
+                    Period = TimeOfUsePeriods.Current,
+                    Rate = "Fora",
+                    Measures = { TimeOfUseMeasures.Qhfwd_c, TimeOfUseMeasures.Qhfwd_i, TimeOfUseMeasures.Qhrev, TimeOfUseMeasures.Qhrev_c, TimeOfUseMeasures.Qhrev_i, TimeOfUseMeasures.Qdc_max, TimeOfUseMeasures.Qdi_max }
+                });
+
+                Assert.True(handler.CheckConfig(ims, config));
+                Assert.Equal(new object[] { 1f, 2f, 3f, 4f, 5f, 6f, 7f }, handler.Download(ims, config));
+            }
+        }
     }
 }
