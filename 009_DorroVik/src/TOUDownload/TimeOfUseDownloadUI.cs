@@ -243,7 +243,7 @@ namespace DorroVik.TOUDownload {
                     // of the next. With 3 rates and 12 children there are 4 rows, and row 1 of
                     // rate 2 is Filhos[2*4+1] = Filhos[9]. Integer division drops any trailing
                     // children beyond a full rate block.
-                    var rowCount = g.Filhos.Count() / rateCol.Count;
+                    var rowCount = rateCol.Count == 0 ? 0 : g.Filhos.Count() / rateCol.Count;
                     var columnCount = rateCol.Count;
 
 
