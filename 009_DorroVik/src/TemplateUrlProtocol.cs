@@ -64,24 +64,24 @@ namespace DorroVik
             // The value must be an Array of Protocols values. Null makes the loop throw.
             Array array = value as Array;
             List<Protocol.Protocols> values = new List<Protocol.Protocols>();
+            Type checkType = _checkType;
             foreach (var p in array)
             {
                 var m = typeof(Protocol.Protocols).GetField(p.ToString());
                 DisabledAttribute[] disables = m.GetCustomAttributes(typeof(DisabledAttribute), false) as DisabledAttribute[];
                 OptiViewAttribute[] optiView = m.GetCustomAttributes(typeof(OptiViewAttribute), false) as OptiViewAttribute[];
-                // A NetworkDataType parameter overwrites _checkType on this instance, so later
-                // calls without a parameter reuse the last type. A type missing from the map
-                // throws KeyNotFoundException.
+                // A NetworkDataType parameter sets the check type for this call only. A type
+                // missing from the map throws KeyNotFoundException.
                 if (parameter != null && parameter is NetworkDataType)
                 {
-                    _checkType = _converter[(NetworkDataType)parameter];
+                    checkType = _converter[(NetworkDataType)parameter];
                 }
                 object[] attributes = null;
-                if (_checkType != null)
+                if (checkType != null)
                 {
-                    attributes = m.GetCustomAttributes(_checkType, false);
+                    attributes = m.GetCustomAttributes(checkType, false);
                 }
-                if ((_checkType == null || attributes.Length > 0) && disables.Length == 0 && optiView.Length == 0)
+                if ((checkType == null || attributes.Length > 0) && disables.Length == 0 && optiView.Length == 0)
                 {
                     values.Add((Protocol.Protocols)p);
                 }
