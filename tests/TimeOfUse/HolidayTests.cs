@@ -75,6 +75,24 @@ namespace DorroVik.Tests.TimeOfUse
         }
 
         [Fact]
+        public void The_days_of_a_BRAVAZO_meter_are_read_from_its_two_tables()
+        {
+            using (Meter bravazo = StandInTouMeter.Connect(_slave, "tou.xml", "bravazo.xml"))
+            {
+                // Day over month in BCD, then the year from 2000: an other day in the first table, a holiday in the second.
+                _slave.Holding[1200] = 0x1302;
+                _slave.Holding[1201] = 0x24;
+                _slave.Holding[1210] = 0x2512;
+                _slave.Holding[1211] = 0x24;
+
+                var holidays = new HolidayUI(bravazo);
+                Assert.True(holidays.LoadFromEquip());
+                Assert.Equal(new[] { (new DateTime(2024, 2, 13), HolidayType.Other), (new DateTime(2024, 12, 25), HolidayType.Holiday) },
+                    holidays.HolidayDefinitions.Select(h => (h.Day, h.Type)));
+            }
+        }
+
+        [Fact]
         public void An_exported_holiday_list_imports_with_its_days_kinds_and_names()
         {
             var holidays = new HolidayUI();

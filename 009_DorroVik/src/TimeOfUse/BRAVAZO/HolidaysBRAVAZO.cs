@@ -89,12 +89,13 @@ namespace DorroVik.TimeOfUse.BRAVAZO
         private static readonly string MaskDistincao = "dtSemDistincao{0}[{1}]/{2}";
 
         private static readonly string RegPrimeiro = "dtSemDistincao1[1]/Dia";
-        private static readonly string RegUltimo = "Feriado30[2]/Bogus";
+        private static readonly string RegUltimo = "Feriado30[2]/Ano";
 
 
         public void Fetch(Meter equip)
         {
             ProtocolBase protocol = (ProtocolBase)equip.Protocol;
+            ListaFeriado.Clear();
 
             string firstReg = RegPrimeiro;
             string lastReg = RegUltimo;
