@@ -140,6 +140,18 @@ namespace DorroVik.Tests.TimeOfUse
         }
 
         [Fact]
+        public void A_BRAVAZO_peak_to_midnight_leaves_no_empty_range()
+        {
+            _slave.Holding[1110] = 0x0005; // FPi from 05:00, before FPc
+            _slave.Holding[1112] = 0x0006; // FPc from 06:00, so it runs to the peak
+            _slave.Holding[1114] = 0x0021; // P from 21:00 to midnight
+            var editor = new TimeOfUseUI(Connect("tou.xml", "bravazo.xml"));
+
+            Assert.True(editor.LoadFromEquip());
+            Assert.Equal("Monday,Tuesday,Wednesday,Thursday,Friday s d0 FPi 0-6 FPc 6-21 P 21-24", Describe(Assert.Single(editor.DayDefinitions)));
+        }
+
+        [Fact]
         public void An_IMS_rate_across_midnight_is_kept_as_one_negated_range_on_the_IMS_day_bits()
         {
             Meter meter = Connect("ims.xml", "ims.xml");

@@ -236,7 +236,8 @@ namespace DorroVik.TimeOfUse
                         {
                             DayRange range1 = new DayRange() { Rate = slave.Rate, Start = master.Stop, Stop = slave.Stop };
                             range1.DayDefinitionType = type.HasValue ? type.Value : DayDefinitionType.Original;
-                            list.Add(range1);
+                            if (master.Stop < slave.Stop)
+                                list.Add(range1);
                         }
                         else
                         {
@@ -309,7 +310,8 @@ namespace DorroVik.TimeOfUse
                         if (master.Rate != slave.Rate)
                         {
                             DayRange range1 = new DayRange() { Rate = slave.Rate, Start = master.Stop, Stop = slave.Stop };
-                            list.Add(range1);
+                            if (master.Stop < slave.Stop)
+                                list.Add(range1);
                         }
                         else
                         {
