@@ -58,6 +58,13 @@ namespace DorroVik.TimeOfUse
         {
             (o as DayDefinitionUI).ChangeDayDef();
         }
+
+        private static void HasNoRangeLimitCheckingChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
+        {
+            DayDefinitionUI ui = o as DayDefinitionUI;
+            if (ui != null && ui.picker != null)
+                ui.picker.HasNoRangeLimitChecking = (bool)e.NewValue;
+        }
         public void BindSelectedRate(DependencyObject src,DependencyProperty prop)
         {
             // Cleared first so a new source replaces any earlier one.
@@ -293,7 +300,7 @@ namespace DorroVik.TimeOfUse
             if (picker != null)
             {
                 // Assigns the same list, so picker edits change DayDefinition.Ranges directly.
-                picker.DayRanges = DayDefinition.Ranges;
+                picker.DayRanges = DayDefinition?.Ranges;
                 picker.InvalidateVisual();
             }
 
@@ -349,7 +356,7 @@ namespace DorroVik.TimeOfUse
             {
                 // Setting IsChecked fires the Checked/Unchecked handlers. The Contains guard in
                 // cbDay_Checked keeps them from adding duplicates.
-                if (DayDefinition.DaysOfWeek.Contains(pair.Key))
+                if (DayDefinition != null && DayDefinition.DaysOfWeek.Contains(pair.Key))
                     pair.Value.IsChecked = true;
                 else
                     pair.Value.IsChecked = false;
@@ -389,7 +396,7 @@ namespace DorroVik.TimeOfUse
             EventManager.RegisterRoutedEvent("Deleted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DayDefinitionUI));
 
         public static readonly DependencyProperty HasNoRangeLimitCheckingProperty =
-            DependencyProperty.Register("HasNoRangeLimitChecking", typeof(bool), typeof(DayDefinitionUI), new PropertyMetadata(false));
+            DependencyProperty.Register("HasNoRangeLimitChecking", typeof(bool), typeof(DayDefinitionUI), new PropertyMetadata(false, HasNoRangeLimitCheckingChanged));
 
         private class DayMinutePicker : Shape
         {
@@ -406,7 +413,7 @@ namespace DorroVik.TimeOfUse
             private static readonly Typeface labelTypeface = new Typeface("Arial");
             
             private TextBlock textBlock;
-            public bool HasNoRangeLimitChecking { get; private set; }
+            public bool HasNoRangeLimitChecking { get; set; }
 
             public string MomentOver
             {
