@@ -297,8 +297,9 @@ namespace DorroVik
 		{
 			DorroVik.StatusServices.StatusHandler.Default.Status = new ActivityStatus { Title = "Adicionar Evento Clicked" };
 
-			// Clicks are ignored once the event count reaches the equipment's MaxEventos.
-			if (this.EventHandler.EventosDefinitions.Count < this.EventHandler.Definition.MaxEventos)
+			// Clicks are ignored without event definitions, or once the event count reaches the
+			// equipment's MaxEventos.
+			if (this.EventHandler.Definition != null && this.EventHandler.EventosDefinitions.Count < this.EventHandler.Definition.MaxEventos)
 			{
 				this.EventHandler.AddEvents();
 			}
