@@ -606,6 +606,9 @@ namespace PnPAL.Protocol.Modbus
                 kvMSB.Value = ((kvMSB.Value & 0xFF) << 8) | (kvLSB.Value & 0xFF);
             }
 
+            if (fill.Any(l => l.Register.RegBytePos == ModbusRegBytePosition.LSB && !fill.Any(m => m.Register.FloatAddr == l.Register.FloatAddr && m.Register.RegBytePos == ModbusRegBytePosition.MSB)))
+                throw new ArgumentException("If LSB is in list, MSB should be there too");
+
             // fill is lazy over the sorted array. The changed Values stay on the array's elements,
             // so later enumerations see them.
             fill = fill.Where(o => o.Register.RegBytePos != ModbusRegBytePosition.LSB);
