@@ -88,6 +88,8 @@ namespace PnPAL.Protocol.Modbus
                 // the merged value.
                 kvMSB.Value = ((kvMSB.Value & 0xff) << 8) | (kvLSBf.Value & 0xff);
             }
+            if (writeValues.Any(l => l.Register.RegBytePos == Register.ModbusRegBytePosition.LSB && !writeValues.Any(m => m.Register.FloatAddr == l.Register.FloatAddr && m.Register.RegBytePos == Register.ModbusRegBytePosition.MSB)))
+                throw new ArgumentException("If LSB is in list, MSB should be there too");
             // LSB halves are dropped after merging so each address is written once.
             writeValues = writeValues.Where(o => o.Register.RegBytePos != Register.ModbusRegBytePosition.LSB);
 
