@@ -111,9 +111,9 @@ namespace PnPAL.Protocol.Modbus
                         complement += 1 << i;
                     }
                     int complemnetInv = (complement ^ 0xffff);
-                    // Clears the field then ORs the value shifted to its low bit; the value is not
-                    // masked, so extra high bits spill past the field.
-                    res = (res & complemnetInv) | (w_pair.Value << end);
+                    // Clears the field then ORs the value shifted to its low bit; the value is
+                    // masked to the field, so extra high bits are dropped.
+                    res = (res & complemnetInv) | ((w_pair.Value << end) & complement);
                 }
                 var pckt = (byte[])this.WriteRegister(this.AddressingMode == AddressingMode.Short ? writeValues.First().Register.IntAddr : firstAddr, addrMode, res);
                 if (broadcast)
