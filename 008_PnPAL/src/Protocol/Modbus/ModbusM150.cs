@@ -125,9 +125,9 @@ namespace PnPAL.Protocol.Modbus
                     int locAndNotMask = locAnd ^ 0xFFFF;
                     /*Zera os bits e realiza o or para adicionar o novo bit*/
                     value &= locAndNotMask;
-                    // The value is not masked to the width of its range, so values that are too
-                    // wide spill into neighbouring bits.
-                    value |= (loc_Reg.Value << (init));
+                    // The value is masked to the width of its range, so bits that are too wide
+                    // are dropped.
+                    value |= (loc_Reg.Value << (init)) & locAnd;
 
                 }
 
