@@ -68,8 +68,7 @@ namespace DorroVik.Instantanea.Harmonics
         public event EventHandler TimerTick;
 
         /// <summary>
-        /// Known read failures are shown in the status bar and swallowed, so the next tick still
-        /// polls. Other exceptions are rethrown on the worker thread.
+        /// Read failures are shown in the status bar and swallowed, so the next tick still polls.
         /// </summary>
         private void UpdateAllGroups()
         {
@@ -120,7 +119,16 @@ namespace DorroVik.Instantanea.Harmonics
                     };
                 }
                 else
-                    throw;
+                {
+                    // Any other exception is reported as a status, since nothing handles it on the worker thread.
+                    StatusHandler.Default.Status = new ErrorStatus()
+                    {
+                        Title = e.GetType().Name,
+                        Description = e.Message,
+                        Severity = ErrorStatus.ErrorSeverity.Expected,
+                        InnerException = e
+                    };
+                }
             }
         }
 
