@@ -233,8 +233,15 @@ namespace DorroVik.Oscillography
                 }
                 else
                 {
-                    // Anything else leaves the worker thread, which ends the process.
-                    throw;
+                    // Any other exception is reported as a status, since nothing handles it on the worker thread.
+                    StatusServices.StatusHandler.Default.Status =
+                        new StatusServices.ErrorStatus
+                        {
+                            Title = e.GetType().Name,
+                            Description = e.Message,
+                            Severity = StatusServices.ErrorStatus.ErrorSeverity.Expected,
+                            InnerException = e
+                        };
                 }
             }
         }
