@@ -133,7 +133,7 @@ namespace PnPAL.Protocol.Modbus
 
                 // The merged value starts from 0, so any bits not listed in the query are written
                 // as zero.
-                var frame = (byte[])this.WriteRegister(firstAddr, regMode, value);
+                var frame = (byte[])this.WriteRegister(this.AddressingMode == AddressingMode.Short ? query.First().Register.IntAddr : firstAddr, regMode, value);
                 if (broadcast) {
                     if (queryRegs.Count() == 1 && functionType == Register.ModbusRegisterType.Coil) //CASO ÚNICO É TIPO COIL
                         SendBroadcastFrame((byte[])this.WriteCoil(firstAddr, (int)values.First() != 0 ? 0xFF00 : 0x0000));
