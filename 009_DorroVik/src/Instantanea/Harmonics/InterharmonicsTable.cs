@@ -24,7 +24,7 @@ namespace DorroVik.Instantanea.Harmonics
 
             dt = new DataTable();
             // Columns and rows are built before ItemsSource is set, so the grid binds already
-            // filled.
+            // filled; ResetPlot rebinds after a column rebuild.
             ResetPlot(list, harmList, plotName, showTID);
 
             this.ItemsSource = dt.DefaultView;
@@ -65,6 +65,9 @@ namespace DorroVik.Instantanea.Harmonics
             // Column names must be unique, so a repeated order makes DataTable throw.
             orders.ForEach(i => dt.Columns.Add(new DataColumn() { Caption = i.ToString(), ColumnName = i.ToString() }));
             RedrawInterharmonicsHistogram(harmList, showTID);
+
+            this.ItemsSource = null;
+            this.ItemsSource = dt.DefaultView;
         }
     }
 }
