@@ -346,11 +346,13 @@ namespace DorroVik.Instantanea.Harmonics
 
         public void InitializeCharts(bool hasPlotTitle = true, bool? showTID = null, bool? showTable = null, bool? showChart = null)
         {
+            if (!_initialized)
+                _histograms.Clear();
             foreach (var IOBlock in _interharmonicLogic.InterharmonicBlocks)
             {
                 // Charts are built only while _initialized is false. It becomes true only after
                 // ChartInitialized has a subscriber. Until then, each call builds new histograms
-                // and appends them to _histograms.
+                // and refills _histograms with them.
                 if (!_initialized)
                 {
                     // When the caller gives no TID choice, TID is shown only if the block's first
@@ -553,7 +555,7 @@ namespace DorroVik.Instantanea.Harmonics
             FilterButtonGrid _button = (sender as FilterButtonGrid);
             var AmplitudeMax = _button.Max;
             var AmplitudeMin = _button.Min;
-            if (!ApplyFilter(AmplitudeMin,AmplitudeMax, 0 ))
+            if (!ApplyFilter(AmplitudeMin,AmplitudeMax, _interharmonicLogic.InterharmonicBlocks.FindIndex(x => x.LocalizedName == "GRAFICO_InterharmonicosTensao")))
             {
                 if (_button.Min == String.Empty || _button.Max == String.Empty)
                 {
@@ -587,7 +589,7 @@ namespace DorroVik.Instantanea.Harmonics
             FilterButtonGrid _button = (sender as FilterButtonGrid);
             var AmplitudeMax = _button.Max;
             var AmplitudeMin = _button.Min;
-            if (!ApplyFilter(AmplitudeMin, AmplitudeMax, 1))
+            if (!ApplyFilter(AmplitudeMin, AmplitudeMax, _interharmonicLogic.InterharmonicBlocks.FindIndex(x => x.LocalizedName == "GRAFICO_InterharmonicosCorrente")))
             {
                 if (_button.Min == String.Empty || _button.Max == String.Empty)
                 {
