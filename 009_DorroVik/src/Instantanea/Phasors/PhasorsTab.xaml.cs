@@ -219,7 +219,7 @@ namespace DorroVik.Instantanea.Phasors
         {
             StatusHandler.Default.Status = new ActivityStatus() { Title = "Exportar PNG Clicked" };
             var dlg = new PowerSaveDialog(PowerSaveDialog.TipoArquivo.PNG, Utils.StringLocalizavel("SALVAR_PNG"), String.Empty, null);
-            if (dlg.Execute == true)
+            if (dlg.Execute == true && ChartGrid?.Chart != null)
             {
                 var filePath = dlg.FileName;
                 // FileName is taken to end in a four-character extension, which is replaced:
