@@ -58,6 +58,7 @@ namespace DorroVik.Applications
                         // Reset for each row, so the interval and the validity flag come from the
                         // first matching observation in list order.
                         timestampAdded = false;
+                        Data.ObservationBase timestampObs = null;
                         foreach (var obs in obsList)
                         {
                             if (obs.ObservationType == Data.ObservationType.Measures ||
@@ -68,13 +69,7 @@ namespace DorroVik.Applications
                                 if (!timestampAdded) {
                                     registros[r].Intervalo = GetTimestamp(r, obs);
                                     registros[r].IntervaloSpecified = true;
-                                    // Validity is written only when the export was asked to
-                                    // include it. Otherwise RegistroValidoSpecified stays false.
-                                    if(_validRegExport)
-                                    {
-                                        registros[r].RegistroValido = GetValidationRegister(r, obs);
-                                        registros[r].RegistroValidoSpecified = true;
-                                    }
+                                    timestampObs = obs;
                                     timestampAdded = true;
                                     
                                 }
@@ -119,6 +114,16 @@ namespace DorroVik.Applications
                             {
                                 registros[r].DesequilibrioDeCorrente = GetDesequilibrioCorrente(r, obs);
                             }
+                        }
+
+                        // Validity is written only when the export was asked to include it.
+                        // Otherwise RegistroValidoSpecified stays false. _validRegExport is
+                        // assigned in GetHarmonicsComponents, which has run for this row by this
+                        // point.
+                        if(_validRegExport)
+                        {
+                            registros[r].RegistroValido = GetValidationRegister(r, timestampObs);
+                            registros[r].RegistroValidoSpecified = true;
                         }
                     }
 
