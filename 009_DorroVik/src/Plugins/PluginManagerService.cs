@@ -24,7 +24,10 @@ namespace DorroVik.Plugins
                 // A faulted WCF client cannot be reused, so a new one replaces it; a client in any
                 // other state is returned as it is.
                 if (_service == null || _service.State == System.ServiceModel.CommunicationState.Faulted)
+                {
                     _service = new PluginManagerSvcClient(Services.CreateWsHttpBinding(0x10000), Services.CreateEndpointAddress("PluginManagerSvc", "https://www.plugin-services.example:443", "svc"));
+                    DorroVik.Services.SetCredentialsValidation<DorroVik.PluginManagerSvc.IPluginManagerSvc>(_service);
+                }
                 return _service;
             }
             private set
