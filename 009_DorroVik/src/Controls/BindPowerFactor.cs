@@ -92,7 +92,10 @@ namespace DorroVik.Controls
         {
             // Below 1000 is inductive, e.g. 950 gives 0.95 i. Above 1000 is capacitive, e.g. 1050
             // gives (2000 - 1050) / 1000 = 0.95 c. Exactly 1000 is resistive, and Value is left at
-            // its default.
+            // its default. A register not read yet (null) gives no power factor.
+            if (value == null)
+                return null;
+
             PowerFactor p = new PowerFactor();
 
             if ((int)value < 1000)
