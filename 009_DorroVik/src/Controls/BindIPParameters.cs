@@ -99,8 +99,8 @@ namespace DorroVik.Controls
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A zero address is shown as an empty box.
-            if ((int)value == 0) return string.Empty;
+            // A zero address, or a register not read yet (null), is shown as an empty box.
+            if (value == null || (int)value == 0) return string.Empty;
             return string.Join(".", BitConverter.GetBytes((int)value).Select(x => x.ToString()));
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
