@@ -26,10 +26,14 @@ namespace DorroVik.Param.Controls
 
         public override List<string> EquipmentRegisters(Meter e)
         {
-            // When a converter is set, its Bindings replace the base register list.
+            // When a converter is set, its Bindings are listed, and BindingName too unless the
+            // converter is DoubleRegs, whose box is bound to the Bindings alone.
             if (this.Converter == null)
                 return base.EquipmentRegisters(e);
-            return this.Converter.Bindings.Select(x => x).ToList();
+            var registers = this.Converter.Bindings.Select(x => x).ToList();
+            if (this.Converter.ConverterType != TextBoxConverterType.DoubleRegs && !registers.Contains(this.BindingName))
+                registers.Add(this.BindingName);
+            return registers;
         }
         public override void BuildControl(Meter e)
         {
