@@ -428,7 +428,7 @@ namespace DorroVik.DataView.Reports
                 tagphase.ID_PHASE_AB, Utils.StringLocalizavel("REPORT_Uab")
             },
             {
-                tagphase.ID_PHASE_BC, Utils.StringLocalizavel("REPORT_Uac")
+                tagphase.ID_PHASE_BC, Utils.StringLocalizavel("REPORT_Ubc")
             },
             {
                 tagphase.ID_PHASE_CA, Utils.StringLocalizavel("REPORT_Uca")
