@@ -262,7 +262,7 @@ namespace DorroVik.Log.SD.PQExportConverter
         {
             if (tsHeader != null && msHeader != null)
             {
-                obs.Headers[0].HexValue = msHeader.HexValue;
+                tsHeader.HexValue = msHeader.HexValue;
                 obs.Headers.Remove(msHeader);
                 obs.ColumnsCount -= 1;
                 // Positions are read before the loop below shifts them, so they still index the
