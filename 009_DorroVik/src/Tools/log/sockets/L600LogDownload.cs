@@ -72,7 +72,7 @@ namespace DorroVik.tools.log.sockets
 			// If either header is missing, the observation is left unchanged.
 			if(tsHeader != null && msHeader != null)
 			{
-				obs.Headers[0].HexValue = msHeader.HexValue; //U16 -> backward compability
+				tsHeader.HexValue = msHeader.HexValue; //U16 -> backward compability
 				obs.Headers.Remove(msHeader);
 				obs.ColumnsCount--;
 
