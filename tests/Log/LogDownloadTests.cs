@@ -110,32 +110,52 @@ namespace DorroVik.Tests.Log
             }
         }
 
+        /// <summary>
+        /// The tab's observation list is bound to the logic: choosing an area has it read the
+        /// area's observations.
+        /// </summary>
+        private static ObservableCollection<EquipmentObservation> ChooseFirstArea(LogLogic logic)
+        {
+            ObservableCollection<EquipmentObservation> observations = null;
+            logic.PropertyChanged += (s, e) => { if (e.PropertyName == LogLogic.ObservationListPropertyPath) observations = logic.ObservationList; };
+            logic.CurrentArea = 0;
+            return observations;
+        }
+
+        /// <summary>
+        /// Starts the download on a thread of its own, as the window's thread, and opens the BLB
+        /// that the finished download is saved to.
+        /// </summary>
+        private SuperBlob Download(LogLogic logic)
+        {
+            var finished = new ManualResetEventSlim();
+            logic.DownloadFinished += (s, e) => { logic.SaveFile(_blb); finished.Set(); };
+            logic.DownloadCancelled += (s, e) => finished.Set();
+            Task start = Task.Run(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new SerialContext());
+                try
+                {
+                    logic.StartDownload();
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(null);
+                }
+            });
+
+            Assert.True(start.Wait(20000));
+            Assert.True(finished.Wait(20000));
+            return ProtoSerializer.ProtoOpen<SuperBlob>(_blb);
+        }
+
         [Fact]
         public void An_area_downloads_into_a_blb_with_its_headers_and_records()
         {
             var logic = new LogLogic(_meter);
-            // The tab's observation list is bound to the logic: choosing an area has it read the area's observations.
-            ObservableCollection<EquipmentObservation> observations = null;
-            logic.PropertyChanged += (s, e) => { if (e.PropertyName == LogLogic.ObservationListPropertyPath) observations = logic.ObservationList; };
-            logic.CurrentArea = 0;
+            ObservableCollection<EquipmentObservation> observations = ChooseFirstArea(logic);
             Assert.Equal(3, observations.Single().RecordsCount);
-            var finished = new ManualResetEventSlim();
-            logic.DownloadFinished += (s, e) => { logic.SaveFile(_blb); finished.Set(); };
-            logic.DownloadCancelled += (s, e) => finished.Set();
-
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new SerialContext());
-            try
-            {
-                logic.StartDownload();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
-
-            Assert.True(finished.Wait(20000));
-            SuperBlob blob = ProtoSerializer.ProtoOpen<SuperBlob>(_blb);
+            SuperBlob blob = Download(logic);
             Assert.Equal("A1", blob.AreaName);
             ObservationBase obs = Assert.IsType<MeasureObservation>(blob.Observations.Single());
             Assert.Equal(new[] { "tsNow", "Voltage" }, obs.Headers.Select(h => h.Name));
@@ -150,28 +170,9 @@ namespace DorroVik.Tests.Log
             // Header keys of headers.xml: tsNow -1 (always), Current 64, Voltage 128.
             var logic = new LogLogic(_meter);
             logic.Settings.BitMaskHeaders = true;
-            // The tab's observation list is bound to the logic: choosing an area has it read the area's observations.
-            ObservableCollection<EquipmentObservation> observations = null;
-            logic.PropertyChanged += (s, e) => { if (e.PropertyName == LogLogic.ObservationListPropertyPath) observations = logic.ObservationList; };
-            logic.CurrentArea = 0;
+            ObservableCollection<EquipmentObservation> observations = ChooseFirstArea(logic);
             Assert.Equal(3, observations.Single().RecordsCount);
-            var finished = new ManualResetEventSlim();
-            logic.DownloadFinished += (s, e) => { logic.SaveFile(_blb); finished.Set(); };
-            logic.DownloadCancelled += (s, e) => finished.Set();
-
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new SerialContext());
-            try
-            {
-                logic.StartDownload();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
-
-            Assert.True(finished.Wait(20000));
-            ObservationBase obs = ProtoSerializer.ProtoOpen<SuperBlob>(_blb).Observations.Single();
+            ObservationBase obs = Download(logic).Observations.Single();
             Assert.Equal(new[] { "tsNow", "Voltage" }, obs.Headers.Select(h => h.Name));
             Assert.Equal(new object[] { 220f, 221f, 222f }, obs.Records.Select(r => r.Data[1]));
         }
@@ -190,36 +191,14 @@ namespace DorroVik.Tests.Log
             _slave.Holding[ObservationFlags32 + 1] = 1;
             _slave.Holding[RecordCount32 + 1] = 5;
             var logic = new LogLogic(_meter);
-            // The tab's observation list is bound to the logic: choosing an area has it read the area's observations.
-            ObservableCollection<EquipmentObservation> observations = null;
-            logic.PropertyChanged += (s, e) => { if (e.PropertyName == LogLogic.ObservationListPropertyPath) observations = logic.ObservationList; };
-            logic.CurrentArea = 0;
+            ObservableCollection<EquipmentObservation> observations = ChooseFirstArea(logic);
             Assert.Equal(5, observations.Single().RecordsCount);
             // The tab's partial download: from 12:04 on.
             logic.Settings.PartialDataDownload = true;
             logic.StartAreaDateTime = T0.AddMinutes(4);
             logic.EndAreaDateTime = T0.AddMinutes(12);
-            var finished = new ManualResetEventSlim();
-            logic.DownloadFinished += (s, e) => { logic.SaveFile(_blb); finished.Set(); };
-            logic.DownloadCancelled += (s, e) => finished.Set();
-
             // The range is searched while the download starts, on the window's thread.
-            Task start = Task.Run(() =>
-            {
-                SynchronizationContext.SetSynchronizationContext(new SerialContext());
-                try
-                {
-                    logic.StartDownload();
-                }
-                finally
-                {
-                    SynchronizationContext.SetSynchronizationContext(null);
-                }
-            });
-
-            Assert.True(start.Wait(20000));
-            Assert.True(finished.Wait(20000));
-            ObservationBase obs = ProtoSerializer.ProtoOpen<SuperBlob>(_blb).Observations.Single();
+            ObservationBase obs = Download(logic).Observations.Single();
             Assert.Equal(new[] { T0.AddMinutes(10), T0.AddMinutes(11) }, obs.Records.Select(r => r.TimeStamp));
         }
 
