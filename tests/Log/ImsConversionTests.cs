@@ -49,22 +49,41 @@ namespace DorroVik.Tests.Log
                 .Concat(BigEndian(BitConverter.GetBytes((short)6000))).Concat(new byte[2]).ToArray();
         }
 
+        /// <summary>
+        /// The header table of the meter's quantities: tsNow, then Q1 to Q(count - 1).
+        /// </summary>
+        private void WriteHeaderTable(int count)
+        {
+            File.WriteAllText(_headers, string.Join("\n", Enumerable.Range(0, count).Select(i => i == 0 ? "0,0x80021,Time,tsNow" : $"{i},0x{0x300028 + (i << 12):X},Q{i},Q{i}")));
+        }
+
+        /// <summary>
+        /// The file's start: the description padded to 173 bytes and the serial number 1234567
+        /// masked with 0xA5, then the header: the record count, the interval (240 quarters), the
+        /// CT ratio (10 tenths), the PT ratio 1, the record size less one, the memory blocks and the
+        /// area name, followed by padding zero bytes.
+        /// </summary>
+        private static byte[] FileStart(string description, int records, short recordSize, short blocks, string area, int padding)
+        {
+            return Encoding.ASCII.GetBytes(description.PadRight(173)).Concat(Encoding.ASCII.GetBytes("1234567").Select(b => (byte)(b ^ 0xA5)))
+                .Concat(new byte[] { 0x0A })
+                .Concat(BigEndian(BitConverter.GetBytes(records)))
+                .Concat(BigEndian(BitConverter.GetBytes((short)240)))
+                .Concat(BigEndian(BitConverter.GetBytes((short)10)))
+                .Concat(BigEndian(BitConverter.GetBytes(1f)))
+                .Concat(BigEndian(BitConverter.GetBytes(recordSize)))
+                .Concat(BigEndian(BitConverter.GetBytes(blocks)))
+                .Concat(Encoding.ASCII.GetBytes(area)).Concat(new byte[padding]).ToArray();
+        }
+
         [Fact]
         public void A_p300_file_converts_to_a_blob_of_its_measures()
         {
-            string table = string.Join("\n", Enumerable.Range(0, 150).Select(i => i == 0 ? "0,0x80021,Time,tsNow" : $"{i},0x{0x300028 + (i << 12):X},Q{i},Q{i}"));
-            File.WriteAllText(_headers, table);
+            WriteHeaderTable(150);
             Utils.EnderecoMemoriaP300 = _headers;
-            byte[] comments = Encoding.ASCII.GetBytes("Survey of feeder 2".PadRight(173)).Concat(Encoding.ASCII.GetBytes("1234567").Select(b => (byte)(b ^ 0xA5))).ToArray();
-            byte[] header = new byte[] { 0x0A }
-                .Concat(BigEndian(BitConverter.GetBytes(2)))               // records
-                .Concat(BigEndian(BitConverter.GetBytes((short)240)))      // interval, in quarters
-                .Concat(BigEndian(BitConverter.GetBytes((short)10)))       // CT ratio, in tenths
-                .Concat(BigEndian(BitConverter.GetBytes(1f)))              // PT ratio
-                .Concat(BigEndian(BitConverter.GetBytes((short)19)))       // record size less one
-                .Concat(BigEndian(BitConverter.GetBytes((short)256)))      // memory blocks: voltage
-                .Concat(Encoding.ASCII.GetBytes("FEEDER02")).Concat(new byte[7]).ToArray(); // area name; star connection
-            File.WriteAllBytes(_ims, comments.Concat(header).Concat(Record(T0, 2200, 2210, 2220)).Concat(Record(T0.AddMinutes(1), 2230, 2240, 2250)).ToArray());
+            // Memory blocks: voltage; after the area name: star connection.
+            byte[] start = FileStart("Survey of feeder 2", 2, 19, 256, "FEEDER02", 7);
+            File.WriteAllBytes(_ims, start.Concat(Record(T0, 2200, 2210, 2220)).Concat(Record(T0.AddMinutes(1), 2230, 2240, 2250)).ToArray());
 
             var ims = new BlobFromIMS(BlobFromIMS.Target.P300, _ims);
             ims.GerarBlb();
@@ -84,22 +103,14 @@ namespace DorroVik.Tests.Log
         [Fact]
         public void A_p300_file_gives_its_outages_day_first_on_a_month_first_machine()
         {
-            string table = string.Join("\n", Enumerable.Range(0, 150).Select(i => i == 0 ? "0,0x80021,Time,tsNow" : $"{i},0x{0x300028 + (i << 12):X},Q{i},Q{i}"));
-            File.WriteAllText(_headers, table);
+            WriteHeaderTable(150);
             Utils.EnderecoMemoriaP300 = _headers;
-            byte[] comments = Encoding.ASCII.GetBytes("Survey of feeder 2".PadRight(173)).Concat(Encoding.ASCII.GetBytes("1234567").Select(b => (byte)(b ^ 0xA5))).ToArray();
-            byte[] header = new byte[] { 0x0A }
-                .Concat(BigEndian(BitConverter.GetBytes(1)))               // records
-                .Concat(BigEndian(BitConverter.GetBytes((short)240)))      // interval, in quarters
-                .Concat(BigEndian(BitConverter.GetBytes((short)10)))       // CT ratio, in tenths
-                .Concat(BigEndian(BitConverter.GetBytes(1f)))              // PT ratio
-                .Concat(BigEndian(BitConverter.GetBytes((short)19)))       // record size less one
-                .Concat(BigEndian(BitConverter.GetBytes((short)256)))      // memory blocks: voltage
-                .Concat(Encoding.ASCII.GetBytes("FEEDER02")).Concat(new byte[7]).ToArray(); // area name; star connection
+            // Memory blocks: voltage; after the area name: star connection.
+            byte[] start = FileStart("Survey of feeder 2", 1, 19, 256, "FEEDER02", 7);
             // The outage table after the records: 20 slots of start and end as day, month, hour,
             // minute, second; here 4 November 09:40:00 to 09:45:30.
             byte[] outages = new byte[] { 4, 11, 9, 40, 0, 4, 11, 9, 45, 30 }.Concat(new byte[190]).ToArray();
-            File.WriteAllBytes(_ims, comments.Concat(header).Concat(Record(T0, 2200, 2210, 2220)).Concat(outages).ToArray());
+            File.WriteAllBytes(_ims, start.Concat(Record(T0, 2200, 2210, 2220)).Concat(outages).ToArray());
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             try
@@ -121,22 +132,14 @@ namespace DorroVik.Tests.Log
         [Fact]
         public void A_p600_file_logging_power_without_power_factor_keeps_its_reactive_power()
         {
-            string table = string.Join("\n", Enumerable.Range(0, 60).Select(i => i == 0 ? "0,0x80021,Time,tsNow" : $"{i},0x{0x300028 + (i << 12):X},Q{i},Q{i}"));
-            File.WriteAllText(_headers, table);
+            WriteHeaderTable(60);
             Utils.EnderecoMemoriaP600 = _headers;
-            byte[] comments = Encoding.ASCII.GetBytes("Survey of feeder 3".PadRight(173)).Concat(Encoding.ASCII.GetBytes("1234567").Select(b => (byte)(b ^ 0xA5))).ToArray();
-            byte[] header = new byte[] { 0x0A }
-                .Concat(BigEndian(BitConverter.GetBytes(1)))               // records
-                .Concat(BigEndian(BitConverter.GetBytes((short)240)))      // interval, in quarters
-                .Concat(BigEndian(BitConverter.GetBytes((short)10)))       // CT ratio, in tenths
-                .Concat(BigEndian(BitConverter.GetBytes(1f)))              // PT ratio
-                .Concat(BigEndian(BitConverter.GetBytes((short)35)))       // record size less one
-                .Concat(BigEndian(BitConverter.GetBytes((short)16384)))    // memory blocks: power
-                .Concat(Encoding.ASCII.GetBytes("FEEDER03")).Concat(new byte[13]).ToArray(); // area name; clamp, scale, star connection
+            // Memory blocks: power; after the area name: clamp, scale, star connection.
+            byte[] start = FileStart("Survey of feeder 3", 1, 35, 16384, "FEEDER03", 13);
             // Active then reactive power of each phase in kW and kvar, padded to the block's 26 bytes.
             byte[] power = new[] { 3f, 4f, 6f, 4f, 3f, 8f }.SelectMany(v => BigEndian(BitConverter.GetBytes(v))).Concat(new byte[2]).ToArray();
             byte[] record = new byte[] { (byte)T0.Hour, (byte)T0.Minute, (byte)T0.Second, (byte)T0.Day, (byte)T0.Month, (byte)(T0.Year - 2000), 0, 0, 0, 0 }.Concat(power).ToArray();
-            File.WriteAllBytes(_ims, comments.Concat(header).Concat(record).ToArray());
+            File.WriteAllBytes(_ims, start.Concat(record).ToArray());
 
             var ims = new BlobFromIMS(BlobFromIMS.Target.P600, _ims);
             ims.GerarBlb();
