@@ -180,6 +180,21 @@ namespace DorroVik.Tests.TimeOfUse
         }
 
         [Fact]
+        public void An_IMS_rate_across_midnight_drawn_evening_first_is_negated_over_the_same_gap()
+        {
+            var editor = new TimeOfUseUI(Connect("ims.xml", "ims.xml"));
+            var night = new Rate { Name = "Noturna" };
+            editor.Rates.Add(night);
+            var monday = new DayDefinition(new[] { Monday });
+            monday.Ranges.Add(Range(night, 22, 24));
+            monday.Ranges.Add(Range(night, 0, 6));
+            editor.DayDefinitions.Add(monday);
+
+            Assert.Equal(Written, editor.SaveToEquip());
+            Assert.Equal(new ushort[] { 360, 1320 }, _slave.Holding.Skip(3006).Take(2));
+        }
+
+        [Fact]
         public void A_programme_the_meter_cannot_hold_is_reported_unwritten_and_the_meter_keeps_its_own()
         {
             // BRAVAZO: the peak lasts the meter's fixed three hours.

@@ -574,8 +574,8 @@ namespace DorroVik.TimeOfUse.IMS
                         if (secondRange.Count() != 0)
                         {
                             DorroVik.TimeOfUse.DayRange second = secondRange.First();
-                            range.DayRange.DayStart = dr.Start;
-                            range.DayRange.DayEnd = second.Stop;
+                            range.DayRange.DayStart = second.Stop;
+                            range.DayRange.DayEnd = dr.Start;
                             range.DayRange.DayNegate = true;
                             used.Add(dr);
                             used.Add(second);
