@@ -59,6 +59,21 @@ namespace DorroVik.Tests.TimeOfUse
         }
 
         [Fact]
+        public void A_29_February_on_the_meter_reads_back_in_a_leap_year_and_is_written_back_as_it_was()
+        {
+            _slave.Holding[2300] = 0x021D;
+
+            var holidays = new HolidayUI(_meter);
+            Assert.True(holidays.LoadFromEquip());
+            DateTime day = Assert.Single(holidays.HolidayDefinitions).Day;
+            Assert.Equal((2, 29), (day.Month, day.Day));
+            Assert.True(day.Year >= DateTime.Now.Year);
+
+            Assert.True(holidays.SaveFromEquip());
+            Assert.Equal(0x021D, _slave.Holding[2300]);
+        }
+
+        [Fact]
         public void A_day_of_both_kinds_or_more_holidays_than_slots_is_refused_and_nothing_is_written()
         {
             var holidays = new HolidayUI(_meter);

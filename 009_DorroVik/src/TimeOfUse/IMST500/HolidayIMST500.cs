@@ -40,7 +40,8 @@ namespace DorroVik.TimeOfUse.IMST500
                 for (int i = 0; i < Definition.FeriadosSuportados; i++) {
                     int date = (int)equip.Registers[string.Format(regAlternativeDay, 0, i)];
                     // Zero slots are skipped. The register carries no year, so the current year is
-                    // applied; for example, 0x0C19 (3097) gives 25 December.
+                    // applied (to 29 February, the next leap year); for example, 0x0C19 (3097)
+                    // gives 25 December.
                     if (date > 0) {
                         // Index is the slot within its own category, so a holiday and another day
                         // can share the same Index.
@@ -49,7 +50,7 @@ namespace DorroVik.TimeOfUse.IMST500
                             Index = (uint)(i),
                             Name = string.Empty,
                             Type = HolidayType.Holiday,
-                            Day = new DateTime(DateTime.Now.Year, (date >> 8) & 0xff, date & 0xff)
+                            Day = ToDay(date)
                         });
                     }
                 }
@@ -63,7 +64,7 @@ namespace DorroVik.TimeOfUse.IMST500
                             Index = (uint)(i),
                             Name = string.Empty,
                             Type = HolidayType.Other,
-                            Day = new DateTime(DateTime.Now.Year, (date >> 8) & 0xff, date & 0xff)
+                            Day = ToDay(date)
                         });
                     }
                 }
@@ -208,6 +209,14 @@ namespace DorroVik.TimeOfUse.IMST500
 
                 return false;
             }
+        }
+
+        private static DateTime ToDay(int date)
+        {
+            int year = DateTime.Now.Year, month = (date >> 8) & 0xff, day = date & 0xff;
+            if (month == 2 && day == 29)
+                while (!DateTime.IsLeapYear(year)) year++;
+            return new DateTime(year, month, day);
         }
 
         #region Props
