@@ -120,6 +120,23 @@ namespace DorroVik.Tests.TimeOfUse
         }
 
         [Fact]
+        public void Days_overlapping_in_a_season_they_share_are_refused_before_the_meter()
+        {
+            var editor = new TimeOfUseUI(Connect("t500.xml", "t500.xml"));
+            editor.Rates.Add(new Rate { ID = 0, Name = "Ponta" });
+            editor.Rates.Add(new Rate { ID = 1, Name = "Fora" });
+            var summer = new DayDefinition(new[] { Monday }) { SeasonMask = 1 };
+            summer.Ranges.Add(Range(editor.Rates[0], 8, 12));
+            var allYear = new DayDefinition(new[] { Monday }) { SeasonMask = 3 };
+            allYear.Ranges.Add(Range(editor.Rates[1], 10, 14));
+            editor.DayDefinitions.Add(summer);
+            editor.DayDefinitions.Add(allYear);
+
+            Assert.Equal(HorosazonalErrors.DaysOverlapError, editor.SaveToEquip().Item2);
+            Assert.True(_slave.Holding.Skip(2000).Take(300).All(w => w == 0));
+        }
+
+        [Fact]
         public void A_BRAVAZO_programme_is_drawn_from_its_three_start_times_and_written_back_in_BCD()
         {
             _slave.Holding[1110] = 0x0006; // FPi from 06:00 (hour in the low byte)

@@ -447,7 +447,7 @@ namespace DorroVik.TimeOfUse
                     }
                     // On a meter with seasons, a null mask and a zero mask are both rejected, for
                     // every definition.
-                    if (HasSeasons && DayDefinitions.Any(x => x.SeasonMask == 0 || x.SeasonMask == null))
+                    if (def.Seasons != null && DayDefinitions.Any(x => x.SeasonMask == 0 || x.SeasonMask == null))
                     {
                         return new Tuple<bool?, HorosazonalErrors?>(false, HorosazonalErrors.SeasonFieldNotSet);
                     }
@@ -502,8 +502,7 @@ namespace DorroVik.TimeOfUse
 
         /// <summary>
         /// Ranges are compared only when DaylightOption is equal, the day bitmasks share at least
-        /// one bit and SeasonMask is exactly equal. Masks that merely share a season bit are not
-        /// compared.
+        /// one bit and the SeasonMasks are equal or share at least one season bit.
         /// </summary>
         private bool AreThereOverlaps(DayDefinition dayDefinition1, DayDefinition dayDefinition2)
         {
@@ -511,7 +510,8 @@ namespace DorroVik.TimeOfUse
             bool days = (dayDefinition1.DaysOfWeek.GetDaysOfWeekInt() & dayDefinition2.DaysOfWeek.GetDaysOfWeekInt()) != 0;
 
             //Sazonal Applicable
-            bool sazonal = dayDefinition1.SeasonMask == dayDefinition2.SeasonMask;
+            bool sazonal = dayDefinition1.SeasonMask == dayDefinition2.SeasonMask
+                || (dayDefinition1.SeasonMask != null && dayDefinition2.SeasonMask != null && (dayDefinition1.SeasonMask & dayDefinition2.SeasonMask) != 0);
 
             if ((dayDefinition1.DaylightOption == dayDefinition2.DaylightOption) && days && (sazonal))
             {
@@ -550,10 +550,10 @@ namespace DorroVik.TimeOfUse
                 TimeOfUseDefinition touDef = TimeOfUseEquipDefinition.TimeOfUseForEquip(CurrentEquip);
                 if (touDef != null)
                 {
-                    // HasSeasons reads the definition set in the constructor, not touDef. The
+                    // Seasons are taken from touDef, the definition of the meter being read. The
                     // static descriptors are set before Read so that season controls created while
                     // the list fills receive them.
-                    if (HasSeasons)
+                    if (touDef.Seasons != null && LoadSeasonDescriptors != null)
                         DayDefinitionSeasonSelection.Seasons = LoadSeasonDescriptors(CurrentEquip);
                     ITimeOfuseHandler reader = touDef.GetHandler();
                     // Both collections are cleared before Read. If it returns false, the editor
