@@ -1,7 +1,10 @@
 using DorroVik.Core;
+using DorroVik.Projects.Networks;
 using DorroVik.Tools.Reset;
+using PnPAL.Protocol;
 using System;
 using System.IO;
+using System.IO.Ports;
 using System.Xml.Serialization;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
@@ -54,6 +57,24 @@ namespace DorroVik.Tests.Program
 
             Assert.Equal(STATUS_RESET.ErrorCommunication, result.Status);
             Assert.Equal(7, _slave.Holding[390]);
+        }
+
+        [Fact]
+        public void A_broadcast_that_cannot_be_sent_fails_the_reset()
+        {
+            ModbusEquipmentData record = StandInMeter.Record(_slave);
+            record.equipDef.Zeramentos = "program.xml";
+            record.Address = "1";
+            record.Network = new SerialNetworkData { PortName = "/dev/no-such-port", BaudRate = 9600, DataBits = 8, StopBits = StopBits.One, TimeOut = 100, Protocol = Protocols.ModbusRTU };
+            var descriptor = new ResetDescriptor(record);
+            try
+            {
+                Assert.Equal(STATUS_RESET.ErrorCommunication, Zeramentos.Reset(descriptor.Resets.TiposDeZeramento[0], descriptor, true).Status);
+            }
+            finally
+            {
+                descriptor.Equip.Dispose();
+            }
         }
 
         [Fact]

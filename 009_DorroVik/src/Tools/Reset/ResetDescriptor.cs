@@ -418,21 +418,23 @@ namespace DorroVik.Tools.Reset
                 // ErrorCommunication and nothing is sent.
                 if (port is PnPAL.Physical.Layers.SerialCommunication)
                 {
-                    try
+                    bool falhaEnvio = false;
+                    // Each variable goes out in its own broadcast message, in list order.
+                    foreach (string variavel in Variaveis)
                     {
-                        // Each variable goes out in its own broadcast message, in list order.
-                        foreach (string variavel in Variaveis)
+                        try
                         {
                             meter.Protocol.SendBroadcastMessage(new List<PnPAL.Register.RegisterBase> { meter.Registers[variavel] }, 1);
                         }
-                    }
-                    catch
-                    {
+                        catch
+                        {
+                            falhaEnvio = true;
+                        }
                     }
 
-                    // BroadcastSend is reported whether or not the sends threw. Because the try
-                    // wraps the whole loop, a throw skips the remaining variables.
-                    ret += STATUS_RESET.BroadcastSend;
+                    // BroadcastSend is reported only when every send succeeded. Each send has its
+                    // own try, so a throw does not skip the remaining variables.
+                    ret += falhaEnvio ? STATUS_RESET.ErrorCommunication : STATUS_RESET.BroadcastSend;
                 }
                 else
                 {
