@@ -45,7 +45,7 @@ namespace DorroVik.Tools.Reset
         /// </summary>
         public static StatusResetHandler Reset(Type type, ResetDescriptor desc, bool isBroadcast = false, int? targetIndex = null)
         {
-            var reset = desc.Resets.TiposDeZeramento.FirstOrDefault(x =>
+            var reset = desc.Resets == null ? null : desc.Resets.TiposDeZeramento.FirstOrDefault(x =>
                 {
                     if (x.Type == type)
                     {
