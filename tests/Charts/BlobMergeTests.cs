@@ -51,6 +51,26 @@ namespace DorroVik.Tests.Charts
         }
 
         [Fact]
+        public void An_observation_only_the_earliest_log_has_keeps_its_own_records()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".blb");
+            try
+            {
+                SuperBlob master = Log(TimeSpan.Zero);
+                master.Observations.Add(BlobFixture.Build(typeof(HarmonicsObservation)));
+                Assert.True(new BlobMergeLogic(new List<SuperBlob> { master, Log(TimeSpan.FromHours(1)) }, path).StartMerge());
+
+                SuperBlob merged = ProtoSerializer.ProtoOpen<SuperBlob>(path);
+                Assert.Equal(4, merged.GetObservation(ObservationType.Measures).Records.Count);
+                BlobFixture.AssertRows(merged.GetObservation(ObservationType.Harmonics));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void Logs_with_different_intervals_are_not_merged()
         {
             SuperBlob other = Log(TimeSpan.FromHours(1));

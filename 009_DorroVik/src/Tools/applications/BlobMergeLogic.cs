@@ -99,8 +99,8 @@ namespace DorroVik.tools.applications
                     // If they're not with the same observation contents, find more observations to copy from.
                     if (masterBlob.AvailableObservations != blob.AvailableObservations)
                     {
-						// These are the flags set in exactly one of the two logs.
-						foreach (ObservationType flag in Utils.GetFlags(masterBlob.AvailableObservations ^ blob.AvailableObservations))
+						// These are the flags set in this log but not in the master.
+						foreach (ObservationType flag in Utils.GetFlags(blob.AvailableObservations & ~masterBlob.AvailableObservations))
 						{
 		                    CopyObservation(blob, masterBlob, flag);
 						}
@@ -109,8 +109,9 @@ namespace DorroVik.tools.applications
                     masterBlob.Observations.ForEach(x =>
                     {
                         // Select changes the blob's current observation, so GetCurrentObservation
-                        // below reads the one matching x.
-                        blob.Select(x.ObservationType);
+                        // below reads the one matching x; one this log lacks keeps its own records.
+                        if (!blob.Select(x.ObservationType))
+                            return;
 
                         x.Records.AddRange(blob.GetCurrentObservation().Records);
                         x.RowsCount += blob.GetCurrentObservation().RowsCount;
