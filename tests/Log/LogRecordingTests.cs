@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using DorroVik.Core;
 using DorroVik.DefEquipamentos;
 using DorroVik.Log;
@@ -91,6 +92,18 @@ namespace DorroVik.Tests.Log
             _slave.Holding[302] = 3;
             LogRecordingLogic.Default.FormatMemory(true);
             Assert.Equal(0, _slave.Holding[301]);
+            Assert.IsType<ErrorStatus>(StatusHandler.Default.Status);
+        }
+
+        [Fact]
+        public void A_PQA700_format_that_leaves_areas_is_reported_after_its_retries()
+        {
+            _meter.EquipFamily = EquipmentFamily.PowerQualityA700;
+            _meter.socketLogRecording = Utils.GetLogRecording(_meter);
+            _slave.Holding[300] = 5;
+            _slave.Holding[302] = 3;
+            // The meter is recording and keeps its areas: the check gives up instead of polling forever.
+            Assert.True(Task.Run(() => LogRecordingLogic.Default.FormatMemory(true)).Wait(TimeSpan.FromSeconds(30)));
             Assert.IsType<ErrorStatus>(StatusHandler.Default.Status);
         }
     }

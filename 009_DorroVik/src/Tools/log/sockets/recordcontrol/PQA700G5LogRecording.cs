@@ -31,7 +31,7 @@ namespace DorroVik.tools.log.sockets.recordcontrol
             // The previous timeout is saved so it can be put back once the retries end.
             this.Equipment.Protocol.PhysicalLayer.Timeout = 5000;
 
-			// Each exception costs one of the 15 attempts. After 15 failed reads the method
+			// Each read costs one of the 15 attempts. After 15 reads without success the method
 			// returns false.
 			while (iLoop > 0 && !bRetorno)
 			{
@@ -41,7 +41,8 @@ namespace DorroVik.tools.log.sockets.recordcontrol
 					// Success means the device reports zero free log areas.
 					bRetorno = (int)Equipment.Registers[AreaCountRegister] == 0;
 				}
-				catch { iLoop--; }
+				catch { }
+				iLoop--;
 			}
 
             // The saved timeout is restored before returning, whether or not formatting was
