@@ -46,7 +46,7 @@ namespace DorroVik.tools.param
 		/// <summary>
 		/// Texto a ser exibido caso se utilize esta classe num Combo Box por exemplo
 		/// </summary>
-		public string Text { get { return Utils.StringLocalizavel(this.LocalizedLabel); } set { Text = value; } }
+		public string Text { get { return Utils.StringLocalizavel(this.LocalizedLabel); } }
 
 		/// <summary>
 		/// Posição da Bit deste elemento
