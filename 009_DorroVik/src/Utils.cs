@@ -975,8 +975,10 @@ namespace DorroVik
             }
             using (MemoryStream stream = new MemoryStream(imgData))
             {
-                System.Drawing.Image img = System.Drawing.Image.FromStream(stream);
-                return (System.Drawing.Bitmap)img;
+                using (System.Drawing.Image img = System.Drawing.Image.FromStream(stream))
+                {
+                    return new System.Drawing.Bitmap(img);
+                }
             }
         }
 
@@ -2083,12 +2085,9 @@ namespace DorroVik
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             {
                 DateTime date;
-                if (DateTime.TryParseExact(value as string, possibleInput, culture, DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeLocal, out date))
+                // The day is read in 2000, the leap year Convert counts from, so 29-Feb reads too.
+                if (DateTime.TryParseExact((value as string) + " 2000", possibleInput.Select(x => x + " yyyy").ToArray(), culture, DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeLocal, out date))
                 {
-                    if (date.Year % 4 != 0)
-                    {
-                        date = date.AddYears(date.Year % 4);
-                    }
                     return new TimeSpan(date.DayOfYear - 1, 0, 0, 0);
                 }
                 else

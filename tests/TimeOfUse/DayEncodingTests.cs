@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -88,6 +89,18 @@ namespace DorroVik.Tests.TimeOfUse
             Assert.Equal(new[] { night }, ranges);
             Assert.Equal((TimeSpan.FromHours(8), TimeSpan.FromHours(18)), (drawn.Start, drawn.Stop));
             Assert.False(DayDefinition.SolveOverlaps(new DayRange { Start = TimeSpan.FromHours(1), Stop = TimeSpan.FromHours(2) }, ranges));
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(59)]
+        [InlineData(60)]
+        [InlineData(365)]
+        public void A_year_span_day_shown_as_text_reads_back_as_the_same_day(int day)
+        {
+            object text = Utils.cvtDaysInYearToText.Convert(TimeSpan.FromDays(day), typeof(string), null, CultureInfo.InvariantCulture);
+
+            Assert.Equal(TimeSpan.FromDays(day), Utils.cvtDaysInYearToText.ConvertBack(text, typeof(TimeSpan), null, CultureInfo.InvariantCulture));
         }
 
         [Fact]
