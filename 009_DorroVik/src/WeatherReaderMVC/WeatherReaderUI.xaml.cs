@@ -32,6 +32,8 @@ namespace WeatherReaderMVC
         /// </summary>
         private bool aSearchRequestIsInProgress;
         private BackgroundWorker backgroundHandleSearchRequest;
+        private TextBlock errorTextBlock;
+        private Brush mainGridBackground;
 
         #endregion
 
@@ -122,11 +124,22 @@ namespace WeatherReaderMVC
             // view instead of a report.
             if (sender == null)
             {
-                this.MainGrid.Background = Brushes.LightGray;
-                this.MainGrid.Children.Add(new TextBlock { Text = DorroVik.Utils.StringLocalizavel("ERROR_InternetFailed"), HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, FontWeight = FontWeights.Bold, FontSize = 14 });
+                if (errorTextBlock == null)
+                {
+                    mainGridBackground = this.MainGrid.Background;
+                    this.MainGrid.Background = Brushes.LightGray;
+                    errorTextBlock = new TextBlock { Text = DorroVik.Utils.StringLocalizavel("ERROR_InternetFailed"), HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, FontWeight = FontWeights.Bold, FontSize = 14 };
+                    this.MainGrid.Children.Add(errorTextBlock);
+                }
             }
             else
             {
+                if (errorTextBlock != null)
+                {
+                    this.MainGrid.Children.Remove(errorTextBlock);
+                    this.MainGrid.Background = mainGridBackground;
+                    errorTextBlock = null;
+                }
                 // Replacing ObjectInstance refreshes every binding in the control, including the
                 // background images.
                 weatherReportProvider.ObjectInstance = sender as WeatherReport;
