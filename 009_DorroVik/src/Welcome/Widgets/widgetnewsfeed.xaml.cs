@@ -205,14 +205,15 @@ namespace DorroVik.Welcome.Widgets
         #endregion
 
         /// <summary>
-        /// Link comes from the item Id and is empty when the item has none. A non-empty URI opens
-        /// through the shell.
+        /// Link comes from the item Id and is empty when the item has none. An absolute http or
+        /// https URI opens through the shell.
         /// </summary>
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            if (!String.IsNullOrEmpty((sender as Hyperlink).NavigateUri.AbsoluteUri))
+            Uri uri = (sender as Hyperlink).NavigateUri;
+            if (uri != null && uri.IsAbsoluteUri && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
-                Process.Start((sender as Hyperlink).NavigateUri.AbsoluteUri);
+                Process.Start(uri.AbsoluteUri);
             }
         }
 
