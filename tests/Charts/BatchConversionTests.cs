@@ -3,7 +3,7 @@ using System.IO;
 using DorroVik.Data;
 using DorroVik.DataView.Tables;
 using DorroVik.Properties;
-using DorroVik.Tests.GBase;
+using DorroVik.Tests.Base;
 using Xunit;
 
 namespace DorroVik.Tests.Charts

@@ -5,7 +5,7 @@ using System.Linq;
 using DorroVik.Data;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
-using DorroVik.Tests.GBase;
+using DorroVik.Tests.Base;
 using DorroVik.tools.applications;
 using Xunit;
 

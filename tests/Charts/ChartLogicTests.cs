@@ -6,7 +6,7 @@ using DorroVik.DataView.Charts;
 using DorroVik.DataView.Charts.Waveform;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
-using DorroVik.Tests.GBase;
+using DorroVik.Tests.Base;
 using DorroVik.Tests.Reports;
 using Xunit;
 

@@ -3,7 +3,7 @@ using DorroVik.Data;
 using DorroVik.DataView.Tables;
 using DorroVik.Log;
 using DorroVik.Properties;
-using DorroVik.Tests.GBase;
+using DorroVik.Tests.Base;
 using Xunit;
 
 namespace DorroVik.Tests.Charts

@@ -46,7 +46,7 @@ namespace DorroVik.Tests.Log
         static LogDownloadTests()
         {
             // The BLB surrogates, registered as MainWindow registers them at start.
-            RuntimeHelpers.RunClassConstructor(typeof(GBase.BlobFixture).TypeHandle);
+            RuntimeHelpers.RunClassConstructor(typeof(Base.BlobFixture).TypeHandle);
         }
 
         public LogDownloadTests()

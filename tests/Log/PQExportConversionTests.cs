@@ -22,7 +22,7 @@ namespace DorroVik.Tests.Log
         static PQExportConversionTests()
         {
             // The BLB surrogates, registered as MainWindow registers them at start.
-            RuntimeHelpers.RunClassConstructor(typeof(GBase.BlobFixture).TypeHandle);
+            RuntimeHelpers.RunClassConstructor(typeof(Base.BlobFixture).TypeHandle);
         }
 
         public void Dispose()

@@ -4,7 +4,7 @@ using System.Reflection;
 using DorroVik.Data;
 using DorroVik.DataView.Tables;
 using DorroVik.Properties;
-using DorroVik.Tests.GBase;
+using DorroVik.Tests.Base;
 using Xunit;
 
 namespace DorroVik.Tests.Start

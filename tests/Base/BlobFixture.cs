@@ -4,7 +4,7 @@ using DorroVik.Data;
 using DorroVik.Log;
 using ProtoBuf.Meta;
 
-namespace DorroVik.Tests.GBase
+namespace DorroVik.Tests.Base
 {
     using Header = DorroVik.Log.Header;
 

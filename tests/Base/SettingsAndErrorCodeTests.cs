@@ -1,7 +1,7 @@
 using DorroVik.StatusServices;
 using Xunit;
 
-namespace DorroVik.Tests.GBase
+namespace DorroVik.Tests.Base
 {
     public class SettingsAndErrorCodeTests
     {

@@ -5,7 +5,7 @@ using DorroVik.Data;
 using DorroVik.Log;
 using Xunit;
 
-namespace DorroVik.Tests.GBase
+namespace DorroVik.Tests.Base
 {
     public class BlobTests
     {

@@ -6,7 +6,7 @@ using DorroVik.StatusServices;
 using Xunit;
 using static DorroVik.StatusServices.ErrorCodes;
 
-namespace DorroVik.Tests.GBase
+namespace DorroVik.Tests.Base
 {
     public class StatusReportTests
     {

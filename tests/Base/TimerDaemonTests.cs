@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Threading;
 using Xunit;
 
-namespace DorroVik.Tests.GBase
+namespace DorroVik.Tests.Base
 {
     public class TimerDaemonTests
     {

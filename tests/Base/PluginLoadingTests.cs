@@ -7,12 +7,12 @@ using DorroVik.Plugins;
 using DorroVik.Themes;
 using Xunit;
 
-namespace DorroVik.Tests.GBase
+namespace DorroVik.Tests.Base
 {
     public class PluginLoadingTests
     {
         /// <summary>The plugins folder beside DorroVik.exe, where the plug-in projects' builds put their assemblies.</summary>
-        static readonly string PluginsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "009_DorroVik", "bin",
+        static readonly string PluginsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "DorroVik", "bin",
             new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48", "plugins");
 
         /// <summary>
