@@ -78,7 +78,7 @@ namespace PluginTheEye
                     }
                 else
                     throw new InvalidOperationException();
-                vakue_changed();
+                value_changed();
             }
         }
         private List<LineSeries> getAxisSeries(string axis)
@@ -132,7 +132,7 @@ namespace PluginTheEye
         /// Setting the model to null and back forces the WPF plot to pick up the changed series and
         /// axes.
         /// </summary>
-        private void vakue_changed()
+        private void value_changed()
         {
             PlotModel original = Model;
             Model = null;
@@ -201,7 +201,7 @@ namespace PluginTheEye
                         if (newAxis == null)
                             createLinearAxis(axisKey, position);
                         serie.YAxisKey = axisKey;
-                        vakue_changed();
+                        value_changed();
                     }
                     var collection = dp.Samples;
 					// Samples are locked while copied so the chart never reads a half-updated
