@@ -183,7 +183,7 @@ namespace PluginTheEye {
             gridBuilder(grid);
             // These handlers are added on every selection of the tab and none are removed here, so
             // each reselection adds another set of subscribers to the same Handler.
-            Handler.Error += Kal_Error;
+            Handler.Error += Handler_Error;
             Handler.StartedAq += (s, d) => grid.SetStatusLedColor(Brushes.Orange);
             Handler.EndedAq += (s, d) => grid.SetStatusLedColor(Brushes.Green);
             try {
@@ -388,7 +388,7 @@ namespace PluginTheEye {
             }
         }
 
-        private void Kal_Error(object sender, EventArgs e) {
+        private void Handler_Error(object sender, EventArgs e) {
             grid.SetStatusLedColor(Brushes.Red);
         }
         /// <summary>
