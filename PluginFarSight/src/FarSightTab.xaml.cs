@@ -180,7 +180,7 @@ namespace PluginFarSight
 
                 if (_Grid.VirtualEquipment is Meter)
                 {
-                    GridBuilder((Grid)_Grid);
+                    GridBuilder(_Grid);
                     _Grid.Initialize();
                 }
             }
@@ -476,7 +476,7 @@ namespace PluginFarSight
             _Grid.VirtualEquipment = (sender as ConnectionMngControl).CurrentEquipment;
             ResetStatus();
 
-            GridBuilder((Grid)_Grid);
+            GridBuilder(_Grid);
             _Grid.Initialize();
 
             EquipmentReturn(_Grid.VirtualEquipment);
