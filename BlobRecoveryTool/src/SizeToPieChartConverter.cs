@@ -24,8 +24,7 @@ namespace BlobRecoveryTool
             // ints. A total of 0 gives NaN or infinity, which the check below clamps.
             var filledValue = (int)values[0];
             var barValue = (int)values[1];
-            var barMaxValue = barValue;
-            var angle = (double)filledValue / (double)barMaxValue * 360;
+            var angle = (double)filledValue / (double)barValue * 360;
 
             //This is needed because if the angle is exactly 360 the path will not be drawn at all (therefore not be shown)
             if (double.IsNaN(angle) || double.IsInfinity(angle) || angle == 360)
