@@ -159,7 +159,7 @@ namespace PluginStatisticalAnalysis
                 {
                     // Without a break, a header matching several sets is offered to all of them;
                     // trytoAdd ignores it for any set whose slot of that kind is already filled.
-                    if (CompleteHeaders.VerifyEquityBetweenHeaders(Observation.Headers[i], myL[aux].getNotNull()))
+                    if (CompleteHeaders.VerifyEqualityBetweenHeaders(Observation.Headers[i], myL[aux].getNotNull()))
                     {
                         found = 1;
                         myL[aux].trytoAdd(Observation.Headers[i]);

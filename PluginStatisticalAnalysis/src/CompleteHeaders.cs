@@ -348,7 +348,7 @@ namespace PluginStatisticalAnalysis
         /// ValueType and Name are left out so min, avg and max of one quantity compare equal. A
         /// null on either side never matches.
         /// </summary>
-        public static bool VerifyEquityBetweenHeaders(Header a, Header b)
+        public static bool VerifyEqualityBetweenHeaders(Header a, Header b)
         {
             if (a == null || b == null)
             {
