@@ -60,10 +60,10 @@ namespace PnPAL.Protocol.Modbus
                 {
                     int deviceSerial;
                     if (!(int.TryParse((id.Substring(14, 10)), out deviceSerial))) return null;
-                    int velocidad = 3200;
-                    int puertoR232 = 0;
+                    int family = 3200;
+                    int model = 0;
                     string firmwareVersion = id.Substring(32, 4);
-                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase(marca, velocidad, puertoR232, firmwareVersion), deviceSerial.ToString(), null);
+                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase(marca, family, model, firmwareVersion), deviceSerial.ToString(), null);
                 }
 
             return null;
