@@ -148,8 +148,7 @@ namespace PnPAL.Protocol.Modbus
             frame[5] = 0x01;
 
             CRC.EvaluateCRC(frame);
-            var resp = this.SendAndReceiveMessage(frame, 7);
-            return resp;
+            return this.SendAndReceiveMessage(frame, 7);
         }
 
         /// <summary>

@@ -130,13 +130,12 @@ namespace PnPAL.Protocol.Modbus
         public string ReadSerialNumber()
         {
             var resp = (byte[])this.RunFunction("ReadSerialNumber", Address);
-            string sernum = resp[3].ToString("X2") +
+            return resp[3].ToString("X2") +
                             resp[4].ToString("X2") +
                             resp[5].ToString("X2") +
                             resp[6].ToString("X2") +
                             resp[7].ToString("X2") +
                             resp[8].ToString("X2");
-            return sernum;
         }
 
         public int ReadFirmwareVersion()
@@ -144,15 +143,13 @@ namespace PnPAL.Protocol.Modbus
             var resp = (byte[])this.RunFunction("ReadFirmwareVersion", Address);
             // Response bytes 3 and 4 hold a big-endian 16-bit value; reversing only on
             // little-endian hosts keeps the result host-independent.
-            int fw_version = BitConverter.IsLittleEndian ? BitConverter.ToInt16((resp.Skip(3).Take(2).Reverse().ToArray()), 0) : BitConverter.ToInt16((resp.Skip(3).Take(2).ToArray()), 0);
-            return fw_version;
+            return BitConverter.IsLittleEndian ? BitConverter.ToInt16((resp.Skip(3).Take(2).Reverse().ToArray()), 0) : BitConverter.ToInt16((resp.Skip(3).Take(2).ToArray()), 0);
         }
 
         public int ReadFirmwareCheckSum()
         {
             var resp = (byte[])this.RunFunction("ReadFirmwareChecksum", Address);
-            int fw_checksum = BitConverter.IsLittleEndian ? BitConverter.ToInt16((resp.Skip(3).Take(2).Reverse().ToArray()), 0) : BitConverter.ToInt16((resp.Skip(3).Take(2).ToArray()), 0);
-            return fw_checksum;
+            return BitConverter.IsLittleEndian ? BitConverter.ToInt16((resp.Skip(3).Take(2).Reverse().ToArray()), 0) : BitConverter.ToInt16((resp.Skip(3).Take(2).ToArray()), 0);
         }
 
         /// <summary>
