@@ -1,3 +1,4 @@
+using EquipmentCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,7 +57,7 @@ namespace PnPAL.Protocol.Modbus {
             // A serial below 1000 is taken to mean the device is not an M050, so identification
             // returns null.
             if(rsn >= 1000)
-                return new EquipmentIdentification(new EquipInfoBase("VELLENO", 264, 0,rsn.ToString()), frmW.ToString());
+                return new EquipmentIdentification(new EquipInfoBase("VELLENO", EquipmentUtils.M050, 0,rsn.ToString()), frmW.ToString());
             return null;
         }
 

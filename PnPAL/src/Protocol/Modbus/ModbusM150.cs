@@ -1,3 +1,4 @@
+using EquipmentCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -190,7 +191,7 @@ namespace PnPAL.Protocol.Modbus
             // firmware is read.
             int rsn = (readed[3] << 8) | (readed[4]);//readed
             if((rsn >> 8) == Convert.ToInt32(Address))
-                return new EquipmentIdentification(new EquipInfoBase("VELLENO", 265, 0, "1.0.0i"),"-");
+                return new EquipmentIdentification(new EquipInfoBase("VELLENO", EquipmentUtils.M150, 0, "1.0.0i"),"-");
             return null;
         }
     }

@@ -1,3 +1,4 @@
+using EquipmentCore;
 using System.Collections.Generic;
 using System.Linq;
 using static System.String;
@@ -60,7 +61,7 @@ namespace PnPAL.Protocol.Modbus
                 {
                     int deviceSerial;
                     if (!(int.TryParse((id.Substring(14, 10)), out deviceSerial))) return null;
-                    int family = 3200;
+                    int family = EquipmentUtils.Shark200;
                     int model = 0;
                     string firmwareVersion = id.Substring(32, 4);
                     return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase(marca, family, model, firmwareVersion), deviceSerial.ToString(), null);

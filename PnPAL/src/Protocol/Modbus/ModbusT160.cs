@@ -1,3 +1,4 @@
+using EquipmentCore;
 using PnPAL.RPC;
 using System;
 using System.Collections.Generic;
@@ -194,7 +195,7 @@ namespace PnPAL.Protocol.Modbus
                 // The address compared is the high byte of response bytes 3 and 4, that is byte 3.
                 int modbusAddr = (res[3] << 8 | res[4]);
                 if (modbusAddr >>8 == Convert.ToInt32(this.Address))
-                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x104, 0, "1.0.0i"),"-", null);
+                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", EquipmentUtils.T160, 0, "1.0.0i"),"-", null);
                 else
                     return null;
             }

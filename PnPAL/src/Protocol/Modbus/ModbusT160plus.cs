@@ -1,3 +1,4 @@
+using EquipmentCore;
 using PnPAL.RPC;
 using System;
 using System.Linq;
@@ -185,7 +186,7 @@ namespace PnPAL.Protocol.Modbus
                 // Data bytes are big-endian on the wire and reversed for a little-endian
                 // BitConverter.
                 if(BitConverter.ToInt16((modbusAddrMsg.Skip(3).Take(2).Reverse().ToArray()),0) == (byte)this.Address)
-                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x106, 0, "1.0.0"), serial.ToString(), null);
+                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", EquipmentUtils.T160p, 0, "1.0.0"), serial.ToString(), null);
                 else 
                     return null;
             }

@@ -1,3 +1,4 @@
+using EquipmentCore;
 using PnPAL.RPC;
 using System;
 using System.Linq;
@@ -208,7 +209,7 @@ namespace PnPAL.Protocol.Modbus
                     fw_checksum == 0x5B61)
                 {
                     var sernum = this.ReadSerialNumber();
-                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", 0x107, 0, $"V{fw_version}"), sernum, null);
+                    return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("IMS", EquipmentUtils.T161p, 0, $"V{fw_version}"), sernum, null);
                 }
                 else
                     return null;
