@@ -1,3 +1,4 @@
+using EquipmentCore;
 using PnPAL;
 using PnPAL.Physical;
 using PnPAL.Protocol;
@@ -26,7 +27,7 @@ namespace DorroVik.Core
             base.CreateRegisterDictionary();
 
             // Family 174 is the ModbusT500 path, which CreateMeter builds with 0-based addressing.
-            if (EquipFamily == 174)
+            if (EquipFamily == EquipmentUtils.T500)
             {
                 // Forces a fresh read so the check below compares the device's current value, not
                 // a cached one.

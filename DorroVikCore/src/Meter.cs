@@ -1,3 +1,4 @@
+using EquipmentCore;
 using PnPAL.Physical;
 using PnPAL.Physical.Layers;
 using PnPAL.Protocol;
@@ -44,19 +45,19 @@ namespace DorroVik.Core
             string equip_sn = protocolArgs[5] as string;
             bool basic_condition = (bool)protocolArgs[6];
 
-            if (equipID == 240)
+            if (equipID == EquipmentUtils.P300)
             {
                 equip = new EquipP300();
                 // equipAddress must parse as an int here; a non-numeric address throws
                 // FormatException.
                 equip.Protocol = new ModbusP300(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 250 || equipID == 150)
+            else if (equipID == EquipmentUtils.P600 || equipID == EquipmentUtils.PCAP485)
             {
                 equip = new EquipP600();
                 equip.Protocol = new ModbusP600(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 72)
+            else if (equipID == EquipmentUtils.SMCM)
             {
                 equip = new EquipSMCM();
                 equip.Protocol = new ModbusSMCM(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
@@ -67,61 +68,61 @@ namespace DorroVik.Core
                 // Bravazo defaults to MSW_LSB word order and 0-based addressing when none is given.
                 equip.Protocol = new ModbusBravazo(swap_mode ?? SwapMode.Byte, addr_mode.GetValueOrDefault(), int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 3200)
+            else if (equipID == EquipmentUtils.Shark200)
             {
                 equip = new EquipShark200();
                 equip.Protocol = new ModbusShark(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(), int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 186 || equipID == 188 || equipID == 173 || equipID == 203 || equipID == 300 || equipID == 93 || equipID == 310)
+            else if (equipID == EquipmentUtils.SCA4_06 || equipID == EquipmentUtils.SCA4_12 || equipID == EquipmentUtils.STRA || equipID == EquipmentUtils.SMIN500 || equipID == EquipmentUtils.SMCD || equipID == EquipmentUtils.SCAP200 || equipID == EquipmentUtils.SMCPF)
             {
                 equip = new EquipVELLENOLegacy();
                 equip.Protocol = new ModbusCAP485(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 174)
+            else if (equipID == EquipmentUtils.T500)
             {
                 equip = new EquipVELLENOLegacy();
                 // 0-based addressing is fixed regardless of protocolArgs.
                 equip.Protocol = new ModbusT500(swap_mode.GetValueOrDefault(), AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 15201)
+            else if (equipID == EquipmentUtils.PM210)
             {
                 equip = new EquipSchneiderPM210();
                 // Schneider and the fixed-mode devices below ignore the caller's swap and
                 // addressing settings.
                 equip.Protocol = new ModbusSchneider(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 7650)
+            else if (equipID == EquipmentUtils.ION7650)
             {
                 equip = new EquipSchneiderION7650();
                 equip.Protocol = new ModbusSchneider(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 107)
+            else if (equipID == EquipmentUtils.SEL751)
             {
                 equip = new ModbusEquipment();
                 equip.Protocol = new ModbusSEL(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 265)
+            else if (equipID == EquipmentUtils.M150)
             {
                 equip = new ModbusEquipment();
                 equip.Protocol = new ModbusM150(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 260)
+            else if (equipID == EquipmentUtils.T160)
             {
                 equip = new ModbusEquipment();
                 equip.Protocol = new ModbusT160(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 262)
+            else if (equipID == EquipmentUtils.T160p)
             {
                 equip = new ModbusEquipment();
                 equip.Protocol = new ModbusT160plus(SwapMode.Word, addr_mode.GetValueOrDefault(AddressingMode.Long), int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 264)
+            else if (equipID == EquipmentUtils.M050)
             {
                 equip = new ModbusEquipment();
                 // WSDF word order is used only for this device.
                 equip.Protocol = new ModbusM050(SwapMode.Word, AddressingMode.Short, int.Parse(equipAddress), null, commType, networkArgs);
             }
-            else if (equipID == 273 || equipID == 266 || equipID == 261 || equipID == 350 || equipID == 390 || equipID == 175 || equipID == 450 || equipID == 340 || equipID == 500 || equipID == 490 || equipID == 440 || equipID == 470 || equipID == 267 || equipID == 351 || equipID == 341)
+            else if (equipID == EquipmentUtils.M500 || equipID == EquipmentUtils.M200 || equipID == EquipmentUtils.M100 || equipID == EquipmentUtils.P600_2 || equipID == EquipmentUtils.PQ600 || equipID == EquipmentUtils.T500_2 || equipID == EquipmentUtils.P700 || equipID == EquipmentUtils.P300_2 || equipID == EquipmentUtils.PQA700 || equipID == EquipmentUtils.PQ700 || equipID == EquipmentUtils.PQ300 || equipID == EquipmentUtils.MQ700 || equipID == EquipmentUtils.M300 || equipID == EquipmentUtils.L600 || equipID == EquipmentUtils.L300)
             {
                 equip = new ModbusEquipment();
 
