@@ -108,7 +108,7 @@ namespace PnPAL.Protocol
                     b = this.PhysicalLayer.Read(1).First();
                     bytes.Add(b);
                 }
-                while (b != 0x7E);
+                while (b != _HDLC_FLAG_SEQUENCE);
 
                 return hdlc_decode(bytes.ToArray());
             }
@@ -137,7 +137,7 @@ namespace PnPAL.Protocol
                 throw new ProtocolException("Too few bytes were read.");
             }
 
-            if (inp.First() != 0x7E || inp.Last() != 0x7E)
+            if (inp.First() != _HDLC_FLAG_SEQUENCE || inp.Last() != _HDLC_FLAG_SEQUENCE)
             {
                 throw new ProtocolException("First and last byte should be 0x7e.");
             }
@@ -150,7 +150,7 @@ namespace PnPAL.Protocol
 
                 if (b == _HDLC_ESCAPE_SEQUENCE)
                 {
-                    nextIsEscape = 32;
+                    nextIsEscape = _HDLC_ESCAPE_VALUE;
                 }
                 else
                 {
@@ -202,7 +202,7 @@ namespace PnPAL.Protocol
                 }
                 // Control bytes below 0x20 and the flag and escape values are escaped, e.g. 0x7E
                 // is sent as 0x7D 0x5E.
-                if (b < 0x20 || b == 0x7D || b == 0x7E)
+                if (b < 0x20 || b == _HDLC_ESCAPE_SEQUENCE || b == _HDLC_FLAG_SEQUENCE)
                 {
                     output.Add(_HDLC_ESCAPE_SEQUENCE);
                     output.Add((byte)(b ^ _HDLC_ESCAPE_VALUE));
@@ -213,7 +213,7 @@ namespace PnPAL.Protocol
                 }
             }
 
-            output.Add(0x7E);
+            output.Add(_HDLC_FLAG_SEQUENCE);
             return output.ToArray();
         }
 
