@@ -427,8 +427,7 @@ namespace DorroVik
         {
             var item = _avalonHandler.GetActiveDocument();
             var cItem = item.Content as DocumentViewer;
-            var tabItem = cItem.Tag as DataView.Reports.ReportView;
-            return tabItem;
+            return cItem.Tag as DataView.Reports.ReportView;
         }
 
         private string GetXPSPath(Stream xps, int id)

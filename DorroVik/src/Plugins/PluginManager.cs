@@ -445,8 +445,7 @@ namespace DorroVik.Plugins
                         () =>
                         {
                             // Plugins always get a list, which is empty when there is no default.
-                            var el = DorroVik.Projects.Equipments.EquipmentList.Default ?? new EquipmentList();
-                            return el;
+                            return DorroVik.Projects.Equipments.EquipmentList.Default ?? new EquipmentList();
                         }), System.Windows.Threading.DispatcherPriority.Send);
                     while (p.Wait() != System.Windows.Threading.DispatcherOperationStatus.Completed)
                         continue;
