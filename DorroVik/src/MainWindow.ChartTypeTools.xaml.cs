@@ -124,7 +124,7 @@ namespace DorroVik
                     // untouched.
                     if (powerOpenDialog.Execute.GetValueOrDefault())
                     {
-                        var tou = (DorroVik.TimeOfUse.Serialization.TimeOfUseSave)DorroVik.TimeOfUse.Serialization.TimeOfUseSave.LoadFromFile(powerOpenDialog.FileName);
+                        var tou = DorroVik.TimeOfUse.Serialization.TimeOfUseSave.LoadFromFile(powerOpenDialog.FileName);
                         c._logic.CurrentTimeOfUseConfiguration = tou;
                         c.HiddenTimeOfUse(btnMostrarOcultarFaixasDeUso.IsChecked.Value);
                         c.RefreshPlot(true);
