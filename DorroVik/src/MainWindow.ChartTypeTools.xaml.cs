@@ -197,7 +197,7 @@ namespace DorroVik
 
         private void btnSaveWaveReplay_Click(object sender, RoutedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // The view writes its replay values first, so the Save below persists them.
@@ -209,7 +209,7 @@ namespace DorroVik
 
         private void btnBackDist_Click(object sender, RoutedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // The order matters. The disturbance is stepped first, the selection is marked,
@@ -228,7 +228,7 @@ namespace DorroVik
 
         private void btnFrontDist_Click(object sender, RoutedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // Same sequence as btnBackDist_Click, stepping forward.
@@ -244,7 +244,7 @@ namespace DorroVik
 
         private void btnWaveReplayPlay_Checked(object sender, RoutedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // The timer Tag is a whole number of milliseconds. The five-argument TimeSpan
@@ -268,9 +268,9 @@ namespace DorroVik
         private void btnWaveReplayPlay_Unchecked(object sender, RoutedEventArgs e)
         {
             // Unlike the other replay handlers, this one does nothing when no document is active.
-            if (((ContentControl)_avalonHandler.GetActiveDocument()) != null)
+            if (_avalonHandler.GetActiveDocument() != null)
             {
-                if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+                if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                     return;
 
                 c.Stop();
@@ -279,7 +279,7 @@ namespace DorroVik
 
         private void btnWaveReplayRepeat_Click(object sender, RoutedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // Flips the composer's repeat flag on each click.
@@ -288,7 +288,7 @@ namespace DorroVik
 
         private void NewWaves_Checked(object sender, RoutedEventArgs e)
         {
-            Composer c = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as Composer;
+            Composer c = _avalonHandler.GetActiveDocument().Content as Composer;
             // The button Header is the wave key. Its first character keys DicQuantity. For
             // example, a header "Uab" looks up DicLine["Uab"] and DicQuantity['U']. An empty
             // header makes First() throw.
@@ -335,7 +335,7 @@ namespace DorroVik
         }
         private void NewWaves_Unchecked(object sender, RoutedEventArgs e)
         {
-            Composer c = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as Composer;
+            Composer c = _avalonHandler.GetActiveDocument().Content as Composer;
             string Wave = (string)(sender as ToggleButton).Header;
 
             if (c == null)
@@ -365,7 +365,7 @@ namespace DorroVik
 
         private void cbxStartCycles_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // No selection means 0 cycles. Otherwise the item's Tag is parsed as an integer, and a
@@ -376,7 +376,7 @@ namespace DorroVik
 
         private void cbxEndCycles_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // No selection means 0, as for the start cycles.
@@ -386,7 +386,7 @@ namespace DorroVik
 
         private void cbxDistCycles_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // No selection means 0, as for the start cycles.
@@ -396,7 +396,7 @@ namespace DorroVik
 
         private void cbxVoltageType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // Tag holds "True" or "False" for bool.Parse, which ignores case. No selection means
@@ -481,7 +481,7 @@ namespace DorroVik
 
         private void cbxWaveCycles_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c))
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c))
                 return;
 
             // No selection means 0. Axis limits are set after the redraw so they match the new
@@ -495,7 +495,7 @@ namespace DorroVik
         {
             // Unlike the cycle boxes, no selection here leaves the samples unchanged instead of
             // using 0.
-            if (!(((ContentControl)_avalonHandler.GetActiveDocument()).Content is Composer c) || cbxWaveSamples.SelectedIndex == -1)
+            if (!(_avalonHandler.GetActiveDocument().Content is Composer c) || cbxWaveSamples.SelectedIndex == -1)
                 return;
 
             int Teste = int.Parse((string)(cbxWaveSamples.SelectedItem as ComboBoxItem).Tag);
@@ -698,7 +698,7 @@ namespace DorroVik
             WriteActivity("Mudança de cor");
             try
             {
-                ((IComposedChartView)((ContentControl)_avalonHandler.GetActiveDocument()).Content).AsChartView();
+                ((IComposedChartView)_avalonHandler.GetActiveDocument().Content).AsChartView();
                 var v = (sender as FrameworkElement).Tag as ColoredElement;
 
                 v.ApplyColorToElement();

@@ -177,7 +177,7 @@ namespace DorroVik {
 			if (_menuItem != null && _menuItem.CommandParameter != null) {
 				ReportType _type = (ReportType)_menuItem.CommandParameter;
 				WriteActivity(_type + " Clicked");
-				TableView _tableView = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+				TableView _tableView = _avalonHandler.GetActiveDocument().Content as TableView;
 				if (_tableView != null) {
 					var _blob = _tableView.GetClonedDataSource();
 					// The area report uses the table's cloned data source, with the observation
@@ -456,7 +456,7 @@ namespace DorroVik {
 
 		private void AlternateTable(ObservationType type) {
 			WriteBusy("TABELA_CarregandoTabela");
-			TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+			TableView view = _avalonHandler.GetActiveDocument().Content as TableView;
 			SuperBlob blob = view.GetDataSource();
 			ObservationType lastObsType = Utils.dicReverseTableType[view.CurrentType];
 			// The blob must contain an observation of the requested type, otherwise First throws.
@@ -524,7 +524,7 @@ namespace DorroVik {
 		}
 		private void btnSalvarTabela_Click(object sender, RoutedEventArgs e) {
 			WriteActivity("Salvar Tabela Clicked");
-			TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+			TableView view = _avalonHandler.GetActiveDocument().Content as TableView;
 			string fileName = view.GetTableInfo().AreaName;
 			PowerSaveDialog _dialog = new PowerSaveDialog(PowerSaveDialog.TipoArquivo.BLB, Utils.StringLocalizavel("DIALOG_SalvarTabela"), fileName);
 			if (_dialog.Execute ?? false) {

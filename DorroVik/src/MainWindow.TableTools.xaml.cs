@@ -59,7 +59,7 @@ namespace DorroVik
 		{
 			WriteActivity("Exportar para Comtrade Clicked");
 
-			var activeTable = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+			var activeTable = _avalonHandler.GetActiveDocument().Content as TableView;
 
 			// Closing this dialog without valid input ends the export before the file prompt.
 			var tpTcStationName = new ComtradeInfo();
@@ -190,7 +190,7 @@ namespace DorroVik
 		{
 			try
 			{
-				TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+				TableView view = _avalonHandler.GetActiveDocument().Content as TableView;
 
 				// Ratios cannot be applied to a filtered table; the warning is shown and nothing
 				// changes.
@@ -308,7 +308,7 @@ namespace DorroVik
 		{
 			using (new StackedCursorOverride())
 			{
-				TableView activeTable = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+				TableView activeTable = _avalonHandler.GetActiveDocument().Content as TableView;
 
 				this.HasDiscontinuities = activeTable.HasDiscontinuities;
 
@@ -324,7 +324,7 @@ namespace DorroVik
 		{
 			using (new StackedCursorOverride())
 			{
-				TableView activeTable = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+				TableView activeTable = _avalonHandler.GetActiveDocument().Content as TableView;
 
 				if (activeTable.AreDiscontinuitiesShown)
 				{
@@ -338,7 +338,7 @@ namespace DorroVik
 		{
 			using (new StackedCursorOverride())
 			{
-				TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+				TableView view = _avalonHandler.GetActiveDocument().Content as TableView;
 
 				if (view.Discontinuities != null && view.Discontinuities.Count() != 0)
 				{
@@ -366,7 +366,7 @@ namespace DorroVik
 		{
 			using (new StackedCursorOverride())
 			{
-				TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+				TableView view = _avalonHandler.GetActiveDocument().Content as TableView;
 
 				if (view.Discontinuities != null && view.Discontinuities.Count() != 0)
 				{

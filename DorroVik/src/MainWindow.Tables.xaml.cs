@@ -41,7 +41,7 @@ namespace DorroVik
             
             WriteActivity("Modificar Colunas Clicked");
             //setting up the columns to be shown
-            var view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+            var view = _avalonHandler.GetActiveDocument().Content as TableView;
 
             //clear the last catched error message to be reused
             Utils.ClearStatus();
@@ -201,7 +201,7 @@ namespace DorroVik
             WriteActivity("Resetar Linhas Somente Válidos Clicked");
             using (new StackedCursorOverride(false))
             {
-                var view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+                var view = _avalonHandler.GetActiveDocument().Content as TableView;
                 
                 // false drops the valid-rows-only filter that btnFiltrarSomenteValidos applied
                 // with true.
@@ -213,7 +213,7 @@ namespace DorroVik
         {
             WriteActivity("Reset Linhas Clicked");
 
-            var view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+            var view = _avalonHandler.GetActiveDocument().Content as TableView;
             
             // Only the date pickers go back to the table bounds. No FilterLines call is made here.
             dtInicioFiltro.Value = view.GetTableInfo().FirstRegister;
@@ -228,7 +228,7 @@ namespace DorroVik
             WriteActivity("Filtrar Linhas Somente Válidos Clicked");
             using (new StackedCursorOverride(false))
             {
-                var view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+                var view = _avalonHandler.GetActiveDocument().Content as TableView;
                 view.FilterLines(true);
                 WriteSuccess("TABELA_LinhasModificadas");
             }
@@ -245,7 +245,7 @@ namespace DorroVik
                 if (DateTime.TryParse(dtInicioFiltro.Value.ToString(), out inicio) &&
                      DateTime.TryParse(dtFinalFiltro.Value.ToString(), out final))
                 {
-                    var view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+                    var view = _avalonHandler.GetActiveDocument().Content as TableView;
 
                     // Clamps the requested range to the table's first and last register before
                     // filtering. The picker values are changed too, so the user sees the range
@@ -294,7 +294,7 @@ namespace DorroVik
             {
                 if (cbxChangeBLBInterval.SelectedIndex != -1)
                 {
-                    var view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+                    var view = _avalonHandler.GetActiveDocument().Content as TableView;
                     // The Key of the selected pair is the target interval passed to the
                     // conversion. Value is only the display text.
                     view.ConvertObservationInterval(((KeyValuePair<float, string>)cbxChangeBLBInterval.SelectedItem).Key);
@@ -575,7 +575,7 @@ namespace DorroVik
         {
             WriteActivity("Exportar para CSV Clicked");
 
-            TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+            TableView view = _avalonHandler.GetActiveDocument().Content as TableView;
 
             string suggestedFileName = view.GetTableInfo().FileName.Split('\\').Last().Replace(".blb", ".csv");
             // Mode 10 reuses the recording's file name, so "C:\dados\medicao.blb" suggests
@@ -639,7 +639,7 @@ namespace DorroVik
         {
             WriteActivity("Exportar para TXT Clicked");
 
-            TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+            TableView view = _avalonHandler.GetActiveDocument().Content as TableView;
 
             string suggestedFileName = view.GetTableInfo().FileName.Split('\\').Last().Replace(".blb", ".txt");
             // Outside mode 10 the suggested TXT name is just the area name.
@@ -692,7 +692,7 @@ namespace DorroVik
         {
             WriteActivity("Exportar para XML Clicked");
 
-            TableView view = ((ContentControl)_avalonHandler.GetActiveDocument()).Content as TableView;
+            TableView view = _avalonHandler.GetActiveDocument().Content as TableView;
 
 
             // The XML button is visible only for table types listed in its Tag, as set in
