@@ -20,8 +20,7 @@ namespace DorroVik.mobileApp
 			AndroidController manager = AndroidController.Instance;
 			manager.UpdateDeviceList();
 			string dev = manager.ConnectedDevices[0];
-			bool installed = manager.GetConnectedDevice(dev).InstallApk(filePath, -1);
-			return installed;
+			return manager.GetConnectedDevice(dev).InstallApk(filePath, -1);
 		}
 	}
 }

@@ -183,13 +183,12 @@ namespace DorroVik.Projects.Equipments
         /// </summary>
         public bool IsValidEquipment()
         {
-            bool result =
+            return
                 !(string.IsNullOrEmpty(AddressingMode) ||
                 string.IsNullOrEmpty(SwapMode) ||
                 string.IsNullOrEmpty(SerialNumber) ||
                 !CommonEquipmentSettings.IsValidEquipment() ||
                 !IPAdress.IsIPValid());
-            return result;
         }
     }
 }

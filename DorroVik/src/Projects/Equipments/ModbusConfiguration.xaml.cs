@@ -181,13 +181,12 @@ namespace DorroVik.Projects.Equipments
         /// </summary>
         public bool IsValidEquipment()
         {
-            bool result =
+            return
                 !(string.IsNullOrEmpty(AddressingMode) ||
                 string.IsNullOrEmpty(SwapMode) ||
                 string.IsNullOrEmpty(SerialNumber) ||
                 !CommonEquipmentSettings.IsValidEquipment() ||
                 !ValidNetAddress());
-            return result;
         }
 
         /// <summary>
