@@ -58,8 +58,7 @@ namespace DorroVik.Projects.Equipments {
         internal void Start(MainWindow.ConnectToEquipmentCommand.ICommandOnExecute action) {
             EquipmentTab.ListView = new CustomListView() { SelectionMode = SelectionMode.Single };
             EquipmentTab.UpdateSource();
-            // Fluent.ContextMenu derives from the WPF ContextMenu, so this cast always succeeds.
-            EquipmentTab.ListView.ContextMenu = (System.Windows.Controls.ContextMenu)ContextMenuInitialization(action);
+            EquipmentTab.ListView.ContextMenu = ContextMenuInitialization(action);
             GridBuilder(EquipmentTab.ListView);
         }
 

@@ -237,9 +237,7 @@ namespace DorroVik.Projects.Equipments
         /// </summary>
         private void AddEquipmentToList(EquipmentData eqData)
         {
-            // If equipDef is not an EquipInfoBase, the cast throws, and that exception falls
-            // through to the rethrow.
-            EquipInfoBase eInfo = ((EquipInfoBase)eqData.equipDef);
+            EquipInfoBase eInfo = eqData.equipDef;
             string equipName = eInfo.Equipamento.Name;
             string equipModel = eInfo.Modelo.Name;
 
