@@ -4,6 +4,7 @@ namespace DorroVik.Firmware
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading;
+    using EquipmentCore;
     using Core;
     using DefEquipamentos;
     using PnPAL;
@@ -297,12 +298,12 @@ namespace DorroVik.Firmware
                 {
                     Thread.Sleep(1000);
 
-                    if (fwud.Equipamento == 350 || fwud.Equipamento == 450 || fwud.Equipamento == 340 || fwud.Equipamento == 390 || fwud.Equipamento == 490 || fwud.Equipamento == 500 || fwud.Equipamento == 440 || fwud.Equipamento == 470)
+                    if (fwud.Equipamento == EquipmentUtils.P600_2 || fwud.Equipamento == EquipmentUtils.P700 || fwud.Equipamento == EquipmentUtils.P300_2 || fwud.Equipamento == EquipmentUtils.PQ600 || fwud.Equipamento == EquipmentUtils.PQ700 || fwud.Equipamento == EquipmentUtils.PQA700 || fwud.Equipamento == EquipmentUtils.PQ300 || fwud.Equipamento == EquipmentUtils.MQ700)
                     {
                         fwud.EquipmentAddress = (byte)1;
                     }
 
-                    eq = ConnectToEquipmentHandler((byte)fwud.EquipmentAddress, fwud.Equipamento == 175);
+                    eq = ConnectToEquipmentHandler((byte)fwud.EquipmentAddress, fwud.Equipamento == EquipmentUtils.T500_2);
 
                     if (eq != null)
                     {
