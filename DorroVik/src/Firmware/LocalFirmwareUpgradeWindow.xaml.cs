@@ -529,34 +529,34 @@ namespace DorroVik.Firmware
 			{
 				using (MemoryStream memoryStream = new MemoryStream())
 				{
-					byte[] array = new byte[2048];
+					byte[] buffer = new byte[2048];
 					while (true)
 					{
-						int num = fs.Read(array, 0, 2048);
-						if (num == 0)
+						int read = fs.Read(buffer, 0, 2048);
+						if (read == 0)
 						{
 							break;
 						}
-						memoryStream.Write(array, 0, num);
+						memoryStream.Write(buffer, 0, read);
 					}
 					memoryStream.Seek(0L, SeekOrigin.Begin);
-					byte[] array2 = new byte[KEYINFO_LENGTH];
-					memoryStream.Read(array2, 0, KEYINFO_LENGTH);
-					firmwareUpgradeDescriptor.CRCOriginal = BitConverter.ToUInt32(array2.SubArray(0, 4), 0);
-					firmwareUpgradeDescriptor.CRCEncrypted = BitConverter.ToUInt32(array2.SubArray(4, 4), 0);
-					firmwareUpgradeDescriptor.Polynomial = BitConverter.ToUInt64(array2.SubArray(8, 8), 0);
-					firmwareUpgradeDescriptor.EquipmentDescription = Encoding.Default.GetString(array2.SubArray(16, 32)).Replace("\0", "");
-					firmwareUpgradeDescriptor.Fabricante = Encoding.Default.GetString(array2.SubArray(48, 16)).Replace("\0", "");
-					firmwareUpgradeDescriptor.Equipamento = BitConverter.ToInt32(array2.SubArray(64, 4), 0);
-					firmwareUpgradeDescriptor.Modelo = BitConverter.ToInt32(array2.SubArray(68, 4), 0);
-					firmwareUpgradeDescriptor.Firmware = Encoding.Default.GetString(array2.SubArray(72, 8)).Replace("\0", "");
-					byte[] array3 = new byte[length - KEYINFO_LENGTH];
+					byte[] keyInfo = new byte[KEYINFO_LENGTH];
+					memoryStream.Read(keyInfo, 0, KEYINFO_LENGTH);
+					firmwareUpgradeDescriptor.CRCOriginal = BitConverter.ToUInt32(keyInfo.SubArray(0, 4), 0);
+					firmwareUpgradeDescriptor.CRCEncrypted = BitConverter.ToUInt32(keyInfo.SubArray(4, 4), 0);
+					firmwareUpgradeDescriptor.Polynomial = BitConverter.ToUInt64(keyInfo.SubArray(8, 8), 0);
+					firmwareUpgradeDescriptor.EquipmentDescription = Encoding.Default.GetString(keyInfo.SubArray(16, 32)).Replace("\0", "");
+					firmwareUpgradeDescriptor.Fabricante = Encoding.Default.GetString(keyInfo.SubArray(48, 16)).Replace("\0", "");
+					firmwareUpgradeDescriptor.Equipamento = BitConverter.ToInt32(keyInfo.SubArray(64, 4), 0);
+					firmwareUpgradeDescriptor.Modelo = BitConverter.ToInt32(keyInfo.SubArray(68, 4), 0);
+					firmwareUpgradeDescriptor.Firmware = Encoding.Default.GetString(keyInfo.SubArray(72, 8)).Replace("\0", "");
+					byte[] firmwareContents = new byte[length - KEYINFO_LENGTH];
 					memoryStream.Seek(KEYINFO_LENGTH, SeekOrigin.Begin);
-					memoryStream.Read(array3, 0, array3.Length);
-					if (Crc32.Compute(array3) == firmwareUpgradeDescriptor.CRCEncrypted)
+					memoryStream.Read(firmwareContents, 0, firmwareContents.Length);
+					if (Crc32.Compute(firmwareContents) == firmwareUpgradeDescriptor.CRCEncrypted)
 					{
-						firmwareUpgradeDescriptor.FileContents = array3;
-						firmwareUpgradeDescriptor.FirmwareSizeInKB = (double)array3.Length / 1024.0;
+						firmwareUpgradeDescriptor.FileContents = firmwareContents;
+						firmwareUpgradeDescriptor.FirmwareSizeInKB = (double)firmwareContents.Length / 1024.0;
 						return firmwareUpgradeDescriptor;
 					}
 					firmwareUpgradeDescriptor.ErrorCode = "ATUALIZACAO_InconsistenciaChaveFirmware";
@@ -579,23 +579,23 @@ namespace DorroVik.Firmware
 				{
 					using (FileStream fileStream = new FileStream(FilePath, FileMode.Open, FileAccess.Read))
 					{
-						byte[] array = new byte[KEYINFO_LENGTH];
-						fileStream.Read(array, 0, KEYINFO_LENGTH);
-						firmwareUpgradeDescriptor.CRCOriginal = BitConverter.ToUInt32(array.SubArray(0, 4), 0);
-						firmwareUpgradeDescriptor.CRCEncrypted = BitConverter.ToUInt32(array.SubArray(4, 4), 0);
-						firmwareUpgradeDescriptor.Polynomial = BitConverter.ToUInt64(array.SubArray(8, 8), 0);
-						firmwareUpgradeDescriptor.EquipmentDescription = Encoding.Default.GetString(array.SubArray(16, 32)).Replace("\0", "");
-						firmwareUpgradeDescriptor.Fabricante = Encoding.Default.GetString(array.SubArray(48, 16)).Replace("\0", "");
-						firmwareUpgradeDescriptor.Equipamento = BitConverter.ToInt32(array.SubArray(64, 4), 0);
-						firmwareUpgradeDescriptor.Modelo = BitConverter.ToInt32(array.SubArray(68, 4), 0);
-						firmwareUpgradeDescriptor.Firmware = Encoding.Default.GetString(array.SubArray(72, 8)).Replace("\0", "");
-						byte[] array2 = new byte[fileStream.Length - KEYINFO_LENGTH];
+						byte[] keyInfo = new byte[KEYINFO_LENGTH];
+						fileStream.Read(keyInfo, 0, KEYINFO_LENGTH);
+						firmwareUpgradeDescriptor.CRCOriginal = BitConverter.ToUInt32(keyInfo.SubArray(0, 4), 0);
+						firmwareUpgradeDescriptor.CRCEncrypted = BitConverter.ToUInt32(keyInfo.SubArray(4, 4), 0);
+						firmwareUpgradeDescriptor.Polynomial = BitConverter.ToUInt64(keyInfo.SubArray(8, 8), 0);
+						firmwareUpgradeDescriptor.EquipmentDescription = Encoding.Default.GetString(keyInfo.SubArray(16, 32)).Replace("\0", "");
+						firmwareUpgradeDescriptor.Fabricante = Encoding.Default.GetString(keyInfo.SubArray(48, 16)).Replace("\0", "");
+						firmwareUpgradeDescriptor.Equipamento = BitConverter.ToInt32(keyInfo.SubArray(64, 4), 0);
+						firmwareUpgradeDescriptor.Modelo = BitConverter.ToInt32(keyInfo.SubArray(68, 4), 0);
+						firmwareUpgradeDescriptor.Firmware = Encoding.Default.GetString(keyInfo.SubArray(72, 8)).Replace("\0", "");
+						byte[] firmwareContents = new byte[fileStream.Length - KEYINFO_LENGTH];
 						fileStream.Seek(KEYINFO_LENGTH, SeekOrigin.Begin);
-						fileStream.Read(array2, 0, array2.Length);
-						if (Crc32.Compute(array2) == firmwareUpgradeDescriptor.CRCEncrypted)
+						fileStream.Read(firmwareContents, 0, firmwareContents.Length);
+						if (Crc32.Compute(firmwareContents) == firmwareUpgradeDescriptor.CRCEncrypted)
 						{
-							firmwareUpgradeDescriptor.FileContents = array2;
-							firmwareUpgradeDescriptor.FirmwareSizeInKB = (double)array2.Length / 1024.0;
+							firmwareUpgradeDescriptor.FileContents = firmwareContents;
+							firmwareUpgradeDescriptor.FirmwareSizeInKB = (double)firmwareContents.Length / 1024.0;
 							return firmwareUpgradeDescriptor;
 						}
 						firmwareUpgradeDescriptor.ErrorCode = "ATUALIZACAO_InconsistenciaChaveFirmware";
