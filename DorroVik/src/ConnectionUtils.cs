@@ -20,6 +20,7 @@ using DorroVik.Projects.Equipments;
                 
 using DorroVik.Core;
 using PnPAL.PVServer;
+using EquipmentCore;
 using ModbusRTU = PnPAL.Protocol.Modbus.ModbusRTU;
 using EquipmentIdentification = DorroVik.Projects.Networks.EquipmentIdentification;
 
@@ -293,14 +294,14 @@ namespace DorroVik {
 		/// </summary>
 		public static bool IsAnalyzerEquipment(int EquipFamily) {
 		    switch (EquipFamily) {
-			    case 350:
-			    case 390:
-			    case 490:
-			    case 500:
-			    case 340:
-			    case 450:
-			    case 440:
-			    case 470:
+			    case EquipmentUtils.P600_2:
+			    case EquipmentUtils.PQ600:
+			    case EquipmentUtils.PQ700:
+			    case EquipmentUtils.PQA700:
+			    case EquipmentUtils.P300_2:
+			    case EquipmentUtils.P700:
+			    case EquipmentUtils.PQ300:
+			    case EquipmentUtils.MQ700:
 			        return true;
 			}
 			return false;
