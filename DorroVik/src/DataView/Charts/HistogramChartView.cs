@@ -166,28 +166,28 @@ namespace DorroVik.DataView.Charts
 
         private string getTitleFromCategory(string p)
         {
-            string yeah = "";
+            string title = "";
             // Matches enum member names as strings. A renamed member falls through to an empty
             // title.
             switch (p)
             {
                 case "PerUnit":
-                    yeah = Utils.StringLocalizavel("UNIDADE_PerUnit");
+                    title = Utils.StringLocalizavel("UNIDADE_PerUnit");
                     break;
 
                 case "Percentage":
-                    yeah = Utils.StringLocalizavel("UNIDADE_PerCent");
+                    title = Utils.StringLocalizavel("UNIDADE_PerCent");
                     break;
 
                 case "QuantityUnit":
-                    yeah = Utils.StringLocalizavel("UNIDADE_QuantityUnit");
+                    title = Utils.StringLocalizavel("UNIDADE_QuantityUnit");
                     break;
 
                 default:
-                    yeah = "";
+                    title = "";
                     break;
             }
-            return yeah;
+            return title;
         }
 
         private int get_biggest_category_length(List<HistogramCategory> list)
