@@ -265,8 +265,7 @@ namespace DorroVik.DataView.Charts
             var stepsRanges = steps.Skip(1).Zip(steps, (x, y) => new { Min = y, Max = x });
             // This query is deferred, so Type is read when the caller enumerates, not when GetData
             // returns.
-            var data = counts.Zip(stepsRanges, (a, b) => new { Count = EvaluateValue(a, total), b.Min, b.Max });
-            return data;
+            return counts.Zip(stepsRanges, (a, b) => new { Count = EvaluateValue(a, total), b.Min, b.Max });
         }
 
         private double EvaluateValue(int val, int count)

@@ -135,9 +135,7 @@ namespace DorroVik.DataView.Reports
             get 
             {             
                 var data = DataSource.Observations.Where(x => x.ObservationType == ObservationType.Measures).First();
-                var header = data.HasHeader(Aneel.Default.NomeFase1, true);
-
-                return header;
+                return data.HasHeader(Aneel.Default.NomeFase1, true);
             } 
         }
 
@@ -146,9 +144,7 @@ namespace DorroVik.DataView.Reports
             get
             {
                 var data = DataSource.Observations.Where(x => x.ObservationType == ObservationType.Measures).First();
-                var header = data.HasHeader(Aneel.Default.NomeFase2, true);
-
-                return header;
+                return data.HasHeader(Aneel.Default.NomeFase2, true);
             }
         }
 
@@ -157,18 +153,14 @@ namespace DorroVik.DataView.Reports
             get
             {
                 var data = DataSource.Observations.Where(x => x.ObservationType == ObservationType.Measures).First();
-                var header = data.HasHeader(Aneel.Default.NomeFase3, true);
-
-                return header;
+                return data.HasHeader(Aneel.Default.NomeFase3, true);
             }
         }
 
         private bool ExistsHeader(string headerName)
         {
             var data = DataSource.Observations.Where(x => x.ObservationType == ObservationType.Harmonics).First();
-            var header = data.HasHeader(headerName, true);
-
-            return header;
+            return data.HasHeader(headerName, true);
         }
 
         public SuperBlob DataSource { get; set; }

@@ -274,8 +274,7 @@ namespace DorroVik.DataView.Reports
             {
                 _accum += _distribution.ElementAt(i);
             }
-            double _perc = _accum * 100 / _valuesum;
-            return _perc;
+            return _accum * 100 / _valuesum;
         }
     }
 }

@@ -257,8 +257,7 @@ namespace DorroVik.DataView.Reports
                     break;
             }
             var typeLetter = "T";
-            var text = firstLetter + secondLetter + typeLetter;
-            return text;
+            return firstLetter + secondLetter + typeLetter;
         }
     }
 }
