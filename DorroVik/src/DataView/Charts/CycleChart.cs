@@ -168,7 +168,7 @@ namespace DorroVik.DataView.Charts
                 // Without an invalid register, the end is the last row. Otherwise it is items
                 // minus the post-cycle count minus 1, falling back to frequency/5. Example: 1000
                 // rows at 60 gives 1000 - 2*12 - 1 = 975, and the start defaults to 12.
-                int end = ob.HasInvalidRegister ? marks[1] != null ? (int)items - (int)marks[1].Data - 1 : (int)(items - 2 * (frequency / 5)) - 1 : items - 1;
+                int end = ob.HasInvalidRegister ? marks[1] != null ? items - (int)marks[1].Data - 1 : (items - 2 * (frequency / 5)) - 1 : items - 1;
                 FirstAnnotation = new LineAnnotation()
                 {
                     Color = OxyColors.Black,

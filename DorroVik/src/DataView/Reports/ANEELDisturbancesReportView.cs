@@ -352,7 +352,7 @@ namespace DorroVik.DataView.Reports
                 // The tallest bin across all three phases sets the height of the three labels,
                 // stacked at 90%, 80% and 70% of it so they do not overlap. showAnnotationAt must
                 // hold at least three X positions, one per phase.
-                var max = ((double)0.0);
+                var max = 0.0;
                 for (int i = 0; i < phases; i++)
                     for (int j = 0; j < data.GetLength(1); j++)
                         if (data[i, j] > max)

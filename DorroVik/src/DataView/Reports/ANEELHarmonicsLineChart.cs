@@ -86,7 +86,7 @@ namespace DorroVik.DataView.Reports
                 AbsoluteMaximum = yMaxValue,
                 AxisTickToLabelDistance = 1,
                 Tag = "YAxis",
-                MinorStep = (double)0.5,
+                MinorStep = 0.5,
                 MajorStep = 1,
                 MajorGridlineStyle = LineStyle.Solid,
                 MinorGridlineStyle = LineStyle.Dot,
