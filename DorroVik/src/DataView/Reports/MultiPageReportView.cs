@@ -155,9 +155,9 @@ namespace DorroVik.DataView.Reports
 		protected virtual Grid PrepareContent(int page)
 		{
 			var retVal = new Grid();
-			retVal.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });	//page head
+			retVal.RowDefinitions.Add(new RowDefinition { Height = new GridLength(HeaderHeight) });	//page head
 			retVal.RowDefinitions.Add(new RowDefinition());								//content
-			retVal.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50) });	//page foot
+			retVal.RowDefinitions.Add(new RowDefinition { Height = new GridLength(FooterHeight) });	//page foot
 			retVal.Children.Add(CreateReportHeader());
 			var waterMark = InsertWaterMark();
 			if (waterMark != null)
