@@ -571,8 +571,8 @@ namespace DorroVik.DataView.Reports
                         // In this mode only the first 1008 records are kept.
                         if (Is1008Records)
                         {
-                            allTimestamps = allTimestamps.Take(1008).ToList();
-                            allValues = allValues.Take(1008).ToList();
+                            allTimestamps = allTimestamps.Take(MAX_ANEEL).ToList();
+                            allValues = allValues.Take(MAX_ANEEL).ToList();
                         }
 
                         // This local hides the field of the same name. It stays 0 outside date
@@ -585,8 +585,8 @@ namespace DorroVik.DataView.Reports
                             // with a negative count skips nothing, so the block starts at the
                             // first record.
                             StartRecordIndex = allTimestamps.FindIndex(x => Utils.TruncateMillisecond(x) == Utils.TruncateMillisecond(Aneel.Default.ANEEL1008Records_StartDate));
-                            allTimestamps = allTimestamps.Skip(StartRecordIndex).Take(1008).ToList();
-                            allValues = allValues.Skip(StartRecordIndex).Take(1008).ToList();
+                            allTimestamps = allTimestamps.Skip(StartRecordIndex).Take(MAX_ANEEL).ToList();
+                            allValues = allValues.Skip(StartRecordIndex).Take(MAX_ANEEL).ToList();
                         }
 
                         if (DeliveryPointVoltageDropMode == DeliveryPointVoltageDropMode.Percentage)
