@@ -6,7 +6,7 @@ using DorroVik.StatusServices;
 namespace DorroVik.Automation
 {
     /// <summary>
-    /// Interaction logic for ManualCategory.xaml
+    /// Interaction logic for ManualCategoryGrid.xaml
     /// </summary>
     public partial class ManualCategoryGrid : System.Windows.Controls.Grid
     {
