@@ -61,7 +61,7 @@ namespace DorroVik.Closure
             if (CurrentEquip != null)
             {
                 Definition = ClosureDefinition.ClosureDefinitionForEquip(CurrentEquip);
-                // IMST500 handlers get ClosureIMSControl. Every other type gets ClosureControl.
+                // IMST500 handlers get ClosureVELLENOControl. Every other type gets ClosureControl.
                 control = Definition.HandlerType == HandlerTypes.IMST500 ? (IClosureControl)new ClosureVELLENOControl() : (IClosureControl)new ClosureControl();
 
                 (control as UserControl).SetBinding(UserControl.VisibilityProperty, new System.Windows.Data.Binding() { Source = this, Path = new PropertyPath(ClosureUI.IsEnabledProperty), Mode = System.Windows.Data.BindingMode.OneWay, Converter = Utils.cvtBooleanToVisibility });
