@@ -271,9 +271,9 @@ namespace DorroVik.Alarm
                     // as a value plus its PFType as an int.
                     if (a.Parameter.IsPF.GetValueOrDefault())
                     {
-                        AlarmObject.SetMinimum((float)((a.Minimum as PowerFactor).Value));
+                        AlarmObject.SetMinimum((a.Minimum as PowerFactor).Value);
                         AlarmObject.SetMinimumFP((int)((a.Minimum as PowerFactor).Characteristic));
-                        AlarmObject.SetMaximum((float)((a.Maximum as PowerFactor).Value));
+                        AlarmObject.SetMaximum((a.Maximum as PowerFactor).Value);
                         AlarmObject.SetMaximumFP((int)((a.Maximum as PowerFactor).Characteristic));
                     }
                     else

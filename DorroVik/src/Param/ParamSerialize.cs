@@ -27,7 +27,7 @@ namespace DorroVik.Param
 		public ParamSerialize(EquipInfoBase equipment, IEnumerable<ParamControl> tabs) : this()
 		{
 			// Stores a new EquipInfoBase rather than the caller's instance.
-			Equipment = new EquipInfoBase(equipment as EquipInfoBase);
+			Equipment = new EquipInfoBase(equipment);
 			// Prefix selectors are keyed by Prefix, IP configuration by the fixed key "IPConfig",
 			// and everything else by BindingName. With duplicate keys, lookup returns the first
 			// one.
@@ -56,12 +56,12 @@ namespace DorroVik.Param
 		{
 			var Base = new List<ParamSerialize>();
 			foreach (EquipInfo equip in Utils.GetAllEquipmentDefinitions().Equipamentos)
-				if ((equip as EquipInfo).Equipamento.Name.Contains("G4") || (equip as EquipInfo).Equipamento.Name.Contains("PQA"))
+				if (equip.Equipamento.Name.Contains("G4") || equip.Equipamento.Name.Contains("PQA"))
 					try
 					{
 						// Reads the description from equip/param under the base directory. Any
 						// failure for one model skips it silently.
-						var OfflineRegisters = Utils.LoadXMLFile.GetDeserializedXML(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip", "param", (equip as EquipInfo).Param), typeof(Param.Controls.ParametrizacaoDesc)) as Param.Controls.ParametrizacaoDesc;
+						var OfflineRegisters = Utils.LoadXMLFile.GetDeserializedXML(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip", "param", equip.Param), typeof(Param.Controls.ParametrizacaoDesc)) as Param.Controls.ParametrizacaoDesc;
 						var Offline = new ParamSerialize();
 						foreach (var tabParam in OfflineRegisters.TabList)
 							foreach (var param in tabParam.Controls)

@@ -27,7 +27,7 @@ namespace DorroVik.Param.Converters
             // round-trip.
             ret[0] = (PnPAL.DataConversionHub.ConvertToBCD(dTime.Value.Second) << 8) + 0b1000_0000;
             ret[1] = (PnPAL.DataConversionHub.ConvertToBCD(dTime.Value.Hour) << 8) + PnPAL.DataConversionHub.ConvertToBCD(dTime.Value.Minute);
-            ret[2] = (PnPAL.DataConversionHub.ConvertToBCD((int)dTime.Value.Day) << 8) + (int)dTime.Value.DayOfWeek + 1;
+            ret[2] = (PnPAL.DataConversionHub.ConvertToBCD(dTime.Value.Day) << 8) + (int)dTime.Value.DayOfWeek + 1;
             ret[3] = (PnPAL.DataConversionHub.ConvertToBCD(dTime.Value.Year % 100) << 8) + PnPAL.DataConversionHub.ConvertToBCD(dTime.Value.Month);
 
             return ret;

@@ -26,7 +26,7 @@ namespace DorroVik.Param.Converters
                         // raw 235 shows as 23.5.
                         var div = ((float)regBottom.Value.Value / regTop.Value.Value);
                         var result = ((int)value * div);
-                        return (float)result;
+                        return result;
                     }
                 case 3:
                     {
@@ -37,14 +37,14 @@ namespace DorroVik.Param.Converters
                         // and ConvertBack multiplies by it, so the two stay inverse.
                         var adjustValue = (objects.ElementAtOrDefault(2) != null)? (float)(objects.ElementAt(2)) : 1;
                         var result = ((int)value * div)/adjustValue;
-                        return (float)result;
+                        return result;
                     }
                 case 1:
                     {
                         var regMultiplier = objects.ElementAt(0) as PnPAL.Register.RegisterBase;
                         var mut = (float)(regMultiplier.Value.Value);
                         var result = (int)value * mut;
-                        return (float)result;
+                        return result;
                     }
                 default:
                     return value;

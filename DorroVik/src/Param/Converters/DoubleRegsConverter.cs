@@ -13,7 +13,7 @@ namespace DorroVik.Param.Converters
 
                 // The first register is the high word: 0x0001 and 0x0002 give 65538. Divided by a
                 // parameter of 10f, that shows 6553.8.
-                int val = (int)((vals[0] << 16) + (vals[1]));
+                int val = (vals[0] << 16) + (vals[1]);
 
                 if (targetType == typeof(int?) || targetType == typeof(int))
                     return (int)(val / (float)parameter);

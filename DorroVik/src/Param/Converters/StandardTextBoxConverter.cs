@@ -11,7 +11,7 @@ namespace DorroVik.Param.Converters
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return (float)PnPAL.DataConversionHub.HexToFloat((int?)value);
+            return PnPAL.DataConversionHub.HexToFloat((int?)value);
         }
 
         public object ConvertBack(object value, Type targetTypes, object parameter, System.Globalization.CultureInfo culture)

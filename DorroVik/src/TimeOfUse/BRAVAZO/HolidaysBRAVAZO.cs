@@ -94,7 +94,7 @@ namespace DorroVik.TimeOfUse.BRAVAZO
 
         public void Fetch(Meter equip)
         {
-            ProtocolBase protocol = (ProtocolBase)equip.Protocol;
+            ProtocolBase protocol = equip.Protocol;
             ListaFeriado.Clear();
 
             string firstReg = RegPrimeiro;
