@@ -25,8 +25,7 @@ namespace DorroVik.Param.Converters
                         // Ratio of the first register to the second. Example: 1 / 10 = 0.1, so a
                         // raw 235 shows as 23.5.
                         var div = ((float)regBottom.Value.Value / regTop.Value.Value);
-                        var result = ((int)value * div);
-                        return result;
+                        return (int)value * div;
                     }
                 case 3:
                     {
@@ -36,15 +35,13 @@ namespace DorroVik.Param.Converters
                         // With three entries a null third item counts as 1. Convert divides by it
                         // and ConvertBack multiplies by it, so the two stay inverse.
                         var adjustValue = (objects.ElementAtOrDefault(2) != null)? (float)(objects.ElementAt(2)) : 1;
-                        var result = ((int)value * div)/adjustValue;
-                        return result;
+                        return ((int)value * div)/adjustValue;
                     }
                 case 1:
                     {
                         var regMultiplier = objects.ElementAt(0) as PnPAL.Register.RegisterBase;
                         var mut = (float)(regMultiplier.Value.Value);
-                        var result = (int)value * mut;
-                        return result;
+                        return (int)value * mut;
                     }
                 default:
                     return value;
