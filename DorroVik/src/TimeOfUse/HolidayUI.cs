@@ -221,7 +221,7 @@ namespace DorroVik.TimeOfUse
             {
                 // AddYears keeps the month and day, except that 29 February becomes 28 February in
                 // a non-leap year.
-                holiday.Day = holiday.Day.AddYears(1);
+                holiday.Day = holiday.Day.AddYears(ADD_YEAR);
             }
             // The rows are refreshed explicitly so that the cells show the shifted dates.
             this.listaFeriados.Items.Refresh();
