@@ -333,7 +333,7 @@ namespace DorroVik.Closure.IMS
             /// <summary>
             /// Only the day decides validity, matching InvalidValue.
             /// </summary>
-            public bool IsValid { get { return this.Day != 0; } }
+            public bool IsValid { get { return this.Day != InvalidValue; } }
 
             public IMSClosureData() { }
         }
