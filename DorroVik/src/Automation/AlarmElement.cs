@@ -68,9 +68,9 @@ namespace DorroVik.Automation
         /// </summary>
         public override void SetTargetToElement(Output o)
         {
-            (o._equipment as EquipmentBase).Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Invalidate();
-            (o._equipment as EquipmentBase).Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Value =
-                (o._equipment as EquipmentBase).Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Value | (1 << o.OutputBitAsTarget);
+            o._equipment.Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Invalidate();
+            o._equipment.Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Value =
+                o._equipment.Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Value | (1 << o.OutputBitAsTarget);
         }
 
         /// <summary>
@@ -79,9 +79,9 @@ namespace DorroVik.Automation
         /// </summary>
         public override void RemoveElementFromTarget(Output o)
         {
-            (o._equipment as EquipmentBase).Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Invalidate();
-            (o._equipment as EquipmentBase).Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Value =
-                (o._equipment as EquipmentBase).Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Value & ~(1 << o.OutputBitAsTarget);
+            o._equipment.Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Invalidate();
+            o._equipment.Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Value =
+                o._equipment.Registers[string.Format(AlarmTriggerTarget, this.ElementIndex)].Value & ~(1 << o.OutputBitAsTarget);
         }
     }
 }

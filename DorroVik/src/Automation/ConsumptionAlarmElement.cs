@@ -85,9 +85,9 @@ namespace DorroVik.Automation
         /// </summary>
         public override void SetTargetToElement(Output o)
         {
-            (o._equipment as EquipmentBase).Registers[ConsumptionAlarmOutputTarget].Invalidate();
-            (o._equipment as EquipmentBase).Registers[ConsumptionAlarmOutputTarget].Value =
-                (o._equipment as EquipmentBase).Registers[ConsumptionAlarmOutputTarget].Value | (1 << o.OutputBitAsTarget);
+            o._equipment.Registers[ConsumptionAlarmOutputTarget].Invalidate();
+            o._equipment.Registers[ConsumptionAlarmOutputTarget].Value =
+                o._equipment.Registers[ConsumptionAlarmOutputTarget].Value | (1 << o.OutputBitAsTarget);
         }
 
         /// <summary>
@@ -96,9 +96,9 @@ namespace DorroVik.Automation
         /// </summary>
         public override void RemoveElementFromTarget(Output o)
         {
-            (o._equipment as EquipmentBase).Registers[ConsumptionAlarmOutputTarget].Invalidate();
-            (o._equipment as EquipmentBase).Registers[ConsumptionAlarmOutputTarget].Value =
-                (o._equipment as EquipmentBase).Registers[ConsumptionAlarmOutputTarget].Value & ~(1 << o.OutputBitAsTarget);
+            o._equipment.Registers[ConsumptionAlarmOutputTarget].Invalidate();
+            o._equipment.Registers[ConsumptionAlarmOutputTarget].Value =
+                o._equipment.Registers[ConsumptionAlarmOutputTarget].Value & ~(1 << o.OutputBitAsTarget);
         }
     }
 }

@@ -56,9 +56,9 @@ namespace DorroVik.Automation
         /// </summary>
         public override void SetTargetToElement(Output o)
         {
-            (o._equipment as EquipmentBase).Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Invalidate();
-            (o._equipment as EquipmentBase).Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Value =
-                (o._equipment as EquipmentBase).Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Value | (1 << o.OutputBitAsTarget);
+            o._equipment.Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Invalidate();
+            o._equipment.Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Value =
+                o._equipment.Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Value | (1 << o.OutputBitAsTarget);
         }
 
         /// <summary>
@@ -66,9 +66,9 @@ namespace DorroVik.Automation
         /// </summary>
         public override void RemoveElementFromTarget(Output o)
         {
-            (o._equipment as EquipmentBase).Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Invalidate();
-            (o._equipment as EquipmentBase).Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Value =
-                (o._equipment as EquipmentBase).Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Value & ~(1 << o.OutputBitAsTarget);
+            o._equipment.Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Invalidate();
+            o._equipment.Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Value =
+                o._equipment.Registers[string.Format(EventTargetsRegister, this.ElementIndex)].Value & ~(1 << o.OutputBitAsTarget);
         }
     }
 }

@@ -22,10 +22,8 @@ namespace DorroVik.Automation
             try
             {
                 String RelayStatusRegisterDescription = (this.Category.Output as RelayOutput).RelayStatusRegister;
-                (this.Category.Output._equipment 
-                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Invalidate();
-                this.slider.IsChecked = (bool)(this.Category.Output._equipment 
-                   as EquipmentBase).Registers[RelayStatusRegisterDescription];
+                this.Category.Output._equipment.Registers[RelayStatusRegisterDescription].Invalidate();
+                this.slider.IsChecked = (bool)this.Category.Output._equipment.Registers[RelayStatusRegisterDescription];
             }
             catch { }
             #endregion
@@ -43,10 +41,8 @@ namespace DorroVik.Automation
             try
             {
                 String RelayStatusRegisterDescription = (this.Category.Output as RelayOutput).RelayStatusRegister;
-                (this.Category.Output._equipment
-                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Invalidate();
-                (this.Category.Output._equipment
-                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Value = 1;
+                this.Category.Output._equipment.Registers[RelayStatusRegisterDescription].Invalidate();
+                this.Category.Output._equipment.Registers[RelayStatusRegisterDescription].Value = 1;
             }
             catch
             {
@@ -65,10 +61,8 @@ namespace DorroVik.Automation
             try
             {
                 String RelayStatusRegisterDescription = (this.Category.Output as RelayOutput).RelayStatusRegister;
-                (this.Category.Output._equipment
-                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Invalidate();
-                (this.Category.Output._equipment
-                   as EquipmentBase).Registers[RelayStatusRegisterDescription].Value = 0;
+                this.Category.Output._equipment.Registers[RelayStatusRegisterDescription].Invalidate();
+                this.Category.Output._equipment.Registers[RelayStatusRegisterDescription].Value = 0;
             }
             catch
             {

@@ -24,8 +24,7 @@ namespace DorroVik.Param.Controls
 
         override public void BuildControl(Meter e)
         {
-            // The meter must be an EquipmentBase, or the cast throws InvalidCastException.
-            Control = new BindPowerFactor(((DorroVik.Core.EquipmentBase)e).Registers[this.BindingName], UpdateSourceTrigger.Explicit, null);
+            Control = new BindPowerFactor(e.Registers[this.BindingName], UpdateSourceTrigger.Explicit, null);
             (Control as BindPowerFactor).ValueChanged += ParamPowerFactor_ValueChanged;
         }
 
