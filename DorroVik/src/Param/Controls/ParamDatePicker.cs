@@ -39,7 +39,7 @@ namespace DorroVik.Param.Controls
             var dp = Converter == null ?
                 new BindDatePicker(e, e.Registers[BindingName], System.Windows.Data.UpdateSourceTrigger.Explicit) { Name = Name } :
                 new BindDatePicker(e, Converter.Bindings.Select(x => e.Registers[x]).ToArray(), System.Windows.Data.UpdateSourceTrigger.Explicit, Converter.ConverterType.AsConverter()) { Name = Name };
-            dp.Width = 160;
+            dp.Width = CONTROL_WIDTH;
             Control = dp;
             (Control as BindDatePicker).Revalidate();
             (Control as BindDatePicker).SelectedDateChanged += ParamDatePicker_SelectedDateChanged;

@@ -47,7 +47,7 @@ namespace DorroVik.Param.Controls
             var dp = Converter == null ?
                 new BindDateTimePicker(e, e.Registers[BindingName], System.Windows.Data.UpdateSourceTrigger.Explicit, TimeZones) { Name = Name } :
                 new BindDateTimePicker(e, Converter.Bindings.Select(x => e.Registers[x]).ToArray(), System.Windows.Data.UpdateSourceTrigger.Explicit, Converter.ConverterType.AsConverter()) { Name = Name };
-            dp.Width = 160;
+            dp.Width = CONTROL_WIDTH;
             Control = dp;
             (Control as BindDateTimePicker).Revalidate();
             (Control as BindDateTimePicker).ValueChanged += ParamDateTimePicker_ValueChanged;

@@ -44,8 +44,8 @@ namespace DorroVik.Param.Controls
             IValueConverter customConverter = this.Converter as IValueConverter;
 
             Control = new BindDoubleUpDown(e.Registers[BindingName], UpdateSourceTrigger.Explicit, minimum, maximum, increment, customConverter);
-            (Control as BindDoubleUpDown).Width = 160;
-            (Control as BindDoubleUpDown).Height = 20;
+            (Control as BindDoubleUpDown).Width = CONTROL_WIDTH;
+            (Control as BindDoubleUpDown).Height = CONTROL_HEIGHT;
             (Control as BindDoubleUpDown).ValueChanged += ParamDoubleUpDown_ValueChanged;
         }
 

@@ -49,7 +49,7 @@ namespace DorroVik.Param.Controls
         {
             _meter = e;
             Control = new BindFloatTextBox(e.Registers[BindingName], System.Windows.Data.UpdateSourceTrigger.Explicit, null, null);
-            (Control as BindFloatTextBox).Width = 160;
+            (Control as BindFloatTextBox).Width = CONTROL_WIDTH;
         }
 
         public override void InvalidateTarget()

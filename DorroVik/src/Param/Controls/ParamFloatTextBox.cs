@@ -73,7 +73,7 @@ namespace DorroVik.Param.Controls
                 }
             }else
                 Control = new DorroVik.Controls.BindFloatTextBox(e.Registers[this.BindingName], UpdateSourceTrigger.Explicit);
-            (Control as DorroVik.Controls.BindFloatTextBox).Width = 160;
+            (Control as DorroVik.Controls.BindFloatTextBox).Width = CONTROL_WIDTH;
 
             (this.Control as DorroVik.Controls.BindFloatTextBox).TextChanged += new System.Windows.Controls.TextChangedEventHandler(ParamFloatTextBox_TextChanged);
         }

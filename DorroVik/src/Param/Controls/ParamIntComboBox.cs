@@ -94,7 +94,7 @@ namespace DorroVik.Param.Controls
             {
                 bindingComboBox.SetComboBoxBinding(UpdateSourceTrigger.Explicit);
             }
-            bindingComboBox.Width = 160;
+            bindingComboBox.Width = CONTROL_WIDTH;
 
             bindingComboBox.SelectionChanged += new SelectionChangedEventHandler(bcbx_SelectionChanged);
         }

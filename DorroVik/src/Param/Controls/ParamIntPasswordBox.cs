@@ -44,7 +44,7 @@ namespace DorroVik.Param.Controls
         {
             // Only BindingName's register is bound; MaximumLength limits the input length.
             Control = new BindIntPasswordBox(e.Registers[BindingName], this.MaximumLength, UpdateSourceTrigger.Explicit);
-            Control.Width = 160;
+            Control.Width = CONTROL_WIDTH;
             (Control as UnsafePasswordBox).PasswordChanged += ParamIntPasswordBox_PasswordChanged;
         }
 

@@ -83,7 +83,7 @@ namespace DorroVik.Param.Controls
                 this.Control = new BindIntTextBox(e.Registers[BindingName], UpdateSourceTrigger.Explicit);
             }
             (Control as BindIntTextBox).Height = 23;
-            (Control as BindIntTextBox).Width = 160;
+            (Control as BindIntTextBox).Width = CONTROL_WIDTH;
             (Control as BindIntTextBox).TextChanged += new System.Windows.Controls.TextChangedEventHandler(ParamIntTextBox_TextChanged);
         }
 

@@ -30,7 +30,7 @@ namespace DorroVik.Param.Controls
         override public void BuildControl(DorroVik.Core.Meter e)
         {
             Control = new BindIntTextBox(e.Registers[this.BindingName], UpdateSourceTrigger.Explicit);
-            (Control as BindIntTextBox).Width = 160;
+            (Control as BindIntTextBox).Width = CONTROL_WIDTH;
             (Control as BindIntTextBox).TextChanged += ParamIntUpDown_TextChanged;
         }
 

@@ -55,7 +55,7 @@ namespace DorroVik.Param.Controls
         {
             // Registers follow Fields order.
             Control = new BindStringPasswordBox(this.Fields.Select(x => e.Registers[x.BindingName]), this.MaximumLength, UpdateSourceTrigger.Explicit);
-            Control.Width = 160;
+            Control.Width = CONTROL_WIDTH;
             (Control as UnsafePasswordBox).PasswordChanged += ParamStringPasswordBox_PasswordChanged;
         }
 

@@ -52,7 +52,7 @@ namespace DorroVik.Param.Controls
             // Registers are passed in Fields order, so reordering Fields changes how the text is
             // laid across registers.
             Control = new BindStringTextBox(this.Fields.Select(x => e.Registers[x.BindingName]), this.MaximumLength, UpdateSourceTrigger.Explicit, this.IgnoreWhiteSpaces);
-            Control.Width = 160;
+            Control.Width = CONTROL_WIDTH;
             (Control as BindStringTextBox).TextChanged += ParamStringTextBox_TextChanged;
         }
 
