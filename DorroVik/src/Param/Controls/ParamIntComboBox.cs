@@ -23,7 +23,7 @@ namespace DorroVik.Param.Controls
 
         public static readonly int COMBOBOX_HEIGHT = 25;
 
-        protected DorroVik.Core.Meter agh;
+        protected DorroVik.Core.Meter _equip;
 
         /// <summary>
         /// Event that is triggered whenever the ParameterValue changes.
@@ -67,7 +67,7 @@ namespace DorroVik.Param.Controls
         override public void BuildControl(DorroVik.Core.Meter e)
         {
             // Kept for subclasses.
-            agh = e;
+            _equip = e;
             BindComboBox bindingComboBox = new BindComboBox
                 (e.Registers[BindingName], BindingName)
             {
