@@ -300,7 +300,7 @@ namespace DorroVik.Eventos
                 // such as a missing conversion key, becomes an InvalidOperation status.
                 if (gex is PnPALException || gex is TimeoutException || gex is System.IO.IOException)
                 {
-                    ErrorStatus qwerty = new ErrorStatus();
+                    ErrorStatus errorStatus = new ErrorStatus();
                     // Checks run in order and the first match wins, so ModbusException is tested
                     // before the other types.
                     ErrorCodes.Error Error =
@@ -312,9 +312,9 @@ namespace DorroVik.Eventos
                     ErrorCodes.Modules Modulo = ErrorCodes.Modules.Events;
                     ErrorCodes.Operations Operacao = ErrorCodes.Operations.ReadFromEquip;
                     ErrorStatus.ErrorSeverity Severidade = ErrorStatus.ErrorSeverity.Expected;
-                    qwerty.ErrorCode = ErrorStatus.GetErrorCode(Modulo, Operacao, Error, Severidade);
+                    errorStatus.ErrorCode = ErrorStatus.GetErrorCode(Modulo, Operacao, Error, Severidade);
 
-                    Utils.ShowErrorModbus(gex, qwerty);
+                    Utils.ShowErrorModbus(gex, errorStatus);
                 }
                 else
                 {
@@ -345,7 +345,7 @@ namespace DorroVik.Eventos
 
                 if (gex is PnPALException || gex is TimeoutException || gex is System.IO.IOException)
                 {
-                    ErrorStatus qwerty = new ErrorStatus();
+                    ErrorStatus errorStatus = new ErrorStatus();
                     // Same mapping as in Read, tagged as a write operation.
                     ErrorCodes.Error Error =
                                     (ErrorCodes.Error)(
@@ -356,9 +356,9 @@ namespace DorroVik.Eventos
                     ErrorCodes.Modules Modulo = ErrorCodes.Modules.Events;
                     ErrorCodes.Operations Operacao = ErrorCodes.Operations.WriteToEquip;
                     ErrorStatus.ErrorSeverity Severidade = ErrorStatus.ErrorSeverity.Expected;
-                    qwerty.ErrorCode = ErrorStatus.GetErrorCode(Modulo, Operacao, Error, Severidade);
+                    errorStatus.ErrorCode = ErrorStatus.GetErrorCode(Modulo, Operacao, Error, Severidade);
 
-                    Utils.ShowErrorModbus(gex, qwerty);
+                    Utils.ShowErrorModbus(gex, errorStatus);
                 }
                 else
                 {
