@@ -267,7 +267,7 @@ namespace DorroVik.Eventos
                    || e is TimeoutException
                    || e is System.IO.IOException)
                 {
-                    var story = new ErrorStatus();
+                    var errorStatus = new ErrorStatus();
                     // The order of the checks matters. ModbusException is tested first, and any
                     // other PnPAL or IO exception falls through to TCPNotAvailable.
                     ErrorCodes.Error errorNumber =
@@ -278,8 +278,8 @@ namespace DorroVik.Eventos
                     ErrorCodes.Modules module = ErrorCodes.Modules.Events;
                     ErrorCodes.Operations operation = ErrorCodes.Operations.ReadFromEquip;
                     ErrorStatus.ErrorSeverity severity = ErrorStatus.ErrorSeverity.Expected;
-                    story.ErrorCode = ErrorStatus.GetErrorCode(module, operation, errorNumber, severity);
-                    Utils.ShowErrorModbus(e, story);
+                    errorStatus.ErrorCode = ErrorStatus.GetErrorCode(module, operation, errorNumber, severity);
+                    Utils.ShowErrorModbus(e, errorStatus);
                 }
                 else
                     StatusHandler.Default.Status = new ErrorStatus()
@@ -313,7 +313,7 @@ namespace DorroVik.Eventos
                       e is PnPAL.PnPALException
                    || e is TimeoutException)
                 {
-                    var story = new ErrorStatus();
+                    var errorStatus = new ErrorStatus();
                     // Any PnPAL exception other than ModbusException maps to SerialPortReadFail. A
                     // timeout maps to ReadTimeOut even on a write.
                     ErrorCodes.Error errorNumber =
@@ -323,8 +323,8 @@ namespace DorroVik.Eventos
                     ErrorCodes.Modules module = ErrorCodes.Modules.Events;
                     ErrorCodes.Operations operation = ErrorCodes.Operations.WriteToEquip;
                     ErrorStatus.ErrorSeverity severity = ErrorStatus.ErrorSeverity.Expected;
-                    story.ErrorCode = ErrorStatus.GetErrorCode(module, operation, errorNumber, severity);
-                    Utils.ShowErrorModbus(e, story);
+                    errorStatus.ErrorCode = ErrorStatus.GetErrorCode(module, operation, errorNumber, severity);
+                    Utils.ShowErrorModbus(e, errorStatus);
                 }
                 else
                     StatusHandler.Default.Status = new ErrorStatus()
