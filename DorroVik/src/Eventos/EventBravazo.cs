@@ -183,15 +183,15 @@ namespace DorroVik.Eventos
             this.lstValores.Clear();
             foreach (Event e in Event)
             {
-                EventBravazo.EventoBravazo evndtkron = new EventBravazo.EventoBravazo();
-                evndtkron.Acao = e.Acao;
-                evndtkron.Dia = e.Dia;
+                EventBravazo.EventoBravazo evento = new EventBravazo.EventoBravazo();
+                evento.Acao = e.Acao;
+                evento.Dia = e.Dia;
                 // Negative components wrap within the day. Hours -3 becomes 21, and on the next
                 // line minutes -15 becomes 45. Whole days are dropped, since Hours only covers
                 // -23..23.
-                evndtkron.Hora = e.Time.Hours>-1?e.Time.Hours: 24 - Math.Abs(e.Time.Hours);
-                evndtkron.Minutos = e.Time.Minutes > -1 ? e.Time.Minutes : 60-Math.Abs(e.Time.Minutes);
-                lstValores.Add(evndtkron);
+                evento.Hora = e.Time.Hours>-1?e.Time.Hours: 24 - Math.Abs(e.Time.Hours);
+                evento.Minutos = e.Time.Minutes > -1 ? e.Time.Minutes : 60-Math.Abs(e.Time.Minutes);
+                lstValores.Add(evento);
             }
         }
 
