@@ -166,8 +166,8 @@ namespace DorroVik.TimeOfUse.BRAVAZO
             ListaFeriado.Clear();
             foreach (var hol in Holidays)
             {
-                FeriadoBravazo ferk = new FeriadoBravazo(hol.Day.Day, hol.Day.Month, hol.Day.Year, hol.Type);
-                ListaFeriado.Add(ferk);
+                FeriadoBravazo feriado = new FeriadoBravazo(hol.Day.Day, hol.Day.Month, hol.Day.Year, hol.Type);
+                ListaFeriado.Add(feriado);
             }
         }
 
