@@ -263,7 +263,7 @@ namespace DorroVik.Log.SD
             char c3 = buffer[19].ToString().First<char>();
             // Reads bytes 20 and 21 together as one UTF-16 character.
             char c4 = BitConverter.ToChar(buffer, 20);
-            _firmwareVersion = string.Format("{0}.{1}.{2}{3}", (object)c1, (object)c2, (object)c3, (object)c4);
+            _firmwareVersion = string.Format("{0}.{1}.{2}{3}", c1, c2, c3, c4);
 
             UpdateFileTable(buffer, 24, fileHeaderSize);
         }
@@ -762,7 +762,7 @@ namespace DorroVik.Log.SD
 
                         // 4 bytes per column for the rows plus two extra rows, using the column
                         // count after merging. 10 columns and 100 rows give 4080.
-                        obs.ObservationSize = (int)(4 * obs.ColumnsCount * (2 + obs.RowsCount));
+                        obs.ObservationSize = 4 * obs.ColumnsCount * (2 + obs.RowsCount);
                     }
                 }
 

@@ -529,7 +529,7 @@ namespace DorroVik.Log.SD
                     streamDT.Close();
                     
                     //Geração da saída
-                    _superBlob = new SuperBlob((ObservationType)availableTypes)
+                    _superBlob = new SuperBlob(availableTypes)
                     {
                         AreaName = Default.AreaList.First(x => x.AreaPath == Default.CurrentAreaPath).AreaName,
                         EquipmentDescription = eq,
@@ -787,7 +787,7 @@ namespace DorroVik.Log.SD
                 byte[] modelNoBuffer = Utils.SubArray(fileDT, 208, 2);
                 // The two bytes are read little-endian. For example, bytes 0x34 and 0x12 give
                 // 0x1234, which is 4660.
-                model = (int)((modelNoBuffer[1] << 8) + modelNoBuffer[0]);
+                model = (modelNoBuffer[1] << 8) + modelNoBuffer[0];
 
                 byte[] firmVersionpParre = Utils.SubArray(fileDT, 240, 4);
                 // Four ASCII decimal digits are parsed and then written in hex. For example,

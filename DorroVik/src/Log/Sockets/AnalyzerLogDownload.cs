@@ -153,8 +153,8 @@ public class AnalyzerLogDownload : M500LogDownload
             var name = base.AreaName;
             if (Settings != null && Settings.AreaDescription != null)
             {
-                var AreaDescriptionRegisters = ((EquipmentBase)Equipment).Protocol.GetRegisters(Settings.AreaDescription.RegisterBase, Settings.AreaDescription.Length);
-                ((EquipmentBase)Equipment).Protocol.LoadRegisters(AreaDescriptionRegisters);
+                var AreaDescriptionRegisters = Equipment.Protocol.GetRegisters(Settings.AreaDescription.RegisterBase, Settings.AreaDescription.Length);
+                Equipment.Protocol.LoadRegisters(AreaDescriptionRegisters);
                 StringBuilder sb = new StringBuilder();
                 foreach (var reg in AreaDescriptionRegisters)
                 {

@@ -296,7 +296,7 @@ namespace DorroVik.Log.Sockets
             foreach (var quantity in Equipment.Protocol.GetRegisters(mbQuantity1Record, 10))
                 quantity.Invalidate();
             // add Relogio
-            Quantitys.Add((int)0x00000000);
+            Quantitys.Add(0x00000000);
 
             // read G1-G10
             if (Equipment.Protocol.LoadRegisters(mbQuantity1Record, mbQuantity10Record))

@@ -1514,7 +1514,7 @@ namespace DorroVik.Log.Sockets
                         if (resume)
                         {
                             int auxAreaCount = this.AreaCount;
-                            this.CurrentArea = (int)this._currentArea;
+                            this.CurrentArea = this._currentArea;
                             if (obs != null)
                             {
                                 LoadObservationInfo(obs.ObservationType, false);

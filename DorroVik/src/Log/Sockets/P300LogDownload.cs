@@ -574,7 +574,7 @@ namespace DorroVik.Log.Sockets {
                                 totalTries--;
                                 var temp = this.AreaCount;
                                 this.CurrentArea = this._currentArea - 1;
-                                this.SetCurrentObservation((int)this._currentObservation);
+                                this.SetCurrentObservation(this._currentObservation);
                             }
                             else {
                                 totalTries = 3;
@@ -640,7 +640,7 @@ namespace DorroVik.Log.Sockets {
                                     // area. For example, stored 2 leads to setter(1) and then
                                     // SetArea(2).
                                     this.CurrentArea = this._currentArea - 1;
-                                    this.SetCurrentObservation((int)this._currentObservation);
+                                    this.SetCurrentObservation(this._currentObservation);
                                 }
                                 else
                                 {
@@ -691,7 +691,7 @@ namespace DorroVik.Log.Sockets {
                                                 //Define tamanho de bloco de logs como 1 registro.
                                                 this.SetCurrentBlockSize(1);
                                                 //Define o indice do registro.
-                                                this.SetCurrentRecord((int)indicedolog + (BLOCKSIZE * blocoAtual) + 1);
+                                                this.SetCurrentRecord(indicedolog + (BLOCKSIZE * blocoAtual) + 1);
                                                 //Define o O TamanhoRespostaEnd600 String Response:"ModRsp"
                                                 (this.P300Equip.Protocol as ModbusP300).TamanhoRespostaEnd600 = (this.P300Equip.Protocol as ModbusP300).TamanhoRespostaEnd400;
                                                 //Lê novamente o registro e verifica CRC.
@@ -763,7 +763,7 @@ namespace DorroVik.Log.Sockets {
                                     totalTries--;
                                     var temp = this.AreaCount;
                                     this.CurrentArea = this._currentArea - 1;
-                                    this.SetCurrentObservation((int)this._currentObservation);
+                                    this.SetCurrentObservation(this._currentObservation);
                                 }
                                 else
                                 {
@@ -777,7 +777,7 @@ namespace DorroVik.Log.Sockets {
                                 //Define o TamanhoRespostaEnd600 para os registros restantes.
                                 (this.P300Equip.Protocol as ModbusP300).TamanhoRespostaEnd600 = (this.P300Equip.Protocol as ModbusP300).TamanhoRespostaEnd400 * resto;
                                 //Define o registro inicial.
-                                this.SetCurrentRecord((int)BLOCKSIZE * (int)maxbloco + 1);
+                                this.SetCurrentRecord(BLOCKSIZE * maxbloco + 1);
                                 
                                 //Lê os registros e verifica CRC.
                                 this.P300Equip.Protocol.LoadRegister(this.P300Equip.Registers[Func30Address600]);
@@ -789,11 +789,11 @@ namespace DorroVik.Log.Sockets {
                                 for (int RegistroOrdinal = 0; RegistroOrdinal < resto; RegistroOrdinal++)
                                 {
                                     //Faz itteração do final.
-                                    int temp = (int)RegistroOrdinal + ((int)BLOCKSIZE * (int)maxbloco);
+                                    int temp = RegistroOrdinal + (BLOCKSIZE * maxbloco);
                                     try
                                     {
                                         //Ler cada registro de acordo com seu indice e o tamanho do registro.
-                                        this.EvaluateColumns(temp, (byte[])Utils.SubArray(resposta, previousindex, TamanhoRegistro));
+                                        this.EvaluateColumns(temp, Utils.SubArray(resposta, previousindex, TamanhoRegistro));
                                     }
                                     catch (PnPAL.Protocol.Modbus.CRCLegacyException e)
                                     {
@@ -804,7 +804,7 @@ namespace DorroVik.Log.Sockets {
                                             try
                                             {
                                                 //Tenta ler novamente o registro.
-                                                this.SetCurrentBlockSize((int)1);
+                                                this.SetCurrentBlockSize(1);
                                                 this.SetCurrentRecord(e.FaultedRegister + 1);
                                                 (this.P300Equip.Protocol as ModbusP300).TamanhoRespostaEnd600 = (this.P300Equip.Protocol as ModbusP300).TamanhoRespostaEnd400;
                                                 this.P300Equip.Protocol.LoadRegister(this.P300Equip.Registers[Func30Address600]);

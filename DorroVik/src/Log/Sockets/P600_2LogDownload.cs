@@ -61,8 +61,8 @@ namespace DorroVik.Log.Sockets
 
             // A milissegundagem é obtida do registrador "LMM leitura[1]" e é considerada a mesma para todos os
             // arquivos de aquisição.
-            ((EquipmentBase)Equipment).Registers[ReadingBlockMilliRegister].Invalidate();
-            int rVal = (int)((EquipmentBase)Equipment).Registers[ReadingBlockMilliRegister];
+            Equipment.Registers[ReadingBlockMilliRegister].Invalidate();
+            int rVal = (int)Equipment.Registers[ReadingBlockMilliRegister];
             // Readings above 999 are not used as a millisecond part: 250 adds 250 ms to the date,
             // while 1200 adds nothing.
             return date.AddMilliseconds(rVal > 999 ? 0 : rVal);

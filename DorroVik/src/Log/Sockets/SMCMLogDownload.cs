@@ -215,7 +215,7 @@ namespace DorroVik.Log.Sockets
       // The current observation is left at the last one read.
       List<ObservationBase> observationsBases = (from x in observations select LoadObservationInfo(x)).ToList();
       _stepCounter = 0;
-      steps = (int)(steps / 2);
+      steps = steps / 2;
 
       _startDateTime = DateTime.Now;
       // Setting false raises no DownloadCancelled; only true does.
@@ -760,7 +760,7 @@ namespace DorroVik.Log.Sockets
           // Column 3 holds the outage length in seconds as float bits: a 90-second outage stores
           // 90.0.
           _partialData[i, 3] = (uint)((float)item.OutageEnd.Subtract(item.OutageStart).TotalSeconds).FloatToHex();    // Valores
-          _partialData[i, 4] = (uint)1u << 2;   // Flags
+          _partialData[i, 4] = 1u << 2;   // Flags
           _stepCounter += obs.ColumnsCount;
 
         }

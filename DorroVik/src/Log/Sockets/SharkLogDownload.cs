@@ -350,7 +350,7 @@ namespace DorroVik.Log.Sockets
 
         private uint FromSharkDataTypes(Shark200Quantity shark200Quantity, uint value)
         {
-            switch ((ParamDoubleListSelectionShark.SharkQuantityType)shark200Quantity.Type)
+            switch (shark200Quantity.Type)
             {
                 case ParamDoubleListSelectionShark.SharkQuantityType.Energy:
                     // Only the low EnergyDigits decimal digits are kept. The value is then

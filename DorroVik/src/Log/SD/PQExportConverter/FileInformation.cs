@@ -221,7 +221,7 @@ namespace DorroVik.Log.SD.PQExportConverter
                 byte[] firmwareVersionBytes = ExportUtils.SubArray(productData, 240, 4);
 
                 // Little-endian 16-bit model ID: bytes [0x2C, 0x01] give 0x012C = 300.
-                productModelID = (int)(productModelBytes[1] << 8) + productModelBytes[0];
+                productModelID = (productModelBytes[1] << 8) + productModelBytes[0];
                 EquipInfoFirmwareVersion = ExportUtils.GetFirmwareFromBytes(firmwareVersionBytes);
             }
             catch //Not all devices have static equipment information on the second part of the file.

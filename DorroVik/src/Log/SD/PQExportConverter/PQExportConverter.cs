@@ -149,11 +149,11 @@ namespace DorroVik.Log.SD.PQExportConverter
 
                     if (header.Type == typeof(System.DateTime))
                     {
-                        logCol = new LogColumnStruct<System.DateTime>(data.Select(x => (System.DateTime)System.Convert.ToDateTime(x)));
+                        logCol = new LogColumnStruct<System.DateTime>(data.Select(x => System.Convert.ToDateTime(x)));
                     }
                     else if (header.Type == typeof(float))
                     {
-                        logCol = new LogColumnStruct<float>(data.Select(x => (float)System.Convert.ToSingle(x)));
+                        logCol = new LogColumnStruct<float>(data.Select(x => System.Convert.ToSingle(x)));
                     }
                     else if (header.Type.BaseType.FullName == "System.Enum")
                     {
@@ -161,11 +161,11 @@ namespace DorroVik.Log.SD.PQExportConverter
                     }
                     else if (header.Type == typeof(string))
                     {
-                        logCol = new LogColumn<string>(data.Select(x => (string)System.Convert.ToString(x)));
+                        logCol = new LogColumn<string>(data.Select(x => System.Convert.ToString(x)));
                     }
                     else if (header.Type == typeof(int))
                     {
-                        logCol = new LogColumnStruct<int>(data.Select(x => (int)System.Convert.ToInt32(x)));
+                        logCol = new LogColumnStruct<int>(data.Select(x => System.Convert.ToInt32(x)));
                     }
 
                     if (logCol != null)
