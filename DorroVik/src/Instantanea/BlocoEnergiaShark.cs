@@ -47,9 +47,9 @@ namespace DorroVik.Instantanea
         {
             // Without a binding, decimals default to 0 and digit count to 0, which disables
             // truncation. The digit count is the register value plus 5.
-            int digitsAfterDecimalPoint = DigitsAfterDecimalPointBinding != null ? ((EquipmentBase)(equip)).Registers[DigitsAfterDecimalPointBinding] : 0;
-            int numberDigits = NumberEnergyDigitsBinding != null ? ((EquipmentBase)(equip)).Registers[NumberEnergyDigitsBinding] + 5 : 0;
-            SharkScale scale = (SharkScale)(short)(int)(((EquipmentBase)(equip)).Registers[ScaleBinding]);
+            int digitsAfterDecimalPoint = DigitsAfterDecimalPointBinding != null ? equip.Registers[DigitsAfterDecimalPointBinding] : 0;
+            int numberDigits = NumberEnergyDigitsBinding != null ? equip.Registers[NumberEnergyDigitsBinding] + 5 : 0;
+            SharkScale scale = (SharkScale)(short)(int)(equip.Registers[ScaleBinding]);
 
             int count = this.Grandeza.Count();
             

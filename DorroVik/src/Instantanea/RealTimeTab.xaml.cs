@@ -182,7 +182,7 @@ namespace DorroVik.Instantanea
             _sv.Content = _itemsControlView;
 
             CommHandler.UpdateAllGroups();
-            if (TabInitialized != null) TabInitialized(this, new RealTimeGridEventArgs(_sv, CommHandler.Equipamento.EquipmentData.PrettyName, (IInstantaneousTab)this));
+            if (TabInitialized != null) TabInitialized(this, new RealTimeGridEventArgs(_sv, CommHandler.Equipamento.EquipmentData.PrettyName, this));
 
             StatusHandler.Default.Status = new StatusServices.ActivityStatus() { Title = "START Tarifacao" };
 

@@ -785,8 +785,8 @@ namespace DorroVik.Instantanea.Harmonics
                         .CurrentEquipment.EquipmentName + " (" + DateTime.Now.ToString() + ")";
                     OxyPlot.Wpf.PngExporter.Export((Chart as HarmonicHistogram)?.Chart.plot,
                                                             Pathname.Substring(0, Pathname.Length - 4) + $"_{++i}.png",
-                                                            (int)((Chart as HarmonicHistogram).Chart as System.Windows.FrameworkElement).ActualWidth,
-                                                            (int)((Chart as HarmonicHistogram).Chart as System.Windows.FrameworkElement).ActualHeight,
+                                                            (int)(Chart as HarmonicHistogram).Chart.ActualWidth,
+                                                            (int)(Chart as HarmonicHistogram).Chart.ActualHeight,
                                                             OxyColors.White);
                     (Chart as HarmonicHistogram).Chart.plot.Title = OldTitle;
                     (Chart as HarmonicHistogram).Chart.plot.TitleFontSize = OldFontSize;

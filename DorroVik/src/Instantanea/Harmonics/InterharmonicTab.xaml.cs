@@ -192,9 +192,9 @@ namespace DorroVik.Instantanea.Harmonics
                 // before any phase button is checked.
                 btnPhase.Checked += (src, ev) =>
                 {
-                    (((src as ToggleButton) as FrameworkElement).Tag as InterharmonicsPlot).Chart.GetUIContent().Visibility = Visibility.Visible;
-                    (((src as ToggleButton) as FrameworkElement).Tag as InterharmonicsPlot).IsVisible = true;
-                    var rowIndex =   (((src as ToggleButton) as FrameworkElement).Tag as InterharmonicsPlot).Index;
+                    ((src as ToggleButton).Tag as InterharmonicsPlot).Chart.GetUIContent().Visibility = Visibility.Visible;
+                    ((src as ToggleButton).Tag as InterharmonicsPlot).IsVisible = true;
+                    var rowIndex =   ((src as ToggleButton).Tag as InterharmonicsPlot).Index;
                     // A shown chart gets a star row, so all shown charts share the height equally.
                     this._grdHarmonic.RowDefinitions [ rowIndex].Height = new GridLength(1, GridUnitType.Star);
                     if (_logic.InterharmonicBlocks.Exists(x => x.IsVisible))
@@ -207,13 +207,13 @@ namespace DorroVik.Instantanea.Harmonics
 
                 btnPhase.Unchecked += (src, ev) =>
                 {
-                    (((src as ToggleButton) as FrameworkElement).Tag as InterharmonicsPlot).Chart.GetUIContent().Visibility =  Visibility.Collapsed;
-                    (((src as ToggleButton) as FrameworkElement).Tag as InterharmonicsPlot).IsVisible = false;
+                    ((src as ToggleButton).Tag as InterharmonicsPlot).Chart.GetUIContent().Visibility =  Visibility.Collapsed;
+                    ((src as ToggleButton).Tag as InterharmonicsPlot).IsVisible = false;
                     if (!_logic.InterharmonicBlocks.Exists(x => x.IsVisible))
                     {
                         SetRibbon(false);
                     }
-                    var rowIndex = (((src as ToggleButton) as FrameworkElement).Tag as InterharmonicsPlot).Index;
+                    var rowIndex = ((src as ToggleButton).Tag as InterharmonicsPlot).Index;
                     // A hidden chart's row shrinks to Auto, and its collapsed content takes no
                     // space.
                     this._grdHarmonic.RowDefinitions[rowIndex].Height = GridLength.Auto;
