@@ -151,8 +151,7 @@ namespace DorroVik.Log.Sockets {
                 var TemValue = (this.P300Equip.Registers[Func30Address150] as RegIMSLegacy).Response;
                 // This is a big-endian 32-bit value from bytes 3–6: 00 01 86 A0 gives 100000. A
                 // first byte of 0x80 or more gives a negative result.
-                int freeMem = (TemValue.ElementAt(3) << 24) + (TemValue.ElementAt(4) << 16) + (TemValue.ElementAt(5) << 8) + TemValue.ElementAt(6);
-                return freeMem;
+                return (TemValue.ElementAt(3) << 24) + (TemValue.ElementAt(4) << 16) + (TemValue.ElementAt(5) << 8) + TemValue.ElementAt(6);
             }
         }
 

@@ -53,9 +53,7 @@ namespace DorroVik.Log.Sockets
         /// </summary>
         protected override System.DateTime EvaluateRegisterDateTime(int registerIndex)
         {
-            var date = base.EvaluateRegisterDateTime(registerIndex);
-
-            return date;
+            return base.EvaluateRegisterDateTime(registerIndex);
         }
 
         public override List<ObservationBase> ObservationList

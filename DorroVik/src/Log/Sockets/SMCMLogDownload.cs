@@ -598,8 +598,7 @@ namespace DorroVik.Log.Sockets
         SMCMEquip.Protocol.LoadRegister(SMCMEquip.Registers[Func30Address200]);
         var headerArea = (SMCMEquip.Registers[Func30Address200] as RegIMSLegacy).Response;
         // Bytes 7–8 in quarter units: 60 gives 15.0.
-        var intervalo = ((headerArea.ElementAt(7) << 8) + (headerArea.ElementAt(8))) / 4.0f;
-        return intervalo;
+        return ((headerArea.ElementAt(7) << 8) + (headerArea.ElementAt(8))) / 4.0f;
       }
 
       if (_currentObservation == (int)ObservationType.Disturbances)
