@@ -560,7 +560,7 @@ namespace DorroVik.Log.Sockets {
                 this._downloadDataThread.ReportProgress(this._stepCounter);
             }
             else {
-                var totalTries = 3;
+                var totalTries = TIMEOUT_RETRY_COUNT;
                 isBlockDownload = true;
                 if (isBlockDownload == false)
                 {
@@ -576,7 +576,7 @@ namespace DorroVik.Log.Sockets {
                                 this.SetCurrentObservation(this._currentObservation);
                             }
                             else {
-                                totalTries = 3;
+                                totalTries = TIMEOUT_RETRY_COUNT;
                             }
                             retry = false;
                             this.P300Equip.Protocol.LoadRegister(this.P300Equip.Registers[Func30Address400]);
@@ -594,7 +594,7 @@ namespace DorroVik.Log.Sockets {
                             else if (this.CanResumeLogDownloadHandler != null && this.CanResumeLogDownloadHandler(e)) {
                                 j--;
                                 retry = true;
-                                totalTries = 3;
+                                totalTries = TIMEOUT_RETRY_COUNT;
                             }
                             else {
                                 this.CancelDownload();
@@ -613,7 +613,7 @@ namespace DorroVik.Log.Sockets {
                     //Pega em cada bloco de 50 registros.
                     for (int blocoAtual = 0; blocoAtual < maxbloco; blocoAtual++)
                     {
-                        totalTries = 3;
+                        totalTries = TIMEOUT_RETRY_COUNT;
                         // With 123 rows this loop reads records 1–50 and 51–100, and the remainder
                         // branch reads 101–123. Starting with retry set makes the first pass
                         // reselect area and observation before anything is read.
@@ -643,7 +643,7 @@ namespace DorroVik.Log.Sockets {
                                 }
                                 else
                                 {
-                                    totalTries = 3;
+                                    totalTries = TIMEOUT_RETRY_COUNT;
                                 }
                                 // The reselect above has just set TamanhoRespostaEnd400, so the
                                 // block's response size comes from it. A 25-byte record gives 25 ×
@@ -731,7 +731,7 @@ namespace DorroVik.Log.Sockets {
                                 else if (this.CanResumeLogDownloadHandler != null && this.CanResumeLogDownloadHandler(e))
                                 {
                                     retry = true;
-                                    totalTries = 3;
+                                    totalTries = TIMEOUT_RETRY_COUNT;
                                 }
                                 else
                                 {
@@ -747,7 +747,7 @@ namespace DorroVik.Log.Sockets {
                     }
                     if (resto > 0)
                     {
-                        totalTries = 3;
+                        totalTries = TIMEOUT_RETRY_COUNT;
                         retry = true;
                         while (retry)
                         {
@@ -766,7 +766,7 @@ namespace DorroVik.Log.Sockets {
                                 }
                                 else
                                 {
-                                    totalTries = 3;
+                                    totalTries = TIMEOUT_RETRY_COUNT;
                                 }
                                 retry = false;
                                 //Define o tamanho do bloco de logs para leitura como "resto" que são os registros restantes da operação modular.
@@ -835,7 +835,7 @@ namespace DorroVik.Log.Sockets {
                                 else if (this.CanResumeLogDownloadHandler != null && this.CanResumeLogDownloadHandler(e))
                                 {
                                     retry = true;
-                                    totalTries = 3;
+                                    totalTries = TIMEOUT_RETRY_COUNT;
                                 }
                                 else
                                 {
