@@ -789,10 +789,10 @@ namespace DorroVik.Log.SD
                 // 0x1234, which is 4660.
                 model = (modelNoBuffer[1] << 8) + modelNoBuffer[0];
 
-                byte[] firmVersionpParre = Utils.SubArray(fileDT, 240, 4);
+                byte[] firmwareVersionBuffer = Utils.SubArray(fileDT, 240, 4);
                 // Four ASCII decimal digits are parsed and then written in hex. For example,
                 // "9999" gives "270F".
-                firmwareVer = int.Parse(Encoding.ASCII.GetString(firmVersionpParre)).ToString("X");
+                firmwareVer = int.Parse(Encoding.ASCII.GetString(firmwareVersionBuffer)).ToString("X");
                 for (; firmwareVer.Length < 6; firmwareVer = "0" + firmwareVer)
                 {
                     // add leading 0
