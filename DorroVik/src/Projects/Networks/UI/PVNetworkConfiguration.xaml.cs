@@ -16,7 +16,7 @@ namespace DorroVik.Projects.Networks.UI
         public static readonly DependencyProperty PortProperty = DependencyProperty.Register("Port", typeof(int), typeof(PvNetworkConfiguration), new PropertyMetadata(1001));
         public static readonly DependencyProperty ServerAddressProperty = DependencyProperty.Register("ServerAddress", typeof(string), typeof(PvNetworkConfiguration), new PropertyMetadata(string.Empty));
         /// <summary>
-        /// No control in this grid sets the protocol, so new networks get TCPMaster unless
+        /// No control in this grid sets the protocol, so new networks get ModbusPV unless
         /// SetNetwork loaded another.
         /// </summary>
         public static readonly DependencyProperty SelectedProtocolProperty = DependencyProperty.Register("SelectedProtocol", typeof(Protocols), typeof(PvNetworkConfiguration), new PropertyMetadata(Protocols.ModbusPV));
