@@ -43,7 +43,7 @@ namespace DorroVik.Core
             _ = protocolArgs[3];
             _ = protocolArgs[4];
             string equip_sn = protocolArgs[5] as string;
-            bool basic_condition = (bool)protocolArgs[6];
+            bool useXModFunctions = (bool)protocolArgs[6];
 
             if (equipID == EquipmentUtils.P300)
             {
@@ -131,13 +131,13 @@ namespace DorroVik.Core
                     switch (protocolType)
                     {
                         case Protocols.ModbusRTU:
-                            equip.Protocol = new ModbusRTU(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), basic_condition, int.Parse(equipAddress), null, commType, networkArgs);
+                            equip.Protocol = new ModbusRTU(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), useXModFunctions, int.Parse(equipAddress), null, commType, networkArgs);
                             break;
                         case Protocols.ModbusTCP:
                             // TCP keeps the address as a string and passes it ahead of
                             // networkArgs, unlike every other branch, which parses it as a Modbus
                             // unit id.
-                            equip.Protocol = new ModbusTCP(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), basic_condition, equipAddress, null, commType, new object[] { equipAddress, networkArgs });
+                            equip.Protocol = new ModbusTCP(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), useXModFunctions, equipAddress, null, commType, new object[] { equipAddress, networkArgs });
                             break;
                         default:
                             // Over Ethernet only RTU and TCP framings are built for these IDs.
@@ -157,7 +157,7 @@ namespace DorroVik.Core
                     }
                     else
                     {
-                        equip.Protocol = new ModbusRTU(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), basic_condition, int.Parse(equipAddress), null, commType, networkArgs);
+                        equip.Protocol = new ModbusRTU(swap_mode.GetValueOrDefault(), addr_mode.GetValueOrDefault(AddressingMode.Long), useXModFunctions, int.Parse(equipAddress), null, commType, networkArgs);
                     }
                 }
             }
