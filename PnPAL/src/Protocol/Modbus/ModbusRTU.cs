@@ -651,19 +651,19 @@ namespace PnPAL.Protocol.Modbus
                                     {
                                         case ModbusRegBytePosition.MSB:
 
-                                            ModbusRegister MSBRegs = ModbusRegisters.Where(x => (x.IntAddr == reg.IntAddr) && (x.RegBytePos == ModbusRegBytePosition.LSB)).FirstOrDefault();
+                                            ModbusRegister lsb = ModbusRegisters.Where(x => (x.IntAddr == reg.IntAddr) && (x.RegBytePos == ModbusRegBytePosition.LSB)).FirstOrDefault();
 
-                                            if (MSBRegs != null)
-                                                MSBRegs.cachedValue = reg.cachedValue;
+                                            if (lsb != null)
+                                                lsb.cachedValue = reg.cachedValue;
 
                                             break;
 
                                         case ModbusRegBytePosition.LSB:
 
-                                            ModbusRegister LSBRegs = ModbusRegisters.Where(x => (x.IntAddr == reg.IntAddr) && (x.RegBytePos == ModbusRegBytePosition.MSB)).FirstOrDefault();
+                                            ModbusRegister msb = ModbusRegisters.Where(x => (x.IntAddr == reg.IntAddr) && (x.RegBytePos == ModbusRegBytePosition.MSB)).FirstOrDefault();
 
-                                            if (LSBRegs != null)
-                                                LSBRegs.cachedValue = reg.cachedValue;
+                                            if (msb != null)
+                                                msb.cachedValue = reg.cachedValue;
 
                                             break;
 
