@@ -35,7 +35,7 @@ namespace PluginTheEye {
         /// The button, tab group and multiview are static, so every TheEye instance shares them,
         /// and their localized text is read once, when the type initializes.
         /// </summary>
-        static readonly Fluent.Button butt = new Fluent.Button() {
+        static readonly Fluent.Button PluginButton = new Fluent.Button() {
             Header = Utils.Loc("PLUGIN_AdvancedMonitoring"),
             LargeIcon = new Image() { Source = biLargeIcon, Height = 32, Width = 32 },
             ToolTip = new ScreenTip() {
@@ -88,7 +88,7 @@ namespace PluginTheEye {
         }
         public Fluent.Button Button {
             get {
-                return butt;
+                return PluginButton;
             }
         }
         public RibbonContextualTabGroup PluginContextualTabGroup {
