@@ -35,7 +35,7 @@ namespace PluginTheEye
         /// Rebuilds the model from scratch; the handler is detached before attaching so repeated
         /// builds never subscribe twice.
         /// </summary>
-        internal void BuildPlotModel(bool trickGrid)
+        internal void BuildPlotModel(bool showGrid)
         {
             Model = new PlotModel();
             Model.Axes.Add(new DateTimeAxis() { Title = pmTAG, Key = pmTAG });
@@ -44,7 +44,7 @@ namespace PluginTheEye
             Model.LegendOrientation = LegendOrientation.Horizontal;
             Model.LegendPosition = LegendPosition.BottomCenter;
             Model.LegendPlacement = LegendPlacement.Outside;
-            if (trickGrid)
+            if (showGrid)
                 Model.Axes[0].MajorGridlineStyle = LineStyle.Dash;
             foreach (DataEntry point in handler.SelectedPoints)
                 addTrendingPoint(point);
