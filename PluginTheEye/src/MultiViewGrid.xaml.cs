@@ -55,10 +55,10 @@ namespace PluginTheEye
             if (!(d is MultiViewGrid view))
                 return;
 
-            // Changing the visible point count pins the trending chart's minimum; nothing happens
+            // Changing the visible point count resets the trending chart's minimum; nothing happens
             // until a chart builder with a TrendingView is set.
             if (view.ChartBuilder != null && view.ChartBuilder.TrendingView != null && view.ChartBuilder.TrendingView.View is TrendingView trending)
-                trending.SetMinimumPinned(true);
+                trending.SetResetCurrentMin(true);
         }
 
         /// <summary>

@@ -175,8 +175,8 @@ namespace PluginTheEye
                     max = axis.PositionTier;
             return max;
         }
-        internal bool GetMinimumPinned() => should_resetCurrentMin;
-        internal void SetMinimumPinned(bool value) { should_resetCurrentMin = value; }
+        internal bool GetResetCurrentMin() => should_resetCurrentMin;
+        internal void SetResetCurrentMin(bool value) { should_resetCurrentMin = value; }
         internal void UpdateSeriesAndAxes()
         {
 			foreach (DataEntry dp in handler.SelectedPoints)
@@ -236,7 +236,7 @@ namespace PluginTheEye
                             // With fewer than three samples the minimum is reset rather than kept
                             // monotonic.
                             if (target.Samples.Count() < 3)
-                                SetMinimumPinned(true);
+                                SetResetCurrentMin(true);
                             // With too few samples the window is extrapolated: e.g. 10 samples
                             // over 9 s with PointCount 100 gives a 90 s span before the newest
                             // sample.
@@ -244,16 +244,16 @@ namespace PluginTheEye
                                 target.Samples.Count < mvGrid.PointCount
                                     ? DateTimeAxis.ToDouble(nextMaxValue.Subtract(new TimeSpan(0, 0, 0, 0, (int)((nextMaxValue - point.Moment).TotalMilliseconds / target.Samples.Count * mvGrid.PointCount))))
                                     : DateTimeAxis.ToDouble(point.Moment);
-                            if (GetMinimumPinned())
+                            if (GetResetCurrentMin())
                             {
                                 pmAxis.Minimum = nextMinValue;
-                                SetMinimumPinned(false);
+                                SetResetCurrentMin(false);
                             }
                             else
                                 pmAxis.Minimum = Math.Max(double.IsNaN(pmAxis.Minimum) ? 0 : pmAxis.Minimum, nextMinValue);
                         }
                     }
-				} catch { SetMinimumPinned(true); }
+				} catch { SetResetCurrentMin(true); }
                 pmAxis.Reset();
             }
             else
