@@ -10,7 +10,7 @@ namespace PowerManagerUpdater
     {
         private int _downloadProgress;
 
-        private bool _downloadHasStarted;
+        private bool _downloadAtZero;
 
         private bool _isDownloading;
 
@@ -55,12 +55,12 @@ namespace PowerManagerUpdater
         {
             get
             {
-                return _downloadHasStarted;
+                return _downloadAtZero;
             }
 
             set
             {
-                _downloadHasStarted = value;
+                _downloadAtZero = value;
                 OnPropertyChanged("DownloadAtZero");
             }
         }
