@@ -43,7 +43,7 @@ namespace PnPAL.Protocol.Modbus
                 // Serial number is little-endian in bytes 6-9, e.g. 01 00 00 00 gives 1.
                 int sn = r[9] << 24 | r[8] << 16 | r[7] << 8 | r[6];
                 int family = r[11] << 8 | r[10];
-                int rBuild = r[12];
+                int modelVariation = r[12];
 
                 // Firmware "major.minor.patch" plus a suffix letter; major is little-endian in
                 // bytes 15-16.
@@ -67,7 +67,7 @@ namespace PnPAL.Protocol.Modbus
 
                 object[] arguments = { swap, FACK, crc32 };
 
-                return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("Veltebex", family, rBuild, firmware) { FirmwareBuild = optionBuild!=0 ? optionBuild.ToString() : null }, sn.ToString(), arguments);
+                return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase("Veltebex", family, modelVariation, firmware) { FirmwareBuild = optionBuild!=0 ? optionBuild.ToString() : null }, sn.ToString(), arguments);
             }
             else
                 return null;
