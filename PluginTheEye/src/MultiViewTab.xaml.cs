@@ -230,13 +230,13 @@ namespace PluginTheEye {
                 }
 
                 // Creating the gallery item sub buttons
-                var gcc = GetAnalogToggleButton(m.HeaderUnit, points); // Gets the subbotons with the analog points per measure unit type
+                var unitButtons = GetAnalogToggleButton(m.HeaderUnit, points); // Gets the subbotons with the analog points per measure unit type
                 // The button list is built once per unit when the menu is created, so clicking a
                 // unit shows those same button instances again, with their checked state kept.
-                bm.Click += (s, e) => { CreateGalleryButton(gcc); pointsDropDown.IsDropDownOpen = false; };
+                bm.Click += (s, e) => { CreateGalleryButton(unitButtons); pointsDropDown.IsDropDownOpen = false; };
 
                 // In the case of select the L1L2L3 to see the items in the gallery
-                if ((bm.Header as string) == allHeader) CreateGalleryButton(gcc);
+                if ((bm.Header as string) == allHeader) CreateGalleryButton(unitButtons);
 
                 // Adding the dropdown item
                 pointsDropDown.Items.Add(bm);
