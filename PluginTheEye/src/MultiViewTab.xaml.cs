@@ -217,10 +217,10 @@ namespace PluginTheEye {
             string allHeader = Utils.Loc(Utils.L1L2L3);
             // Keeps one point per HeaderUnit only to get the distinct units; each menu item still
             // lists every point of that unit.
-            IEnumerable<AnalogPoint> lmv = points
+            IEnumerable<AnalogPoint> unitPoints = points
                 .GroupBy(p => p.HeaderUnit)   // Creating the list of analogPoint by groupBy headerUnit, Amps, Volts, etc
                 .Select(g => g.First());
-            foreach (var m in lmv) {
+            foreach (var m in unitPoints) {
                 var bm = new MenuItem();
                 // Setting the menu item
                 if (m.HeaderUnit == tagquantityunits.ID_QU_NONE) {
