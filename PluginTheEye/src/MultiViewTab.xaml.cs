@@ -221,25 +221,25 @@ namespace PluginTheEye {
                 .GroupBy(p => p.HeaderUnit)   // Creating the list of analogPoint by groupBy headerUnit, Amps, Volts, etc
                 .Select(g => g.First());
             foreach (var m in unitPoints) {
-                var bm = new MenuItem();
+                var unitItem = new MenuItem();
                 // Setting the menu item
                 if (m.HeaderUnit == tagquantityunits.ID_QU_NONE) {
-                    bm.Header = allHeader;
+                    unitItem.Header = allHeader;
                 } else {
-                    bm.Header = ChartView.GetHeaderUnit(m.HeaderUnit);
+                    unitItem.Header = ChartView.GetHeaderUnit(m.HeaderUnit);
                 }
 
                 // Creating the gallery item sub buttons
                 var unitButtons = GetAnalogToggleButton(m.HeaderUnit, points); // Gets the subbotons with the analog points per measure unit type
                 // The button list is built once per unit when the menu is created, so clicking a
                 // unit shows those same button instances again, with their checked state kept.
-                bm.Click += (s, e) => { CreateGalleryButton(unitButtons); pointsDropDown.IsDropDownOpen = false; };
+                unitItem.Click += (s, e) => { CreateGalleryButton(unitButtons); pointsDropDown.IsDropDownOpen = false; };
 
                 // In the case of select the L1L2L3 to see the items in the gallery
-                if ((bm.Header as string) == allHeader) CreateGalleryButton(unitButtons);
+                if ((unitItem.Header as string) == allHeader) CreateGalleryButton(unitButtons);
 
                 // Adding the dropdown item
-                pointsDropDown.Items.Add(bm);
+                pointsDropDown.Items.Add(unitItem);
             }
         }
         /// <summary>
