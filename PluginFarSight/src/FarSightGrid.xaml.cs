@@ -270,7 +270,7 @@ namespace PluginFarSight
                 {
                     if (virtualEquipment != null)
                     {
-                        string l2 = string.Empty;
+                        string line = string.Empty;
                         if (equipment != null)
                         {
                             List<PnPAL.Register.RegisterBase> registerList = virtualEquipment.Protocol.GetRegisters(equipment.ScreenStartingRegister, equipment.ScreenRegisterAmount).ToList();
@@ -295,11 +295,11 @@ namespace PluginFarSight
                                 // added to screenString.
                                 char[] rawChars = PnPAL.DataConversionHub.HexToString(screenRegisters[i].Value, equipment.CharactersPerRegister).ToCharArray();
                                 Array.Reverse(rawChars);
-                                l2 += new string(rawChars);
-                                if (l2.Length % equipment.CharactersPerLine == 0)
+                                line += new string(rawChars);
+                                if (line.Length % equipment.CharactersPerLine == 0)
                                 {
-                                    screenString += l2 + "\n";
-                                    l2 = string.Empty;
+                                    screenString += line + "\n";
+                                    line = string.Empty;
                                 }
                             }
                             if (cursorReg != null)
