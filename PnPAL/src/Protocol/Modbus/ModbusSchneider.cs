@@ -67,14 +67,14 @@ namespace PnPAL.Protocol.Modbus {
             int typeInt = (int)Registers[firmwareKey].Value;
             // The firmware value is shown as major.minor with three minor digits. For example,
             // 1234 becomes "1.234".
-            string nome = string.Format("{0}.{1:D3}" ,typeInt / 1000 , typeInt % 1000); //Converte o inteiro para este formato no indentation PM210
+            string firmware = string.Format("{0}.{1:D3}" ,typeInt / 1000 , typeInt % 1000); //Converte o inteiro para este formato no indentation PM210
             int rsnInt = (int)Registers[rsnKey].Value;
             // The serial is shown as 8 uppercase hex digits. For example, 1000 becomes "000003E8".
             string rsn = rsnInt.ToString("X8"); //Converte para HEX
 
             // The firmware text goes into the info object, and the hex serial is passed as the
             // second argument.
-            return new EquipmentIdentification(new EquipInfoBase(manuf, modl, fWr, nome), rsn);
+            return new EquipmentIdentification(new EquipInfoBase(manuf, modl, fWr, firmware), rsn);
         }
 
     }
