@@ -47,7 +47,7 @@ namespace PnPAL.Protocol.Modbus
 
             int ID = 0;
             int Versao = 0;
-            string Modelo = null;
+            string Firmware = null;
             string Tipo = null;
             SwapMode DefaultSwapMode = SwapMode.Byte;
 
@@ -57,21 +57,21 @@ namespace PnPAL.Protocol.Modbus
                 case 0x07:
                     ID = 0x0111;
                     Versao = 3;
-                    Modelo = "0.8.3z";
+                    Firmware = "0.8.3z";
                     Tipo = "VELLENO";
                     DefaultSwapMode = SwapMode.Byte;
                     break;
                 case 0x0A:
                     ID = 0x2710;
                     Versao = 0;
-                    Modelo = "1.011";
+                    Firmware = "1.011";
                     Tipo = "BRAVAZO";
                     DefaultSwapMode = SwapMode.Both;
                     break;
                 case 0x10:
                     ID = 0x0111;
                     Versao = 3;
-                    Modelo = "1.0.2z";
+                    Firmware = "1.0.2z";
                     Tipo = "VELLENO";
                     // This model keeps its serial number under a different register key.
                     NumSerie = "u32NumSerie";
@@ -80,7 +80,7 @@ namespace PnPAL.Protocol.Modbus
                 case 0x14:
                     ID = 0x2710;
                     Versao = 1;
-                    Modelo = "2.000";
+                    Firmware = "2.000";
                     Tipo = "BRAVAZO";
                     DefaultSwapMode = SwapMode.Both;
                     break;
@@ -88,7 +88,7 @@ namespace PnPAL.Protocol.Modbus
                 case 0x18:
                     ID = 0x2710;
                     Versao = 1;
-                    Modelo = "1.011";
+                    Firmware = "1.011";
                     Tipo = "BRAVAZO";
                     DefaultSwapMode = SwapMode.Both;
                     break;
@@ -157,7 +157,7 @@ namespace PnPAL.Protocol.Modbus
                 // Model 0x10 passes its swap and addressing modes on with the identification.
                 if (Leitura[5] == 0x10) extraData = new object[] { SwapMode.None, AddressingMode.Long };
 
-                return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase(Tipo, ID, Versao, Modelo), serialNumber.ToString(), extraData);
+                return new EquipmentIdentification(new DorroVik.DefEquipamentos.EquipInfoBase(Tipo, ID, Versao, Firmware), serialNumber.ToString(), extraData);
             }
             catch
             {
