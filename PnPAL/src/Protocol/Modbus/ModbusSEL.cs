@@ -35,7 +35,7 @@ namespace PnPAL.Protocol.Modbus
             // These addresses line up one-to-one with the keys. Registers.Add throws if the method
             // runs twice on the same map.
             int[] locRegs = { 314, 315, 16384, 16385, 16388, 16397 };
-            string manuf; int modl; int fWr; string firmware;
+            string manuf; int modl; int modelVariation; string firmware;
 
             /*Configura os registradores*/
             for (int k = 0; k < keys.Count(); k++) {
@@ -47,14 +47,14 @@ namespace PnPAL.Protocol.Modbus
             manuf = Registers["VENDOR_CODE"].Value == 0x0361 ? "SEL" : string.Empty;
             // Only product code 0x6B is recognised, and anything else becomes 0.
             modl = Registers["PRODUCT_CODE"].Value == 0x6B ? 0x6B : 0;
-            fWr = 1;
+            modelVariation = 1;
             firmware = ((Registers["FIRMWARE_REVISION"].Value.Value).ToString());
             // The serial is the high word shifted up, ORed with the low word, and shown unsigned.
             // For example, 0x0001 and 0x0002 give 65538.
             int locHi = ((Registers["SERIAL_NUMBER_H"].Value.Value) << 16);
             string serial = ((uint)(locHi | Registers["SERIAL_NUMBER_L"].Value.Value)).ToString();
 
-            return new EquipmentIdentification(new EquipInfoBase(manuf, modl, fWr, firmware), serial);
+            return new EquipmentIdentification(new EquipInfoBase(manuf, modl, modelVariation, firmware), serial);
         }
 
     }

@@ -63,7 +63,7 @@ namespace PnPAL.Protocol.Modbus {
             LoadRegisters(rsnKey);
 
             int modl = (int)Registers[deviceIdKey].Value;
-            int fWr = 1;
+            int modelVariation = 1;
             int typeInt = (int)Registers[firmwareKey].Value;
             // The firmware value is shown as major.minor with three minor digits. For example,
             // 1234 becomes "1.234".
@@ -74,7 +74,7 @@ namespace PnPAL.Protocol.Modbus {
 
             // The firmware text goes into the info object, and the hex serial is passed as the
             // second argument.
-            return new EquipmentIdentification(new EquipInfoBase(manuf, modl, fWr, firmware), rsn);
+            return new EquipmentIdentification(new EquipInfoBase(manuf, modl, modelVariation, firmware), rsn);
         }
 
     }

@@ -52,13 +52,13 @@ namespace PnPAL.Protocol.Modbus
             string manuf = "Schneider";
             // The first 4 characters must be digits, or int.Parse throws.
             int modl = int.Parse(txt.Substring(0, 4));
-            int fWr = 1;
+            int modelVariation = 1;
             // The serial starts at character 5, and character 4 is skipped as a separator. NUL
             // padding is removed.
             string rsn = txt.Substring(5).Replace("\0", string.Empty);
             string nome = string.Empty;
 
-            return new EquipmentIdentification(new EquipInfoBase(manuf, modl, fWr, rsn), nome);
+            return new EquipmentIdentification(new EquipInfoBase(manuf, modl, modelVariation, rsn), nome);
 
         }
 
