@@ -189,8 +189,8 @@ namespace PnPAL.Protocol.Modbus
             var readed = (byte[])RunFunction("CheckEquip", Address); //readed
             // The high byte of the returned word has to equal the slave address. No serial or
             // firmware is read.
-            int rsn = (readed[3] << 8) | (readed[4]);//readed
-            if((rsn >> 8) == Convert.ToInt32(Address))
+            int modbusAddr = (readed[3] << 8) | (readed[4]);//readed
+            if((modbusAddr >> 8) == Convert.ToInt32(Address))
                 return new EquipmentIdentification(new EquipInfoBase("VELLENO", EquipmentUtils.M150, 0, "1.0.0i"),"-");
             return null;
         }
