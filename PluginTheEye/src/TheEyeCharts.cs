@@ -238,9 +238,9 @@ namespace PluginTheEye
                 return HarmonicsView.Grid;
             }
 
-            TriangleTab tFTab = TriangleView?.View as TriangleTab;
+            TriangleTab triangle = TriangleView?.View as TriangleTab;
 
-            if (tFTab != null && tFTab.ChartGrid == chartKeyInstance)
+            if (triangle != null && triangle.ChartGrid == chartKeyInstance)
             {
                 return TriangleView.Grid;
             }
