@@ -193,11 +193,11 @@ namespace WeatherReaderMVC
             DorroVik.Properties.Settings.Default.WeatherCountry = currentLocation.Country;
             DorroVik.Properties.Settings.Default.WeatherState = currentLocation.State;
             DorroVik.Properties.Settings.Default.WeatherCity = currentLocation.City;
-            int intMyValue;
+            int zipCode;
             // Values that do not parse are stored as -1 for the zip code and -1000 for longitude
             // and latitude, both outside any real value.
-            DorroVik.Properties.Settings.Default.WeatherZipCode = int.TryParse(currentLocation.ZipCode.ToString(), out intMyValue)
-                ? intMyValue
+            DorroVik.Properties.Settings.Default.WeatherZipCode = int.TryParse(currentLocation.ZipCode.ToString(), out zipCode)
+                ? zipCode
                 : -1;
             double doubleMyValue;
             DorroVik.Properties.Settings.Default.WeatherLongitude = double.TryParse(currentLocation.Longitude.ToString(), out doubleMyValue)
