@@ -199,9 +199,9 @@ namespace WeatherReaderMVC
             DorroVik.Properties.Settings.Default.WeatherZipCode = int.TryParse(currentLocation.ZipCode.ToString(), out zipCode)
                 ? zipCode
                 : -1;
-            double doubleMyValue;
-            DorroVik.Properties.Settings.Default.WeatherLongitude = double.TryParse(currentLocation.Longitude.ToString(), out doubleMyValue)
-                ? doubleMyValue
+            double longitude;
+            DorroVik.Properties.Settings.Default.WeatherLongitude = double.TryParse(currentLocation.Longitude.ToString(), out longitude)
+                ? longitude
                 : -1000;
             double doubleMyValue2;
             DorroVik.Properties.Settings.Default.WeatherLatitude = double.TryParse(currentLocation.Latitude.ToString(), out doubleMyValue2)
