@@ -203,9 +203,9 @@ namespace WeatherReaderMVC
             DorroVik.Properties.Settings.Default.WeatherLongitude = double.TryParse(currentLocation.Longitude.ToString(), out longitude)
                 ? longitude
                 : -1000;
-            double doubleMyValue2;
-            DorroVik.Properties.Settings.Default.WeatherLatitude = double.TryParse(currentLocation.Latitude.ToString(), out doubleMyValue2)
-                ? doubleMyValue2
+            double latitude;
+            DorroVik.Properties.Settings.Default.WeatherLatitude = double.TryParse(currentLocation.Latitude.ToString(), out latitude)
+                ? latitude
                 : -1000;
             DorroVik.Properties.Settings.Default.WeatherDegreeType = unitsSystem == UnitsSystems.Imperial ? 'F' : 'C';
         }
