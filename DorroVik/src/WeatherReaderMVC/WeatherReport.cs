@@ -319,7 +319,7 @@ namespace WeatherReaderMVC
             int D = LatestWeather.Time.Day;
             // January and February count as months of the previous year. For M=1, (12-1)/10 is 1,
             // so the year drops by one; for M of 3 or more it stays the same.
-            int Output = Y - (12 - M) / 10;
+            int shiftedYear = Y - (12 - M) / 10;
             int lunaResult2 = M + 9;
             // Shifts the month so that March is 0 and February is 11. For M=3, 12 becomes 0; for
             // M=1 the result is 10.
@@ -327,9 +327,9 @@ namespace WeatherReaderMVC
             {
                 lunaResult2 -= 12;
             }
-            int lunaResult3 = (int)(365.2500 * (Output + 4712));
+            int lunaResult3 = (int)(365.2500 * (shiftedYear + 4712));
             int lunaResult4 = (int)(30.60 * lunaResult2 + .5);
-            int lunaResult5 = (int)(((Output / 100) + 49) * .75) - 38;
+            int lunaResult5 = (int)(((shiftedYear / 100) + 49) * .75) - 38;
             int lunaResult1 = lunaResult3 + lunaResult4 + D + 59;
             // 2299160 is the Julian day of the Gregorian changeover, so the century correction
             // applies only after it.
