@@ -320,15 +320,15 @@ namespace WeatherReaderMVC
             // January and February count as months of the previous year. For M=1, (12-1)/10 is 1,
             // so the year drops by one; for M of 3 or more it stays the same.
             int shiftedYear = Y - (12 - M) / 10;
-            int lunaResult2 = M + 9;
+            int shiftedMonth = M + 9;
             // Shifts the month so that March is 0 and February is 11. For M=3, 12 becomes 0; for
             // M=1 the result is 10.
-            if (lunaResult2 >= 12)
+            if (shiftedMonth >= 12)
             {
-                lunaResult2 -= 12;
+                shiftedMonth -= 12;
             }
             int lunaResult3 = (int)(365.2500 * (shiftedYear + 4712));
-            int lunaResult4 = (int)(30.60 * lunaResult2 + .5);
+            int lunaResult4 = (int)(30.60 * shiftedMonth + .5);
             int lunaResult5 = (int)(((shiftedYear / 100) + 49) * .75) - 38;
             int lunaResult1 = lunaResult3 + lunaResult4 + D + 59;
             // 2299160 is the Julian day of the Gregorian changeover, so the century correction
