@@ -328,9 +328,9 @@ namespace WeatherReaderMVC
                 shiftedMonth -= 12;
             }
             int yearDays = (int)(365.2500 * (shiftedYear + 4712));
-            int lunaResult4 = (int)(30.60 * shiftedMonth + .5);
+            int monthDays = (int)(30.60 * shiftedMonth + .5);
             int lunaResult5 = (int)(((shiftedYear / 100) + 49) * .75) - 38;
-            int lunaResult1 = yearDays + lunaResult4 + D + 59;
+            int lunaResult1 = yearDays + monthDays + D + 59;
             // 2299160 is the Julian day of the Gregorian changeover, so the century correction
             // applies only after it.
             if (lunaResult1 > 2299160)
