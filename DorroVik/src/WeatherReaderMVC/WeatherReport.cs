@@ -330,12 +330,12 @@ namespace WeatherReaderMVC
             int yearDays = (int)(365.2500 * (shiftedYear + 4712));
             int monthDays = (int)(30.60 * shiftedMonth + .5);
             int gregorianCorrection = (int)(((shiftedYear / 100) + 49) * .75) - 38;
-            int lunaResult1 = yearDays + monthDays + D + 59;
+            int julianDay = yearDays + monthDays + D + 59;
             // 2299160 is the Julian day of the Gregorian changeover, so the century correction
             // applies only after it.
-            if (lunaResult1 > 2299160)
-                lunaResult1 -= gregorianCorrection;
-            double lunaResult6 = (lunaResult1 - 2451550.10) / 29.530588853;
+            if (julianDay > 2299160)
+                julianDay -= gregorianCorrection;
+            double lunaResult6 = (julianDay - 2451550.10) / 29.530588853;
             lunaResult6 = lunaResult6 - (int)lunaResult6;
 
             // Casting to int truncates toward zero, so a negative remainder is wrapped back into
