@@ -335,15 +335,15 @@ namespace WeatherReaderMVC
             // applies only after it.
             if (julianDay > 2299160)
                 julianDay -= gregorianCorrection;
-            double lunaResult6 = (julianDay - 2451550.10) / 29.530588853;
-            lunaResult6 = lunaResult6 - (int)lunaResult6;
+            double cycleFraction = (julianDay - 2451550.10) / 29.530588853;
+            cycleFraction = cycleFraction - (int)cycleFraction;
 
             // Casting to int truncates toward zero, so a negative remainder is wrapped back into
             // 0..1. For example, -0.25 becomes 0.75.
-            if (lunaResult6 < 0)
-                lunaResult6 += 1;
+            if (cycleFraction < 0)
+                cycleFraction += 1;
 
-            double lunaResult7 = lunaResult6 * 29.53;
+            double lunaResult7 = cycleFraction * 29.53;
             string moon;
 
             // Each phase spans about 3.69 days (29.53 / 8). New wraps across the end of the cycle,
