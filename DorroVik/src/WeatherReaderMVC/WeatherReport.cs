@@ -343,19 +343,19 @@ namespace WeatherReaderMVC
             if (cycleFraction < 0)
                 cycleFraction += 1;
 
-            double lunaResult7 = cycleFraction * 29.53;
+            double moonAge = cycleFraction * 29.53;
             string moon;
 
             // Each phase spans about 3.69 days (29.53 / 8). New wraps across the end of the cycle,
             // which is why it has two bounds.
-            if (lunaResult7 > 27.684927049687500 || lunaResult7 <= 1.845661803312500) { moon = "New"; }
-            else if (lunaResult7 > 1.845661803312500 && lunaResult7 <= 5.536985409937500) { moon = "Waxing-Crescent"; }
-            else if (lunaResult7 > 5.536985409937500 && lunaResult7 <= 9.228309016562500) { moon = "First-Quarter"; }
-            else if (lunaResult7 > 9.228309016562500 && lunaResult7 <= 12.919632623187500) { moon = "Waxing-Gibbous"; }
-            else if (lunaResult7 > 12.919632623187500 && lunaResult7 <= 16.610956229812500) { moon = "Full"; }
-            else if (lunaResult7 > 16.610956229812500 && lunaResult7 <= 20.302279836437500) { moon = "Waning-Gibbous"; }
-            else if (lunaResult7 > 20.302279836437500 && lunaResult7 <= 23.993603443062500) { moon = "Last-Quarter"; }
-            else if (lunaResult7 > 23.993603443062500 && lunaResult7 <= 27.684927049687500) { moon = "Waning-Crescent"; }
+            if (moonAge > 27.684927049687500 || moonAge <= 1.845661803312500) { moon = "New"; }
+            else if (moonAge > 1.845661803312500 && moonAge <= 5.536985409937500) { moon = "Waxing-Crescent"; }
+            else if (moonAge > 5.536985409937500 && moonAge <= 9.228309016562500) { moon = "First-Quarter"; }
+            else if (moonAge > 9.228309016562500 && moonAge <= 12.919632623187500) { moon = "Waxing-Gibbous"; }
+            else if (moonAge > 12.919632623187500 && moonAge <= 16.610956229812500) { moon = "Full"; }
+            else if (moonAge > 16.610956229812500 && moonAge <= 20.302279836437500) { moon = "Waning-Gibbous"; }
+            else if (moonAge > 20.302279836437500 && moonAge <= 23.993603443062500) { moon = "Last-Quarter"; }
+            else if (moonAge > 23.993603443062500 && moonAge <= 27.684927049687500) { moon = "Waning-Crescent"; }
             else { moon = "Full"; }
             return moon;
         }
