@@ -130,7 +130,7 @@ namespace DorroVik.Backstage.Preferences
         {
             TabelaANEEL selectedTable = (sender as ComboBox).SelectedItem as TabelaANEEL;
 
-            bool isQuality = true;
+            bool isSameTable = true;
 
             if (PreviousSelectedTable == null)
             {
@@ -141,7 +141,7 @@ namespace DorroVik.Backstage.Preferences
                 if (PreviousSelectedTable != selectedTable)
                 {
                     PreviousSelectedTable = selectedTable;
-                    isQuality = false;
+                    isSameTable = false;
                 }
             }
 
@@ -151,12 +151,12 @@ namespace DorroVik.Backstage.Preferences
                 VoltageConformityControl aux = voltageConfControl.Content as VoltageConformityControl;
                 aux.PrecariousInferior = selectedTable.LimPrecarioBaixoInf;
                 aux.AdequateInferior = selectedTable.LimAdequadoInf;
-                if(isQuality == true)
+                if(isSameTable == true)
                 {
                     // Both branches of this expression give the current NominalValue, so any value
                     // already in the control is kept.
                     aux.NominalValue = aux.NominalValue != selectedTable.TensaoNominal ? aux.NominalValue : selectedTable.TensaoNominal;
-                    isQuality = true;
+                    isSameTable = true;
                 }
                 else
                 {
