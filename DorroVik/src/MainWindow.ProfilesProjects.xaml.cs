@@ -232,16 +232,16 @@ namespace DorroVik
                     {
                         try
                         {
-                            var filtre = TimeOfUseSave.LoadFromFile(path);
+                            var touProfile = TimeOfUseSave.LoadFromFile(path);
 
-                            if (filtre != null)
+                            if (touProfile != null)
                             {
                                 // Every TOU profile is tagged with the current equipment's
                                 // descriptor, or null when no equipment is selected or the
                                 // descriptor is not an EquipInfo. TOU profiles are not filtered by
                                 // equipment.
                                 var equipment = (CurrentEquipment != null) ? CurrentEquipment.Descriptor as DefEquipamentos.EquipInfo : null;
-                                TimeofUseProfiles.Add(new ConfigurationProfile(filtre.Name, path, typeof(TimeOfUseSave), equipment));
+                                TimeofUseProfiles.Add(new ConfigurationProfile(touProfile.Name, path, typeof(TimeOfUseSave), equipment));
                             }
                         }
                         catch
