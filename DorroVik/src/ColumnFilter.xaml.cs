@@ -233,7 +233,7 @@ namespace DorroVik
             // which ends in the error status below.
             Modified = false;
             bool retrivedHeader = false;
-            bool iLocaNotAvailable = false;
+            bool headerNotFound = false;
             VisibleHeaders = new List<Log.Header>();
             HiddenHeaders = new List<Log.Header>();
             List<Log.Header> lHeader = new List<Log.Header>();
@@ -278,13 +278,13 @@ namespace DorroVik
                     }
                     catch (Exception ex)
                     {
-                        iLocaNotAvailable = true;
+                        headerNotFound = true;
                         break;
                     }
                 }
                 if (!retrivedHeader)
                 {
-                    iLocaNotAvailable = true;
+                    headerNotFound = true;
                     break;
                 }
                 retrivedHeader = false;
@@ -292,7 +292,7 @@ namespace DorroVik
             }
             // A load succeeds only if every name matched and the file held at least one entry. The
             // window stays open afterwards.
-            if (!iLocaNotAvailable && lHeader.Count > 0) //Arquivo carregado corretamente
+            if (!headerNotFound && lHeader.Count > 0) //Arquivo carregado corretamente
             {
                 Settings.Default.ColumnFilterShowDescription = (bool)chkShowDescription.IsChecked; // Save config 
 
