@@ -536,7 +536,7 @@ namespace DorroVik
 		/// </summary>
 		private void EnableTabsAndSelectFirst(RibbonContextualTabGroup a)
 		{
-			bool isFirst = false;
+			bool firstSelected = false;
 
 			a.Visibility = Visibility.Visible;
 
@@ -545,9 +545,9 @@ namespace DorroVik
 				if (item.Group == a)
 				{
 					item.IsEnabled = true;
-					if (!isFirst)
+					if (!firstSelected)
 					{
-						isFirst = true;
+						firstSelected = true;
 						item.IsSelected = true;
 					}
 				}
