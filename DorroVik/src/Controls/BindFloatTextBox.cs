@@ -109,7 +109,7 @@ namespace DorroVik.Controls
 
             // Set when the text ends in a decimal separator, so LastValue keeps the digits read
             // from the text instead of being overwritten at the end.
-            bool isZeroValue = false;
+            bool endsInSeparator = false;
 
             // Empty text sets Value to 0 while the box stays empty. Clearing Text after the
             // assignment undoes the "0" that ValueChanged writes when Value actually changes.
@@ -141,7 +141,7 @@ namespace DorroVik.Controls
                         // removed, e.g. "12." gives 12.
                         LastValue = float.Parse(Text.Replace(",", "").Replace(".", ""));
 
-                        isZeroValue = true;
+                        endsInSeparator = true;
                     }
                     else
                     {
@@ -160,7 +160,7 @@ namespace DorroVik.Controls
                 }
             }
 
-            if (isZeroValue == false)
+            if (endsInSeparator == false)
             {
                 LastValue = Value;
             }
