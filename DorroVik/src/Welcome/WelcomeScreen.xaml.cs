@@ -405,7 +405,7 @@ namespace DorroVik.Welcome
             var testTop = 0d;
             var testLeft = 0d;
             var padding = 10;
-            var result = TryInsert(new WidgetSize(widgetContainer.ActualWidth, widgetContainer.ActualHeight, testLeft, testTop), SizeList);
+            var result = FindCollision(new WidgetSize(widgetContainer.ActualWidth, widgetContainer.ActualHeight, testLeft, testTop), SizeList);
             bool IsPositionokay = false;
             while (!IsPositionokay)
             {
@@ -420,7 +420,7 @@ namespace DorroVik.Welcome
                         newResult.Top = next.Bottom + padding;
                         newResult.Left = next.Left;
                         listPossibilities.Remove(next);
-                        result = TryInsert(newResult, SizeList);
+                        result = FindCollision(newResult, SizeList);
                     }
 
 
@@ -428,7 +428,7 @@ namespace DorroVik.Welcome
                     {
                         newResult.Left = result.Right;
 
-                        result = TryInsert(newResult, SizeList);
+                        result = FindCollision(newResult, SizeList);
                     }
                     else
                     {
@@ -455,7 +455,7 @@ namespace DorroVik.Welcome
         /// may touch. Vertically, touching edges collide, and so does anything ending within 10 px
         /// above the candidate.
         /// </summary>
-        private WidgetSize TryInsert(WidgetSize actual, List<WidgetSize> list)
+        private WidgetSize FindCollision(WidgetSize actual, List<WidgetSize> list)
         {
             return list.FirstOrDefault(x => x.Left < actual.Right && x.Right > actual.Left && x.Top <= actual.Bottom && x.Bottom > actual.Top - 10);
         }
