@@ -357,12 +357,9 @@ namespace DorroVik {
 			grdPreferences.Children.Add(reportTab);
 			grdPreferences.Children.Add(btnFecharPreferences);
 			
-			var returner =  new System.Windows.Controls.Grid {
+			return new System.Windows.Controls.Grid {
 				Children = { new System.Windows.Controls.ScrollViewer { Content = grdPreferences } }
 			};
-			
-
-			return returner;
 		}
 
 		/// <summary>
