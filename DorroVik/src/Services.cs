@@ -117,7 +117,7 @@ namespace DorroVik
             var sreb = SecurityBindingElement.CreateSecureConversationBindingElement(
                 SecurityBindingElement.CreateSslNegotiationBindingElement(false));
 			var transactionBinding = new TransactionFlowBindingElement();
-            var httpBinding = new TextMessageEncodingBindingElement
+            var encodingBinding = new TextMessageEncodingBindingElement
             {
                 ReaderQuotas = new XmlDictionaryReaderQuotas
                     {
@@ -130,7 +130,7 @@ namespace DorroVik
             };
             // Replies larger than 50,000,000 bytes fail.
             var transportBinding = new HttpsTransportBindingElement { MaxReceivedMessageSize = 50000000 };
-            var customBinding = new CustomBinding(sreb, transactionBinding, httpBinding, transportBinding);
+            var customBinding = new CustomBinding(sreb, transactionBinding, encodingBinding, transportBinding);
             // The skew must be set both on the symmetric element and on its bootstrap element.
             // Otherwise the bootstrap keeps WCF's default of five minutes instead of 1 h 30 min.
             var sbe = customBinding.Elements.Find<SymmetricSecurityBindingElement>();
