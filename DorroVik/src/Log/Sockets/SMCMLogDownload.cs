@@ -1556,7 +1556,7 @@ namespace DorroVik.Log.Sockets
           new uint[qGroupList.Sum(x => x.ColumnCount) + qGroupList.Select(x => x.VirtualColumns.Count).Sum(), 2];
 
         StreamReader sr = new StreamReader(Utils.LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(DefEquip.EquipmentCapability.DatalogHeaders)), true);
-        Dictionary<int, UInt64> taeffa = new Dictionary<int, UInt64>();
+        Dictionary<int, UInt64> columnList = new Dictionary<int, UInt64>();
 
         // Create Header File.
         while (!sr.EndOfStream)
@@ -1569,7 +1569,7 @@ namespace DorroVik.Log.Sockets
             {
               // Lines other than the INDEX line read "key,0xHEX": "4,0x1A" maps key 4 to 26. A
               // repeated key makes Add throw.
-              taeffa.Add(int.Parse(log[0]), Convert.ToUInt64(log[1].Substring(2), 16));
+              columnList.Add(int.Parse(log[0]), Convert.ToUInt64(log[1].Substring(2), 16));
             }
           }
         }
@@ -1583,8 +1583,8 @@ namespace DorroVik.Log.Sockets
           {
             // StartingIndex + col and the VirtualColumns entries are keys of this table; a key
             // absent from the file throws KeyNotFoundException.
-            virtualMapping[i, 0] = (UInt32)taeffa[actualGroup.StartingIndex + col];
-            virtualMapping[i, 1] = (UInt32)(taeffa[actualGroup.StartingIndex + col] >> 32);
+            virtualMapping[i, 0] = (UInt32)columnList[actualGroup.StartingIndex + col];
+            virtualMapping[i, 1] = (UInt32)(columnList[actualGroup.StartingIndex + col] >> 32);
             i++;
           }
         }
@@ -1596,8 +1596,8 @@ namespace DorroVik.Log.Sockets
           {
             for (int col = 0; col < actualGroup.VirtualColumns.Count(); col++)
             {
-              virtualMapping[i, 0] = (UInt32)taeffa[actualGroup.VirtualColumns[col]];
-              virtualMapping[i, 1] = (UInt32)(taeffa[actualGroup.VirtualColumns[col]] >> 32);
+              virtualMapping[i, 0] = (UInt32)columnList[actualGroup.VirtualColumns[col]];
+              virtualMapping[i, 1] = (UInt32)(columnList[actualGroup.VirtualColumns[col]] >> 32);
               i++;
             }
           }
@@ -1607,12 +1607,12 @@ namespace DorroVik.Log.Sockets
       {
         // Five fixed headers, one per disturbance column written by RunDownload.
         virtualMapping = new uint[5, 2];
-        UInt64[] taeffa =
+        UInt64[] hardHeaders =
           {138010119265, 30635936882, 30636461152, 142305578088, 570643286 };
         for (int i = 0; i < 5; i++)
         {
-          virtualMapping[i, 0] = (UInt32)taeffa[i];
-          virtualMapping[i, 1] = (UInt32)(taeffa[i] >> 32);
+          virtualMapping[i, 0] = (UInt32)hardHeaders[i];
+          virtualMapping[i, 1] = (UInt32)(hardHeaders[i] >> 32);
         }
       }
 
