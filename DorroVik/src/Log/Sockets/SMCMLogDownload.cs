@@ -1296,10 +1296,10 @@ namespace DorroVik.Log.Sockets
               {
                 // Each word packs three 3-digit decimal fields, each divided by 10. For example,
                 // 123456789 gives 12.3, 45.6 and 78.9.
-                Int64 fader = BitConverter.ToInt32(response.SubArray(offset, 4).Reverse().ToArray(), 0);
-                _partialData[row, col++] = (uint)((fader / 1000000) / 10.0f).FloatToHex();
-                _partialData[row, col++] = (uint)((fader / 1000 % 1000) / 10.0f).FloatToHex();
-                _partialData[row, col++] = (uint)((fader % 1000) / 10.0f).FloatToHex();
+                Int64 packedWord = BitConverter.ToInt32(response.SubArray(offset, 4).Reverse().ToArray(), 0);
+                _partialData[row, col++] = (uint)((packedWord / 1000000) / 10.0f).FloatToHex();
+                _partialData[row, col++] = (uint)((packedWord / 1000 % 1000) / 10.0f).FloatToHex();
+                _partialData[row, col++] = (uint)((packedWord % 1000) / 10.0f).FloatToHex();
                 offset += 4;
               }
             _stepCounter += 45;
@@ -1307,10 +1307,10 @@ namespace DorroVik.Log.Sockets
             for (int j = 0; j < 3; j++)
               for (int i = 0; i < 5; i++)
               {
-                Int64 fader = BitConverter.ToInt32(response.SubArray(offset, 4).Reverse().ToArray(), 0);
-                _partialData[row, col++] = (uint)((fader / 1000000) / 10.0f).FloatToHex();
-                _partialData[row, col++] = (uint)((fader / 1000 % 1000) / 10.0f).FloatToHex();
-                _partialData[row, col++] = (uint)((fader % 1000) / 10.0f).FloatToHex();
+                Int64 packedWord = BitConverter.ToInt32(response.SubArray(offset, 4).Reverse().ToArray(), 0);
+                _partialData[row, col++] = (uint)((packedWord / 1000000) / 10.0f).FloatToHex();
+                _partialData[row, col++] = (uint)((packedWord / 1000 % 1000) / 10.0f).FloatToHex();
+                _partialData[row, col++] = (uint)((packedWord % 1000) / 10.0f).FloatToHex();
                 offset += 4;
               }
             offset += 2;
