@@ -35,15 +35,15 @@ namespace DorroVik.Instantanea
             DaylightSavingReg.Invalidate();
             TimezoneReg.Invalidate();
 
-            DateTime hmm = DataConversionHub.HexToDateTime(DateTimeReg.Value);
+            DateTime dateTime = DataConversionHub.HexToDateTime(DateTimeReg.Value);
 
             // Example: index 15 adds 0 minutes, index 16 adds 60. The daylight register value is
             // added as whole hours, so 1 shifts the time one hour.
-            hmm = hmm.AddMinutes(s32TimeZoneMin[TimezoneReg.Value.Value]);
-            hmm = hmm.AddHours(DaylightSavingReg.Value.Value);
+            dateTime = dateTime.AddMinutes(s32TimeZoneMin[TimezoneReg.Value.Value]);
+            dateTime = dateTime.AddHours(DaylightSavingReg.Value.Value);
 
                      
-            date.UpdateValue(DataConversionHub.DateTimeToHex(hmm));
+            date.UpdateValue(DataConversionHub.DateTimeToHex(dateTime));
             timeZone.UpdateValue(s32TimeZoneMin[TimezoneReg.Value.Value]);
             daylight.UpdateValue(DaylightSavingReg.Value.Value);
             
