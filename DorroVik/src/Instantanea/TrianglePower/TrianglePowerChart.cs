@@ -200,13 +200,13 @@ namespace DorroVik.Instantanea.TrianglePower
         /// </summary>
         private void CreateSeries(Power pw, ref int i, Meter Equipment)
         {
-            foreach (PowerValue whv in pw.Values)
+            foreach (PowerValue powerValue in pw.Values)
             {
-                this.AddSeries(whv, i++);
+                this.AddSeries(powerValue, i++);
 
                 if (Quantities != null)
                 {
-                    this.CreatePowerGroup(whv);
+                    this.CreatePowerGroup(powerValue);
                 }
             }
 
