@@ -153,10 +153,10 @@ namespace DorroVik.Instantanea.TrianglePower
                     i = (int)pw.Values.First().PowerPhase * 3;
 
                     // A missing active or reactive value counts as 0.
-                    PowerValue PowerValuePowerValue = pw.Values.FirstOrDefault(x => x.PowerType == PowerType.Active);
-                    if (PowerValuePowerValue != null)
+                    PowerValue activeValue = pw.Values.FirstOrDefault(x => x.PowerType == PowerType.Active);
+                    if (activeValue != null)
                     {
-                        this._actualActive = PnPAL.DataConversionHub.HexToFloat(PowerValuePowerValue.Value);
+                        this._actualActive = PnPAL.DataConversionHub.HexToFloat(activeValue.Value);
                     }
                     else
                     {
