@@ -162,10 +162,10 @@ namespace DorroVik.Instantanea.TrianglePower
                     {
                         this._actualActive = 0;
                     }
-                    PowerValue PowerValueReactiveValue = pw.Values.FirstOrDefault(x => x.PowerType == PowerType.Reactive);
-                    if (PowerValueReactiveValue != null)
+                    PowerValue reactiveValue = pw.Values.FirstOrDefault(x => x.PowerType == PowerType.Reactive);
+                    if (reactiveValue != null)
                     {
-                        this._actualReactive = PnPAL.DataConversionHub.HexToFloat(PowerValueReactiveValue.Value);
+                        this._actualReactive = PnPAL.DataConversionHub.HexToFloat(reactiveValue.Value);
                     }
                     else
                     {
