@@ -514,11 +514,11 @@ namespace DorroVik.Log.Sockets
         private List<Shark200Quantity> LoadHeaderList()
         {
 
-            var disp = new StreamReader(LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders)), true);
+            var csvReader = new StreamReader(LoadXMLFile.GetStream(Equipment.GetCapabilityFullPath(EquipmentCapability.DatalogHeaders)), true);
             var Quantities = new List<Shark200Quantity>();
-            while (!disp.EndOfStream)
+            while (!csvReader.EndOfStream)
             {
-                var line = disp.ReadLine();
+                var line = csvReader.ReadLine();
                 // The line starting with ADDR is the column header. The columns are address,
                 // length in bytes, quantity type, header code in hex after a two-character prefix,
                 // label and name. A malformed number throws.
@@ -554,7 +554,7 @@ namespace DorroVik.Log.Sockets
 
                 Quantities.Add(quantity);
             }
-            disp.Close();
+            csvReader.Close();
             return Quantities;
         }
 
