@@ -413,13 +413,13 @@ namespace DorroVik.Log.Sockets
             var recordCount = rowCount;
             var columns = columnCount;
 
-            var fileSize = (int)Equipment.Registers[_selectedLog.RecordSizeRegister];
+            var recordSize = (int)Equipment.Registers[_selectedLog.RecordSizeRegister];
             OpenArea();
 
             Scope = 0;
-            // RecordSize is in bytes (fileSize / 2 registers per record) and a window holds 246
+            // RecordSize is in bytes (recordSize / 2 registers per record) and a window holds 246
             // bytes. With a 20-byte record, 12 records fit per window, each over 10 registers.
-            RecordsPerWindow = 246 / fileSize;
+            RecordsPerWindow = 246 / recordSize;
             RepeatCount = 1;
             CurrentRecord = 0;
 
@@ -434,7 +434,7 @@ namespace DorroVik.Log.Sockets
 
             int timeoutCounter = TIMEOUT_RETRY_COUNT;
 
-            uint[,] retrieved = new uint[recordCount, fileSize / 2];
+            uint[,] retrieved = new uint[recordCount, recordSize / 2];
             for (var j = 0; j < numberTimes; j++)
             {
                 try
@@ -449,12 +449,12 @@ namespace DorroVik.Log.Sockets
 
                     // The block read starts at the offset/status registers, which take 2 registers
                     // ahead of the record data.
-                    var regs = Equipment.Protocol.GetRegisters("LogOffset/WindowStatus", 2 + fileSize / 2 * rPWtemp);
+                    var regs = Equipment.Protocol.GetRegisters("LogOffset/WindowStatus", 2 + recordSize / 2 * rPWtemp);
                     foreach(var reg in regs)
                     {
                         reg.Invalidate();
                     }
-                    if (Equipment.Protocol.LoadRegisters("LogOffset/WindowStatus", amount: 2 + fileSize / 2 * rPWtemp))
+                    if (Equipment.Protocol.LoadRegisters("LogOffset/WindowStatus", amount: 2 + recordSize / 2 * rPWtemp))
                     {
 
                         // Cancellation is checked once per loaded window. Returning null makes
@@ -465,10 +465,10 @@ namespace DorroVik.Log.Sockets
                         }
                         for (var m = 0; m < rPWtemp; m++)
                         {
-                            for (var k = 0; k < fileSize / 2; k++)
+                            for (var k = 0; k < recordSize / 2; k++)
                             {
                                 retrieved[offsetRetrieval, k] =
-                                    (uint)(int)Equipment.Registers[string.Format("LogRetrievalWindow[{0}]", m * fileSize / 2 + k)];
+                                    (uint)(int)Equipment.Registers[string.Format("LogRetrievalWindow[{0}]", m * recordSize / 2 + k)];
                             }
                             offsetRetrieval++;
                             // Progress advances by one step per column of each record retrieved.
