@@ -132,7 +132,7 @@ namespace DorroVik.Log.Sockets
         private int _rowsCount;
         private int _columnsCount;
         private object[,] _partialData;
-        private object[,] myObj;
+        private object[,] _trimmedData;
         private int _currentObservation;
         private float _TP;
 
@@ -1156,10 +1156,10 @@ namespace DorroVik.Log.Sockets
                                        // rows. The last timestamp is then re-read from the device.
                                        if (_rowsCount == index+1)
                                        {
-                                           myObj = new object[_rowsCount-1,_columnsCount];
-                                           Array.Copy(_partialData, myObj, _columnsCount * (_rowsCount - 1)); //_partialData is bigger than _rowsCount
+                                           _trimmedData = new object[_rowsCount-1,_columnsCount];
+                                           Array.Copy(_partialData, _trimmedData, _columnsCount * (_rowsCount - 1)); //_partialData is bigger than _rowsCount
                                            _partialData = new object[_rowsCount - 1, _columnsCount];
-                                           Array.Copy(myObj, _partialData, _columnsCount * (_rowsCount - 1));
+                                           Array.Copy(_trimmedData, _partialData, _columnsCount * (_rowsCount - 1));
                                            obs.LastRegister = GetLastRegister(_rowsCount - 1);
                                        }
                                        error++;
@@ -1273,10 +1273,10 @@ namespace DorroVik.Log.Sockets
                                                {
                                                 if (_rowsCount == index + 1)
                                                 {
-                                                    myObj = new object[_rowsCount - 1, _columnsCount];
-                                                    Array.Copy(_partialData, myObj, _columnsCount * (_rowsCount - 1)); //_partialData is bigger than _rowsCount
+                                                    _trimmedData = new object[_rowsCount - 1, _columnsCount];
+                                                    Array.Copy(_partialData, _trimmedData, _columnsCount * (_rowsCount - 1)); //_partialData is bigger than _rowsCount
                                                     _partialData = new object[_rowsCount - 1, _columnsCount];
-                                                    Array.Copy(myObj, _partialData, _columnsCount * (_rowsCount - 1));
+                                                    Array.Copy(_trimmedData, _partialData, _columnsCount * (_rowsCount - 1));
                                                     obs.LastRegister = GetLastRegister(_rowsCount - 1);
                                                 }
                                                    error++;
