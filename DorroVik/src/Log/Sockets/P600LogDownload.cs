@@ -298,7 +298,7 @@ namespace DorroVik.Log.Sockets
         private int GetRecordCount()
         {
             int timeout = 3;
-            bool isTimeout = false;
+            bool lastRegisterRead = false;
 
             int readRecord;
             if (_currentObservation != 3)
@@ -317,12 +317,12 @@ namespace DorroVik.Log.Sockets
             }
             if (readRecord != 0)
             {
-                while (timeout > 0 && !isTimeout)
+                while (timeout > 0 && !lastRegisterRead)
                 {
                     try
                     {
                         GetLastRegister(readRecord);
-                        isTimeout = true;
+                        lastRegisterRead = true;
                     }
                     catch
                     {
@@ -331,7 +331,7 @@ namespace DorroVik.Log.Sockets
                     }
                 }
 
-                if (isTimeout) return readRecord;
+                if (lastRegisterRead) return readRecord;
                 else
                     throw new NullReferenceException();
 
