@@ -297,7 +297,7 @@ namespace DorroVik.Log.Sockets
         /// </summary>
         private int GetRecordCount()
         {
-            int timeout = 3;
+            int tries = 3;
             bool lastRegisterRead = false;
 
             int readRecord;
@@ -317,7 +317,7 @@ namespace DorroVik.Log.Sockets
             }
             if (readRecord != 0)
             {
-                while (timeout > 0 && !lastRegisterRead)
+                while (tries > 0 && !lastRegisterRead)
                 {
                     try
                     {
@@ -326,7 +326,7 @@ namespace DorroVik.Log.Sockets
                     }
                     catch
                     {
-                        timeout--;
+                        tries--;
                         readRecord--;
                     }
                 }
