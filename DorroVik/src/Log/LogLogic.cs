@@ -566,14 +566,14 @@ namespace DorroVik.Log
                 if (_logHandler.AreaCount == 0)
                     return 0;
                 // This sums every observation's size in the current area, selected or not.
-                int num = 0;
+                int size = 0;
                 _logHandler.CurrentArea = _currentArea;
                 foreach (ObservationBase observation in _logHandler.ObservationList)
                 {
                     ObservationBase observationBase = _logHandler.LoadObservationInfo(observation.ObservationType, true);
-                    num += observationBase.ObservationSize;
+                    size += observationBase.ObservationSize;
                 }
-                return num;
+                return size;
             }
         }
 
@@ -628,7 +628,7 @@ namespace DorroVik.Log
 
         private int EvaluateDownloadSize(ObservableCollection<EquipmentObservation> ObservationList)
         {
-            int num = 0;
+            int size = 0;
             _logHandler.CurrentArea = _currentArea;
             List<ObservationBase> handlerObservations = _logHandler.ObservationList;
             IEnumerable<ObservationType> observationTypeList =
@@ -639,7 +639,7 @@ namespace DorroVik.Log
                 // selected observations. Example: an area of 500,000 plus selected sizes of
                 // 120,000 and 30,000 gives 650,000.
                 if (Settings.BitMaskHeaders.GetValueOrDefault())
-                    num += _logHandler.AreaSize;
+                    size += _logHandler.AreaSize;
             }
 
             // Only observations ticked in the list count, and each size comes from
@@ -649,10 +649,10 @@ namespace DorroVik.Log
                 if (observationTypeList.Contains(observation.ObservationType))
                 {
                     ObservationBase observationBase = _logHandler.LoadObservationInfo(observation.ObservationType, true);
-                    num += observationBase.ObservationSize;
+                    size += observationBase.ObservationSize;
                 }
             }
-            return num;
+            return size;
         }
 
         public void SaveFile(string fileName)
