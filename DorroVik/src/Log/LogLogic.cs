@@ -695,11 +695,11 @@ namespace DorroVik.Log
             DateTime now = new DateTime(DateTime.Now.Ticks);
             int totalMilliseconds = (int)now.Subtract(_downloadStart).TotalMilliseconds;
             _percentage = progressPercentage == 0.0f ? 0 : progressPercentage;
-            int num1 = (int)(_percentage * _downloadSize / 100.0f);
+            int downloadedCount = (int)(_percentage * _downloadSize / 100.0f);
             // Speed in KB/s for that interval. Example: a 2,048,000-byte download at 50% gives
             // 1,024,000 bytes. With 921,600 counted before and 1000 ms elapsed, (102,400 / 1024) /
             // 1 = 100 KB/s.
-            float num2 = (num1 - _lastDownloadedCount) / 1024.0f / (totalMilliseconds / 1000.0f);
+            float num2 = (downloadedCount - _lastDownloadedCount) / 1024.0f / (totalMilliseconds / 1000.0f);
             // The sample list holds at most 300 values, so the displayed speed is a moving average
             // over the latest samples.
             if (_samples.Count >= 300)
@@ -710,10 +710,10 @@ namespace DorroVik.Log
                 return;
             _samples.Add(num2);
             _speedKBps = _samples.Average();
-            _lastDownloadedCount = num1;
+            _lastDownloadedCount = downloadedCount;
             // Seconds left come from the remaining bytes and the averaged speed: (2,048,000 -
             // 1,024,000) / 100 / 1024 = 10 s. Zero progress yields zero instead.
-            _timeLeft = progressPercentage == 0.0 ? new TimeSpan(0, 0, 0, 0) : new TimeSpan(0, 0, 0, (int)((_downloadSize - num1) / _speedKBps / 1024.0f));
+            _timeLeft = progressPercentage == 0.0 ? new TimeSpan(0, 0, 0, 0) : new TimeSpan(0, 0, 0, (int)((_downloadSize - downloadedCount) / _speedKBps / 1024.0f));
             // The start time is reset after every sample, so each speed sample covers only the
             // interval since the previous progress event, not the whole download.
             _downloadStart = new DateTime(DateTime.Now.Ticks);
