@@ -699,16 +699,16 @@ namespace DorroVik.Log
             // Speed in KB/s for that interval. Example: a 2,048,000-byte download at 50% gives
             // 1,024,000 bytes. With 921,600 counted before and 1000 ms elapsed, (102,400 / 1024) /
             // 1 = 100 KB/s.
-            float num2 = (downloadedCount - _lastDownloadedCount) / 1024.0f / (totalMilliseconds / 1000.0f);
+            float sampleSpeedKBps = (downloadedCount - _lastDownloadedCount) / 1024.0f / (totalMilliseconds / 1000.0f);
             // The sample list holds at most 300 values, so the displayed speed is a moving average
             // over the latest samples.
             if (_samples.Count >= 300)
                 _samples.RemoveAt(0);
             // A zero elapsed time gives an infinite or NaN speed. Such a sample is dropped and the
             // counters and start time are left unchanged, so the next sample spans both intervals.
-            if (float.IsNaN(num2) || float.IsInfinity(num2))
+            if (float.IsNaN(sampleSpeedKBps) || float.IsInfinity(sampleSpeedKBps))
                 return;
-            _samples.Add(num2);
+            _samples.Add(sampleSpeedKBps);
             _speedKBps = _samples.Average();
             _lastDownloadedCount = downloadedCount;
             // Seconds left come from the remaining bytes and the averaged speed: (2,048,000 -
