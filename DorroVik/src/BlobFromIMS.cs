@@ -1303,7 +1303,7 @@ namespace DorroVik
 				{
 					for (int j = 0; j < Harmonica; j++) //for para extrair os grupos de harmonicas da fase
 					{
-						var energia = this.ConvertHarmonicos(Pos);
+						var harmonicas = this.ConvertHarmonicos(Pos);
 						var energiaHex = new uint[3];
 						int tam = 0;
 						if (this.Equipamento == Target.SMCM)
@@ -1324,7 +1324,7 @@ namespace DorroVik
 
 						for (int k = 0; k < tam; k++)// for para inserir as harmonicas em hex
 						{
-							energiaHex[k] = (uint)(energia[k]).FloatToHex();
+							energiaHex[k] = (uint)(harmonicas[k]).FloatToHex();
 							RawData[row, column++] = energiaHex[k];
 						}
 						Pos += 4;
@@ -1358,7 +1358,7 @@ namespace DorroVik
 				{
 					for (int j = 0; j < Harmonica; j++) //for para extrair os grupos de harmonicas da fase
 					{
-						var energia = ConvertHarmonicos(Pos);
+						var harmonicas = ConvertHarmonicos(Pos);
 						var energiaHex = new uint[3];
 						int tam = 0;
 						if (Equipamento == Target.SMCM)
@@ -1379,7 +1379,7 @@ namespace DorroVik
 
 						for (int k = 0; k < tam; k++)// for para inserir as harmonicas em hex
 						{
-							energiaHex[k] = (uint)(energia[k]).FloatToHex();
+							energiaHex[k] = (uint)(harmonicas[k]).FloatToHex();
 							RawData[row, column++] = energiaHex[k];
 						}
 						Pos += 4;
