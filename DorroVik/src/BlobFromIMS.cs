@@ -1304,7 +1304,7 @@ namespace DorroVik
 					for (int j = 0; j < Harmonica; j++) //for para extrair os grupos de harmonicas da fase
 					{
 						var harmonicas = this.ConvertHarmonicos(Pos);
-						var energiaHex = new uint[3];
+						var harmonicasHex = new uint[3];
 						int tam = 0;
 						if (this.Equipamento == Target.SMCM)
 						{
@@ -1324,8 +1324,8 @@ namespace DorroVik
 
 						for (int k = 0; k < tam; k++)// for para inserir as harmonicas em hex
 						{
-							energiaHex[k] = (uint)(harmonicas[k]).FloatToHex();
-							RawData[row, column++] = energiaHex[k];
+							harmonicasHex[k] = (uint)(harmonicas[k]).FloatToHex();
+							RawData[row, column++] = harmonicasHex[k];
 						}
 						Pos += 4;
 					}
@@ -1359,7 +1359,7 @@ namespace DorroVik
 					for (int j = 0; j < Harmonica; j++) //for para extrair os grupos de harmonicas da fase
 					{
 						var harmonicas = ConvertHarmonicos(Pos);
-						var energiaHex = new uint[3];
+						var harmonicasHex = new uint[3];
 						int tam = 0;
 						if (Equipamento == Target.SMCM)
 						{
@@ -1379,8 +1379,8 @@ namespace DorroVik
 
 						for (int k = 0; k < tam; k++)// for para inserir as harmonicas em hex
 						{
-							energiaHex[k] = (uint)(harmonicas[k]).FloatToHex();
-							RawData[row, column++] = energiaHex[k];
+							harmonicasHex[k] = (uint)(harmonicas[k]).FloatToHex();
+							RawData[row, column++] = harmonicasHex[k];
 						}
 						Pos += 4;
 					}
