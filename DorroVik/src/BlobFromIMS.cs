@@ -726,13 +726,13 @@ namespace DorroVik
 			}
 			if (SelecObs == Observacao.Obs1)
 			{
-				int h5Tif;
+				int harmonicHeaderCount;
                 // The count must equal the harmonic columns per enabled block written by
                 // InserirHarmTensao and InserirHarmCorrente.
                 if (Equipamento == Target.SMCM)
-					h5Tif = 45; //15*3 (3 bytes) tensão
+					harmonicHeaderCount = 45; //15*3 (3 bytes) tensão
                 else
-					h5Tif = 45+75;
+					harmonicHeaderCount = 45+75;
 
 				if (this.BlocoReg.THDTensao.IsEnabled)
 				{
@@ -776,7 +776,7 @@ namespace DorroVik
 						start = 67; //offset bateria 
 			        }
 
-			        for (int i = start; i < start + h5Tif; i++, col++)
+			        for (int i = start; i < start + harmonicHeaderCount; i++, col++)
 					{
 						h = HeaderOriginal.ElementAt(i);
 						h.PositionInRawData = col + 1; // +1 pq coluna 0 é sempre timestamp
@@ -791,7 +791,7 @@ namespace DorroVik
 					else
 						start = 187; //offset bateria
 
-					for (int i = start; i < start + h5Tif; i++, col++)
+					for (int i = start; i < start + harmonicHeaderCount; i++, col++)
 					{
 						h = HeaderOriginal.ElementAt(i);
 						h.PositionInRawData = col + 1; // +1 pq coluna 0 é sempre timestamp
@@ -1282,7 +1282,7 @@ namespace DorroVik
 		/// <summary>
 		/// Each phase has 5 groups of three values on SMCM. On the other models it has 14 groups,
 		/// and the last group holds one value. That gives 15 or 40 columns per phase, and 45 or 120
-		/// (45+75) over three phases, which must equal h5Tif in InsereHeaders.
+		/// (45+75) over three phases, which must equal harmonicHeaderCount in InsereHeaders.
 		/// </summary>
 		private int InserirHarmTensao(object[,] RawData, int row, int column, int Pos)
 		{
