@@ -151,9 +151,9 @@ namespace DorroVik.Log
             else if (Properties.Settings.Default.BehaviorWithDownloadErrors == MessageWindowResult.NoToAll)
                 return false;
 
-            bool msg = false;
+            bool resume = false;
             WinEffects.FlashWindowStart(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
-            // Invoke is synchronous, so the dialog runs on the UI thread and msg is set before the
+            // Invoke is synchronous, so the dialog runs on the UI thread and resume is set before the
             // return below.
             Application.Current.Dispatcher.Invoke(
                 DispatcherPriority.Normal, new System.Action(
@@ -163,9 +163,9 @@ namespace DorroVik.Log
                             MessageWindowType.YesToAll);
                         if (Properties.Settings.Default.BehaviorWithDownloadErrors == MessageWindowResult.Yes ||
                             Properties.Settings.Default.BehaviorWithDownloadErrors == MessageWindowResult.YesToAll)
-                            msg = true;
+                            resume = true;
                     }));
-            return msg;
+            return resume;
         }
 
         private void btnStartLogDownload_Click(object sender, RoutedEventArgs e)
