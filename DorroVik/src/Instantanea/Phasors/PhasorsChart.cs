@@ -249,9 +249,9 @@ namespace DorroVik.Instantanea.Phasors
 		{
 			var magnitudeAxis = this.Plot.Axes[1] as MagnitudeAxis;
 			// Number of major steps across the radius: maximum 100 with step 20 gives 5.
-			var margin = magnitudeAxis.ActualMaximum / magnitudeAxis.ActualMajorStep;
+			var majorSteps = magnitudeAxis.ActualMaximum / magnitudeAxis.ActualMajorStep;
 			// The scale is left as it is while the axis gives a NaN ratio.
-			if (!Double.IsNaN(margin))
+			if (!Double.IsNaN(majorSteps))
 			{
 				var scaleValues = new List<ScaleQuantityValue>();
 				var voltages = phList.Where(x => x.Unit == this.voltageUnit && this.PhasorState[x.PhasorType]);
@@ -262,7 +262,7 @@ namespace DorroVik.Instantanea.Phasors
 					PhasorRepresentation oldPhasor = voltages.FirstOrDefault(x => x.Magnitude != 0 && !Double.IsNaN(x.Magnitude));
 					double lastValue = 0;
 					if (oldPhasor != null)
-						lastValue = oldPhasor.Magnitude * 100 / oldPhasor.PhasorMagnitude / margin;
+						lastValue = oldPhasor.Magnitude * 100 / oldPhasor.PhasorMagnitude / majorSteps;
 					var sv = new ScaleQuantityValue()
 					{
 						FirstValue = 0,
@@ -278,7 +278,7 @@ namespace DorroVik.Instantanea.Phasors
 					PhasorRepresentation esteFasor = currents.FirstOrDefault(x => x.Magnitude != 0 && !Double.IsNaN(x.Magnitude));
 					double ultimoValor = 0;
 					if (esteFasor != null)
-						ultimoValor = esteFasor.Magnitude * 100 / esteFasor.PhasorMagnitude / margin;
+						ultimoValor = esteFasor.Magnitude * 100 / esteFasor.PhasorMagnitude / majorSteps;
 					var sc = new ScaleQuantityValue()
 					{
 						FirstValue = 0,
@@ -289,7 +289,7 @@ namespace DorroVik.Instantanea.Phasors
 					scaleValues.Add(sc);
 				}
 				// Half the smaller plot dimension divided by the step count.
-				var skippedValues = (int)(Math.Min(Plot.Height, Plot.Width) / (margin * 2));
+				var skippedValues = (int)(Math.Min(Plot.Height, Plot.Width) / (majorSteps * 2));
 				ScaleInfo.Populate(scaleValues, skippedValues);
 			}
 		}
