@@ -63,31 +63,31 @@ namespace DorroVik.Param.Controls
             // The register is loaded before its value or raw response is read.
             e.Protocol.LoadRegister(e.Registers[BindingName]);
             var reg = e.Registers[BindingName];
-            int value_workLoop;
+            int availableMemory;
             if (reg is VirtualRegister)
             {
-                value_workLoop = (Int32)reg.Value;
+                availableMemory = (Int32)reg.Value;
             }
             else
             {
                 var buffer = (reg as RegVELLENOLegacy).Response;
-                // The work-loop value is a big-endian 32-bit number in response bytes 3–6. For
+                // The available memory is a big-endian 32-bit number in response bytes 3–6. For
                 // example, 00 00 01 2C gives 300.
-                value_workLoop = (buffer.ElementAt(3) << 24) + (buffer.ElementAt(4) << 16) + (buffer.ElementAt(5) << 8) + buffer.ElementAt(6);
+                availableMemory = (buffer.ElementAt(3) << 24) + (buffer.ElementAt(4) << 16) + (buffer.ElementAt(5) << 8) + buffer.ElementAt(6);
             }
             // Map must hold an entry whose Value equals the current LogInterval, otherwise First
             // throws.
-            Control = new ParamAutonomyView(value_workLoop, this.activeBlocks, this.sizeBlocks, this.FixedSizeByReg, this.Map.Where(x => (int)e.Registers[LogInterval] == x.Value).First().MapsTo);
+            Control = new ParamAutonomyView(availableMemory, this.activeBlocks, this.sizeBlocks, this.FixedSizeByReg, this.Map.Where(x => (int)e.Registers[LogInterval] == x.Value).First().MapsTo);
         }
 
         public override void UpdateTarget()
         {
             _e.Protocol.LoadRegister(_e.Registers[BindingName]);
             var buffer = (_e.Registers[BindingName] as RegVELLENOLegacy).Response;
-            int value_workLoop = (buffer.ElementAt(3) << 24) + (buffer.ElementAt(4) << 16) + (buffer.ElementAt(5) << 8) + buffer.ElementAt(6);
+            int availableMemory = (buffer.ElementAt(3) << 24) + (buffer.ElementAt(4) << 16) + (buffer.ElementAt(5) << 8) + buffer.ElementAt(6);
             // The view is rebuilt around the same dictionaries, so block states set earlier carry
             // over.
-            Control = new ParamAutonomyView(value_workLoop, this.activeBlocks, this.sizeBlocks, this.FixedSizeByReg, this.Map.Where(x => (int)_e.Registers[LogInterval] == x.Value).First().MapsTo);
+            Control = new ParamAutonomyView(availableMemory, this.activeBlocks, this.sizeBlocks, this.FixedSizeByReg, this.Map.Where(x => (int)_e.Registers[LogInterval] == x.Value).First().MapsTo);
         }
         public void OnReceiveParameterChanged(object sender, Parametrizacao.ParameterChangedEventArgs args)
         {
