@@ -47,8 +47,8 @@ namespace DorroVik.Param.Controls
             // the list.
             Screens.ForEach((x) => { x.EquipmentVersion = ScreensVersion; x.EquipName = EquipTarget; });
 
-            int isFixed = (int)_equip.Registers[this.FixedScreenRegister];
-            Control=new DorroVik.Controls.BindScreenSelector(e.Protocol.GetRegisters(this.BindingName, RegistersCount), Screens, isFixed);
+            int fixedScreen = (int)_equip.Registers[this.FixedScreenRegister];
+            Control=new DorroVik.Controls.BindScreenSelector(e.Protocol.GetRegisters(this.BindingName, RegistersCount), Screens, fixedScreen);
             (Control as ScreenSelector).UpdateParam = () => this.ParameterValueChanged?.Invoke(this, new EventArgs());
         }
         
@@ -60,8 +60,8 @@ namespace DorroVik.Param.Controls
         public override void UpdateTarget()
         {
             _equip.Registers[this.FixedScreenRegister].Invalidate();
-            int isFixed = (int)_equip.Registers[this.FixedScreenRegister];
-            (Control as DorroVik.Controls.BindScreenSelector).UpdateList(isFixed);
+            int fixedScreen = (int)_equip.Registers[this.FixedScreenRegister];
+            (Control as DorroVik.Controls.BindScreenSelector).UpdateList(fixedScreen);
         }
 
         public override void CommitRegister()
