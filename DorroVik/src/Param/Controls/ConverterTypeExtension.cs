@@ -10,7 +10,7 @@ namespace DorroVik.Param.Controls
     public static class ConverterTypeExtension
     {
         internal static readonly Converters.StandardTextBoxConverter cvtStandardTextBox = new Converters.StandardTextBoxConverter();
-        internal static readonly Converters.DivisionTextBoxConverter cvtPerCentTextBox = new Converters.DivisionTextBoxConverter();
+        internal static readonly Converters.DivisionTextBoxConverter cvtDivisionTextBox = new Converters.DivisionTextBoxConverter();
         internal static readonly Converters.BravazoDateTimeConverter cvtBravazoDateTimePicker = new Converters.BravazoDateTimeConverter();
         internal static readonly Converters.LegacyDateTimeConverter cvtLegacyDateTimePicker = new Converters.LegacyDateTimeConverter();
         internal static readonly Converters.LegacyTempoTensaoValida cvtLegacyTempoTensaoInvalida = new Converters.LegacyTempoTensaoValida();
@@ -25,7 +25,7 @@ namespace DorroVik.Param.Controls
             new Dictionary<TextBoxConverterType, IValueConverter>
             {
                 {TextBoxConverterType.standard, cvtStandardTextBox},
-                {TextBoxConverterType.division, cvtPerCentTextBox },
+                {TextBoxConverterType.division, cvtDivisionTextBox },
                 {TextBoxConverterType.MultiplesRegsDivision, cvtDivision}
             };
 
