@@ -610,7 +610,7 @@ namespace DorroVik.TimeOfUse
                     geometry);
             }
 
-            private Brush SetTextBrush(Color ActualColor)
+            private Brush GetTextBrush(Color ActualColor)
             {
 
                 int tresh = 40;
@@ -636,7 +636,7 @@ namespace DorroVik.TimeOfUse
 
             private void DrawRange(DayRange r, DrawingContext drawingContext, double Height)
             {
-                OverTextBrush = SetTextBrush(r.Rate.Color);
+                OverTextBrush = GetTextBrush(r.Rate.Color);
 
                 double start = GetRatioFromTimeSpan(r.Start) * ActualWidth;
                 double stop = GetRatioFromTimeSpan(r.Stop) * ActualWidth;
