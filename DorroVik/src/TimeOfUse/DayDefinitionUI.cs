@@ -181,7 +181,7 @@ namespace DorroVik.TimeOfUse
                 }
             }
 
-            GroupBox groupBoxSeason = new GroupBox()
+            GroupBox groupBoxDaysOfWeek = new GroupBox()
             {
                 Margin = new Thickness(10, 0, 10, 0),
                 Header = Utils.StringLocalizavel("EVENT_DiasDaSemana")
@@ -209,11 +209,11 @@ namespace DorroVik.TimeOfUse
             }
 
 
-            groupBoxSeason.Content = panelCheckBoxes;
+            groupBoxDaysOfWeek.Content = panelCheckBoxes;
 
-            Grid.SetColumn(groupBoxSeason, 1);
+            Grid.SetColumn(groupBoxDaysOfWeek, 1);
 
-            gridTopRow.Children.Add(groupBoxSeason);
+            gridTopRow.Children.Add(groupBoxDaysOfWeek);
 
             BitmapImage deleteImage = new BitmapImage(new Uri(@"..\..\img\Horosazonal\16_delete.png", UriKind.Relative));
 
