@@ -115,11 +115,11 @@ namespace DorroVik.TimeOfUse
             gridTopRow.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Auto });
             gridTopRow.ColumnDefinitions.Add(new ColumnDefinition());
 
-            Grid gridCheckBoxes = new Grid() { HorizontalAlignment = HorizontalAlignment.Stretch };
-            gridCheckBoxes.RowDefinitions.Add(new RowDefinition());
-            gridCheckBoxes.RowDefinitions.Add(new RowDefinition());
-            gridCheckBoxes.ColumnDefinitions.Add(new ColumnDefinition());
-            gridCheckBoxes.ColumnDefinitions.Add(new ColumnDefinition());
+            Grid gridYearRange = new Grid() { HorizontalAlignment = HorizontalAlignment.Stretch };
+            gridYearRange.RowDefinitions.Add(new RowDefinition());
+            gridYearRange.RowDefinitions.Add(new RowDefinition());
+            gridYearRange.ColumnDefinitions.Add(new ColumnDefinition());
+            gridYearRange.ColumnDefinitions.Add(new ColumnDefinition());
 
 
 
@@ -170,14 +170,14 @@ namespace DorroVik.TimeOfUse
                     Grid.SetColumn(txtStart, 1);
                     Grid.SetColumn(txtEnd, 1);
 
-                    gridCheckBoxes.Children.Add(textBlockStart);
-                    gridCheckBoxes.Children.Add(textBlockEnd);
-                    gridCheckBoxes.Children.Add(txtStart);
-                    gridCheckBoxes.Children.Add(txtEnd);
+                    gridYearRange.Children.Add(textBlockStart);
+                    gridYearRange.Children.Add(textBlockEnd);
+                    gridYearRange.Children.Add(txtStart);
+                    gridYearRange.Children.Add(txtEnd);
 
-                    Grid.SetColumn(gridCheckBoxes, 0);
+                    Grid.SetColumn(gridYearRange, 0);
 
-                    gridTopRow.Children.Add(gridCheckBoxes);
+                    gridTopRow.Children.Add(gridYearRange);
                 }
             }
 
