@@ -140,8 +140,8 @@ namespace DorroVik.Eventos
                             // Index counts only the kept entries, so numbering has no gaps. If
                             // slots 1 and 3 hold events and slot 2 is empty, they get Index 1 and
                             // 2.
-                            EventoBravazo lStr = new EventoBravazo(reg1.Value, reg2.Value, reg3.Value, reg4.Value, lstValores.Count+1);
-                            lstValores.Add(lStr);
+                            EventoBravazo evento = new EventoBravazo(reg1.Value, reg2.Value, reg3.Value, reg4.Value, lstValores.Count+1);
+                            lstValores.Add(evento);
                         }
                     }
                 }
