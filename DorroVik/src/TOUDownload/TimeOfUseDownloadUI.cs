@@ -191,14 +191,14 @@ namespace DorroVik.TOUDownload {
                 DateTime.Now.Second,
                 Ext.ToString());
             
-            StreamWriter FileBooleans = null;
-            FileBooleans = new StreamWriter(sFilePath);
+            StreamWriter FileWriter = null;
+            FileWriter = new StreamWriter(sFilePath);
 
             foreach (string linha in Arquivo) {
-                FileBooleans.WriteLine(linha);
+                FileWriter.WriteLine(linha);
             }
 
-            FileBooleans.Close();
+            FileWriter.Close();
         }
 
         /// <summary>
