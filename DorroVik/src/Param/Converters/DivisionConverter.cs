@@ -40,8 +40,8 @@ namespace DorroVik.Param.Converters
                 case 1:
                     {
                         var regMultiplier = objects.ElementAt(0) as PnPAL.Register.RegisterBase;
-                        var mut = (float)(regMultiplier.Value.Value);
-                        return (int)value * mut;
+                        var multiplier = (float)(regMultiplier.Value.Value);
+                        return (int)value * multiplier;
                     }
                 default:
                     return value;
