@@ -111,16 +111,16 @@ namespace DorroVik.Param.Regras
 					operands.Push(float.Parse(members[i], System.Globalization.CultureInfo.InvariantCulture.NumberFormat));
 				else//If you find an operator then pick actions based on priority
 				{
-					var TopOperator = Operators[members[i]];
+					var IncomingOperator = Operators[members[i]];
 					if (operators.Count == 0)
-						operators.Push(TopOperator);
+						operators.Push(IncomingOperator);
 					else
 					{
 						var Top = operators.Peek();
 						// An incoming + or - first applies a pending +, -, * or /. An incoming *
 						// or / applies only a pending * or /.
-						if ((TopOperator == Operator.Minus || TopOperator == Operator.Plus) && (Top == Operator.Times || Top == Operator.Plus || Top == Operator.Minus || Top == Operator.Divide)
-							|| (TopOperator == Operator.Times || TopOperator == Operator.Divide) && (Top == Operator.Times || Top == Operator.Divide))
+						if ((IncomingOperator == Operator.Minus || IncomingOperator == Operator.Plus) && (Top == Operator.Times || Top == Operator.Plus || Top == Operator.Minus || Top == Operator.Divide)
+							|| (IncomingOperator == Operator.Times || IncomingOperator == Operator.Divide) && (Top == Operator.Times || Top == Operator.Divide))
 						{
 							float operand2 = operands.Pop();
 							float operand1 = operands.Pop();
@@ -133,7 +133,7 @@ namespace DorroVik.Param.Regras
 								Top = operators.Peek();
 								if (Top == Operator.Plus || Top == Operator.Minus)
 								{
-									if (TopOperator == Operator.Minus || TopOperator == Operator.Plus)
+									if (IncomingOperator == Operator.Minus || IncomingOperator == Operator.Plus)
 									{
 										operand2 = operands.Pop();
 										operand1 = operands.Pop();
@@ -141,11 +141,11 @@ namespace DorroVik.Param.Regras
 									}
 								}
 							}
-							operators.Push(TopOperator);
+							operators.Push(IncomingOperator);
 						}
 						/*	If you find a closing parenthesis ")" then keep executing operators until
 							you get an opening parenthesis "(" at the top of the stack  */
-						else if (TopOperator == Operator.RightParentheses)
+						else if (IncomingOperator == Operator.RightParentheses)
 						{
 							// Applies operators until the matching "(", which is then discarded.
 							Operator opr = operators.Pop();
@@ -158,7 +158,7 @@ namespace DorroVik.Param.Regras
 							}
 						}
 						else
-							operators.Push(TopOperator);
+							operators.Push(IncomingOperator);
 					}
 				}
 			}
