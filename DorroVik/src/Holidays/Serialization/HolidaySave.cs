@@ -39,9 +39,9 @@ namespace DorroVik.Holidays.Serialization
         {
             try
             {
-                XmlSerializer xz = new XmlSerializer(typeof(HolidaySave));
+                XmlSerializer xs = new XmlSerializer(typeof(HolidaySave));
                 StreamWriter tw = new StreamWriter(path);
-                xz.Serialize(tw, this);
+                xs.Serialize(tw, this);
                 tw.Close();
                 return true;
             }
@@ -72,9 +72,9 @@ namespace DorroVik.Holidays.Serialization
 
             try
             {
-                XmlSerializer xz = new XmlSerializer(typeof(HolidaySave));
+                XmlSerializer xs = new XmlSerializer(typeof(HolidaySave));
                 StreamReader tr = new StreamReader(path);
-                HolidaySave holiday = xz.Deserialize(tr) as HolidaySave;
+                HolidaySave holiday = xs.Deserialize(tr) as HolidaySave;
                 tr.Close();
                 return holiday;
             }
