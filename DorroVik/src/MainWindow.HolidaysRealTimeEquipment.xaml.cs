@@ -273,10 +273,10 @@ namespace DorroVik
 			{
 				using (new StackedCursorOverride(false))
 				{
-					// Same queuing as the load: SaveFromEquip runs later on the UI thread, after
+					// Same queuing as the load: SaveToEquip runs later on the UI thread, after
 					// the cursor override has already been released.
 					DispatcherOperation op = System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(
-						new Func<Meter, bool>(HolidayHandler.SaveFromEquip),
+						new Func<Meter, bool>(HolidayHandler.SaveToEquip),
 						DispatcherPriority.Background,
 						new object[] { CurrentEquipment });
 

@@ -46,7 +46,7 @@ namespace DorroVik.Tests.TimeOfUse
             holidays.HolidayDefinitions.Add(Day(2, 13, HolidayType.Other));
             holidays.HolidayDefinitions.Add(Day(11, 15, HolidayType.Holiday));
 
-            Assert.True(holidays.SaveFromEquip());
+            Assert.True(holidays.SaveToEquip());
             // Month over day; unused slots are cleared.
             Assert.Equal(new ushort[] { 0x0C19, 0x0B0F, 0 }, _slave.Holding.Skip(2300).Take(3));
             Assert.Equal(new ushort[] { 0x020D, 0 }, _slave.Holding.Skip(2303).Take(2));
@@ -69,7 +69,7 @@ namespace DorroVik.Tests.TimeOfUse
             Assert.Equal((2, 29), (day.Month, day.Day));
             Assert.True(day.Year >= DateTime.Now.Year);
 
-            Assert.True(holidays.SaveFromEquip());
+            Assert.True(holidays.SaveToEquip());
             Assert.Equal(0x021D, _slave.Holding[2300]);
         }
 
@@ -79,12 +79,12 @@ namespace DorroVik.Tests.TimeOfUse
             var holidays = new HolidayUI(_meter);
             holidays.HolidayDefinitions.Add(Day(12, 25, HolidayType.Holiday));
             holidays.HolidayDefinitions.Add(Day(12, 25, HolidayType.Other));
-            Assert.False(holidays.SaveFromEquip());
+            Assert.False(holidays.SaveToEquip());
 
             holidays.HolidayDefinitions.RemoveAt(1);
             foreach (int day in new[] { 1, 2, 3 })
                 holidays.HolidayDefinitions.Add(Day(1, day, HolidayType.Holiday));
-            Assert.False(holidays.SaveFromEquip());
+            Assert.False(holidays.SaveToEquip());
 
             Assert.True(_slave.Holding.Skip(2300).Take(5).All(w => w == 0));
         }

@@ -304,7 +304,7 @@ namespace DorroVik.TimeOfUse
             return false;
         }
 
-        public bool SaveFromEquip(Meter equipment = null)
+        public bool SaveToEquip(Meter equipment = null)
         {
             using (new StackedCursorOverride(false))
             {
