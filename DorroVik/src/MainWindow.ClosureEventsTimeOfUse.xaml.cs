@@ -350,7 +350,7 @@ namespace DorroVik
 
 			if (this.EventHandler != null)
 			{
-				var op = Dispatcher.CurrentDispatcher.BeginInvoke(new Func<Core.Meter, bool>(EventHandler.SaveFromEquip), System.Windows.Threading.DispatcherPriority.Background, CurrentEquipment);
+				var op = Dispatcher.CurrentDispatcher.BeginInvoke(new Func<Core.Meter, bool>(EventHandler.SaveToEquip), System.Windows.Threading.DispatcherPriority.Background, CurrentEquipment);
 				op.Completed += (src, ev) =>
 				{
 					Utils.SetCursor(Utils.Ponteiro.Arrow);

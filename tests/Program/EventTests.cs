@@ -11,7 +11,7 @@ namespace DorroVik.Tests.Program
 {
     /// <summary>
     /// A meter's scheduled relay events, read and written by the handler that the meter's event file
-    /// names (EventIMS), as the event screen's LoadFromEquip and SaveFromEquip call it, on the stand-in
+    /// names (EventIMS), as the event screen's LoadFromEquip and SaveToEquip call it, on the stand-in
     /// meter; and the event file that its export and import write and read.
     /// </summary>
     [Collection("PnPAL")]

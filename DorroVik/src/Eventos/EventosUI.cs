@@ -165,7 +165,7 @@ namespace DorroVik.Eventos
         /// A null argument keeps the current meter. Returns false when no definitions load or the
         /// handler's write fails.
         /// </summary>
-        public bool SaveFromEquip(Meter equipment = null)
+        public bool SaveToEquip(Meter equipment = null)
         {
             selectedEquip = equipment ?? selectedEquip;
             EventSerialization.EventDefinitions def = EventSerialization.EventDefinitions.EventEquip(selectedEquip);
