@@ -300,18 +300,18 @@ namespace DorroVik.Closure.BRAVAZO
                 // serial-port checks. Other communication errors become NoCommunication.
                 if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                 {
-                    ErrorStatus p = new ErrorStatus();
+                    ErrorStatus errorStatus = new ErrorStatus();
                     ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                         (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                         (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                         ErrorCodes.Error.NoCommunication;
 
-                    p.ErrorCode = ErrorStatus.GetErrorCode(
+                    errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                         ErrorCodes.Modules.Closures,
                         ErrorCodes.Operations.WriteToEquip,
                         t,
                         ErrorStatus.ErrorSeverity.Expected);
-                    Utils.ShowErrorModbus(ex, p);
+                    Utils.ShowErrorModbus(ex, errorStatus);
                 }
                 else
                 {
@@ -347,18 +347,18 @@ namespace DorroVik.Closure.BRAVAZO
             {
                 if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                 {
-                    ErrorStatus p = new ErrorStatus();
+                    ErrorStatus errorStatus = new ErrorStatus();
                     ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                         (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                         (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                         ErrorCodes.Error.NoCommunication;
 
-                    p.ErrorCode = ErrorStatus.GetErrorCode(
+                    errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                         ErrorCodes.Modules.Closures,
                         ErrorCodes.Operations.ReadFromEquip,
                         t,
                         ErrorStatus.ErrorSeverity.Expected);
-                    Utils.ShowErrorModbus(ex, p);
+                    Utils.ShowErrorModbus(ex, errorStatus);
                 }
                 else
                 {
@@ -400,18 +400,18 @@ namespace DorroVik.Closure.BRAVAZO
                 {
                     if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                     {
-                        ErrorStatus p = new ErrorStatus();
+                        ErrorStatus errorStatus = new ErrorStatus();
                         ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                             (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                             (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                             ErrorCodes.Error.NoCommunication;
 
-                        p.ErrorCode = ErrorStatus.GetErrorCode(
+                        errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                             ErrorCodes.Modules.Closures,
                             ErrorCodes.Operations.WriteToEquip,
                             t,
                             ErrorStatus.ErrorSeverity.Expected);
-                        Utils.ShowErrorModbus(ex, p);
+                        Utils.ShowErrorModbus(ex, errorStatus);
                     }
                     else
                     {

@@ -59,7 +59,7 @@ namespace DorroVik.Closure.IMST500
             {
                 if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                 {
-                    ErrorStatus p = new ErrorStatus();
+                    ErrorStatus errorStatus = new ErrorStatus();
                     ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                         (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                         (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
@@ -68,12 +68,12 @@ namespace DorroVik.Closure.IMST500
                     ErrorCodes.Modules module = ErrorCodes.Modules.TimeOfUse;
                     ErrorCodes.Operations operation = ErrorCodes.Operations.WriteToEquip;
                     ErrorStatus.ErrorSeverity severity = ErrorStatus.ErrorSeverity.Expected;
-                    p.ErrorCode = ErrorStatus.GetErrorCode(
+                    errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                         module,
                         operation,
                         t,
                         severity);
-                    Utils.ShowErrorModbus(ex, p);
+                    Utils.ShowErrorModbus(ex, errorStatus);
                 } else if (ex is InvalidDataException || ex is NotSupportedException)
                 {
                     StatusHandler.Default.Status = new ErrorStatus()
@@ -150,7 +150,7 @@ namespace DorroVik.Closure.IMST500
             {
                 if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                 {
-                    ErrorStatus p = new ErrorStatus();
+                    ErrorStatus errorStatus = new ErrorStatus();
                     ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                         (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                         (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
@@ -159,12 +159,12 @@ namespace DorroVik.Closure.IMST500
                     ErrorCodes.Modules module = ErrorCodes.Modules.Closures;
                     ErrorCodes.Operations operation = ErrorCodes.Operations.ReadFromEquip;
                     ErrorStatus.ErrorSeverity severity = ErrorStatus.ErrorSeverity.Expected;
-                    p.ErrorCode = ErrorStatus.GetErrorCode(
+                    errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                         module,
                         operation,
                         t,
                         severity);
-                    Utils.ShowErrorModbus(ex, p);
+                    Utils.ShowErrorModbus(ex, errorStatus);
                 }
                 else
                 {
@@ -204,7 +204,7 @@ namespace DorroVik.Closure.IMST500
                 {
                     if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                     {
-                        ErrorStatus p = new ErrorStatus();
+                        ErrorStatus errorStatus = new ErrorStatus();
                         ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                             (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                             (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
@@ -213,12 +213,12 @@ namespace DorroVik.Closure.IMST500
                         ErrorCodes.Modules module = ErrorCodes.Modules.Closures;
                         ErrorCodes.Operations operation = ErrorCodes.Operations.WriteToEquip;
                         ErrorStatus.ErrorSeverity severity = ErrorStatus.ErrorSeverity.Expected;
-                        p.ErrorCode = ErrorStatus.GetErrorCode(
+                        errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                             module,
                             operation,
                             t,
                             severity);
-                        Utils.ShowErrorModbus(ex, p);
+                        Utils.ShowErrorModbus(ex, errorStatus);
                     }
                     else
                     {
