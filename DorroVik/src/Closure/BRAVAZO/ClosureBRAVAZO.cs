@@ -301,7 +301,7 @@ namespace DorroVik.Closure.BRAVAZO
                 if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                 {
                     ErrorStatus errorStatus = new ErrorStatus();
-                    ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
+                    ErrorCodes.Error errorCode = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                         (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                         (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                         ErrorCodes.Error.NoCommunication;
@@ -309,7 +309,7 @@ namespace DorroVik.Closure.BRAVAZO
                     errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                         ErrorCodes.Modules.Closures,
                         ErrorCodes.Operations.WriteToEquip,
-                        t,
+                        errorCode,
                         ErrorStatus.ErrorSeverity.Expected);
                     Utils.ShowErrorModbus(ex, errorStatus);
                 }
@@ -348,7 +348,7 @@ namespace DorroVik.Closure.BRAVAZO
                 if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                 {
                     ErrorStatus errorStatus = new ErrorStatus();
-                    ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
+                    ErrorCodes.Error errorCode = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                         (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                         (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                         ErrorCodes.Error.NoCommunication;
@@ -356,7 +356,7 @@ namespace DorroVik.Closure.BRAVAZO
                     errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                         ErrorCodes.Modules.Closures,
                         ErrorCodes.Operations.ReadFromEquip,
-                        t,
+                        errorCode,
                         ErrorStatus.ErrorSeverity.Expected);
                     Utils.ShowErrorModbus(ex, errorStatus);
                 }
@@ -401,7 +401,7 @@ namespace DorroVik.Closure.BRAVAZO
                     if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                     {
                         ErrorStatus errorStatus = new ErrorStatus();
-                        ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
+                        ErrorCodes.Error errorCode = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                             (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                             (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                             ErrorCodes.Error.NoCommunication;
@@ -409,7 +409,7 @@ namespace DorroVik.Closure.BRAVAZO
                         errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                             ErrorCodes.Modules.Closures,
                             ErrorCodes.Operations.WriteToEquip,
-                            t,
+                            errorCode,
                             ErrorStatus.ErrorSeverity.Expected);
                         Utils.ShowErrorModbus(ex, errorStatus);
                     }

@@ -60,7 +60,7 @@ namespace DorroVik.Closure.IMST500
                 if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                 {
                     ErrorStatus errorStatus = new ErrorStatus();
-                    ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
+                    ErrorCodes.Error errorCode = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                         (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                         (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                         ErrorCodes.Error.NoCommunication;
@@ -71,7 +71,7 @@ namespace DorroVik.Closure.IMST500
                     errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                         module,
                         operation,
-                        t,
+                        errorCode,
                         severity);
                     Utils.ShowErrorModbus(ex, errorStatus);
                 } else if (ex is InvalidDataException || ex is NotSupportedException)
@@ -151,7 +151,7 @@ namespace DorroVik.Closure.IMST500
                 if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                 {
                     ErrorStatus errorStatus = new ErrorStatus();
-                    ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
+                    ErrorCodes.Error errorCode = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                         (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                         (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                         ErrorCodes.Error.NoCommunication;
@@ -162,7 +162,7 @@ namespace DorroVik.Closure.IMST500
                     errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                         module,
                         operation,
-                        t,
+                        errorCode,
                         severity);
                     Utils.ShowErrorModbus(ex, errorStatus);
                 }
@@ -205,7 +205,7 @@ namespace DorroVik.Closure.IMST500
                     if (ex is PnPALException || ex is TimeoutException || ex is IOException)
                     {
                         ErrorStatus errorStatus = new ErrorStatus();
-                        ErrorCodes.Error t = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
+                        ErrorCodes.Error errorCode = (ex is ModbusException) ? ErrorCodes.Error.StandardError :
                             (ex is TimeoutException) ? ErrorCodes.Error.Timeout :
                             (ex is SerialPortException) ? ErrorCodes.Error.NoSignal :
                             ErrorCodes.Error.NoCommunication;
@@ -216,7 +216,7 @@ namespace DorroVik.Closure.IMST500
                         errorStatus.ErrorCode = ErrorStatus.GetErrorCode(
                             module,
                             operation,
-                            t,
+                            errorCode,
                             severity);
                         Utils.ShowErrorModbus(ex, errorStatus);
                     }
