@@ -24,14 +24,14 @@ namespace DorroVik.Param
 		/// Only controls that implement IBindableField are captured, each stored as its current
 		/// text value.
 		/// </summary>
-		public ParamSerialize(EquipInfoBase equipment, IEnumerable<ParamControl> tabs) : this()
+		public ParamSerialize(EquipInfoBase equipment, IEnumerable<ParamControl> controls) : this()
 		{
 			// Stores a new EquipInfoBase rather than the caller's instance.
 			Equipment = new EquipInfoBase(equipment);
 			// Prefix selectors are keyed by Prefix, IP configuration by the fixed key "IPConfig",
 			// and everything else by BindingName. With duplicate keys, lookup returns the first
 			// one.
-			foreach (var tabParam in tabs)
+			foreach (var tabParam in controls)
 				if (tabParam.Control is IBindableField)
 					Values.Add(tabParam is ParamPrefixQuantitySelector ?
 						new ParamSerializeKeyValuePair((tabParam as ParamPrefixQuantitySelector).Prefix.ToString(), (tabParam.Control as IBindableField).GetTextValue())
