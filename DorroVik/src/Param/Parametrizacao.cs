@@ -517,9 +517,9 @@ namespace DorroVik.Param
         /// </summary>
         private void CreateRules()
         {
-            foreach (ParamControl tab in ControlList)
+            foreach (ParamControl pr in ControlList)
             {
-                foreach (DorroVik.Param.Regras.ParamRule rule in tab.RuleList)
+                foreach (DorroVik.Param.Regras.ParamRule rule in pr.RuleList)
                 {
                     rule.RegisterDependencies(this);
                 }
@@ -1078,9 +1078,9 @@ namespace DorroVik.Param
         /// <returns></returns>
         internal bool TestRules()
         {
-            foreach (ParamControl tab in ControlList.Where(x => !x.NotExportable))
+            foreach (ParamControl pr in ControlList.Where(x => !x.NotExportable))
             {
-                bool? ValidationResult = tab.ValidateField();
+                bool? ValidationResult = pr.ValidateField();
 
                 if (ValidationResult == false)
                 {
