@@ -47,15 +47,15 @@ namespace DorroVik.DataView.Reports
                         {
                             RefreshPowerReportView();
                         },
-                        ViewToExport, this.alj);
+                        ViewToExport, this._addFooter);
                     this.HasPreferences = true;
                     break;
                 case ReportType.Digest:
-                    this.Report = new DigestReport(new DigestReportLogic(base.GetDataSource()), ViewToExport, this.alj);
+                    this.Report = new DigestReport(new DigestReportLogic(base.GetDataSource()), ViewToExport, this._addFooter);
                     this.HasPreferences = true;
                     break;
                 case ReportType.ANEELConformity:
-                    this.Report = new ConformityReport(new ConformityReportLogic(base.GetDataSource()), ViewToExport, this.alj);
+                    this.Report = new ConformityReport(new ConformityReportLogic(base.GetDataSource()), ViewToExport, this._addFooter);
                     this.HasPreferences = true;
                     break;
                 default:

@@ -35,7 +35,7 @@ namespace DorroVik.DataView.Reports
         /// <summary>
         /// Controls whether PrepareContent adds the footer. Set from the constructor's addFooter.
         /// </summary>
-        protected bool alj = true;
+        protected bool _addFooter = true;
         protected SuperBlob _blob;
         protected string _areaName;
         /// <summary>
@@ -59,14 +59,14 @@ namespace DorroVik.DataView.Reports
         }
 
         /// <summary>
-        /// Order matters: CreateContentGrid and PrepareContent read _blob, alj and ViewToExport, so
+        /// Order matters: CreateContentGrid and PrepareContent read _blob, _addFooter and ViewToExport, so
         /// these are set first. In export mode no viewer or tab is built, and CreateContentGrid
         /// builds ReportContent instead.
         /// </summary>
         public ReportView(SuperBlob blob, ReportType type, bool viewToExport = false, bool addFooter = true)
         {
             _blob = blob;
-            alj = addFooter;
+            _addFooter = addFooter;
             ViewToExport = viewToExport;
             CreateContentGrid(type);
             Type = type;
@@ -241,8 +241,8 @@ namespace DorroVik.DataView.Reports
             }
             // The content is added after the watermark so it draws on top of it in the same row.
             InsertContentGrid();
-            // alj comes from the constructor's addFooter argument.
-            if (alj)
+            // _addFooter comes from the constructor's addFooter argument.
+            if (_addFooter)
             {
                 mainContent.Children.Add(CreateReportFooter());
             }
@@ -521,7 +521,7 @@ namespace DorroVik.DataView.Reports
 
         /// <summary>
         /// Rebuilds mainContent in place, so mainContent must still exist; it is null after close.
-        /// Unlike PrepareContent, this always adds the footer, whatever alj is.
+        /// Unlike PrepareContent, this always adds the footer, whatever _addFooter is.
         /// </summary>
         internal virtual void RefreshPowerReportView()
         {
