@@ -1257,7 +1257,7 @@ namespace DorroVik.DataView.Charts
         DropDownButton selectorSecondaryQuantities;
         InRibbonGallery galleryQuantities;
         InRibbonGallery gallerySecondaryQuantities;
-        protected DateTimePicker amq;
+        protected DateTimePicker startDatePicker;
         protected DateTimePicker amr;
         protected AmplitudeFilter ams;
         protected AmplitudeFilter amt;
@@ -1277,7 +1277,7 @@ namespace DorroVik.DataView.Charts
 
             galleryQuantities = controls[2] as InRibbonGallery;
             gallerySecondaryQuantities = controls[3] as InRibbonGallery;
-            amq = controls[4] as DateTimePicker;
+            startDatePicker = controls[4] as DateTimePicker;
             amr = controls[5] as DateTimePicker;
             ams = controls[6] as AmplitudeFilter;
             amt = controls[7] as AmplitudeFilter;
@@ -1347,7 +1347,7 @@ namespace DorroVik.DataView.Charts
             {
                 if (isLineChart)
                 {
-                    amq.Value = actualAxisXMin;
+                    startDatePicker.Value = actualAxisXMin;
                     amr.Value = actualAxisXMax;
                 }
             }
@@ -1361,9 +1361,9 @@ namespace DorroVik.DataView.Charts
 
         internal void Reloaded_Filter()
         {
-            if (amq != null && amr != null)
+            if (startDatePicker != null && amr != null)
             {
-                amq.Value = actualAxisXMin;
+                startDatePicker.Value = actualAxisXMin;
                 amr.Value = actualAxisXMax;
             }
         }

@@ -425,7 +425,7 @@ namespace DorroVik.DataView.Charts
             this.selectorPDE = controls[0] as Fluent.DropDownButton;
             this.galleryPDE = controls[1] as InRibbonGallery;
             this.btnShowHideTOU = controls[2] as SwitchToggleButton;
-            this.amq = controls[3] as DateTimePicker;
+            this.startDatePicker = controls[3] as DateTimePicker;
             this.amr = controls[4] as DateTimePicker;
             this.ams = controls[5] as AmplitudeFilter;
             this.amt = controls[6] as AmplitudeFilter;

@@ -385,7 +385,7 @@ namespace DorroVik.DataView.Charts
             // "as", and UpdateUI dereferences all of these except ddbChangeColor.
             galleryQuantitiesPF = controls[0] as Fluent.InRibbonGallery;
             groupPowerFactorSimulateKVar = controls[1] as Fluent.RibbonGroupBox;
-            amq = controls[2] as DateTimePicker;
+            startDatePicker = controls[2] as DateTimePicker;
             amr = controls[3] as DateTimePicker;
             ams = controls[4] as AmplitudeFilter;
             amt = controls[5] as AmplitudeFilter;

@@ -382,7 +382,7 @@ namespace DorroVik.DataView.Charts
             cbxDistCycles = controls[15] as ComboBox;
             cbxWaveCycles = controls[16] as ComboBox;
             cbxZoomChart = controls[17] as ComboBox;
-            amq = controls[18] as DateTimePicker;
+            startDatePicker = controls[18] as DateTimePicker;
             amr = controls[19] as DateTimePicker;
 
             ams = controls[20] as AmplitudeFilter;
