@@ -1258,7 +1258,7 @@ namespace DorroVik.DataView.Charts
         InRibbonGallery galleryQuantities;
         InRibbonGallery gallerySecondaryQuantities;
         protected DateTimePicker startDatePicker;
-        protected DateTimePicker amr;
+        protected DateTimePicker endDatePicker;
         protected AmplitudeFilter ams;
         protected AmplitudeFilter amt;
         ItemsControl ddbChangeColor;
@@ -1278,7 +1278,7 @@ namespace DorroVik.DataView.Charts
             galleryQuantities = controls[2] as InRibbonGallery;
             gallerySecondaryQuantities = controls[3] as InRibbonGallery;
             startDatePicker = controls[4] as DateTimePicker;
-            amr = controls[5] as DateTimePicker;
+            endDatePicker = controls[5] as DateTimePicker;
             ams = controls[6] as AmplitudeFilter;
             amt = controls[7] as AmplitudeFilter;
             ddbChangeColor = controls[8] as ItemsControl;
@@ -1348,7 +1348,7 @@ namespace DorroVik.DataView.Charts
                 if (isLineChart)
                 {
                     startDatePicker.Value = actualAxisXMin;
-                    amr.Value = actualAxisXMax;
+                    endDatePicker.Value = actualAxisXMax;
                 }
             }
             else
@@ -1361,10 +1361,10 @@ namespace DorroVik.DataView.Charts
 
         internal void Reloaded_Filter()
         {
-            if (startDatePicker != null && amr != null)
+            if (startDatePicker != null && endDatePicker != null)
             {
                 startDatePicker.Value = actualAxisXMin;
-                amr.Value = actualAxisXMax;
+                endDatePicker.Value = actualAxisXMax;
             }
         }
         internal void Restart_Filter()

@@ -426,7 +426,7 @@ namespace DorroVik.DataView.Charts
             this.galleryPDE = controls[1] as InRibbonGallery;
             this.btnShowHideTOU = controls[2] as SwitchToggleButton;
             this.startDatePicker = controls[3] as DateTimePicker;
-            this.amr = controls[4] as DateTimePicker;
+            this.endDatePicker = controls[4] as DateTimePicker;
             this.ams = controls[5] as AmplitudeFilter;
             this.amt = controls[6] as AmplitudeFilter;
             this.ams.InitializeFilter(this);

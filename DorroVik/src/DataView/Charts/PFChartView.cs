@@ -386,7 +386,7 @@ namespace DorroVik.DataView.Charts
             galleryQuantitiesPF = controls[0] as Fluent.InRibbonGallery;
             groupPowerFactorSimulateKVar = controls[1] as Fluent.RibbonGroupBox;
             startDatePicker = controls[2] as DateTimePicker;
-            amr = controls[3] as DateTimePicker;
+            endDatePicker = controls[3] as DateTimePicker;
             ams = controls[4] as AmplitudeFilter;
             amt = controls[5] as AmplitudeFilter;
             btnShow = controls[6] as SwitchToggleButton;

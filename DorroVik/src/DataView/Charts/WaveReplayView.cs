@@ -383,7 +383,7 @@ namespace DorroVik.DataView.Charts
             cbxWaveCycles = controls[16] as ComboBox;
             cbxZoomChart = controls[17] as ComboBox;
             startDatePicker = controls[18] as DateTimePicker;
-            amr = controls[19] as DateTimePicker;
+            endDatePicker = controls[19] as DateTimePicker;
 
             ams = controls[20] as AmplitudeFilter;
             amt = controls[21] as AmplitudeFilter;
