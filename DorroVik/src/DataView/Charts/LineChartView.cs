@@ -1259,7 +1259,7 @@ namespace DorroVik.DataView.Charts
         InRibbonGallery gallerySecondaryQuantities;
         protected DateTimePicker startDatePicker;
         protected DateTimePicker endDatePicker;
-        protected AmplitudeFilter ams;
+        protected AmplitudeFilter amplitudeFilter1;
         protected AmplitudeFilter amt;
         ItemsControl ddbChangeColor;
         SwitchToggleButton btnShowDisc;
@@ -1271,7 +1271,7 @@ namespace DorroVik.DataView.Charts
         public override void FeedViewWithControls(params object[] controls)
         {
             // The controls must arrive in this exact positional order. A control of the wrong type
-            // becomes null, and ams and amt must not be null because they are used right away.
+            // becomes null, and amplitudeFilter1 and amt must not be null because they are used right away.
             selectorQuantities = controls[0] as DropDownButton;
             selectorSecondaryQuantities = controls[1] as DropDownButton;
 
@@ -1279,14 +1279,14 @@ namespace DorroVik.DataView.Charts
             gallerySecondaryQuantities = controls[3] as InRibbonGallery;
             startDatePicker = controls[4] as DateTimePicker;
             endDatePicker = controls[5] as DateTimePicker;
-            ams = controls[6] as AmplitudeFilter;
+            amplitudeFilter1 = controls[6] as AmplitudeFilter;
             amt = controls[7] as AmplitudeFilter;
             ddbChangeColor = controls[8] as ItemsControl;
             btnShowDisc = controls[9] as SwitchToggleButton;
             btnShowInvalid = controls[10] as SwitchToggleButton;
             btnShowRange = controls[11] as SwitchToggleButton;
 
-            ams.InitializeFilter(this);
+            amplitudeFilter1.InitializeFilter(this);
             amt.InitializeFilter(this);
         }
 
@@ -1335,7 +1335,7 @@ namespace DorroVik.DataView.Charts
             ShowRanges(btnShowRange != null ? btnShowRange.IsChecked.Value : false);
             _initialized = true;
 
-            ams.InitializeFilter(this);
+            amplitudeFilter1.InitializeFilter(this);
             amt.InitializeFilter(this);
         }
 

@@ -427,9 +427,9 @@ namespace DorroVik.DataView.Charts
             this.btnShowHideTOU = controls[2] as SwitchToggleButton;
             this.startDatePicker = controls[3] as DateTimePicker;
             this.endDatePicker = controls[4] as DateTimePicker;
-            this.ams = controls[5] as AmplitudeFilter;
+            this.amplitudeFilter1 = controls[5] as AmplitudeFilter;
             this.amt = controls[6] as AmplitudeFilter;
-            this.ams.InitializeFilter(this);
+            this.amplitudeFilter1.InitializeFilter(this);
             this.amt.InitializeFilter(this);
         }
 
@@ -441,7 +441,7 @@ namespace DorroVik.DataView.Charts
             PopulateSeriesOptions(this.galleryPDE);
             this.btnShowHideTOU.IsChecked = this.ShowTOU;
 
-            this.ams.InitializeFilter(this);
+            this.amplitudeFilter1.InitializeFilter(this);
             this.amt.InitializeFilter(this);
 
 

@@ -387,7 +387,7 @@ namespace DorroVik.DataView.Charts
             groupPowerFactorSimulateKVar = controls[1] as Fluent.RibbonGroupBox;
             startDatePicker = controls[2] as DateTimePicker;
             endDatePicker = controls[3] as DateTimePicker;
-            ams = controls[4] as AmplitudeFilter;
+            amplitudeFilter1 = controls[4] as AmplitudeFilter;
             amt = controls[5] as AmplitudeFilter;
             btnShow = controls[6] as SwitchToggleButton;
             ddbChangeColor = controls[7] as ItemsControl;

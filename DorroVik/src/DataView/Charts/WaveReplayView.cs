@@ -385,7 +385,7 @@ namespace DorroVik.DataView.Charts
             startDatePicker = controls[18] as DateTimePicker;
             endDatePicker = controls[19] as DateTimePicker;
 
-            ams = controls[20] as AmplitudeFilter;
+            amplitudeFilter1 = controls[20] as AmplitudeFilter;
             amt = controls[21] as AmplitudeFilter;
         }
 
