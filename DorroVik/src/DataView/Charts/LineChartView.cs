@@ -1260,7 +1260,7 @@ namespace DorroVik.DataView.Charts
         protected DateTimePicker startDatePicker;
         protected DateTimePicker endDatePicker;
         protected AmplitudeFilter amplitudeFilter1;
-        protected AmplitudeFilter amt;
+        protected AmplitudeFilter amplitudeFilter2;
         ItemsControl ddbChangeColor;
         SwitchToggleButton btnShowDisc;
         SwitchToggleButton btnShowInvalid;
@@ -1271,7 +1271,7 @@ namespace DorroVik.DataView.Charts
         public override void FeedViewWithControls(params object[] controls)
         {
             // The controls must arrive in this exact positional order. A control of the wrong type
-            // becomes null, and amplitudeFilter1 and amt must not be null because they are used right away.
+            // becomes null, and amplitudeFilter1 and amplitudeFilter2 must not be null because they are used right away.
             selectorQuantities = controls[0] as DropDownButton;
             selectorSecondaryQuantities = controls[1] as DropDownButton;
 
@@ -1280,14 +1280,14 @@ namespace DorroVik.DataView.Charts
             startDatePicker = controls[4] as DateTimePicker;
             endDatePicker = controls[5] as DateTimePicker;
             amplitudeFilter1 = controls[6] as AmplitudeFilter;
-            amt = controls[7] as AmplitudeFilter;
+            amplitudeFilter2 = controls[7] as AmplitudeFilter;
             ddbChangeColor = controls[8] as ItemsControl;
             btnShowDisc = controls[9] as SwitchToggleButton;
             btnShowInvalid = controls[10] as SwitchToggleButton;
             btnShowRange = controls[11] as SwitchToggleButton;
 
             amplitudeFilter1.InitializeFilter(this);
-            amt.InitializeFilter(this);
+            amplitudeFilter2.InitializeFilter(this);
         }
 
         private bool _initialized;
@@ -1336,7 +1336,7 @@ namespace DorroVik.DataView.Charts
             _initialized = true;
 
             amplitudeFilter1.InitializeFilter(this);
-            amt.InitializeFilter(this);
+            amplitudeFilter2.InitializeFilter(this);
         }
 
         private void ModifyFilters(bool Selector, bool isLineChart)

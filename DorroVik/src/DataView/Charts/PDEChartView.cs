@@ -428,9 +428,9 @@ namespace DorroVik.DataView.Charts
             this.startDatePicker = controls[3] as DateTimePicker;
             this.endDatePicker = controls[4] as DateTimePicker;
             this.amplitudeFilter1 = controls[5] as AmplitudeFilter;
-            this.amt = controls[6] as AmplitudeFilter;
+            this.amplitudeFilter2 = controls[6] as AmplitudeFilter;
             this.amplitudeFilter1.InitializeFilter(this);
-            this.amt.InitializeFilter(this);
+            this.amplitudeFilter2.InitializeFilter(this);
         }
 
         public override void UpdateUI()
@@ -442,7 +442,7 @@ namespace DorroVik.DataView.Charts
             this.btnShowHideTOU.IsChecked = this.ShowTOU;
 
             this.amplitudeFilter1.InitializeFilter(this);
-            this.amt.InitializeFilter(this);
+            this.amplitudeFilter2.InitializeFilter(this);
 
 
         }

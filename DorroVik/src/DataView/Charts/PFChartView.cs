@@ -388,7 +388,7 @@ namespace DorroVik.DataView.Charts
             startDatePicker = controls[2] as DateTimePicker;
             endDatePicker = controls[3] as DateTimePicker;
             amplitudeFilter1 = controls[4] as AmplitudeFilter;
-            amt = controls[5] as AmplitudeFilter;
+            amplitudeFilter2 = controls[5] as AmplitudeFilter;
             btnShow = controls[6] as SwitchToggleButton;
             ddbChangeColor = controls[7] as ItemsControl;
             btnShowGeneration = controls[8] as SwitchToggleButton;

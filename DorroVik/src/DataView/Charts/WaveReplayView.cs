@@ -386,7 +386,7 @@ namespace DorroVik.DataView.Charts
             endDatePicker = controls[19] as DateTimePicker;
 
             amplitudeFilter1 = controls[20] as AmplitudeFilter;
-            amt = controls[21] as AmplitudeFilter;
+            amplitudeFilter2 = controls[21] as AmplitudeFilter;
         }
 
         /// <summary>
