@@ -875,9 +875,9 @@ namespace DorroVik.ConnectionManager
             btnQuickDisconnectPro.ItemContainerStyle = grd.Resources["StyleMenuItem"] as Style;
             // StyleMenuItem shows Object as the header and binds Tag, so each item carries its
             // Meter in Tag for the click handler.
-            var teste = ConnectedEquipments
+            var menuItems = ConnectedEquipments
                 .Select(x => new ListObjectTag<string, Meter>(x.EquipmentData.PrettyName, x));
-            btnQuickDisconnectPro.ItemsSource = teste;
+            btnQuickDisconnectPro.ItemsSource = menuItems;
         }
 
         private void DisconnectAll_Click(object sender, RoutedEventArgs e)
