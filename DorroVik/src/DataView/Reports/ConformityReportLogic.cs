@@ -472,13 +472,13 @@ namespace DorroVik.DataView.Reports
                     var filteredRecords = new List<LogRecord>();
                     var removedRecords = new List<LogRecord>();
 
-                    var headhead = blob.GetCurrentObservation().Headers.Where(x => x.Type == typeof(eq.RecordVoltageEvents)).ToList();
+                    var eventHeaders = blob.GetCurrentObservation().Headers.Where(x => x.Type == typeof(eq.RecordVoltageEvents)).ToList();
 
                     for (int phaseIndex = 0; phaseIndex < phases.Length; phaseIndex++)
                     {
                         var phase = phases[phaseIndex];
 
-                        recordEventHdr = headhead.Find(y => y.Type == typeof(eq.RecordVoltageEvents) && y.Phase == phase);
+                        recordEventHdr = eventHeaders.Find(y => y.Type == typeof(eq.RecordVoltageEvents) && y.Phase == phase);
 
                         // Each filter matches any of three event codes in this phase's event
                         // column. The "none" filter matches nothing, so no record is removed.
