@@ -204,7 +204,7 @@ namespace DorroVik.DataView.Tables
                 return HasDisturbanceToString(!enumObj.Valor.ToString().ToLower().Contains("invalid"));
             }
 
-            RecordVoltageEvents otherReset = (RecordVoltageEvents)(int)enumObj.Valor;
+            RecordVoltageEvents recordEvents = (RecordVoltageEvents)(int)enumObj.Valor;
             // Throws KeyNotFoundException if an enum-valued column other than a ValidRecord one
             // has no entry in _headerEvent, so any new event column needs a matching key there.
             RecordVoltageEvents trueValue = _headerEvent[_currentFileHeader];
@@ -214,7 +214,7 @@ namespace DorroVik.DataView.Tables
             // flags is fully set in the value, not only when all are.
             foreach (Enum flag in Utils.GetIndividualFlags(trueValue))
             {
-                hasValue |= (otherReset & (RecordVoltageEvents)flag) == (RecordVoltageEvents)flag;
+                hasValue |= (recordEvents & (RecordVoltageEvents)flag) == (RecordVoltageEvents)flag;
             }
 
             // GetRecordTable reads this right after formatting a column whose name contains FALTA,
