@@ -207,12 +207,12 @@ namespace DorroVik.DataView.Tables
             RecordVoltageEvents recordEvents = (RecordVoltageEvents)(int)enumObj.Valor;
             // Throws KeyNotFoundException if an enum-valued column other than a ValidRecord one
             // has no entry in _headerEvent, so any new event column needs a matching key there.
-            RecordVoltageEvents trueValue = _headerEvent[_currentFileHeader];
+            RecordVoltageEvents columnEvents = _headerEvent[_currentFileHeader];
 
             bool hasValue = false;
             // A combined mask such as TemporarySag | TemporarySwell gives "S" when any one of its
             // flags is fully set in the value, not only when all are.
-            foreach (Enum flag in Utils.GetIndividualFlags(trueValue))
+            foreach (Enum flag in Utils.GetIndividualFlags(columnEvents))
             {
                 hasValue |= (recordEvents & (RecordVoltageEvents)flag) == (RecordVoltageEvents)flag;
             }
