@@ -825,9 +825,9 @@ namespace DorroVik.DataView.Reports
         {
             if (!records.Any()) return float.NaN;
 
-            var area = (float)0.95;
+            var percent = (float)0.95;
 
-            var outlyingValues = records.Count() - (int)(records.Count() * area);
+            var outlyingValues = records.Count() - (int)(records.Count() * percent);
             var recordList = new List<float>(records);
 
             for (int i = 0; i < outlyingValues; ++i)
