@@ -332,9 +332,9 @@ namespace DorroVik.DataView.Charts
             // && binds tighter than ||. The swap runs when a phase voltage is selected in line
             // mode, or a line voltage is selected in phase mode. Every found voltage tag is then
             // flipped, and current tags are untouched.
-            bool cond0 = LstTagsView.Exists(x => x.Phase == tagphase.ID_PHASE_AN || x.Phase == tagphase.ID_PHASE_BN || x.Phase == tagphase.ID_PHASE_CN) && _logic.IsLineVoltage || LstTagsView.Exists(x => x.Phase == tagphase.ID_PHASE_AB || x.Phase == tagphase.ID_PHASE_BC || x.Phase == tagphase.ID_PHASE_CA) && !_logic.IsLineVoltage;
+            bool swapVoltagePhases = LstTagsView.Exists(x => x.Phase == tagphase.ID_PHASE_AN || x.Phase == tagphase.ID_PHASE_BN || x.Phase == tagphase.ID_PHASE_CN) && _logic.IsLineVoltage || LstTagsView.Exists(x => x.Phase == tagphase.ID_PHASE_AB || x.Phase == tagphase.ID_PHASE_BC || x.Phase == tagphase.ID_PHASE_CA) && !_logic.IsLineVoltage;
 
-            if (cond0)
+            if (swapVoltagePhases)
             {
                 ChangePhase(Vab, tagphase.ID_PHASE_AN, tagphase.ID_PHASE_AB);
                 ChangePhase(Vbc, tagphase.ID_PHASE_BN, tagphase.ID_PHASE_BC);
