@@ -115,8 +115,8 @@ namespace DorroVik.DataView.Reports
 
                     // Longitude and latitude skip FormatData's N2 rounding and are printed as they
                     // are.
-                    var formatno = type != ProductHeaderType.Longitude && type != ProductHeaderType.Latitude;
-                    var newLabel = new InfoTableDynamicField(label, unit, data, formatData: formatno);
+                    var formatData = type != ProductHeaderType.Longitude && type != ProductHeaderType.Latitude;
+                    var newLabel = new InfoTableDynamicField(label, unit, data, formatData: formatData);
 
                     // This is first-fit placement: each field tries column one first. A short
                     // field can still land in an earlier column after a tall one was pushed right.

@@ -140,8 +140,8 @@ namespace DorroVik.DataView.Reports
                     data = header.Data;
                 }
 
-                var formatno = type != ProductHeaderType.Longitude && type != ProductHeaderType.Latitude;
-                var newLabel = new InfoTableDynamicField(label, unit, data, formatData: formatno);
+                var formatData = type != ProductHeaderType.Longitude && type != ProductHeaderType.Latitude;
+                var newLabel = new InfoTableDynamicField(label, unit, data, formatData: formatData);
 
                 if (currentHeight + newLabel.CalculatedHeight < maxHeight)
                 {
