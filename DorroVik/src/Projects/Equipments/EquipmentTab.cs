@@ -317,9 +317,9 @@ namespace DorroVik.Projects.Equipments
                 EquipmentData equip = ContentConfig.GetEquipment();
                 // Network plus address identify an equipment, so a second one with the same pair
                 // is rejected.
-                bool allinfoselected = equip != null && EquipmentList.Default.Equipments.FirstOrDefault(x => x.Network == equip.Network && x.Address == equip.Address) != null;
+                bool alreadyRegistered = equip != null && EquipmentList.Default.Equipments.FirstOrDefault(x => x.Network == equip.Network && x.Address == equip.Address) != null;
 
-                if (equip == null || allinfoselected)
+                if (equip == null || alreadyRegistered)
                 {
                     StatusHandler.Default.Status = new ErrorStatus("ERRO_RedeJaCadastrada", "ERRO_RedeJaCadastradaDesc");
                     return;
