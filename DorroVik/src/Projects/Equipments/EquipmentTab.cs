@@ -362,8 +362,8 @@ namespace DorroVik.Projects.Equipments
                 EquipmentData equip = ContentConfig.GetEquipment();
                 // The clash test runs only when the address or network ID changed, so saving an
                 // equipment under its own address passes.
-                bool allinfochanged = equip != null && (this.SelectedEquipment.Address != equip.Address || this.SelectedEquipment.NetworkID != equip.NetworkID) && EquipmentList.Default.Equipments.FirstOrDefault(x => x.Network == equip.Network && x.Address == equip.Address) != null;
-                if (equip == null || allinfochanged)
+                bool alreadyRegistered = equip != null && (this.SelectedEquipment.Address != equip.Address || this.SelectedEquipment.NetworkID != equip.NetworkID) && EquipmentList.Default.Equipments.FirstOrDefault(x => x.Network == equip.Network && x.Address == equip.Address) != null;
+                if (equip == null || alreadyRegistered)
                 {
                     StatusHandler.Default.Status = new ErrorStatus("ERRO_RedeJaCadastrada", "ERRO_RedeJaCadastradaDesc");
                     return;
