@@ -71,9 +71,9 @@ namespace DorroVik.Firmware
 			}
 			set
 			{
-				bool? num = value;
+				bool? newValue = value;
 				bool? num2 = _IsAutomatic;
-				if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() & num.HasValue == num2.HasValue))
+				if (!(newValue.GetValueOrDefault() == num2.GetValueOrDefault() & newValue.HasValue == num2.HasValue))
 				{
 					_IsAutomatic = value;
 					NotifyPropertyChanged("IsAutomatic");
@@ -106,9 +106,9 @@ namespace DorroVik.Firmware
 			}
 			set
 			{
-				bool? num = value;
+				bool? newValue = value;
 				bool? num2 = _IsManual;
-				if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() & num.HasValue == num2.HasValue))
+				if (!(newValue.GetValueOrDefault() == num2.GetValueOrDefault() & newValue.HasValue == num2.HasValue))
 				{
 					_IsManual = value;
 					NotifyPropertyChanged("IsManual");
