@@ -72,8 +72,8 @@ namespace DorroVik.Firmware
 			set
 			{
 				bool? newValue = value;
-				bool? num2 = _IsAutomatic;
-				if (!(newValue.GetValueOrDefault() == num2.GetValueOrDefault() & newValue.HasValue == num2.HasValue))
+				bool? oldValue = _IsAutomatic;
+				if (!(newValue.GetValueOrDefault() == oldValue.GetValueOrDefault() & newValue.HasValue == oldValue.HasValue))
 				{
 					_IsAutomatic = value;
 					NotifyPropertyChanged("IsAutomatic");
@@ -107,8 +107,8 @@ namespace DorroVik.Firmware
 			set
 			{
 				bool? newValue = value;
-				bool? num2 = _IsManual;
-				if (!(newValue.GetValueOrDefault() == num2.GetValueOrDefault() & newValue.HasValue == num2.HasValue))
+				bool? oldValue = _IsManual;
+				if (!(newValue.GetValueOrDefault() == oldValue.GetValueOrDefault() & newValue.HasValue == oldValue.HasValue))
 				{
 					_IsManual = value;
 					NotifyPropertyChanged("IsManual");
