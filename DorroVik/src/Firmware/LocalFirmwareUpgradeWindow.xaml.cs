@@ -292,7 +292,7 @@ namespace DorroVik.Firmware
 			{
 				if (!string.IsNullOrEmpty(SelectedBootloaderPort))
 				{
-					bool flag = false;
+					bool bootloaderConnected = false;
 					Core.Bootloader bootloader = new Core.Bootloader();
 					COMPortInfo cOMPortInfo = COMPortInfo.GetCOMPortsInfo().FirstOrDefault((COMPortInfo x) => x.Name == SelectedBootloaderPort);
 					byte[] array = null;
@@ -306,7 +306,7 @@ namespace DorroVik.Firmware
 								array = (byte[])bootloader.Protocol.RPCHandler.CallFunction("BIDN", 0uL);
 								if (Encoding.Default.GetString(array).Contains("BERR"))
 								{
-									flag = (bool)bootloader.Protocol.RPCHandler.CallFunction("BERR");
+									bootloaderConnected = (bool)bootloader.Protocol.RPCHandler.CallFunction("BERR");
 								}
 								else
 								{
@@ -319,12 +319,12 @@ namespace DorroVik.Firmware
 											Source = new BitmapImage(new Uri("..\\img\\32_ims_bootloader.png", UriKind.Relative))
 										}
 									};
-									flag = (ConnectedEquipmentCustomListViewItem != null);
+									bootloaderConnected = (ConnectedEquipmentCustomListViewItem != null);
 								}
 							}
 							catch
 							{
-								flag = false;
+								bootloaderConnected = false;
 							}
 						}
 					}
@@ -334,7 +334,7 @@ namespace DorroVik.Firmware
 						e.Cancel = true;
 						return;
 					}
-					if (!flag)
+					if (!bootloaderConnected)
 					{
 						if (FirmwareUpgradeMode == FirmwareUpgradeMode.Bootloader)
 						{
