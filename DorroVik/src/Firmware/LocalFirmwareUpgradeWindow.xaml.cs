@@ -294,9 +294,9 @@ namespace DorroVik.Firmware
 				{
 					bool bootloaderConnected = false;
 					Core.Bootloader bootloader = new Core.Bootloader();
-					COMPortInfo cOMPortInfo = COMPortInfo.GetCOMPortsInfo().FirstOrDefault((COMPortInfo x) => x.Name == SelectedBootloaderPort);
+					COMPortInfo portInfo = COMPortInfo.GetCOMPortsInfo().FirstOrDefault((COMPortInfo x) => x.Name == SelectedBootloaderPort);
 					byte[] array = null;
-					if (cOMPortInfo != null && cOMPortInfo.Type == COMPortType.USB)
+					if (portInfo != null && portInfo.Type == COMPortType.USB)
 					{
 						using (WaitCursor.InThisRegion)
 						{
