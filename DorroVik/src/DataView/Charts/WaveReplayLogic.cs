@@ -411,8 +411,8 @@ namespace DorroVik.DataView.Charts
             // This is the cycle period in milliseconds. At 60 Hz it is about 16.667 ms, so 100 ms
             // gives 6 cycles after truncation and 50 ms gives 3. Anything shorter than one cycle
             // still counts as 1. A frequency of 0 makes the period infinite, which also ends as 1.
-            double wsp = (1 / frequency) * 1000;
-            var cycle = (int)(timeSpan.TotalMilliseconds / wsp);
+            double cyclePeriod = (1 / frequency) * 1000;
+            var cycle = (int)(timeSpan.TotalMilliseconds / cyclePeriod);
 
             return (cycle == 0 ? 1 : cycle);
         }
