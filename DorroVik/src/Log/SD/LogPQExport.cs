@@ -1,6 +1,7 @@
 using DorroVik.Core;
 using DorroVik.Data;
 using DorroVik.DefEquipamentos;
+using EquipmentCore;
 using PnPAL;
 using System;
 using System.Collections.Generic;
@@ -417,7 +418,7 @@ namespace DorroVik.Log.SD
           */
         protected override ObservationType GetSDObservationFromName(string obsName)
         {
-            if (_equipID == 440)
+            if (_equipID == EquipmentUtils.PQ300)
             {
                 // The numeric part of the name picks the type, e.g. "OBS01" gives 1. The numbering
                 // differs for each equipment ID.
@@ -439,7 +440,7 @@ namespace DorroVik.Log.SD
                         throw new Exception("Unexpected observation type.");
                 }
             }
-            else if (_equipID == 390)
+            else if (_equipID == EquipmentUtils.PQ600)
             {
                 switch (int.Parse(Regex.Match(obsName, @"\d+").Value))
                 {
@@ -462,7 +463,7 @@ namespace DorroVik.Log.SD
                 }
             }
 
-            else if (_equipID == 490)
+            else if (_equipID == EquipmentUtils.PQ700)
             {
                 switch (int.Parse(Regex.Match(obsName, @"\d+").Value))
                 {
@@ -491,7 +492,7 @@ namespace DorroVik.Log.SD
                         throw new Exception("Unexpected observation type.");
                 }
             }
-            else if (_equipID == 500)
+            else if (_equipID == EquipmentUtils.PQA700)
             {
                 switch (int.Parse(Regex.Match(obsName, @"\d+").Value))
                 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DorroVik.Core;
 using DorroVik.Data;
 using DorroVik.DefEquipamentos;
+using EquipmentCore;
 
 namespace DorroVik.Log.Sockets
 {
@@ -21,7 +22,7 @@ namespace DorroVik.Log.Sockets
         /// </summary>
         protected override int? GetM500ObservationIndex(ObservationType obsType)
         {
-            if ((Equipment.Descriptor as EquipInfo).Firmware == "3.0.0i" && Equipment.EquipFamily == 350)
+            if ((Equipment.Descriptor as EquipInfo).Firmware == "3.0.0i" && Equipment.EquipFamily == EquipmentUtils.P600_2)
             {
                 switch (obsType)
                 {
@@ -84,7 +85,7 @@ namespace DorroVik.Log.Sockets
                     ret.Add(new DisturbancesObservation());
                 // This must stay the same firmware and family test as in GetM500ObservationIndex,
                 // or the flag bits and slot indexes will disagree.
-                if ((Equipment.Descriptor as EquipInfo).Firmware == "3.0.0i" && Equipment.EquipFamily == 350)
+                if ((Equipment.Descriptor as EquipInfo).Firmware == "3.0.0i" && Equipment.EquipFamily == EquipmentUtils.P600_2)
                 {
                     if ((flags & 0x08) != 0)
                         ret.Add(new InrushObservation());

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Data;
 using DorroVik.Core;
 using DorroVik.StatusServices;
+using EquipmentCore;
 using PnPAL;
 
 namespace DorroVik.Log.Sockets.RecordControl
@@ -58,11 +59,11 @@ namespace DorroVik.Log.Sockets.RecordControl
                 // Families 390, 440, 490 and 500 always get the physical-layer timeout raised to
                 // 10000 ms for this write. Family 470 gets it only when its timeout is below 10000
                 // ms. The previous timeout is put back after the write returns.
-                if (Equipment.EquipFamily == 390
-                    || Equipment.EquipFamily == 440
-                    || Equipment.EquipFamily == 490
-                    || Equipment.EquipFamily == 500
-                    || (Equipment.EquipFamily == 470 && Equipment.Protocol.PhysicalLayer.Timeout < 10000)) // K47x takes up to 5000 ms to answer after LOG_STATUS is set to Init
+                if (Equipment.EquipFamily == EquipmentUtils.PQ600
+                    || Equipment.EquipFamily == EquipmentUtils.PQ300
+                    || Equipment.EquipFamily == EquipmentUtils.PQ700
+                    || Equipment.EquipFamily == EquipmentUtils.PQA700
+                    || (Equipment.EquipFamily == EquipmentUtils.MQ700 && Equipment.Protocol.PhysicalLayer.Timeout < 10000)) // K47x takes up to 5000 ms to answer after LOG_STATUS is set to Init
                 {
                     int timeout = Equipment.Protocol.PhysicalLayer.Timeout;
                     Equipment.Protocol.PhysicalLayer.Timeout = 10000;
@@ -145,20 +146,20 @@ namespace DorroVik.Log.Sockets.RecordControl
             {
                 // These families format by writing 3 to LOG_STATUS; all other families write 1 to
                 // the separate formatMemory register.
-                if (Equipment.EquipFamily == 500
-                    || Equipment.EquipFamily == 390
-                    || Equipment.EquipFamily == 490
-                    || Equipment.EquipFamily == 440
-                    || Equipment.EquipFamily == 470
-                    || Equipment.EquipFamily == 266
-                    || Equipment.EquipFamily == 267
-                    || Equipment.EquipFamily == 600
-                    || Equipment.EquipFamily == 340
-                    || Equipment.EquipFamily == 350
-                    || Equipment.EquipFamily == 341
-                    || Equipment.EquipFamily == 351
-                    || Equipment.EquipFamily == 450
-                    || Equipment.EquipFamily == 175)
+                if (Equipment.EquipFamily == EquipmentUtils.PQA700
+                    || Equipment.EquipFamily == EquipmentUtils.PQ600
+                    || Equipment.EquipFamily == EquipmentUtils.PQ700
+                    || Equipment.EquipFamily == EquipmentUtils.PQ300
+                    || Equipment.EquipFamily == EquipmentUtils.MQ700
+                    || Equipment.EquipFamily == EquipmentUtils.M200
+                    || Equipment.EquipFamily == EquipmentUtils.M300
+                    || Equipment.EquipFamily == EquipmentUtils.C300
+                    || Equipment.EquipFamily == EquipmentUtils.P300_2
+                    || Equipment.EquipFamily == EquipmentUtils.P600_2
+                    || Equipment.EquipFamily == EquipmentUtils.L300
+                    || Equipment.EquipFamily == EquipmentUtils.L600
+                    || Equipment.EquipFamily == EquipmentUtils.P700
+                    || Equipment.EquipFamily == EquipmentUtils.T500_2)
                 {
                     Equipment.Registers[StatusRegName].Invalidate();
                     Equipment.Registers[StatusRegName].Value = 3;

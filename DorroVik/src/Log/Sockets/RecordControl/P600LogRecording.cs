@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Data;
 using DorroVik.Core;
 using DorroVik.StatusServices;
+using EquipmentCore;
 using PnPAL.Register;
 using RegIMSLegacy = PnPAL.Register.RegVELLENOLegacy;
 
@@ -33,7 +34,7 @@ namespace DorroVik.Log.Sockets.RecordControl
                 // Only families 240, 250 and 72 read the meter here. For any other family the
                 // getter returns the last assigned value, which starts at 0. Each read reloads the
                 // register, so a condition that tests Status twice queries the meter twice.
-                if (Equipamento.EquipFamily == 240 || Equipamento.EquipFamily == 250 || Equipamento.EquipFamily == 72)
+                if (Equipamento.EquipFamily == EquipmentUtils.P300 || Equipamento.EquipFamily == EquipmentUtils.P600 || Equipamento.EquipFamily == EquipmentUtils.SMCM)
                 //P240 or P250 or P3T3P4
                 {
                     Equipamento.Protocol.LoadRegister(Equipamento.Registers[StatusRegName]);
@@ -74,7 +75,7 @@ namespace DorroVik.Log.Sockets.RecordControl
                 Equipamento.Registers[IniciarLog].Invalidate();
                 Equipamento.Protocol.LoadRegister(Equipamento.Registers["QuantAreas"]);
                 int num = 0;
-                if (Equipamento.EquipFamily == 240 || Equipamento.EquipFamily == 250 || Equipamento.EquipFamily == 72)
+                if (Equipamento.EquipFamily == EquipmentUtils.P300 || Equipamento.EquipFamily == EquipmentUtils.P600 || Equipamento.EquipFamily == EquipmentUtils.SMCM)
                 //P240 or P250 or P3T3P4
                 {
                     byte[] areaCNT = ((RegIMSLegacy)Equipamento.Registers["QuantAreas"]).Response;
