@@ -19,6 +19,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Data;
 using DorroVik.DataView.Charts.Waveform;
 using DorroVik.Properties;
+using EquipmentCore;
 
 namespace DorroVik.DataView
 {
@@ -556,11 +557,11 @@ namespace DorroVik.DataView
 
         private static bool CanCreateDisturbanceChart(SuperBlob blob)
         {
-            return (blob.EquipmentDescription.Equipamento.ID == 500 ||
-                    blob.EquipmentDescription.Equipamento.ID == 490 ||
-                    blob.EquipmentDescription.Equipamento.ID == 390 ||
-                    blob.EquipmentDescription.Equipamento.ID == 440 ||
-                    (blob.EquipmentDescription.Equipamento.ID == 350 && blob.EquipmentDescription.Firmware == "3.0.0i"));
+            return (blob.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQA700 ||
+                    blob.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQ700 ||
+                    blob.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQ600 ||
+                    blob.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQ300 ||
+                    (blob.EquipmentDescription.Equipamento.ID == EquipmentUtils.P600_2 && blob.EquipmentDescription.Firmware == "3.0.0i"));
         }
 
         /// <summary>

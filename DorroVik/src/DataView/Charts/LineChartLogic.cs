@@ -7,6 +7,7 @@ using DorroVik.Properties;
 using DorroVik.Data;
 using DorroVik.Log;
 using DorroVik.Log.Quantities;
+using EquipmentCore;
 
 namespace DorroVik.DataView.Charts
 {
@@ -51,7 +52,7 @@ namespace DorroVik.DataView.Charts
         /// </summary>
         private List<int> _equipsWithVariableTimestamps = new List<int>
         {
-            440, 390, 490, 500, 470
+            EquipmentUtils.PQ300, EquipmentUtils.PQ600, EquipmentUtils.PQ700, EquipmentUtils.PQA700, EquipmentUtils.MQ700
         };
         public LineChartLogic(SuperBlob SuperBlb)
         {
@@ -191,7 +192,7 @@ namespace DorroVik.DataView.Charts
 
         internal bool EquipmentHasResync()
         {
-            return DataSource.EquipmentDescription.Equipamento.ID == 500;
+            return DataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQA700;
         }
 
         internal bool EquipmentHasVariableInterval()

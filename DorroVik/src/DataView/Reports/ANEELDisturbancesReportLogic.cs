@@ -3,6 +3,7 @@ using DorroVik.Log;
 using DorroVik.Log.Quantities;
 using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 using DorroVik.Properties;
+using EquipmentCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -157,9 +158,9 @@ namespace DorroVik.DataView.Reports
         /// is not in the legacy list, so for ID 390 exactly one of IsPQ600G4 and IsPQ600Legacy is
         /// true.
         /// </summary>
-        public bool IsPQ600G4 => DataSource.EquipmentDescription.Equipamento.ID == 500 || DataSource.EquipmentDescription.Equipamento.ID == 490 || DataSource.EquipmentDescription.Equipamento.ID == 440 || DataSource.EquipmentDescription.Equipamento.ID == 470 ||  (DataSource.EquipmentDescription.Equipamento.ID == 390 && !PQ600LegacyFirmware.Contains(DataSource.EquipmentDescription.Firmware));
-        public bool IsP600Legacy => DataSource.EquipmentDescription.Equipamento.ID == 250 && P600LegacyFirmware.Contains(DataSource.EquipmentDescription.Firmware);
-        public bool IsPQ600Legacy => DataSource.EquipmentDescription.Equipamento.ID == 390 && PQ600LegacyFirmware.Contains(DataSource.EquipmentDescription.Firmware);
+        public bool IsPQ600G4 => DataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQA700 || DataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQ700 || DataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQ300 || DataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.MQ700 ||  (DataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQ600 && !PQ600LegacyFirmware.Contains(DataSource.EquipmentDescription.Firmware));
+        public bool IsP600Legacy => DataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.P600 && P600LegacyFirmware.Contains(DataSource.EquipmentDescription.Firmware);
+        public bool IsPQ600Legacy => DataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.PQ600 && PQ600LegacyFirmware.Contains(DataSource.EquipmentDescription.Firmware);
         #endregion
 
         private void ValidateHeaders(Header timeHeader, Header typeHeader, Header startHeader, Header startMsHeader, Header durationHeader, Header levelHeader, Header phaseHeader)

@@ -9,6 +9,7 @@ using DorroVik.Data;
 using DorroVik.DataView.Charts;
 using DorroVik.Log.Quantities;
 using DorroVik.Properties;
+using EquipmentCore;
 using Aneel = DorroVik.Properties.Aneel;
 
 namespace DorroVik.DataView.Reports
@@ -68,7 +69,7 @@ namespace DorroVik.DataView.Reports
             }
 
             // When the chart is skipped here, Plot stays null.
-            if (!(dataSource.EquipmentDescription.Equipamento.ID == 250 && logic.IsP600Legacy))
+            if (!(dataSource.EquipmentDescription.Equipamento.ID == EquipmentUtils.P600 && logic.IsP600Legacy))
                 CreateITICChart(dataSource);
 
             InitializeCounterTable();
