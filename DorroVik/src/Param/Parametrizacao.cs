@@ -5,6 +5,7 @@ using DorroVik.Param;
 using DorroVik.Param.Controls;
 using DorroVik.Param.Regras;
 using DorroVik.StatusServices;
+using EquipmentCore;
 using PnPAL;
 using PnPAL.Register;
 using System;
@@ -1106,21 +1107,21 @@ namespace DorroVik.Param
                 // Any other family passes.
                 switch (Equip.EquipFamily)
                 {
-                    case 175:
-                    case 261:
-                    case 266:
-                    case 267:
-                    case 273:
-                    case 340:
-                    case 341:
-                    case 350:
-                    case 351:
-                    case 390:
-                    case 440:
-                    case 450:
-                    case 470:
-                    case 490:
-                    case 500:
+                    case EquipmentUtils.T500_2:
+                    case EquipmentUtils.M100:
+                    case EquipmentUtils.M200:
+                    case EquipmentUtils.M300:
+                    case EquipmentUtils.M500:
+                    case EquipmentUtils.P300_2:
+                    case EquipmentUtils.L300:
+                    case EquipmentUtils.P600_2:
+                    case EquipmentUtils.L600:
+                    case EquipmentUtils.PQ600:
+                    case EquipmentUtils.PQ300:
+                    case EquipmentUtils.P700:
+                    case EquipmentUtils.MQ700:
+                    case EquipmentUtils.PQ700:
+                    case EquipmentUtils.PQA700:
                         if (Utils.IsMemoryDisabled(Equip))
                             return true;
                         // Invalidated so the status is read fresh from the device.
@@ -1145,13 +1146,13 @@ namespace DorroVik.Param
 
                         break;
 
-                    case 260:
-                    case 262:
-                    case 265:
+                    case EquipmentUtils.T160:
+                    case EquipmentUtils.T160p:
+                    case EquipmentUtils.M150:
                         return true;
 
-                    case 240:
-                    case 250:
+                    case EquipmentUtils.P300:
+                    case EquipmentUtils.P600:
                         string regname = "LOG_STATUS";
                         Equip.Registers[regname].Invalidate();
                         Equip.Protocol.LoadRegister(Equip.Registers[regname]);
