@@ -11,6 +11,7 @@ using static DorroVik.MemoriaMassa.MemoriaMassaM500;
 
 using PnPAL;
 using PnPAL.Protocol;
+using EquipmentCore;
 
 namespace DorroVik
 {
@@ -280,11 +281,11 @@ namespace DorroVik
 			switch (target)
 			{
 				case Target.SMCM:
-					return 72;
+					return EquipmentUtils.SMCM;
 				case Target.P300:
-					return 240;
+					return EquipmentUtils.P300;
 				case Target.P600:
-					return 250;
+					return EquipmentUtils.P600;
 				default:
 					return 0;
 			}

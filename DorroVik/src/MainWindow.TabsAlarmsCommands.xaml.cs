@@ -14,6 +14,7 @@ using DorroVik.Projects.Networks;
 using DorroVik.Properties;
 using DorroVik.StatusServices;
 using DorroVik.Themes;
+using EquipmentCore;
 using DorroVik.Param;
 using System;
 using System.Windows.Threading;
@@ -344,8 +345,8 @@ namespace DorroVik
             {
                 // Families 266 and 273 get an AlarmesM500 socket. Every other family is set to
                 // null explicitly, so a socket from an earlier session is not reused.
-                case 266:
-                case 273:
+                case EquipmentUtils.M200:
+                case EquipmentUtils.M500:
                     CurrentEquipment.socketAlarms = new AlarmesM500();
                     break;
                 default:

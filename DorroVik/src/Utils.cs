@@ -9,6 +9,7 @@ using DorroVik.DefEquipamentos;
 using DorroVik.Log;
 using DorroVik.Log.Sockets.RecordControl;
 using DorroVik.StatusServices;
+using EquipmentCore;
 using ProtoBuf;
 using System;
 using System.Collections;
@@ -1012,9 +1013,9 @@ namespace DorroVik
         {
             try
             {
-                if (eq.EquipFamily != 5000 && eq.EquipFamily != 15201 && eq.EquipFamily != 3200 && eq.EquipFamily != 7650 &&
-                    eq.EquipFamily != 107 && eq.EquipFamily != 265 && eq.EquipFamily != 260 && eq.EquipFamily != 262 &&
-                    eq.EquipFamily != 263 && eq.EquipFamily != 264 && !(eq.Protocol is ModbusTCP))
+                if (eq.EquipFamily != EquipmentUtils.OptisenseOSP && eq.EquipFamily != EquipmentUtils.PM210 && eq.EquipFamily != EquipmentUtils.Shark200 && eq.EquipFamily != EquipmentUtils.ION7650 &&
+                    eq.EquipFamily != EquipmentUtils.SEL751 && eq.EquipFamily != EquipmentUtils.M150 && eq.EquipFamily != EquipmentUtils.T160 && eq.EquipFamily != EquipmentUtils.T160p &&
+                    eq.EquipFamily != EquipmentUtils.T161p && eq.EquipFamily != EquipmentUtils.M050 && !(eq.Protocol is ModbusTCP))
                 {
                     eq.RunFunction("GetExceptionFlags", new object[] { (byte)eq.Protocol.Address });
                 }
@@ -1071,7 +1072,7 @@ namespace DorroVik
         /// </summary>
         public static bool IsPQ700G5(Core.Meter equip)
         {
-            if (equip.EquipFamily == 490 && !string.IsNullOrEmpty(equip.EquipmentData.equipDef.Firmware))
+            if (equip.EquipFamily == EquipmentUtils.PQ700 && !string.IsNullOrEmpty(equip.EquipmentData.equipDef.Firmware))
             {
                 return int.Parse(equip.EquipmentData.equipDef.Firmware.First().ToString()) >= 3;
             }
@@ -1268,36 +1269,36 @@ namespace DorroVik
             {
                 switch (Equipment.EquipFamily)
                 {
-                    case 261:
+                    case EquipmentUtils.M100:
                         return new M200LogRecording(Equipment);
 
-                    case 266:
-                    case 267:
-                    case 341:
-                    case 351:
-                    case 600:
+                    case EquipmentUtils.M200:
+                    case EquipmentUtils.M300:
+                    case EquipmentUtils.L300:
+                    case EquipmentUtils.L600:
+                    case EquipmentUtils.C300:
                         return new M200LogRecording(Equipment);
 
-                    case 175:
-                    case 273:
+                    case EquipmentUtils.T500_2:
+                    case EquipmentUtils.M500:
                         return new M500LogRecording(Equipment);
 
-                    case 340:
-                    case 350:
-                    case 390:
-                    case 440:
-                    case 450:
-                    case 470:
-                    case 490:
-                    case 500:
+                    case EquipmentUtils.P300_2:
+                    case EquipmentUtils.P600_2:
+                    case EquipmentUtils.PQ600:
+                    case EquipmentUtils.PQ300:
+                    case EquipmentUtils.P700:
+                    case EquipmentUtils.MQ700:
+                    case EquipmentUtils.PQ700:
+                    case EquipmentUtils.PQA700:
                         return new DorroVik.tools.log.sockets.recordcontrol.PQA700G5LogRecording(Equipment);
                     
-                    case 72:
-                    case 240:
-                    case 250:
+                    case EquipmentUtils.SMCM:
+                    case EquipmentUtils.P300:
+                    case EquipmentUtils.P600:
                         return new P600LogRecording(Equipment);
                     
-                    case 3200:
+                    case EquipmentUtils.Shark200:
                         return new SharkLogRecording(Equipment);
 
                     default:
