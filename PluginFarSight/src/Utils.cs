@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using EquipmentCore;
 
 namespace PluginFarSight
 {
@@ -37,7 +38,7 @@ namespace PluginFarSight
 			if (meter != null)
 			{
 				// Family 267 is split by Model; any model other than 3 or 2 gets M300Farsight.
-				if (meter.EquipFamily == 267) 
+				if (meter.EquipFamily == EquipmentUtils.M300) 
 				{
 					if(meter.Model == 3)
 						return new MMW04Farsight();
@@ -50,20 +51,20 @@ namespace PluginFarSight
 				{
 					switch (meter.EquipFamily)
 					{
-						case 0x1D6:
+						case EquipmentUtils.MQ700:
 							return new MQ700Farsight();
-						case 0x186:
-						case 0x1B8:
-						case 0x1EA:
+						case EquipmentUtils.PQ600:
+						case EquipmentUtils.PQ300:
+						case EquipmentUtils.PQ700:
 							return new PQ600Farsight();
-						case 0x1F4:
+						case EquipmentUtils.PQA700:
 							return new PQA700Farsight();
-						case 0x154:
-						case 0x15E:
+						case EquipmentUtils.P300_2:
+						case EquipmentUtils.P600_2:
 							return new P600Farsight();
-						case 0x0AF:
+						case EquipmentUtils.T500_2:
 							return new T500Farsight();
-						case 0x010A:
+						case EquipmentUtils.M200:
 							return new M200Farsight();
 
 					}
