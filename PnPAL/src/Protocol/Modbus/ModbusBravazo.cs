@@ -1,3 +1,4 @@
+using EquipmentCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,21 +56,21 @@ namespace PnPAL.Protocol.Modbus
             switch (Leitura[5])
             {
                 case 0x07:
-                    ID = 0x0111;
+                    ID = EquipmentUtils.M500;
                     Versao = 3;
                     Firmware = "0.8.3z";
                     Tipo = "VELLENO";
                     DefaultSwapMode = SwapMode.Byte;
                     break;
                 case 0x0A:
-                    ID = 0x2710;
+                    ID = EquipmentUtils.BravazoE13;
                     Versao = 0;
                     Firmware = "1.011";
                     Tipo = "BRAVAZO";
                     DefaultSwapMode = SwapMode.Both;
                     break;
                 case 0x10:
-                    ID = 0x0111;
+                    ID = EquipmentUtils.M500;
                     Versao = 3;
                     Firmware = "1.0.2z";
                     Tipo = "VELLENO";
@@ -78,7 +79,7 @@ namespace PnPAL.Protocol.Modbus
                     DefaultSwapMode = SwapMode.None;
                     break;
                 case 0x14:
-                    ID = 0x2710;
+                    ID = EquipmentUtils.BravazoE13;
                     Versao = 1;
                     Firmware = "2.000";
                     Tipo = "BRAVAZO";
@@ -86,7 +87,7 @@ namespace PnPAL.Protocol.Modbus
                     break;
                 case 0x15:
                 case 0x18:
-                    ID = 0x2710;
+                    ID = EquipmentUtils.BravazoE13;
                     Versao = 1;
                     Firmware = "1.011";
                     Tipo = "BRAVAZO";
