@@ -898,8 +898,8 @@ namespace DorroVik.Log.Sockets
         {
             try
             {
-                // Data maps to OpenArea and Close to CloseArea. Headers writes 0xf0, and any other
-                // reading type writes its enum value.
+                // Data maps to OpenArea and Close to CloseArea. Headers and any other
+                // reading type write their enum value.
                 switch (type)
                 {
                     case M500ReadingType.Data:
@@ -907,7 +907,7 @@ namespace DorroVik.Log.Sockets
                         break;
                     case M500ReadingType.Headers:
                         Equipment.Registers[ReadingTypeRegister].Invalidate();
-                        Equipment.Registers[ReadingTypeRegister].Value = 0xf0;
+                        Equipment.Registers[ReadingTypeRegister].Value = (int)M500ReadingType.Headers;
                         break;
                     case M500ReadingType.Close:
                         this.CloseArea();
