@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters;
+using System.Runtime.Serialization.Formatters.Binary;
 using DorroVik.Data;
 using DorroVik.Log;
 using Xunit;
@@ -37,6 +41,31 @@ namespace DorroVik.Tests.Base
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void A_blob_saved_by_the_binary_formatter_reads_back_and_one_holding_a_foreign_type_is_refused()
+        {
+            var blob = new SuperBlob(ObservationType.Measures) { AreaName = "Feeder 3" };
+            blob.Observations.Add(BlobFixture.Build(typeof(MeasureObservation)));
+            blob.ProductAreaHeaders = new List<ProductHeaderData> { new ProductHeaderData(new ProductHeader(), 230) };
+            // Saved as the conversion wizard saves a blob. SuperBlob.Open and OpenOtherThread first wait on the
+            // WPF dispatcher (none under Mono): their read is this one.
+            Func<object> saveAndRead = () =>
+            {
+                var stream = new MemoryStream();
+                new BinaryFormatter().Serialize(stream, blob);
+                stream.Position = 0;
+                return new BinaryFormatter { AssemblyFormat = FormatterAssemblyStyle.Simple, Binder = new AllowAllVersionsDeserializationBinder() }.Deserialize(stream);
+            };
+
+            var opened = (SuperBlob)saveAndRead();
+            Assert.Equal("Feeder 3", opened.AreaName);
+            Assert.Equal(230, opened.ProductAreaHeaders.Single().Data);
+            BlobFixture.AssertRows(opened.Observations.Single());
+
+            blob.ProductAreaHeaders = new List<ProductHeaderData> { new ProductHeaderData(new ProductHeader(), new Uri("http://example.com/")) };
+            Assert.Throws<SerializationException>(saveAndRead);
         }
 
         [Fact]
