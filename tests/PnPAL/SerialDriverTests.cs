@@ -42,6 +42,27 @@ namespace DorroVik.Tests.PnPAL
             }
         }
 
+        /// <summary>
+        /// ModbusRTU on test.xml, with the registers that a frame's cache update picks open to the test.
+        /// </summary>
+        private class RtuCacheUpdate : ModbusRTU
+        {
+            public RtuCacheUpdate(Func<byte[], byte[]> meter)
+                : base(SwapMode.None, AddressingMode.Short, 7, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip", "modbus", "test.xml"), ScriptedLine.Type, meter) { }
+
+            public IEnumerable<string> Keys(params byte[] frame) => GetRegistersToUpdate(frame, frame, AddressingMode.Short, false).Select(r => r.Key);
+        }
+
+        [Fact]
+        public void A_write_updates_the_cache_of_the_written_coil_or_holding_register_only()
+        {
+            using (var rtu = new RtuCacheUpdate(ScriptedLine.Rtu(_slave)))
+            {
+                Assert.Equal(new[] { "Setpoint" }, rtu.Keys(7, 0x06, 0, 100, 1, 2, 0, 0));
+                Assert.Equal(new[] { "Relay1" }, rtu.Keys(7, 0x05, 0, 0, 0xFF, 0, 0, 0));
+            }
+        }
+
         [Fact]
         public void CRC_is_the_Modbus_CRC16_low_byte_first()
         {

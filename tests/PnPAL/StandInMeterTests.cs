@@ -7,6 +7,7 @@ using PnPAL.Protocol.Modbus;
 using PnPAL.Register;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
@@ -179,6 +180,27 @@ namespace DorroVik.Tests.PnPAL
                 Assert.Equal(2200, meter.Registers["Voltage"].Value);
 
                 Assert.Throws<InvalidOperationException>(() => meter.Protocol.WriteRegisters(new[] { "Setpoint", "Voltage" }, new[] { 1, 2 }, false));
+            }
+        }
+
+        /// <summary>
+        /// ModbusTCP on test.xml, with the registers that a frame's cache update picks open to the test.
+        /// </summary>
+        private class TcpCacheUpdate : ModbusTCP
+        {
+            public TcpCacheUpdate(int port)
+                : base(SwapMode.None, AddressingMode.Short, Ip, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "equip", "modbus", "test.xml"), typeof(EthernetCommunication), Ip, port) { }
+
+            public IEnumerable<string> Keys(params byte[] frame) => GetRegistersToUpdate(frame, frame, AddressingMode.Short, false).Select(r => r.Key);
+        }
+
+        [Fact]
+        public void A_write_updates_the_cache_of_the_written_coil_or_holding_register_only()
+        {
+            using (var tcp = new TcpCacheUpdate(_slave.Port))
+            {
+                Assert.Equal(new[] { "Setpoint" }, tcp.Keys(0, 1, 0, 0, 0, 6, 1, 0x06, 0, 100, 1, 2));
+                Assert.Equal(new[] { "Relay1" }, tcp.Keys(0, 1, 0, 0, 0, 6, 1, 0x05, 0, 0, 0xFF, 0));
             }
         }
 

@@ -40,8 +40,9 @@ namespace PnPAL.Protocol.Modbus
             List<ModbusRegister> listResult = new List<ModbusRegister>();
 
             // Quantity field of the request, big-endian in bytes 4 and 5. The frame already
-            // carries the device address in byte 0.
-            int registerNumber = ((msg[5] | (msg[4] << 8)));
+            // carries the device address in byte 0. A single write (0x05/0x06) carries the value
+            // there instead, and covers one register.
+            int registerNumber = (msg[1] == 0x05 || msg[1] == 0x06) ? 1 : ((msg[5] | (msg[4] << 8)));
 
             // The byte order is reversed so that BitConverter.ToInt16 on a little-endian host
             // reads the big-endian 2-byte count that functions 51/52 put at resp[2..3].
@@ -100,9 +101,10 @@ namespace PnPAL.Protocol.Modbus
             // in the cache.
             int startAddress = ((msg[2] << 8) + msg[3]);
 
-            // Maps the request function code to a register table: 0x01 to coils, 0x02 to discrete
-            // inputs, 0x03/0x33 to holding registers, and any other code to input registers.
-            ModbusRegisterType rt = (msg[1] == 0x01 ? ModbusRegisterType.Coil : (msg[1] == 0x02 ? ModbusRegisterType.Discrete : ((msg[1] == 0x03 || msg[1] == 0x33) ? ModbusRegisterType.Holding : ModbusRegisterType.Input)));
+            // Maps the request function code to a register table: 0x01/0x05/0x0F to coils, 0x02 to
+            // discrete inputs, 0x03/0x33/0x06/0x10 to holding registers, and any other code to
+            // input registers.
+            ModbusRegisterType rt = ((msg[1] == 0x01 || msg[1] == 0x05 || msg[1] == 0x0F) ? ModbusRegisterType.Coil : (msg[1] == 0x02 ? ModbusRegisterType.Discrete : ((msg[1] == 0x03 || msg[1] == 0x33 || msg[1] == 0x06 || msg[1] == 0x10) ? ModbusRegisterType.Holding : ModbusRegisterType.Input)));
 
             // SkipWhile relies on ModbusRegisters being ordered by address. Grouping keeps one
             // entry per address, so byte or bit sub-registers sharing an address count once. When

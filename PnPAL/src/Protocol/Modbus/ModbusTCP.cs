@@ -506,8 +506,8 @@ namespace PnPAL.Protocol.Modbus
         {
             List<ModbusRegister> registers = new List<ModbusRegister>();
 
-            //Expected length
-            int expectedLen = (msg[11] | (msg[10] << 8));
+            //Expected length; a single write (0x05/0x06) carries the value there and covers one register
+            int expectedLen = (msg[7] == 0x05 || msg[7] == 0x06) ? 1 : (msg[11] | (msg[10] << 8));
 
             //Returned length
             byte[] respLen = new byte[] { resp[9], resp[8] };
@@ -580,11 +580,11 @@ namespace PnPAL.Protocol.Modbus
             //Initial address of the register to get frequency
             int startAddress = (msg[8] << 8) + msg[9];
 
-            // Both 0x03 and 0x33 map to holding registers; every other function that is not 0x01
-            // or 0x02 is treated as input.
-            var rt = (msg[7] == 0x01 ? ModbusRegisterType.Coil :
+            // 0x01, 0x05 and 0x0F map to coils; 0x03, 0x33, 0x06 and 0x10 map to holding
+            // registers; every other function that is not 0x02 is treated as input.
+            var rt = ((msg[7] == 0x01 || msg[7] == 0x05 || msg[7] == 0x0F) ? ModbusRegisterType.Coil :
                   (msg[7] == 0x02 ? ModbusRegisterType.Discrete :
-                  (((msg[7] == 0x03 || msg[7] == 0x33) ? ModbusRegisterType.Holding : ModbusRegisterType.Input))));
+                  (((msg[7] == 0x03 || msg[7] == 0x33 || msg[7] == 0x06 || msg[7] == 0x10) ? ModbusRegisterType.Holding : ModbusRegisterType.Input))));
 
             if (AddressingMode == AddressingMode.Short)
             {
