@@ -529,6 +529,11 @@ namespace DorroVik.Tests.RealTime
             var whole = new FloatValue { TreatAsInteger = true, Normalize = false };
             whole.UpdateValue(-7.9f);
             Assert.Equal("-7", whole.ValueAsString);
+            // Without normalizing, a reading keeps the prefix of its offset: 2.5 k is 2500.
+            var kilo = new FloatValue { Normalize = false, GreekModifierOffset = 1 };
+            kilo.UpdateValue(2.5f);
+            Assert.Equal("k", kilo.GreekModifier);
+            Assert.Equal(2500, DataConversionHub.HexToFloat(kilo.ValueAsHex), 0);
 
             var signed = new ScaledInt { Format = "INT16", Scale = 100 };
             signed.UpdateValue(0xFFFF);

@@ -93,11 +93,8 @@ namespace DorroVik.Instantanea
                 // valores divergentes. positivos para máx e negativos para min
                 if( GreekModifiersDict.ContainsKey(greekModifierTemp) )
                 {
-                    // With Normalize false, the prefix text keeps whatever it held before.
-                    if( Normalize == true )
-                    {
-                        _greekModifier = GreekModifiersDict[ greekModifierTemp ];
-                    }
+                    // With Normalize false, this is the prefix of GreekModifierOffset.
+                    _greekModifier = GreekModifiersDict[ greekModifierTemp ];
                 }
                 else
                 {
