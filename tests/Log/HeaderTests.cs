@@ -47,6 +47,16 @@ namespace DorroVik.Tests.Log
         }
 
         [Fact]
+        public void The_samples_duration_is_the_stored_count_plus_one_and_leaves_the_bytes_as_they_were()
+        {
+            byte[] data = { 255, 0, 0, 0 };
+            Func<byte[], object> duration = ProductAreaHeaderHandlers.Functions[ProductHeaderType.LogSamplesDuration];
+
+            Assert.Equal(256, duration(data));
+            Assert.Equal(new byte[] { 255, 0, 0, 0 }, data);
+        }
+
+        [Fact]
         public void Text_headers_drop_every_zero_byte()
         {
             Assert.Equal("AB", ProductAreaHeaderHandlers.Functions[ProductHeaderType.EquipName](new byte[] { 65, 0, 66, 0 }));

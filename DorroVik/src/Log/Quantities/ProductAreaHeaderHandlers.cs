@@ -388,14 +388,12 @@ public class ProductAreaHeaderHandlers
         return (NominalFrequency)BitConverter.ToInt16(data, 0);
     }
     /// <summary>
-    /// The first byte is incremented in the caller's own array, so evaluating the same buffer twice
-    /// adds two. The increment wraps inside that byte and does not carry: {4, 0, 0, 0} gives 5, but
-    /// {255, 0, 0, 0} gives 0.
+    /// The stored value plus one, of the same integer type as EvaluateInteger gives; the caller's
+    /// array is left as it is. {4, 0, 0, 0} gives 5 and {255, 0, 0, 0} gives 256.
     /// </summary>
     private static object EvaluateDuration(byte[] data)
     {
-        data[0]++;
-        return EvaluateInteger(data);
+        return data.Length == 2 ? (object)(short)(BitConverter.ToInt16(data, 0) + 1) : BitConverter.ToInt32(data, 0) + 1;
     }
     /// <summary>
     /// Exactly two bytes are read as a signed short, so {0xFF, 0xFF} gives -1. Any other length
