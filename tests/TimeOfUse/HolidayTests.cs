@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DorroVik.Core;
@@ -104,6 +105,23 @@ namespace DorroVik.Tests.TimeOfUse
                 Assert.True(holidays.LoadFromEquip());
                 Assert.Equal(new[] { (new DateTime(2024, 2, 13), HolidayType.Other), (new DateTime(2024, 12, 25), HolidayType.Holiday) },
                     holidays.HolidayDefinitions.Select(h => (h.Day, h.Type)));
+            }
+        }
+
+        [Fact]
+        public void An_IMS_meter_gets_as_many_holidays_as_it_holds_from_slot_5_on()
+        {
+            using (Meter ims = StandInTouMeter.Connect(_slave, "ims.xml", "ims.xml"))
+            {
+                // The meter's slot is chosen at 3200 (equip/timeofuse/ims.xml: five other days, then three holidays).
+                var days = new Dictionary<int, int>();
+                _slave.Written = address => { if (address == 3201) days[_slave.Holding[3200]] = _slave.Holding[3201]; };
+                var holidays = new HolidayUI(ims);
+                foreach (int day in new[] { 1, 2, 3 })
+                    holidays.HolidayDefinitions.Add(Day(1, day, HolidayType.Holiday));
+
+                Assert.True(holidays.SaveToEquip());
+                Assert.Equal(new[] { 1, 2, 3 }, new[] { 5, 6, 7 }.Select(slot => days.TryGetValue(slot, out int written) ? written : 0));
             }
         }
 

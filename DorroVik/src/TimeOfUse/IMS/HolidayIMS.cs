@@ -235,9 +235,9 @@ namespace DorroVik.TimeOfUse.IMS
             }
 
             // Holidays fill slots from 5 in list order, with z indexing FER. For example, if
-            // FeriadosSuportados is 20, slots 5 to 19 receive FER[0] to FER[14].
+            // FeriadosSuportados is 20, slots 5 to 24 receive FER[0] to FER[19].
             int z = 0;
-            for (int x = 5; x < Definition.FeriadosSuportados; x++)
+            for (int x = 5; x < 5 + Definition.FeriadosSuportados; x++)
             {
                 RegFeriadoSelect.Value = x;
                 RegFeriadoDia.Invalidate();
