@@ -124,14 +124,14 @@ namespace DorroVik {
 			}
 		}
 		/// <summary>
-		/// Keeps only digits and dots from each firmware string, then compares them as numbers. It
-		/// is true when f1 is at least f2: "v1.25" against "FW 1.3" compares 1.25 with 1.3 and
-		/// gives false. A string with no digits left makes double.Parse throw.
+		/// Keeps only digits and dots from each firmware string, then compares them as versions,
+		/// part by part. It is true when f1 is at least f2: "2.10.0i" against "2.9.1i" compares
+		/// 10 with 9 and gives true. A string left without two to four parts makes Version throw.
 		/// </summary>
 		private bool CompareFirmware(string f1, string f2) {
 			f1 = new string(f1.Where(x => char.IsDigit(x) || x == '.').ToArray());
 			f2 = new string(f2.Where(x => char.IsDigit(x) || x == '.').ToArray());
-			return double.Parse(f1) >= double.Parse(f2);
+			return new Version(f1) >= new Version(f2);
 		}
 		#endregion
 

@@ -7,6 +7,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
 
@@ -168,6 +170,18 @@ namespace DorroVik.Tests.Program
             _meter.Descriptor = other;
 
             Assert.Throws<BadEquipmentException>(() => Screen().AbrirXML(_meter, _file));
+        }
+
+        [Fact]
+        public void An_offline_profile_is_taken_for_a_firmware_no_older_than_its_own()
+        {
+            // The offline parameterization takes the first profile whose firmware the chosen meter's is at least;
+            // the window is not built, the comparison touches none of it.
+            MethodInfo compare = typeof(MainWindow).GetMethod("CompareFirmware", BindingFlags.Instance | BindingFlags.NonPublic);
+            Func<string, string, bool> atLeast = (f1, f2) => (bool)compare.Invoke(FormatterServices.GetUninitializedObject(typeof(MainWindow)), new object[] { f1, f2 });
+
+            Assert.True(atLeast("2.10.0a", "2.9.1a"));
+            Assert.False(atLeast("2.3.4a", "2.4.0a"));
         }
     }
 }
