@@ -44,8 +44,8 @@ namespace DorroVik.Closure
             return mainGrid;
         }
 
-        public bool HasManual { get { return Definition.HasManual; } }
-        public bool HasDisable { get { return Definition.HasDisable; } }
+        public bool HasManual { get { return Definition != null && Definition.HasManual; } }
+        public bool HasDisable { get { return Definition != null && Definition.HasDisable; } }
 
         public ClosureUI(Meter e)
         {
@@ -61,8 +61,9 @@ namespace DorroVik.Closure
             if (CurrentEquip != null)
             {
                 Definition = ClosureDefinition.ClosureDefinitionForEquip(CurrentEquip);
-                // IMST500 handlers get ClosureVELLENOControl. Every other type gets ClosureControl.
-                control = Definition.HandlerType == HandlerTypes.IMST500 ? (IClosureControl)new ClosureVELLENOControl() : (IClosureControl)new ClosureControl();
+                // IMST500 handlers get ClosureVELLENOControl. Every other type, or no definition,
+                // gets ClosureControl.
+                control = Definition != null && Definition.HandlerType == HandlerTypes.IMST500 ? (IClosureControl)new ClosureVELLENOControl() : (IClosureControl)new ClosureControl();
 
                 (control as UserControl).SetBinding(UserControl.VisibilityProperty, new System.Windows.Data.Binding() { Source = this, Path = new PropertyPath(ClosureUI.IsEnabledProperty), Mode = System.Windows.Data.BindingMode.OneWay, Converter = Utils.cvtBooleanToVisibility });
                 mainGrid.Children.Add(control as UserControl);
