@@ -245,8 +245,6 @@ namespace DorroVik
                 {
                     XmlSerializer deSer = new XmlSerializer(typeof(List<Log.Header>));
                     lHeader = (List<Log.Header>)deSer.Deserialize(loadFileStream);
-                    // This replaces the binding to SelectedHeaders with the deserialized list.
-                    lstVisible.ItemsSource = lHeader;
                     loadFileStream.Close();
                 }
                 catch (Exception ex)
@@ -297,6 +295,12 @@ namespace DorroVik
                 Settings.Default.ColumnFilterShowDescription = (bool)chkShowDescription.IsChecked; // Save config 
 
                 HiddenHeaders = OriginalHeaders.Except(VisibleHeaders);
+                // The selector ticks the loaded headers and takes the file's order, so the list
+                // bound to its SelectedHeaders, the move buttons and OK follow the loaded file.
+                quantitySelector.Groups.ForEach(x => x.Quantities.ForEach(y => y.State = VisibleHeaders.Contains(y.Header)));
+                int position = 0;
+                foreach (Log.Header header in VisibleHeaders.Where(x => x.Name != "tsNow"))
+                    quantitySelector.SelectedHeaders.Move(quantitySelector.SelectedHeaders.IndexOf(header), position++);
                 this.Modified = true;
                 this.configLoaded = true;
             }
