@@ -88,8 +88,11 @@ namespace DorroVik.Tests.Reports
             // Two invalid records of 9 % come first, then twenty of 0.1 % to 2.0 %.
             var values = new[] { 9f, 9f }.Concat(Enumerable.Range(1, 20).Select(i => 0.1f * i)).ToList();
 
-            var logic = new ANEELUnbalanceReportLogic(UnbalanceBlob(values, invalidRecords: 2));
+            var blob = UnbalanceBlob(values, invalidRecords: 2);
+            var logic = new ANEELUnbalanceReportLogic(blob);
 
+            // The invalid records are left in the blob for its other views.
+            Assert.Equal(22, blob.GetObservation(ObservationType.Measures).Records.Count);
             Assert.Equal(20, logic.RecordCount);
             Assert.Equal(1.9, logic.Unb95, 5);
             Assert.Equal(600f, logic.LogInterval);
@@ -174,6 +177,32 @@ namespace DorroVik.Tests.Reports
             var invalid = ReportFixture.Observation<HarmonicsObservation>(600, HarmonicsColumns.Take(3).ToList(), rows.Take(2).ToList());
             invalid.Records.ForEach(x => x.IsValid = false);
             Assert.Throws<InvalidOperationException>(() => new ANEELHarmonicsReportLogic(ReportFixture.Blob(invalid)));
+        }
+
+        [Fact]
+        public void Harmonics_report_reads_the_valid_records_and_leaves_the_invalid_ones_in_the_blob()
+        {
+            AllRecords();
+            Aneel.Default.ANEEL1008Records = true;
+            try
+            {
+                // 1012 records of 2 % THD and K-factor 1; the first two are invalid, at 50 % and 9.
+                // The 1010 valid ones are cut to the first 1008.
+                var kFactor = new[] { tagphase.ID_PHASE_AN, tagphase.ID_PHASE_BN, tagphase.ID_PHASE_CN }.Select(p => ("K" + p, "K", ReportFixture.Code(p,
+                    tagquantitymeasured.ID_QM_CURRENT, tagvaluetype.ID_SERIES_VALUE_TYPE_AVG, tagquantityunits.ID_QU_WATTS, tagquantitycharacteristic.ID_QC_TOTAL_THD)));
+                var rows = Enumerable.Range(0, 1012).Select(i => i < 2 ? new[] { 50f, 50f, 50f, 9f, 9f, 9f } : new[] { 2f, 2f, 2f, 1f, 1f, 1f }).ToList();
+                var obs = ReportFixture.Observation<HarmonicsObservation>(600, HarmonicsColumns.Take(3).Concat(kFactor).ToList(), rows);
+                obs.Records[0].IsValid = obs.Records[1].IsValid = false;
+
+                var logic = new ANEELHarmonicsReportLogic(ReportFixture.Blob(obs));
+
+                Assert.Equal(1012, obs.Records.Count);
+                Assert.Equal((1008, 2.0, 1.0), (logic.GetTotalRecords(), logic.ThdMaxA, logic.KFactorIaMax));
+            }
+            finally
+            {
+                Aneel.Default.ANEEL1008Records = false;
+            }
         }
     }
 }

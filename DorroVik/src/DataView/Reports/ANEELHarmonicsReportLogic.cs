@@ -108,11 +108,9 @@ namespace DorroVik.DataView.Reports
         {
             var data = DataSource.Observations.Where(x => x.ObservationType == ObservationType.Harmonics).First();
 
-            // This permanently removes invalid records from the shared data source, not from a
-            // copy.
-            data.Records.RemoveAll(x => !x.IsValid);
-
-            if (data.Records.Count == 0) return false;
+            // Invalid records stay in the shared data source; the report reads only the valid
+            // ones.
+            if (!data.Records.Any(x => x.IsValid)) return false;
 
             return true;
         }
@@ -437,9 +435,9 @@ namespace DorroVik.DataView.Reports
                 var headerB = DataSource.GetCurrentObservation().Headers.Where(x => x.Phase == tagphase.ID_PHASE_BN && x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_TOTAL_THD && x.QuantityMeasured == tagquantitymeasured.ID_QM_CURRENT && x.QuantityUnit == tagquantityunits.ID_QU_WATTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG).First();
                 var headerC = DataSource.GetCurrentObservation().Headers.Where(x => x.Phase == tagphase.ID_PHASE_CN && x.QuantityCharacteristic == tagquantitycharacteristic.ID_QC_TOTAL_THD && x.QuantityMeasured == tagquantitymeasured.ID_QM_CURRENT && x.QuantityUnit == tagquantityunits.ID_QU_WATTS && x.ValueType == tagvaluetype.ID_SERIES_VALUE_TYPE_AVG).First();
 
-                var kFactorIa = ConvertObjListToDouble(DataSource.GetCurrentObservation().GetAllObjects(headerA));
-                var kFactorIb = ConvertObjListToDouble(DataSource.GetCurrentObservation().GetAllObjects(headerB));
-                var kFactorIc = ConvertObjListToDouble(DataSource.GetCurrentObservation().GetAllObjects(headerC));
+                var kFactorIa = ConvertObjListToDouble(DataSource.GetCurrentObservation().GetAllObjects(headerA, true));
+                var kFactorIb = ConvertObjListToDouble(DataSource.GetCurrentObservation().GetAllObjects(headerB, true));
+                var kFactorIc = ConvertObjListToDouble(DataSource.GetCurrentObservation().GetAllObjects(headerC, true));
 
                 _kFactorIaAvg = kFactorIa.Average();
                 _kFactorIbAvg = kFactorIb.Average();
@@ -494,14 +492,14 @@ namespace DorroVik.DataView.Reports
             try
             {
                 // keeps only the first records.
-                if (Aneel.Default.ANEEL1008Records && DataSource.GetCurrentObservation().Records.Count > size)
+                if (Aneel.Default.ANEEL1008Records && _thdA.Count > size)
                 {
-                    // The amount to cut is taken from the observation's record count, not from
-                    // each list. This assumes every loaded list has one entry per record. For
-                    // example, 1500 records drop 492 entries starting at index 1008. A shorter
-                    // list makes RemoveRange throw, which the catch below turns into an
+                    // The amount to cut is taken from phase A's total THD, not from each list.
+                    // This assumes every loaded list has one entry per valid record. For
+                    // example, 1500 valid records drop 492 entries starting at index 1008. A
+                    // shorter list makes RemoveRange throw, which the catch below turns into an
                     // ArgumentException.
-                    var rangeToRemove = DataSource.GetCurrentObservation().Records.Count - size;
+                    var rangeToRemove = _thdA.Count - size;
 
                     // Only the phase A list is checked for emptiness; phases B and C of the same
                     // series are trimmed along with it.

@@ -137,7 +137,7 @@ namespace DorroVik.DataView.Reports
             ObservationType type = DataSource.AvailableObservations.HasFlag(ObservationType.Unbalance) ? ObservationType.Unbalance : ObservationType.Measures;
             if ((DataSource.AvailableObservations & type) != type || DataSource.State != ObservationBase.STATE.OK)
                 throw new FormatException("Invalid Observation.");
-            // ValidateDataSource also deletes invalid records from the blob itself. The warning is
+            // ValidateDataSource leaves the blob's records as they are. The warning is
             // shown before throwing, so the user sees it and the caller still gets the exception.
             if (!ValidateDataSource(type))
             {
@@ -168,11 +168,10 @@ namespace DorroVik.DataView.Reports
         /// <returns>True if has valid records</returns>
         private bool ValidateDataSource(ObservationType type)
         {
-            // First throws when no observation of that type exists. RemoveAll changes the
-            // observation permanently, so later reads see valid records only.
+            // First throws when no observation of that type exists. Invalid records stay in the
+            // observation; LoadData reads only the valid ones.
             ObservationBase observation = DataSource.Observations.Where(x => x.ObservationType == type).First();
-            observation.Records.RemoveAll(x => !x.IsValid);
-            if (observation.Records.Count == 0)
+            if (!observation.Records.Any(x => x.IsValid))
             {
                 return false;
             }
