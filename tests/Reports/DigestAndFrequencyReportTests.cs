@@ -83,6 +83,17 @@ namespace DorroVik.Tests.Reports
             Assert.Throws<FormatException>(() => new DigestReportLogic(blob));
         }
 
+        [Fact]
+        public void Multi_page_digest_report_of_a_blob_without_digest_quantities_has_no_pages()
+        {
+            var blob = ReportFixture.Blob(ReportFixture.Observation<IoObservation>(60, new[] { ("In1", "In1", 0UL) }, new[] { new[] { 1f } }));
+
+            var view = new MultiPageReportView(blob, ReportType.Digest, viewToExport: true);
+
+            Assert.Equal(0, view.report.PageCount);
+            Assert.Equal("Feeder 3", view.report.AreaName);
+        }
+
         static ulong Frequency(tagvaluetype type)
         {
             return ReportFixture.Code(0, 0, type, tagquantityunits.ID_QU_HERTZ, tagquantitycharacteristic.ID_QC_FREQUENCY);

@@ -88,6 +88,7 @@ namespace DorroVik.DataView.Reports
 					report = new ANEELFrequenciesReportView(_blob);
 					break;
 				case ReportType.Digest:
+					report = new DigestReportView(_blob);
 					break;
 				default:
 					throw new NotImplementedException();
