@@ -63,6 +63,19 @@ namespace DorroVik.Tests.Reports
         }
 
         [Fact]
+        public void Report_headers_give_a_long_period_of_12_short_intervals_as_2_hours_to_10_minutes()
+        {
+            AllRecords();
+            var rows = Enumerable.Range(0, 20).Select(i => new[] { 0.5f, 0.5f, 0.5f, 0.4f, 0.4f, 0.4f }).ToList();
+            var blob = ReportFixture.Blob(ReportFixture.Observation<FlickerObservation>(60, FlickerColumns, rows));
+
+            var logic = new ANEELFlickerReportLogic(blob);
+
+            Assert.Equal(("60", "720"), (logic.GetInfo().TShort, logic.GetInfo().TLong));
+            Assert.Equal("720 s", ReportInfo.GetInfo(blob).TLong);
+        }
+
+        [Fact]
         public void Flicker_report_needs_Pst_and_Plt_of_the_three_phases()
         {
             AllRecords();

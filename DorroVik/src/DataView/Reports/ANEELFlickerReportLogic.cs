@@ -100,9 +100,10 @@ namespace DorroVik.DataView.Reports
             info.AreaName = DataSource.AreaName;
             info.EquipName = EquipName + " " + Model + " " + Serial;
             // A 600 s interval uses the localized labels. Any other interval prints the number
-            // itself, with the long period as 20 times it (60 gives "60" and "1200").
+            // itself, with the long period as 12 times it, as 2 hours is to 10 minutes (60 gives
+            // "60" and "720").
             info.TShort = Observation.LogInterval == 600 ? Utils.StringLocalizavel("MAP_10_Minutos") : Observation.LogInterval.ToString("0.##");
-            info.TLong = Observation.LogInterval == 600 ? Utils.StringLocalizavel("MAP_2_Horas") : (Observation.LogInterval * 20).ToString("0.##");
+            info.TLong = Observation.LogInterval == 600 ? Utils.StringLocalizavel("MAP_2_Horas") : (Observation.LogInterval * 12).ToString("0.##");
             // First and Last throw InvalidOperationException when no valid record is left.
             info.TotalRegisterCount = _validRecords.Count();
             info.StartDate = _validRecords.First().TimeStamp;

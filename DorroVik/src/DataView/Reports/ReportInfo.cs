@@ -62,8 +62,9 @@ namespace DorroVik.DataView.Reports
             else
             {
                 info.TShort = observation.LogInterval.ToString("0.##") + " s";
-                // The long period is always 20 times the short interval, in seconds.
-                info.TLong = (observation.LogInterval * 20).ToString("0.##") + " s";
+                // The long period is always 12 times the short interval, in seconds, as 2 hours
+                // is to 10 minutes.
+                info.TLong = (observation.LogInterval * 12).ToString("0.##") + " s";
             }
 
             info.TotalRegisterCount = count;
