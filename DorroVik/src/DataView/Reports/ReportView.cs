@@ -481,7 +481,6 @@ namespace DorroVik.DataView.Reports
         /// </summary>
         private void DocumentContent_Closed(object sender, EventArgs e)
         {
-            _contentGrid = null;
             _blob = null;
             ClearContentGrid();
             ReportContent?.Children.Clear();
