@@ -322,8 +322,8 @@ namespace DorroVik.DataView.Charts
             if (series != null)
             {
                 plot.Series.Remove(series);
-                base.Model = plot;
             }
+            base.Model = plot;
         }
 
         public override void RestartFilter()
