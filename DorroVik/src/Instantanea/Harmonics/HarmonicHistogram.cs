@@ -120,12 +120,13 @@ namespace DorroVik.Instantanea.Harmonics
         private void AddSeries(HarmonicsPhase harm, bool showTHD)
         {
             // FilteredValues builds a new collection on each get, so adding THD here leaves the
-            // phase's Values unchanged.
+            // phase's Values unchanged. A phase without a THD reading gets a NaN THD, which is not
+            // drawn but keeps its columns under their orders.
             var value = harm.FilteredValues;
 
-            if (showTHD && value != null && !string.IsNullOrEmpty(harm.THDAddress) && harm.THDValue != null)
+            if (showTHD && value != null)
             {
-                value.Add(harm.THDValue);
+                value.Add(!string.IsNullOrEmpty(harm.THDAddress) && harm.THDValue != null ? harm.THDValue : new HarmonicsValue(0, double.NaN));
                 value = value.OrderBy(x => x.Index).ToObservableCollection<HarmonicsValue>();
             }
             // The column colour is opaque whatever alpha ColumnColor carries. For example,

@@ -85,10 +85,12 @@ namespace DorroVik.Instantanea.Harmonics
         {
             ObservableCollection<InterharmonicsValue> values = harm.FilteredValues;
             // FilteredValues is a fresh copy, so adding TID here leaves the phase's Values
-            // unchanged. Values are re-sorted to match the sorted category labels.
-            if (showTID && values != null && !string.IsNullOrEmpty(harm.TIDAddress) && harm.TIDValue != null)
+            // unchanged. Values are re-sorted to match the sorted category labels. A phase without
+            // a TID reading gets a NaN TID, which is not drawn but keeps its columns under their
+            // orders.
+            if (showTID && values != null)
             {
-                values.Add(harm.TIDValue);
+                values.Add(!string.IsNullOrEmpty(harm.TIDAddress) && harm.TIDValue != null ? harm.TIDValue : new InterharmonicsValue(0, double.NaN));
                 values = values.OrderBy(x => x.Index).ToObservableCollection();
             }
 
