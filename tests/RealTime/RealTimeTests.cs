@@ -13,10 +13,13 @@ using PnPAL.Protocol;
 using PnPAL.Protocol.Modbus;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 using Slave = ModbusSlave.ModbusSlave;
@@ -410,6 +413,21 @@ namespace DorroVik.Tests.RealTime
             Assert.Equal(new[] { 0.5, 0.25 }, phase.FilteredValues.Select(v => v.Value));
             Assert.Equal(Parity.Odd, phase.Values[0].Parity);
             Assert.Equal(Parity.Even, phase.Values[1].Parity);
+        }
+
+        [Fact]
+        public void The_harmonics_table_shows_a_phase_without_a_THD_reading_with_a_blank_THD()
+        {
+            // THD is on, as the tab turns it on when another phase of the block has the address;
+            // this phase has none.
+            var orders = new List<int> { 3, 5 };
+            var phase = new HarmonicsPhaseM200 { LocalizedName = "Vc", AvailableOrders = orders,
+                Values = new ObservableCollection<HarmonicsValue> { new HarmonicsValue(3, 2), new HarmonicsValue(5, 1) } };
+
+            var table = new HarmonicsTable(orders, new List<HarmonicsPhase> { phase }, "H", true);
+
+            var rows = (DataTable)typeof(HarmonicsTable).GetField("dt", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(table);
+            Assert.Equal(new object[] { "Vc", "---", "2", "1" }, rows.Rows[0].ItemArray);
         }
 
         [Fact]

@@ -45,9 +45,9 @@ namespace DorroVik.Instantanea.Harmonics
                 List<object> li = new List<object>();
                 li.Add(h.LocalizedName.StringLocalizavel());
                 if (showTHD) {
-                    // A NaN THD shows as "---". Pass the same showTHD that ResetPlot used, or
-                    // every value in the row shifts by one column.
-                    li.Add(!double.IsNaN(h.THDValue.Value) ? h.THDValue.Value.ToString("0.##") : NaNLabel);
+                    // A missing or NaN THD shows as "---". Pass the same showTHD that ResetPlot
+                    // used, or every value in the row shifts by one column.
+                    li.Add(h.THDValue != null && !double.IsNaN(h.THDValue.Value) ? h.THDValue.Value.ToString("0.##") : NaNLabel);
                 }
                 // Values fill the order columns by position, so FilteredValues must follow the
                 // orders list. For example, orders [3,5,7] with THD give columns Phase, THD, 3, 5,
