@@ -128,6 +128,18 @@ namespace DorroVik.Tests.Reports
         }
 
         [Fact]
+        public void Unbalance_trend_chart_reaches_up_to_a_spike_ten_times_the_mean()
+        {
+            AllRecords();
+            // Nineteen records of 0.1 % and one of 5 %: the mean is 0.345 %.
+            var values = Enumerable.Repeat(0.1f, 19).Concat(new[] { 5f }).ToList();
+
+            var logic = new ANEELUnbalanceReportLogic(UnbalanceBlob(values));
+
+            Assert.Equal(5.0, logic.UnbChart.plot.Axes[0].Maximum, 5);
+        }
+
+        [Fact]
         public void Unbalance_report_is_refused_without_valid_records_or_with_a_single_one()
         {
             AllRecords();

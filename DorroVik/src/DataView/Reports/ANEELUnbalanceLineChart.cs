@@ -32,7 +32,7 @@ namespace DorroVik.DataView.Reports
         public ANEELUnbalanceLineChart(ANEELUnbalanceReportLogic logic)
         {
             _logic = logic;
-            // Needs at least one record, because AddAxes reads First/Last and Max/Min/Average,
+            // Needs at least one record, because AddAxes reads First/Last and Max/Min,
             // which throw on empty lists.
             InitializeFields();
         }
@@ -93,20 +93,15 @@ namespace DorroVik.DataView.Reports
         }
 
         /// <summary>
-        /// Returns {max, min, major step, minor step}. When the peak is at least ten times the
-        /// mean, the ceiling drops to the mean; e.g. mean 0.4 and peak 5 give a top of 0.4, and the
-        /// peaks run off the chart. Flat data is widened by 10 %, so all values of 1.5 give 1.35 to
-        /// 1.65 with step 0.15. All zeros leave the step at 0.
+        /// Returns {max, min, major step, minor step}, spanning the data from its lowest to its
+        /// highest value. Flat data is widened by 10 %, so all values of 1.5 give 1.35 to 1.65 with
+        /// step 0.15. All zeros leave the step at 0.
         /// </summary>
         private double[] CalculateBestMaxMinAxis()
         {
             double aMax = _unbData.Max();
             double aMin = _unbData.Min();
-            double aAverage = _unbData.Average();
             double aStep;
-
-            if (aMax / aAverage >= 10)
-                aMax = aAverage;
 
             aStep = (aMax - aMin) / 10;
             if (aMax == aMin)
