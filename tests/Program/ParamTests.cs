@@ -159,6 +159,9 @@ namespace DorroVik.Tests.Program
             Assert.Equal(Tuple.Create(2000, 20.83), Autonomy(field));
             field.OnReceiveParameterChanged(this, new Parametrizacao.ParameterChangedEventArgs { ParameterName = "bBlockVoltage", NewValue = false });
             Assert.Equal(Tuple.Create(3200, 33.33), Autonomy(field));
+            // Refreshed from the meter: the memory of the virtual register, the log interval of its register.
+            field.UpdateTarget();
+            Assert.Equal(Tuple.Create(3200, 2.22), Autonomy(field));
         }
 
         [Fact]

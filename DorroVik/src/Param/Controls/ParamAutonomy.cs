@@ -83,8 +83,17 @@ namespace DorroVik.Param.Controls
         public override void UpdateTarget()
         {
             _e.Protocol.LoadRegister(_e.Registers[BindingName]);
-            var buffer = (_e.Registers[BindingName] as RegVELLENOLegacy).Response;
-            int availableMemory = (buffer.ElementAt(3) << 24) + (buffer.ElementAt(4) << 16) + (buffer.ElementAt(5) << 8) + buffer.ElementAt(6);
+            var reg = _e.Registers[BindingName];
+            int availableMemory;
+            if (reg is VirtualRegister)
+            {
+                availableMemory = (Int32)reg.Value;
+            }
+            else
+            {
+                var buffer = (reg as RegVELLENOLegacy).Response;
+                availableMemory = (buffer.ElementAt(3) << 24) + (buffer.ElementAt(4) << 16) + (buffer.ElementAt(5) << 8) + buffer.ElementAt(6);
+            }
             // The view is rebuilt around the same dictionaries, so block states set earlier carry
             // over.
             Control = new ParamAutonomyView(availableMemory, this.activeBlocks, this.sizeBlocks, this.FixedSizeByReg, this.Map.Where(x => (int)_e.Registers[LogInterval] == x.Value).First().MapsTo);
