@@ -63,8 +63,8 @@ namespace DorroVik.Param.Controls
         public override void CommitRegister()
         {
             // Every binding after the first receives the value read from the first binding.
-            int? v = _meter.Registers[Bindings.First()].Value;
             base.CommitRegister();
+            int? v = _meter.Registers[Bindings.First()].Value;
             foreach (string l in Bindings.Skip(1))
                 _meter.Registers[l].Value = v;
         }
