@@ -45,6 +45,7 @@ namespace DorroVik.Tests.Equipment
         {
             _slave.Dispose();
             EquipmentList.Default = null;
+            NetworkList.Default = null;
             Settings.Default.IsQuickProject = _quickProject;
         }
 
@@ -192,6 +193,25 @@ namespace DorroVik.Tests.Equipment
                 Assert.Equal(4321, meter.Registers["Setpoint"].Value);
                 Assert.Equal(273, meter.EquipFamily);
             }
+        }
+
+        /// <summary>
+        /// An Ethernet device added in the equipment tab: the device made of the page keeps the swap
+        /// and addressing modes chosen for it.
+        /// </summary>
+        [Fact]
+        public void An_Ethernet_device_keeps_the_modes_chosen_for_it()
+        {
+            var network = Network(2);
+            NetworkList.Default = new NetworkList();
+            NetworkList.Default.Networks.Add(network);
+            var settings = new EquipmentSettings(() => { }) { SelectedVendor = "VELLENO", SelectedEquipment = "M", SelectedModel = "1", SelectedFirmware = "2.3.4a", SelectedNetwork = network };
+            var page = new EthernetConfiguration(settings.GetEquipment()) { CommonEquipmentSettings = settings, IPAdress = Ip, SerialNumber = "1002", SwapMode = "Word", AddressingMode = "Long" };
+
+            Assert.True(page.IsValidEquipment());
+            var device = Assert.IsType<ModbusEquipmentData>(page.GetEquipment());
+            Assert.Equal("Word", device.Swap);
+            Assert.Equal("Long", device.Formato);
         }
 
         /// <summary>

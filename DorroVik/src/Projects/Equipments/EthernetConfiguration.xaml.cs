@@ -139,7 +139,8 @@ namespace DorroVik.Projects.Equipments
         /// <summary>
         /// Reads every selection from CommonEquipmentSettings, which must be assigned first. If no
         /// network has the selected ID, FirstOrDefault passes null as the network. The address goes
-        /// in as the IP string, and the extra argument array is empty.
+        /// in as the IP string, and SwapMode and AddressingMode are translated through the
+        /// ConnectionUtils dictionaries and passed as extra arguments.
         /// </summary>
         public Core.EquipmentData GetEquipment()
         {
@@ -150,7 +151,7 @@ namespace DorroVik.Projects.Equipments
             string name = CommonEquipmentSettings.EquipmentName;
             Networks.NetworkData network = NetworkList.Default.Networks.FirstOrDefault(x => x.ID == CommonEquipmentSettings.SelectedNetwork.ID);
             DefEquipamentos.EquipInfo equipDef = Utils.GetAllEquipmentDefinitions().GetBestMatch(selectedVendor, selectedEquipment, selectedModel, selectedFirmware);
-            return ConnectionUtils.CreateEquipmentData(network, equipDef, IPAdress, SerialNumber, name, new object[0]);
+            return ConnectionUtils.CreateEquipmentData(network, equipDef, IPAdress, SerialNumber, name, new object[] { ConnectionUtils.SwapModeDict[SwapMode], ConnectionUtils.AddressingModeDict[AddressingMode] });
         }
 
         /// <summary>
