@@ -175,7 +175,8 @@ namespace DorroVik
 
 		/// <summary>
 		/// Validates the stored settings rather than the controls, apart from the protocol and
-		/// Optisense selections. It returns false when no protocol is selected and throws for an
+		/// Optisense selections and the RTU over TCP address and port, which GetNetworkData reads
+		/// from their text boxes. It returns false when no protocol is selected and throws for an
 		/// unrecognised Optisense selection or protocol.
 		/// </summary>
 		internal bool IsConfigurationValid()
@@ -212,8 +213,8 @@ namespace DorroVik
 				case Protocol.Protocols.ModbusPV:
 					return !string.IsNullOrEmpty(DorroVik.Properties.Settings.Default.QuickConnectionServerAddress);
 				case Protocol.Protocols.ModbusRTUOverTCP:
-					return DorroVik.Utils.IsIPValid(DorroVik.Properties.Settings.Default.QuickConnectionAddrIP) &&
-						DorroVik.Utils.IsPortValid(DorroVik.Properties.Settings.Default.QuickConnectionTCPPort);
+					return DorroVik.Utils.IsIPValid(txtRTU_TCP_IPAdress.Text) &&
+						int.TryParse(txtRTU_TCP_Port.Text, out int rtuTcpPort) && DorroVik.Utils.IsPortValid(rtuTcpPort);
 				default:
 					throw new ProtocolException("Protocol is not implemented: " + cbxProtocol.SelectedValue.ToString());
 			}
