@@ -196,6 +196,22 @@ namespace DorroVik.Tests.Equipment
         }
 
         /// <summary>
+        /// Two meters of one definition, identified with different firmware builds, each keep their
+        /// own build.
+        /// </summary>
+        [Fact]
+        public void Meters_of_one_definition_keep_their_own_firmware_builds()
+        {
+            _slave.Build = 5;
+            EquipmentData first = ConnectionUtils.IdentifyEquipment(Network(1), Ip, false);
+            _slave.Build = 7;
+            EquipmentData second = ConnectionUtils.IdentifyEquipment(Network(2), Ip, false);
+
+            Assert.Equal("5", first.equipDef.FirmwareBuild);
+            Assert.Equal("7", second.equipDef.FirmwareBuild);
+        }
+
+        /// <summary>
         /// An Ethernet device added in the equipment tab: the device made of the page keeps the swap
         /// and addressing modes chosen for it.
         /// </summary>

@@ -65,14 +65,16 @@ namespace DorroVik.DefEquipamentos
         [Obfuscation(Feature = "renaming")]
         public EquipInfo GetBestMatch(string fabricante, int equipID, int modelID, string firmware, bool showMessages = false, string buildNumber = null)
         {
-            // The build number is written onto the catalogue entry itself, so later lookups
-            // returning that entry see it. A null buildNumber clears an earlier value.
+            // The build number goes onto a copy of the catalogue entry, so devices that share the
+            // entry each keep their own build.
             IEnumerable<EquipInfo> success = (from x in Equipamentos where (x.Fabricante == fabricante && x.Equipamento.ID == equipID && x.Modelo.ID == modelID && x.Firmware == firmware) select x);
             
-            if (success.Any())
-                success.FirstOrDefault().FirmwareBuild = buildNumber;
-            
-            return success.FirstOrDefault();
+            if (!success.Any())
+                return null;
+            EquipInfo match = (EquipInfo)Utils.CloneObject(success.First());
+            match.Protocolo = success.First().Protocolo;
+            match.FirmwareBuild = buildNumber;
+            return match;
         }
 
         internal string GetAvailImagePath(string Fabricante, int EquipID)
