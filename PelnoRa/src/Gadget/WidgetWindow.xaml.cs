@@ -27,8 +27,6 @@ namespace DorroVik.Gadget
         {
             InitializeComponent();
         }
-        public double Top { get; private set; }
-        public double Left { get; private set; }
 
         private void Rectangle_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
